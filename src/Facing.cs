@@ -1,0 +1,9 @@
+/// <summary>
+/// The four directions something can face: left, right, up and down.
+/// </summary>
+public enum Facing {
+	Left,
+	Right,
+	Up,
+	Down
+}

@@ -1,0 +1,25 @@
+using UnityEngine;
+
+namespace FlashbackFPP {
+	public class GoalEntity : GameEntity {
+		
+		private bool reached;
+
+
+		public bool Reached {
+			get {
+				return reached;
+			}
+		}
+
+		/// <summary>
+		/// Guarded so the sequencer hears of completion only once per goal.
+		/// </summary>
+		private void OnReached() {
+			if (!reached) {
+				CodePuzzleSequencer.instance.OnSceneCompleted();
+				reached = true;
+			}
+		}
+	}
+}
