@@ -1,0 +1,172 @@
+// Stand-in for UnityEngine.Rect: a 2D axis-aligned rectangle given by position and size.
+using System;
+using System.Globalization;
+
+namespace UnityEngine
+{
+    /// <summary>2D rectangle (x, y is the minimum corner).</summary>
+    [Serializable]
+    public struct Rect : IEquatable<Rect>
+    {
+        [SerializeField] private float m_XMin;
+        [SerializeField] private float m_YMin;
+        [SerializeField] private float m_Width;
+        [SerializeField] private float m_Height;
+
+        public Rect(float x, float y, float width, float height)
+        {
+            m_XMin = x;
+            m_YMin = y;
+            m_Width = width;
+            m_Height = height;
+        }
+
+        public Rect(Vector2 position, Vector2 size)
+        {
+            m_XMin = position.x;
+            m_YMin = position.y;
+            m_Width = size.x;
+            m_Height = size.y;
+        }
+
+        public Rect(Rect source)
+        {
+            m_XMin = source.m_XMin;
+            m_YMin = source.m_YMin;
+            m_Width = source.m_Width;
+            m_Height = source.m_Height;
+        }
+
+        public static Rect zero { get { return new Rect(0f, 0f, 0f, 0f); } }
+
+        public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax)
+        {
+            return new Rect(xmin, ymin, xmax - xmin, ymax - ymin);
+        }
+
+        public void Set(float x, float y, float width, float height)
+        {
+            m_XMin = x;
+            m_YMin = y;
+            m_Width = width;
+            m_Height = height;
+        }
+
+        public float x { get { return m_XMin; } set { m_XMin = value; } }
+        public float y { get { return m_YMin; } set { m_YMin = value; } }
+        public float width { get { return m_Width; } set { m_Width = value; } }
+        public float height { get { return m_Height; } set { m_Height = value; } }
+
+        public Vector2 position
+        {
+            get { return new Vector2(m_XMin, m_YMin); }
+            set { m_XMin = value.x; m_YMin = value.y; }
+        }
+
+        public Vector2 size
+        {
+            get { return new Vector2(m_Width, m_Height); }
+            set { m_Width = value.x; m_Height = value.y; }
+        }
+
+        public Vector2 center
+        {
+            get { return new Vector2(m_XMin + m_Width / 2f, m_YMin + m_Height / 2f); }
+            set { m_XMin = value.x - m_Width / 2f; m_YMin = value.y - m_Height / 2f; }
+        }
+
+        public Vector2 min
+        {
+            get { return new Vector2(xMin, yMin); }
+            set { xMin = value.x; yMin = value.y; }
+        }
+
+        public Vector2 max
+        {
+            get { return new Vector2(xMax, yMax); }
+            set { xMax = value.x; yMax = value.y; }
+        }
+
+        /// <summary>Moving xMin keeps xMax in place, as Unity.</summary>
+        public float xMin
+        {
+            get { return Math.Min(m_XMin, m_XMin + m_Width); }
+            set { float oldMax = xMax; m_XMin = value; m_Width = oldMax - m_XMin; }
+        }
+
+        public float yMin
+        {
+            get { return Math.Min(m_YMin, m_YMin + m_Height); }
+            set { float oldMax = yMax; m_YMin = value; m_Height = oldMax - m_YMin; }
+        }
+
+        public float xMax
+        {
+            get { return Math.Max(m_XMin, m_XMin + m_Width); }
+            set { m_Width = value - m_XMin; }
+        }
+
+        public float yMax
+        {
+            get { return Math.Max(m_YMin, m_YMin + m_Height); }
+            set { m_Height = value - m_YMin; }
+        }
+
+        public bool Contains(Vector2 point)
+        {
+            return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
+        }
+
+        public bool Contains(Vector3 point)
+        {
+            return Contains(new Vector2(point.x, point.y));
+        }
+
+        public bool Contains(Vector3 point, bool allowInverse)
+        {
+            return Contains(new Vector2(point.x, point.y));
+        }
+
+        public bool Overlaps(Rect other)
+        {
+            return other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
+        }
+
+        public bool Overlaps(Rect other, bool allowInverse)
+        {
+            return Overlaps(other);
+        }
+
+        /// <summary>Point in the rect for normalized coordinates (0..1).</summary>
+        public static Vector2 NormalizedToPoint(Rect rectangle, Vector2 normalizedRectCoordinates)
+        {
+            return new Vector2(
+                Mathf.Lerp(rectangle.xMin, rectangle.xMax, normalizedRectCoordinates.x),
+                Mathf.Lerp(rectangle.yMin, rectangle.yMax, normalizedRectCoordinates.y));
+        }
+
+        public static Vector2 PointToNormalized(Rect rectangle, Vector2 point)
+        {
+            return new Vector2(
+                Mathf.InverseLerp(rectangle.xMin, rectangle.xMax, point.x),
+                Mathf.InverseLerp(rectangle.yMin, rectangle.yMax, point.y));
+        }
+
+        public static bool operator ==(Rect lhs, Rect rhs)
+        {
+            return lhs.m_XMin == rhs.m_XMin && lhs.m_YMin == rhs.m_YMin && lhs.m_Width == rhs.m_Width && lhs.m_Height == rhs.m_Height;
+        }
+
+        public static bool operator !=(Rect lhs, Rect rhs) { return !(lhs == rhs); }
+
+        public override bool Equals(object other) { return other is Rect && Equals((Rect)other); }
+        public bool Equals(Rect other) { return this == other; }
+        public override int GetHashCode() { return m_XMin.GetHashCode() ^ (m_Width.GetHashCode() << 2) ^ (m_YMin.GetHashCode() >> 2) ^ (m_Height.GetHashCode() >> 1); }
+
+        public override string ToString()
+        {
+            CultureInfo c = CultureInfo.InvariantCulture;
+            return "(x:" + x.ToString("F2", c) + ", y:" + y.ToString("F2", c) + ", width:" + width.ToString("F2", c) + ", height:" + height.ToString("F2", c) + ")";
+        }
+    }
+}

@@ -1,0 +1,16 @@
+// Stand-in for UnityEngine.UI.Image: keeps its sprite and fill amount (0 to 1).
+namespace UnityEngine.UI
+{
+    public class Image : MaskableGraphic
+    {
+        private float fill = 1f;
+
+        public Sprite sprite { get; set; }
+
+        public float fillAmount
+        {
+            get { return fill; }
+            set { fill = Mathf.Clamp01(value); }
+        }
+    }
+}
