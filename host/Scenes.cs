@@ -57,7 +57,7 @@ namespace Host
                 foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     bool serialized = field.IsPublic || field.IsDefined(typeof(SerializeField), false);
-                    if (!serialized || (field.Attributes & FieldAttributes.NotSerialized) != 0 || !typeof(UnityEngine.Object).IsAssignableFrom(field.FieldType) || field.GetValue(target) as UnityEngine.Object)
+                    if (!serialized || field.IsDefined(typeof(NonSerializedAttribute), false) || !typeof(UnityEngine.Object).IsAssignableFrom(field.FieldType) || field.GetValue(target) as UnityEngine.Object)
                     {
                         continue;
                     }

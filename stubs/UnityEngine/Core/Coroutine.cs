@@ -21,6 +21,7 @@ namespace UnityEngine
         private int yieldFrame;
         private float resumeTime;
         internal bool finished;
+        private readonly List<Coroutine> waiters = new List<Coroutine>();
 
         internal Coroutine(MonoBehaviour behaviour, IEnumerator routine, string methodName)
         {
@@ -89,6 +90,10 @@ namespace UnityEngine
                     if (stack.Count == 0)
                     {
                         Stop();
+                        foreach (Coroutine waiter in waiters)
+                        {
+                            waiter.Step(Phase.Update);
+                        }
                         return;
                     }
                     continue;
@@ -105,9 +110,13 @@ namespace UnityEngine
                 {
                     resumeTime = Time.time + wait.seconds;
                 }
-                if (current is Coroutine child && child.finished)
+                if (current is Coroutine child)
                 {
-                    continue;
+                    if (child.finished)
+                    {
+                        continue;
+                    }
+                    child.waiters.Add(this);
                 }
                 return;
             }

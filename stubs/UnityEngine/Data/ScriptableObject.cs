@@ -1,8 +1,6 @@
 // Stand-in for UnityEngine.ScriptableObject: a data object that is not attached to a GameObject,
 // made by CreateInstance, which sends it Awake and OnEnable as Unity does.
 using System;
-using System.Reflection;
-using System.Runtime.ExceptionServices;
 
 namespace UnityEngine
 {
@@ -45,30 +43,9 @@ namespace UnityEngine
             {
                 fill(instance);
             }
-            instance.SendMessageIfDefined("Awake");
-            instance.SendMessageIfDefined("OnEnable");
+            StandIn.Messages.CallMethod(instance, "Awake");
+            StandIn.Messages.CallMethod(instance, "OnEnable");
             return instance;
-        }
-
-        /// <summary>Calls the parameterless method of that name, whatever its access, if the subclass defines one.</summary>
-        private void SendMessageIfDefined(string method)
-        {
-            for (Type t = GetType(); t != null && t != typeof(ScriptableObject); t = t.BaseType)
-            {
-                MethodInfo info = t.GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
-                if (info != null)
-                {
-                    try
-                    {
-                        info.Invoke(this, null);
-                    }
-                    catch (TargetInvocationException e) when (e.InnerException != null)
-                    {
-                        ExceptionDispatchInfo.Capture(e.InnerException).Throw();
-                    }
-                    return;
-                }
-            }
         }
     }
 }

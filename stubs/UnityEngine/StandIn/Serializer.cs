@@ -4,14 +4,13 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 
 namespace UnityEngine.StandIn
 {
     internal static class Serializer
     {
         private const BindingFlags Declared = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-        private const int MaxDepth = 7;
+        private const int MaxDepth = JsonFieldRules.MaxDepth;
 
         private static bool IsEngineBase(Type t)
         {
@@ -25,31 +24,25 @@ namespace UnityEngine.StandIn
             return t.Assembly == typeof(Object).Assembly;
         }
 
-        /// <summary>The serialized fields of a class: public or [SerializeField], not static, readonly or [NonSerialized].</summary>
+        /// <summary>The serialized fields of a class (Unity's rules); for the stand-in's own classes, all their fields.</summary>
         internal static IEnumerable<FieldInfo> SerializedFields(Type type)
         {
+            if (!IsStandInType(type))
+            {
+                return JsonFieldRules.FieldsOf(type);
+            }
+            List<FieldInfo> fields = new List<FieldInfo>();
             for (Type t = type; !IsEngineBase(t); t = t.BaseType)
             {
-                bool all = IsStandInType(t);
                 foreach (FieldInfo field in t.GetFields(Declared))
                 {
-                    if ((field.Attributes & FieldAttributes.NotSerialized) != 0 || field.IsInitOnly && !all || typeof(Delegate).IsAssignableFrom(field.FieldType))
+                    if (!field.IsDefined(typeof(NonSerializedAttribute), false) && !typeof(Delegate).IsAssignableFrom(field.FieldType))
                     {
-                        continue;
-                    }
-                    if (all || field.IsPublic || field.IsDefined(typeof(SerializeField), false))
-                    {
-                        yield return field;
+                        fields.Add(field);
                     }
                 }
             }
-        }
-
-        /// <summary>A [Serializable] class of the game's (or a list/array) that Unity would never leave null.</summary>
-        private static bool IsSerializableClass(Type t)
-        {
-            return t.IsClass && !t.IsAbstract && !typeof(Object).IsAssignableFrom(t) && !typeof(Delegate).IsAssignableFrom(t)
-                && t.Assembly != typeof(object).Assembly && t.IsDefined(typeof(SerializableAttribute), false) && !t.IsGenericTypeDefinition;
+            return fields;
         }
 
         private static bool IsList(Type t)
@@ -57,53 +50,12 @@ namespace UnityEngine.StandIn
             return t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>);
         }
 
-        internal static object NewInstance(Type t)
-        {
-            return t.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(t) : RuntimeHelpers.GetUninitializedObject(t);
-        }
-
         /// <summary>Gives null serialized strings, arrays, lists and [Serializable] classes an empty value, as Unity's deserializer does.</summary>
         internal static void FillDefaults(object target)
         {
-            FillDefaults(target, 0);
-        }
-
-        private static void FillDefaults(object target, int depth)
-        {
-            if (depth > MaxDepth || IsStandInType(target.GetType()))
+            if (!IsStandInType(target.GetType()))
             {
-                return;
-            }
-            foreach (FieldInfo field in SerializedFields(target.GetType()))
-            {
-                Type t = field.FieldType;
-                object value = field.GetValue(target);
-                if (value != null)
-                {
-                    if (IsSerializableClass(t))
-                    {
-                        FillDefaults(value, depth + 1);
-                    }
-                    continue;
-                }
-                if (t == typeof(string))
-                {
-                    field.SetValue(target, "");
-                }
-                else if (t.IsArray && t.GetArrayRank() == 1)
-                {
-                    field.SetValue(target, Array.CreateInstance(t.GetElementType(), 0));
-                }
-                else if (IsList(t))
-                {
-                    field.SetValue(target, Activator.CreateInstance(t));
-                }
-                else if (IsSerializableClass(t) && depth < MaxDepth)
-                {
-                    object created = NewInstance(t);
-                    FillDefaults(created, depth + 1);
-                    field.SetValue(target, created);
-                }
+                JsonFieldRules.FillNulls(target, 0);
             }
         }
 
@@ -159,11 +111,11 @@ namespace UnityEngine.StandIn
                 }
                 return copy;
             }
-            if (t.IsValueType || !(IsSerializableClass(t) || IsStandInType(t)) || value is Delegate)
+            if (t.IsValueType || !(JsonFieldRules.KindOf(t) == SerialKind.Composite || IsStandInType(t)) || value is Delegate)
             {
                 return value;
             }
-            object clone = NewInstance(t);
+            object clone = JsonFieldRules.CreateInstance(t);
             foreach (FieldInfo field in SerializedFields(t))
             {
                 field.SetValue(clone, Copy(field.GetValue(value), map, depth + 1));
