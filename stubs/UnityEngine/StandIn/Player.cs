@@ -31,9 +31,17 @@ namespace UnityEngine.StandIn
         /// <summary>Whether log lines are also written to the console.</summary>
         public static bool Echo { get; set; } = true;
 
-        /// <summary>Destroys every object and clears the engine's static state, for a fresh run.</summary>
+        /// <summary>Destroys every object (without messages, so static references to them compare equal to null) and clears the engine's static state, for a fresh run.</summary>
         public static void Reset()
         {
+            foreach (GameObject go in objects)
+            {
+                go.destroyed = true;
+                foreach (Component c in go.components)
+                {
+                    c.destroyed = true;
+                }
+            }
             objects.Clear();
             scheduledDestroys.Clear();
             fixedAccumulator = 0f;
