@@ -417,13 +417,13 @@ namespace FlashbackSurvivor
 
         private void OnCursorEntered() {
             OpenInterface();
-            Cursor.visible = true;
+            UnityEngine.Cursor.visible = true;
         }
 
         private void OnCursorExited() {
             interfaceParent.transform.localPosition = new Vector3(interfaceParent.transform.localPosition.x, HIDDEN_Y, interfaceParent.transform.localPosition.z);
             uiCollider.transform.localPosition = new Vector3(uiCollider.transform.localPosition.x, COLLIDER_HIDDEN_Y, uiCollider.transform.localPosition.z);
-            Cursor.visible = false;
+            UnityEngine.Cursor.visible = false;
         }
 
         /// <summary>

@@ -55,7 +55,7 @@ namespace FlashbackSurvivor
             if (Input.GetButtonDown("Confirm") && !fadedToMap)
             {
                 var cursorClickEffect = Instantiate(Resources.Load<GameObject>(PREFAB_NAME));
-                cursorClickEffect.transform.position = Cursor.instance.visibleCursor.transform.position;
+                cursorClickEffect.transform.position = global::Cursor.instance.visibleCursor.transform.position;
                 Destroy(cursorClickEffect, 5f);
                 AudioController.Instance.PlaySoundAtLimitedFrequency("Hex_Pulse", 0.1f, .5f + (Random.value * 1f), .5f);
 

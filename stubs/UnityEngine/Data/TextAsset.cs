@@ -9,6 +9,11 @@ namespace UnityEngine
         private readonly byte[] data;
         private string decoded;
 
+        /// <summary>A text asset made from a string, as Unity's constructor makes one.</summary>
+        public TextAsset(string text) : this(Encoding.UTF8.GetBytes(text), "")
+        {
+        }
+
         internal TextAsset(byte[] data, string name)
         {
             this.data = data ?? new byte[0];
