@@ -151,7 +151,7 @@ public class Character : MonoBehaviour
 	/// </summary>
 	public void GrabObject (GrabbableObject obj)
 	{
-		if(obj.grabType == GrabbableObject.GrabType.Handheld)
+		if(obj.grabType == GrabbableObject.GrabType.Hand)
 		{
 			// With a hand already full, the new object is taken only if the held one can be
 			// swapped onto the new object's slot.

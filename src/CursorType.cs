@@ -18,5 +18,6 @@ public enum CursorType {
 	PixelHand,
 	PixelCancel,
 	None,
-	Pencil
+	Pencil,
+	OrbLight
 }

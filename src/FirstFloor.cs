@@ -191,7 +191,7 @@ public class FirstFloor : Room
             AudioSource gunshot = AudioController.Instance.PlaySound("PreFlashback_Gunshot");
             DontDestroyOnLoad(gunshot.gameObject); //This sound needs to continue playing over scene change
             yield return new WaitForSecondsRealtime(0.1f);
-            SaveConfigs.ResetHeadlamp();
+            SaveLoad.SaveConfigs.ResetHeadlamp();
             FlashbackManager.instance.StartFlashbackImmediate(Character.Type.Spacemarine);
         }
 

@@ -458,5 +458,7 @@ public class GameData
         //End 
         FireplaceUnlocked,
         SecretStatueFound,
+
+        None = -1, //No flag required; explicit value so no saved flag moves
     }
 }

@@ -325,7 +325,7 @@ namespace FlashbackSurvivor
             Unit activeUnit = UnitManager.instance.activeUnit;
             if (activeUnit != null) {
                 if (activeUnit.SelectingMoveSpace) {
-                    activeUnit.GetFullMoveRange();
+                    activeUnit.GetFullMoveRange(true);
                 }
                 if (activeUnit.SelectingAttackSpace) {
                     GridManager.instance.DeactivateAll();
