@@ -7,7 +7,7 @@ using UnityEngine.Serialization;
 public class DamageSplash : UnityEngine.MonoBehaviour {
     private const string PREFAB_PATH = "Prefabs/UI/";
     public static DamageSplash CreateSplash(SplashType type, string splashText,
-        UnityEngine.Vector2 position, UnityEngine.Transform parent, bool autoDestroy=true, bool critAnim=false) {
+        UnityEngine.Vector2 position, UnityEngine.Transform parent = null, bool autoDestroy=true, bool critAnim=false) {
         UnityEngine.GameObject splashPrefab = (UnityEngine.GameObject) UnityEngine.Object.Instantiate(
             UnityEngine.Resources.Load<UnityEngine.GameObject>(PREFAB_PATH + type + "Splash"));
         if (parent != null) {

@@ -20,7 +20,7 @@ namespace FlashbackFPP
 		{
 			// Only English shows block and slot names; other languages show a fixed localized line
 			// without names.
-			if (Localization.CurrentLanguage == SupportedLanguages.English)
+			if (Localization.CurrentLanguage == Language.English)
 			{
 				AddLine("script: "+slot.Block.name.ToLower() + " assigned to button input: "+ slot.name.ToLower());
 			}
@@ -36,7 +36,7 @@ namespace FlashbackFPP
 			// nothing is logged.
 			if (slot.Block != null)
 			{
-				if (Localization.CurrentLanguage == SupportedLanguages.English)
+				if (Localization.CurrentLanguage == Language.English)
 				{
 					AddLine("script: "+slot.Block.name.ToLower() + " unassigned");
 				}

@@ -174,7 +174,7 @@ namespace FlashbackFPP
 		{
 			// Primary clicks are ignored while the cursor is over an interactable, but only if
 			// noClicksWhileInteracting is set.
-			return noClicksWhileInteracting && mappedButton == MappedButton.Primary && Cursor.instance.CurrentInteractable != null;
+			return noClicksWhileInteracting && mappedButton == MappedButton.Confirm && Cursor.instance.CurrentInteractable != null;
 		}
 
 		void Update()

@@ -244,7 +244,7 @@ namespace FlashbackFighter
 
 			yield return new WaitForSeconds(0.1f);
 
-			screenEffects.FadeIn(Color.white, 0.5f, destroyOnComplete: true);
+			screenEffects.FadeIn(Color.white, 0.5f, true);
 			yield return new WaitForSeconds(1.5f);
 
 			// Runs in parallel, so the Confirm press can interrupt the taunts below at any point.

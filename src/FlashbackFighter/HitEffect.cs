@@ -8,6 +8,8 @@ namespace FlashbackFighter
     private ParticleSystem particles;
     [SerializeField]
     private Animator anim;
+    [SerializeField]
+    private ParticleSystem breakParticles;
 
     private static GameObject loadedPrefab;
     private const string PREFAB_PATH = "Prefabs/FlashbackFighter/HitEffect";
@@ -22,12 +24,13 @@ namespace FlashbackFighter
       }
     }
 
-    public static HitEffect HitAt(Vector2 position, bool flipped = false, bool autoDestroy = true)
+    public static HitEffect HitAt(Vector2 position, bool flipped = false, bool autoDestroy = true, bool breakPieces = false)
     {
       // Each call spawns a new instance of the prefab loaded from Resources; nothing is pooled or
       // reused.
       var newEffect = Create(flipped, autoDestroy);
       newEffect.PlayHit(position);
+      if (breakPieces) newEffect.breakParticles.Play();
       return newEffect;
     }
 

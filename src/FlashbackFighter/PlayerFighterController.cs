@@ -45,6 +45,11 @@ namespace FlashbackFighter
     private const float DOUBLE_TAP_THRESHOLD = 0.5f;
     private const float DASH_COOLDOWN = 0.5f;
 
+    public void SetMovementLocked(bool locked)
+    {
+      SetMovementLocked(locked, locked);
+    }
+
     /// <summary>
     /// Locking a side stops movement toward it and cancels knockback. Unlocking picks up a button
     /// that is still held, so the player does not have to press it again.

@@ -47,7 +47,7 @@ namespace FlashbackSorceress
 			AudioController.Instance.PlaySoundAtLimitedFrequency( "wood_voice", 0.05f, pitch, 0.75f );
 		}
 
-		public void ShowMessage( string message, bool allowSkipping )
+		public void ShowMessage( string message, bool allowSkipping = false )
 		{
 			this.allowSkipping = allowSkipping;
 			gameObject.SetActive( true );

@@ -69,7 +69,7 @@ namespace FlashbackSorceress {
 			if (move != null) {
 				if (move.targets == MoveTargets.Enemy && !IsFriendly) {
 					return true;
-				} else if(move.targets == MoveTargets.Allies && IsFriendly) {
+				} else if(move.targets == MoveTargets.Friendly && IsFriendly) {
 					return true;
 				} else if(move.targets == MoveTargets.All) {
 					return true;

@@ -128,7 +128,7 @@ namespace FlashbackSpacemarine
             waitBeforeShootingTimer = shootResponseTime;
         }
 
-        protected bool HasLineOfSightTo( Vector2 point, float range, string[] additionalLayers )
+        protected bool HasLineOfSightTo( Vector2 point, float range = float.MaxValue, params string[] additionalLayers )
         {
             // The ray is capped at range, so obstacles beyond range are ignored and far points can
             // still count as visible.

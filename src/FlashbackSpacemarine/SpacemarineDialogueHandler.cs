@@ -84,7 +84,7 @@ namespace FlashbackSpacemarine
             }
         }
 
-        public void RunConcurrentEvent(string id, TransmissionPositions positions, bool loop)
+        public void RunConcurrentEvent(string id, TransmissionPositions positions, bool loop = false)
         {
             if (!concurrentEvents.ContainsKey(positions))
             {

@@ -1,6 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
-using GameData;
+using static GameData;
 using SaveLoad;
 using UnityEngine;
 

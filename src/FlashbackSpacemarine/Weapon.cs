@@ -260,7 +260,7 @@ namespace FlashbackSpacemarine
                 }
                 else
                 {
-					if (shooter.shooterType == Humanoid.ShooterType.Player)
+					if (shooter.shooterType == ShooterType.Player)
 					{
 						AudioController.Instance.PlaySoundAtLimitedFrequency("Gun_Click", 0.2f, 1f, 1f, "_EmptyClip");
 					}
@@ -284,7 +284,7 @@ namespace FlashbackSpacemarine
 					shotNum = 2;
 				}
 				float gunshotPitch = 1f + CustomRandom.RandomBetween(-gunshotPitchVariance * 0.5f, gunshotPitchVariance * 0.5f);
-				AudioSource src = AudioController.Instance.PlaySoundAtLimitedFrequency(gunshotId, 0.1f, gunshotPitch, (shooter.shooterType == Humanoid.ShooterType.Player ? 1.0f : 0.3f), shooter.shooterType.ToString());
+				AudioSource src = AudioController.Instance.PlaySoundAtLimitedFrequency(gunshotId, 0.1f, gunshotPitch, (shooter.shooterType == ShooterType.Player ? 1.0f : 0.3f), shooter.shooterType.ToString());
 				if (src != null)
                 {
 					src.outputAudioMixerGroup = AudioController.Instance.GetMixerGroup("SpacemarineAudioMixer", "Gunshots");
@@ -311,7 +311,7 @@ namespace FlashbackSpacemarine
 						Reload();
 					}
 
-					if (shooter.shooterType == Humanoid.ShooterType.Player)
+					if (shooter.shooterType == ShooterType.Player)
 					{
 						// Kick opposes the shot direction; e.g. kickbackIntensity 2 shakes 0.05
 						// units backwards.

@@ -324,6 +324,21 @@ namespace FlashbackSurvivor
 
 			AudioController.Instance.SetLoop("survivor_dustbowldanny");
 			AudioController.Instance.FadeInLoop(float.MaxValue, 1f);
+			AudioController.Instance.SubscribeToMusicEvent(OnMusicEvent);
+		}
+
+		/// <summary>
+		/// Each beat of the boss music bobs the living gunbots.
+		/// </summary>
+		void OnMusicEvent(KoreographyEvent evt)
+		{
+			foreach (GunbotEnemy gunbot in UnitManager.instance.enemyTeam.FindAll(x => x != null && x is GunbotEnemy))
+				gunbot.OnMusicBeat();
+		}
+
+		void OnDestroy()
+		{
+			Koreographer.Instance.UnregisterForAllEvents(this);
 		}
 
 		protected override IEnumerator CombatBeginsSequence()

@@ -391,7 +391,7 @@ namespace FlashbackSurvivor{
 				if (player.currentSpace.HasGas){
 					yield return new WaitForSeconds(1f);
 					AudioController.Instance.PlaySound("Vurm_ToxicGas_Damage");
-					player.TakeHit(null, 50);
+					player.TakeHit(null, 50, 0);
 					// Only a non-companion death ends the turn; a companion dying lets the turn
 					// carry on.
 					if (player.IsDead && !player.stats.isCompanion){

@@ -74,6 +74,9 @@ namespace UnityEngine.StandIn
         public static void Press(KeyCode key) { InputState.Keys.Press(key.ToString()); }
         public static void Hold(KeyCode key) { InputState.Keys.Hold(key.ToString()); }
         public static void Release(KeyCode key) { InputState.Keys.Release(key.ToString()); }
+
+        /// <summary>Gives the text as the next frame's Input.inputString ("\n" for Enter, "\b" for Backspace).</summary>
+        public static void Type(string text) { InputState.queuedTyped += text; }
     }
 
     public static class Buttons
@@ -118,6 +121,7 @@ namespace UnityEngine.StandIn
         private static readonly Dictionary<string, float> frameAxes = new Dictionary<string, float>();
         internal static Vector3 mousePosition;
         internal static string typed = "";
+        internal static string queuedTyped = "";
 
         static InputState()
         {
@@ -138,6 +142,8 @@ namespace UnityEngine.StandIn
         {
             Keys.NextFrame();
             Buttons.NextFrame();
+            typed = queuedTyped;
+            queuedTyped = "";
             frameAxes.Clear();
             foreach (KeyValuePair<string, float> pair in oneFrameAxes)
             {
@@ -155,6 +161,7 @@ namespace UnityEngine.StandIn
             frameAxes.Clear();
             mousePosition = Vector3.zero;
             typed = "";
+            queuedTyped = "";
         }
     }
 }
