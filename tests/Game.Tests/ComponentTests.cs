@@ -18,6 +18,17 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>Stands where a Unit would: records the attack's completion message.</summary>
+        private class AttackReceiver : MonoBehaviour
+        {
+            public float completedAt = -1f;
+
+            private void AttackAnimationComplete()
+            {
+                completedAt = Time.time;
+            }
+        }
+
         public ComponentTests()
         {
             Player.OpenScene("scene1");
@@ -98,6 +109,35 @@ namespace Game.Tests
             Assert.Equal(20, back.sortingOrder);
             Assert.Equal(24, front.sortingOrder);
             Assert.Equal("UI", front.sortingLayerName);
+        }
+
+        [Fact]
+        public void SurvivorAttackAnimationSendsItsCompletionToTheUnit()
+        {
+            AttackReceiver unit = new GameObject("unit").AddComponent<AttackReceiver>();
+            GameObject body = new GameObject("body");
+            body.transform.SetParent(unit.transform);
+            FlashbackSurvivor.SurvivorAnimationController anim = body.AddComponent<FlashbackSurvivor.SurvivorAnimationController>();
+            FlashbackSurvivor.GridSpace target = new GameObject("[ 1, 0 ]").AddComponent<FlashbackSurvivor.GridSpace>();
+            target.transform.position = new Vector3(1f, 0f, 0f);
+
+            anim.Attack(target, false);
+            Player.Run(20);
+            Assert.Equal(-1f, unit.completedAt);
+            Player.Run(40);
+
+            Assert.InRange(unit.completedAt, 0.49f, 0.52f);
+        }
+
+        [Fact]
+        public void HeadRotatorTurnsTowardItsTarget()
+        {
+            HeadRotator head = new GameObject("head").AddComponent<HeadRotator>();
+
+            head.TrackPoint(new Vector2(10f, 2f));
+            Player.Run(120);
+
+            Assert.Equal(Mathf.Atan2(2f, 10f) * Mathf.Rad2Deg, head.transform.localEulerAngles.z, 2);
         }
     }
 }

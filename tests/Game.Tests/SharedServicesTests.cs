@@ -8,6 +8,57 @@ namespace Game.Tests
 {
     public class SharedServicesTests : StandInTest
     {
+        /// <summary>An interactable of a given priority that counts its clicks.</summary>
+        private class CountingInteractable : InteractableObject
+        {
+            public int priority;
+            public int clicks;
+
+            public override int GetPriority()
+            {
+                return priority;
+            }
+
+            public override void OnCursorSelectStart()
+            {
+                clicks++;
+            }
+        }
+
+        private static CountingInteractable Interactable(string name, int priority)
+        {
+            CountingInteractable interactable = new GameObject(name).AddComponent<CountingInteractable>();
+            interactable.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(2f, 2f);
+            interactable.priority = priority;
+            return interactable;
+        }
+
+        [Fact]
+        public void CursorClicksTheHighestPriorityInteractableUnderIt()
+        {
+            Player.OpenScene("scene1");
+            Camera camera = new GameObject("Main Camera").AddComponent<Camera>();
+            camera.tag = "MainCamera";
+            camera.transform.position = new Vector3(0f, 0f, -10f);
+            GameObject pointer = new GameObject("Cursor");
+            pointer.SetActive(false);
+            pointer.AddComponent<BoxCollider2D>().size = new Vector2(0.1f, 0.1f);
+            Cursor cursor = pointer.AddComponent<Cursor>();
+            cursor.visibleCursor = new GameObject("VisibleCursor").AddComponent<VisibleCursor>();
+            pointer.SetActive(true);
+            CountingInteractable low = Interactable("low", 1);
+            CountingInteractable high = Interactable("high", 5);
+            Mouse.Position = new Vector3(960f, 540f, 0f);
+            Player.Run(3);
+
+            Buttons.Press("Confirm");
+            Player.Run(2);
+
+            Assert.Same(high, cursor.CurrentInteractable);
+            Assert.Equal(1, high.clicks);
+            Assert.Equal(0, low.clicks);
+        }
+
         [Fact]
         public void HeldAsyncLoadActivatesOnlyWhenCompleted()
         {
