@@ -162,6 +162,13 @@ public class AudioController : MonoBehaviour
     {
         float step = Time.unscaledDeltaTime;
 
+        // The loop's music time drives the events of its Koreography, if one is loaded.
+        Koreography koreography = Koreographer.Instance.GetKoreography(loopName);
+        if (koreography != null && loopSource.isPlaying)
+        {
+            Koreographer.Instance.SetMusicTime(koreography, koreography.GetSampleTimeFromSeconds(loopSource.time));
+        }
+
         if (loopStartDelay > 0f)
         {
             loopStartDelay -= step;

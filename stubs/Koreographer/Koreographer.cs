@@ -162,6 +162,14 @@ namespace SonicBloom.Koreo
         }
 
         /// <summary>
+        /// The loaded Koreography of that name (the music it is made for), or null.
+        /// </summary>
+        public Koreography GetKoreography(string name)
+        {
+            return loadedKoreography.Find(k => k.name == name);
+        }
+
+        /// <summary>
         /// The last music time reported for a Koreography, or -1 if none yet (or not loaded).
         /// </summary>
         public int GetMusicSampleTime(Koreography koreo)

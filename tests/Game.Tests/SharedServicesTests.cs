@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using SonicBloom.Koreo;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
@@ -126,6 +127,26 @@ namespace Game.Tests
             Assert.NotNull(first);
             Assert.Null(tooSoon);
             Assert.NotNull(later);
+        }
+
+        [Fact]
+        public void MusicEventReachesItsSubscriberWhenTheLoopPassesIt()
+        {
+            Player.OpenScene("scene1");
+            KoreographyTrack track = new KoreographyTrack { EventID = "final_theme" };
+            track.AddEvent(new KoreographyEvent { StartSample = 22050, EndSample = 22050, Payload = new TextPayload { TextVal = "cue" } });
+            Koreography koreography = new Koreography { name = "final_theme" };
+            koreography.AddTrack(track);
+            Koreographer.Instance.LoadKoreography(koreography);
+            List<string> received = new List<string>();
+
+            AudioController.Instance.SetLoop("final_theme");
+            AudioController.Instance.SubscribeToMusicEvent(e => received.Add(e.GetTextValue()));
+            Player.Run(20);
+            Assert.Empty(received);
+            Player.Run(20);
+
+            Assert.Equal(new[] { "cue" }, received);
         }
     }
 }
