@@ -40,26 +40,38 @@ public class LerpAlpha : MonoBehaviour
     /// </summary>
     public void SetColor(Color color)
     {
-        SpriteRenderer sprite = GetComponent<SpriteRenderer>();
-        if (sprite != null)
-        {
-            sprite.color = color;
-        }
-        Graphic graphic = GetComponent<Graphic>();
-        if (graphic != null)
-        {
-            graphic.color = color;
-        }
+        WriteColor(this, color);
     }
 
     private Color GetColor()
     {
-        SpriteRenderer sprite = GetComponent<SpriteRenderer>();
+        return ReadColor(this);
+    }
+
+    /// <summary>The colour of the SpriteRenderer, else the UI graphic, on the component's object; white when it has neither.</summary>
+    public static Color ReadColor(Component owner)
+    {
+        SpriteRenderer sprite = owner.GetComponent<SpriteRenderer>();
         if (sprite != null)
         {
             return sprite.color;
         }
-        Graphic graphic = GetComponent<Graphic>();
+        Graphic graphic = owner.GetComponent<Graphic>();
         return graphic != null ? graphic.color : Color.white;
+    }
+
+    /// <summary>Sets the colour of the SpriteRenderer and the UI graphic on the component's object.</summary>
+    public static void WriteColor(Component owner, Color color)
+    {
+        SpriteRenderer sprite = owner.GetComponent<SpriteRenderer>();
+        if (sprite != null)
+        {
+            sprite.color = color;
+        }
+        Graphic graphic = owner.GetComponent<Graphic>();
+        if (graphic != null)
+        {
+            graphic.color = color;
+        }
     }
 }

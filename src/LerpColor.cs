@@ -52,26 +52,11 @@ public class LerpColor : MonoBehaviour
 
     private Color GetColor()
     {
-        SpriteRenderer sprite = GetComponent<SpriteRenderer>();
-        if (sprite != null)
-        {
-            return sprite.color;
-        }
-        Graphic graphic = GetComponent<Graphic>();
-        return graphic != null ? graphic.color : Color.white;
+        return LerpAlpha.ReadColor(this);
     }
 
     private void SetColor(Color color)
     {
-        SpriteRenderer sprite = GetComponent<SpriteRenderer>();
-        if (sprite != null)
-        {
-            sprite.color = color;
-        }
-        Graphic graphic = GetComponent<Graphic>();
-        if (graphic != null)
-        {
-            graphic.color = color;
-        }
+        LerpAlpha.WriteColor(this, color);
     }
 }

@@ -172,49 +172,18 @@ namespace UnityEngine
         /// <summary>Slab test of a ray against a 2D box; a start inside hits at 0 facing back along the ray.</summary>
         private static bool RayBox2D(Vector2 origin, Vector2 dir, Vector2 min, Vector2 max, out float t, out Vector2 normal)
         {
-            t = 0f;
-            normal = Vector2.zero;
             if (origin.x >= min.x && origin.x <= max.x && origin.y >= min.y && origin.y <= max.y)
             {
+                t = 0f;
                 normal = -dir;
                 return true;
             }
-            float enter = float.NegativeInfinity;
-            float exit = float.PositiveInfinity;
-            for (int axis = 0; axis < 2; axis++)
-            {
-                float o = origin[axis];
-                float d = dir[axis];
-                if (Mathf.Abs(d) < 1e-8f)
-                {
-                    if (o < min[axis] || o > max[axis])
-                    {
-                        return false;
-                    }
-                    continue;
-                }
-                float t1 = (min[axis] - o) / d;
-                float t2 = (max[axis] - o) / d;
-                if (t1 > t2)
-                {
-                    float swap = t1;
-                    t1 = t2;
-                    t2 = swap;
-                }
-                if (t1 > enter)
-                {
-                    enter = t1;
-                    normal = Vector2.zero;
-                    normal[axis] = d > 0f ? -1f : 1f;
-                }
-                exit = Mathf.Min(exit, t2);
-            }
-            if (enter > exit || enter < 0f)
-            {
-                return false;
-            }
-            t = enter;
-            return true;
+            Bounds box = new Bounds();
+            box.SetMinMax(min, max);
+            Vector3 normal3;
+            bool hit = RayBox3D(origin, dir, box, out t, out normal3);
+            normal = normal3;
+            return hit;
         }
 
         private static void StepTriggers2D()
