@@ -49,9 +49,23 @@ namespace Host
             return component;
         }
 
-        /// <summary>Gives each empty serialized reference a blank object of its type.</summary>
+        /// <summary>Gives each empty serialized reference (for an engine component, each empty settable
+        /// asset property, such as a clip or a sprite) a blank object of its type.</summary>
         private static void FillReferences(object target, int depth)
         {
+            if (target.GetType().Assembly == typeof(Component).Assembly)
+            {
+                foreach (PropertyInfo property in target.GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public))
+                {
+                    bool asset = property.CanWrite && property.GetIndexParameters().Length == 0 && typeof(UnityEngine.Object).IsAssignableFrom(property.PropertyType)
+                        && !typeof(Component).IsAssignableFrom(property.PropertyType) && property.PropertyType != typeof(GameObject);
+                    if (asset && !(property.GetValue(target) as UnityEngine.Object))
+                    {
+                        property.SetValue(target, Placeholder(property.PropertyType, property.Name, depth));
+                    }
+                }
+                return;
+            }
             for (Type t = target.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
             {
                 foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))

@@ -82,9 +82,10 @@ public class Character : MonoBehaviour
 	
 	void Awake ()
 	{
-		// Every character writes its progression on Awake, so debugStartProgress overrides stored
-		// progress each time the scene loads.
-		GameData.SetCharacterProgression(type, debugStartProgress);
+		// debugStartProgress is a start point for trying a character in the editor; in a build the
+		// saved progress stands, so loading a scene does not reset it.
+		if (Application.isEditor)
+			GameData.SetCharacterProgression(type, debugStartProgress);
 	}
 	void Start ()
 	{

@@ -49,7 +49,6 @@ public class DemoSceneChanger : MonoBehaviour
         Destroy(DemoSceneChanger.instance.gameObject);
         Destroy(GameObject.Find("## SCENE CONFIGURATION ##"));
 
-        SaveLoad.SaveManager.saveFile = null;
         // The save is cleared and the progress is zeroed before loading, so the next visitor
         // starts from the beginning.
         SaveLoad.SaveManager.ResetSaveFile(true);

@@ -362,7 +362,7 @@ public class DialogueEvent
 
             // check specific attributes of characters speaking
             DialogueEvent.ActorAttribute attr = conditions.actorHeldItems.Find(x => x.MatchesId(actorId));
-            if (!string.IsNullOrEmpty(attr.attribute))
+            if (attr != null && !string.IsNullOrEmpty(attr.attribute))
             {
                 if (!speaker.GetComponent<Character>())
                     return false;
@@ -409,8 +409,8 @@ public class DialogueEvent
     public int GetActorProgressCondition(string actorId)
     {
         var attr = conditions.actorArcProgression.Find(x => x.MatchesId(actorId));
-        // Needs a matching entry, as above. Non-numeric levels count as 0.
-        if (!string.IsNullOrEmpty(attr.attribute))
+        // No matching entry, like a non-numeric level, counts as 0.
+        if (attr != null && !string.IsNullOrEmpty(attr.attribute))
         {
             int lvl = 0;
             int.TryParse(attr.attribute, out lvl);

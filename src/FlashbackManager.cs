@@ -86,8 +86,8 @@ public class FlashbackManager : MonoBehaviour {
 		queuedScene = sceneName;
 	}
 
-	void SetProgressFlag() {
-		switch (CharacterSelector.instance.currentCharacter.type) {
+	void SetProgressFlag(Character.Type character) {
+		switch (character) {
 			case Character.Type.Platformer:
 				GameData.SetFlagValue(GameData.MainProgressFlag.PlatformerFlashbackStarted);
 				break;
@@ -109,7 +109,7 @@ public class FlashbackManager : MonoBehaviour {
 			default:
 				break;
 		}
-		AnalyticsManager.ReportFlashbackReached(CharacterSelector.instance.currentCharacter.type);
+		AnalyticsManager.ReportFlashbackReached(character);
 	}
 
 	public static void UnlockFlashbackAchievement() {
@@ -202,7 +202,7 @@ public class FlashbackManager : MonoBehaviour {
 	}
 
 	void LoadFlashbackScene(Character.Type character) {
-		SetProgressFlag();
+		SetProgressFlag(character);
 		SceneLoader.Load("flashback_text");
 		// The name is lower-cased, so a Spacemarine flashback becomes "flashback_spacemarine_1".
 		queuedScene = "flashback_" + character.ToString().ToLower() + "_" + flashbackStartScene.ToString();

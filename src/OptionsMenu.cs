@@ -498,11 +498,12 @@ public class OptionsMenu : MonoBehaviour
 
     public void OnLanguageButtonPressed( int language )
     {
-        // The button's int is cast straight to Language. The game then reloads from the splash
-        // screen.
+        // The button's int is cast straight to Language. The options are saved before the game
+        // reloads from the splash screen, so the choice outlives a restart.
         GameOptions.options.language = (Language) language;
         InGameOptions.instance.ReLocalize();
 
+        SaveManager.SaveGameOptions();
         SceneLoader.Load("splash_screen");
     }
 }

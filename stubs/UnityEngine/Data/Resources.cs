@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Resources: assets by path from the Resources folder beside the running
-// program. Files there load as TextAssets, or as ScriptableObjects filled from their JSON; other
-// assets come back as blank placeholders named after the path.
+// program. Files there load as TextAssets, or as ScriptableObjects filled from their JSON; prefabs
+// as GameObjects built from a "<path>.prefab.json" if there is one (PrefabFile); other assets come
+// back as blank placeholders named after the path.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -172,8 +173,9 @@ namespace UnityEngine
             }
             if (type.IsAssignableFrom(typeof(GameObject)))
             {
-                // A blank prefab, in no scene, as Unity keeps prefabs.
-                return GameObject.CreatePrefab(name);
+                // A prefab, in no scene, as Unity keeps prefabs: blank, or holding what its
+                // "<path>.prefab.json" describes (see PrefabFile).
+                return PrefabFile.Build(name, PrefabFile.PathFor(Root, key));
             }
             if (typeof(Component).IsAssignableFrom(type) || type.IsAbstract)
             {

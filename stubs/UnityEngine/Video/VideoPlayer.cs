@@ -7,6 +7,7 @@ namespace UnityEngine.Video
         private bool playing;
         private bool paused;
         private double playTime;
+        private bool awakeDone;
 
         public VideoPlayer()
         {
@@ -21,6 +22,8 @@ namespace UnityEngine.Video
         public VideoClip clip { get; set; }
         public bool isLooping { get; set; }
         public bool skipOnDrop { get; set; } = true;
+        /// <summary>Starts playing on the first frame it is active and enabled, as Unity's default.</summary>
+        public bool playOnAwake { get; set; } = true;
         public float playbackSpeed { get; set; } = 1f;
 
         public bool isPlaying { get { return playing && !paused; } }
@@ -67,6 +70,15 @@ namespace UnityEngine.Video
 
         void IClockDriven.Advance()
         {
+            if (!awakeDone && isActiveAndEnabled)
+            {
+                awakeDone = true;
+                if (playOnAwake)
+                {
+                    Play();
+                }
+                return;
+            }
             if (!playing)
             {
                 return;

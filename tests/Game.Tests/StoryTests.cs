@@ -1,0 +1,355 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using SaveLoad;
+using SonicBloom.Koreo;
+using TMPro;
+using UnityEngine;
+using UnityEngine.StandIn;
+using UnityStandardAssets.ImageEffects;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>Flashback entry and return, the intro, the endings, the festival demo and the ambient effects.</summary>
+    public class StoryTests : StandInTest
+    {
+        public StoryTests()
+        {
+            SaveManager.saveFile = new SaveFile();
+            FlashbackManager.queuedScene = null;
+            FlashbackManager.returningFromFlashback = false;
+            FlashbackManager.startingFlashback = false;
+        }
+
+        private static void Set(object target, string field, object value)
+        {
+            for (Type type = target.GetType(); type != null; type = type.BaseType)
+            {
+                FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                if (info != null)
+                {
+                    info.SetValue(target, value);
+                    return;
+                }
+            }
+            throw new ArgumentException(field);
+        }
+
+        /// <summary>A component on a new object whose serialized fields are set before it wakes, as a scene holds it.</summary>
+        private static T Make<T>(string name, Action<T> fields = null, Transform parent = null) where T : Component
+        {
+            GameObject go = new GameObject(name);
+            go.SetActive(false);
+            if (parent != null)
+            {
+                go.transform.SetParent(parent);
+            }
+            T component = go.AddComponent<T>();
+            fields?.Invoke(component);
+            go.SetActive(true);
+            return component;
+        }
+
+        private static LinearLerpAlpha FadeScreen(Transform parent = null)
+        {
+            return Make<LinearLerpAlpha>("FadeScreen", f => f.gameObject.AddComponent<SpriteRenderer>().color = new Color(1f, 1f, 1f, 0f), parent);
+        }
+
+        private static SpriteRenderer Fade(CameraController camera)
+        {
+            return camera.GetComponentInChildren<LinearLerpAlpha>().GetComponent<SpriteRenderer>();
+        }
+
+        private static Cursor MakeCursor()
+        {
+            GameObject pointer = new GameObject("Cursor");
+            pointer.SetActive(false);
+            pointer.AddComponent<BoxCollider2D>().size = new Vector2(0.1f, 0.1f);
+            Cursor cursor = pointer.AddComponent<Cursor>();
+            cursor.visibleCursor = Make<VisibleCursor>("VisibleCursor", v => v.gameObject.AddComponent<SpriteRenderer>());
+            pointer.SetActive(true);
+            return cursor;
+        }
+
+        /// <summary>
+        /// The tavern's camera with its screen effects, the cursor, the portraits, the character selection and the
+        /// flashback manager. The camera's follow and the selector's own frames need the rooms of the world (another
+        /// job's), so those two behaviours are held disabled: only their instances and effects are used here.
+        /// </summary>
+        private static FlashbackManager Tavern(Character.Type selected)
+        {
+            Camera main = Make<Camera>("Main Camera", c =>
+            {
+                c.tag = "MainCamera";
+                c.transform.position = new Vector3(0f, 0f, -10f);
+                c.gameObject.AddComponent<ColorCorrectionCurves>().enabled = false;
+                Set(c.gameObject.AddComponent<ScreenEffects>(), "fadeScreen", FadeScreen(c.transform));
+                c.gameObject.AddComponent<TavernCameraController>().enabled = false;
+            });
+            MakeCursor();
+            Make<CharacterSelectionPortraits>("Portraits");
+            List<Character> characters = new List<Character>();
+            for (Character.Type type = 0; type < Character.Type.NUM_CHARACTERS; type++)
+            {
+                GameObject body = new GameObject(type.ToString());
+                body.SetActive(false);
+                Character character = body.AddComponent<Character>();
+                character.type = type;
+                body.AddComponent<HumanDialogue>().face = new GameObject("Face").AddComponent<CharacterFace>();
+                characters.Add(character);
+            }
+            SaveManager.saveFile.activeCharacter = selected;
+            Make<CharacterSelector>("CharacterSelector", s =>
+            {
+                Set(s, "characters", characters);
+                s.enabled = false;
+            });
+            return Make<FlashbackManager>("FlashbackManager");
+        }
+
+        private static TextMeshPro Text(string name)
+        {
+            return Make<TextMeshPro>(name);
+        }
+
+        [Theory]
+        [InlineData(Character.Type.Fighter, GameData.MainProgressFlag.FighterFlashbackStarted, "flashback_fighter_1")]
+        [InlineData(Character.Type.Spacemarine, GameData.MainProgressFlag.SpacemarineFlashbackStarted, "flashback_spacemarine_1")]
+        [InlineData(Character.Type.FirstPersonProtagonist, GameData.MainProgressFlag.FPPFlashbackStarted, "flashback_firstpersonprotagonist_1")]
+        public void FlashbackGoesThroughItsTitleCardToItsSceneAndBack(Character.Type character, GameData.MainProgressFlag flag, string flashbackScene)
+        {
+            Player.OpenScene("scene1");
+            SceneLoader.Initialize();
+            FlashbackManager manager = Tavern(Character.Type.Platformer);
+            Player.Run(2);
+
+            manager.StartFlashback(character);
+            Assert.True(File.Exists(SaveManager.SaveDataPath + "/SaveData.hexsave"));
+            Assert.True(Player.RunUntil(() => SceneLoader.CurrentScene == "flashback_text", 1200));
+            Assert.Equal(flashbackScene, FlashbackManager.queuedScene);
+            Assert.True(GameData.ProgressFlagMet(flag));
+            Assert.False(GameData.ProgressFlagMet(GameData.MainProgressFlag.PlatformerFlashbackStarted));
+            Assert.Equal(1f, Time.timeScale);
+
+            TextMeshPro title = Text("Title");
+            TextMeshPro date = Text("Date");
+            TextMeshPro mod = Text("Mod");
+            Make<FlashbackTextScene>("FlashbackTextScene", scene =>
+            {
+                Set(scene, "fadeScreen", FadeScreen());
+                Set(scene, "text", title);
+                Set(scene, "dateText", date);
+                Set(scene, "modText", mod);
+                scene.introEntries.Add(new FlashbackTextScene.FlashbackIntroEntry { scene = flashbackScene, gameName = "Old Game", subText = "1987" });
+            });
+            Player.Run(30);
+            Assert.Equal("<i>Old Game</i>\n", title.text);
+            Assert.Equal("1987", date.text);
+            Assert.False(mod.gameObject.activeSelf);
+            Assert.Equal("flashback_text", SceneLoader.CurrentScene);
+
+            Buttons.Press("Confirm");
+            Assert.True(Player.RunUntil(() => SceneLoader.CurrentScene == flashbackScene, 120));
+
+            FlashbackManager.returningFromFlashback = true;
+            SceneLoader.Load("scene1");
+            Player.Run(1);
+            FlashbackManager back = Tavern(character);
+            Player.Run(2);
+            Assert.False(FlashbackManager.returningFromFlashback);
+            Assert.False(FlashbackManager.startingFlashback);
+            Assert.True(Fade(TavernCameraController.instance).color.a < 1f);
+            Assert.Empty(Player.Errors);
+        }
+
+        [Fact]
+        public void NewSceneFromFlashbackQueuesItBehindTheTitleCard()
+        {
+            Player.OpenScene("flashback_fighter_4");
+            FlashbackManager manager = Make<FlashbackManager>("FlashbackManager");
+
+            manager.NewSceneFromFlashback("flashback_fighter_5");
+            Player.Run(1);
+
+            Assert.Equal("flashback_text", SceneLoader.CurrentScene);
+            Assert.Equal("flashback_fighter_5", FlashbackManager.queuedScene);
+        }
+
+        /// <summary>A music loop whose Koreography carries one text cue at the given sample.</summary>
+        private static void MusicWithCue(string loop, int sample, string cue)
+        {
+            KoreographyTrack track = new KoreographyTrack { EventID = loop };
+            track.AddEvent(new KoreographyEvent { StartSample = sample, EndSample = sample, Payload = new TextPayload { TextVal = cue } });
+            Koreography koreography = new Koreography { name = loop };
+            koreography.AddTrack(track);
+            Koreographer.Instance.LoadKoreography(koreography);
+            AudioController.Instance.SetLoop(loop);
+        }
+
+        [Fact]
+        public void FinalSceneEndCueSavesThePostGameAndLoadsTheCredits()
+        {
+            Player.OpenScene("final_scene");
+            SceneLoader.Initialize();
+            MusicWithCue("finalscene_1", 22050, "End Scene");
+            Make<FinalSceneSequencer>("FinalSceneSequencer", f =>
+            {
+                Set(f, "cam", Make<BasicCameraController>("Camera", c =>
+                {
+                    c.gameObject.AddComponent<Camera>();
+                    Set(c.gameObject.AddComponent<ScreenEffects>(), "fadeScreen", FadeScreen(c.transform));
+                }));
+                Set(f, "butlerAnim", new GameObject("Butler").AddComponent<Animator>());
+                Set(f, "videoPlayer", new GameObject("Video").AddComponent<UnityEngine.Video.VideoPlayer>());
+            });
+
+            Assert.True(Player.RunUntil(() => SceneLoader.CurrentScene == "credits_2", 120));
+
+            Assert.Contains("\"sceneId\":\"scene1\"", File.ReadAllText(SaveManager.SaveDataPath + "/SaveData.hexsave"));
+            Assert.Empty(Player.Errors);
+        }
+
+        [Fact]
+        public void EndCreditsQuitWhenTheVideoEnds()
+        {
+            Player.OpenScene("credits_2");
+            UnityEngine.Video.VideoPlayer video = new GameObject("Video").AddComponent<UnityEngine.Video.VideoPlayer>();
+            video.clip = new UnityEngine.Video.VideoClip();
+            Make<EndCreditsScene>("EndCreditsScene", e => Set(e, "player", video));
+            // The scene's player plays on awake.
+            video.Play();
+
+            Player.Run(30);
+            Assert.Equal(0, ApplicationRecord.QuitCount);
+            Player.Run(40);
+
+            Assert.Equal(1, ApplicationRecord.QuitCount);
+        }
+
+        [Fact]
+        public void BetaEndScreenOpensTheSurveyOnEnter()
+        {
+            Player.OpenScene("beta_end");
+            Make<BetaEndScreen>("BetaEndScreen");
+            Player.Run(2);
+
+            Keys.Press(KeyCode.Return);
+            Player.Run(1);
+
+            Assert.Equal(new[] { "https://feedback.example/beta-survey" }, ApplicationRecord.OpenedUrls);
+        }
+
+        [Fact]
+        public void PurgatoryWalkEndsBackInTheTavern()
+        {
+            Player.OpenScene("purgatory");
+            SceneLoader.Initialize();
+            CharacterMovement walker = Make<CharacterMovement>("Player", m =>
+            {
+                m.gameObject.AddComponent<BoxCollider2D>();
+                m.animController = Make<CharacterAnimationController>("Body", a => a.gameObject.AddComponent<Animator>(), m.transform);
+                Make<HeadRotator>("Head", null, m.animController.transform);
+                Make<CharacterFace>("Face", null, m.transform);
+            });
+            Camera camera = Make<Camera>("Camera", c => c.gameObject.AddComponent<BasicFollowCamera>());
+            Transform Marker(float x)
+            {
+                Transform marker = new GameObject("Marker").transform;
+                marker.position = new Vector3(x, 0f, 0f);
+                return marker;
+            }
+            Make<PurgatorySceneManager>("PurgatorySceneManager", p =>
+            {
+                Set(p, "player", walker);
+                Set(p, "camera", camera);
+                Set(p, "lightCamera", new GameObject("LightCamera").AddComponent<Camera>());
+                Set(p, "fadeAnimation", new GameObject("Fade").AddComponent<Animation>());
+                Set(p, "emotionMarker1", Marker(1f));
+                Set(p, "emotionMarker2", Marker(2f));
+                Set(p, "emotionMarker3", Marker(3f));
+                Set(p, "endMarker", Marker(4f));
+                Set(p, "lookMarker", Marker(5f));
+            });
+            Player.Run(60);
+            Assert.Equal(0f, walker.transform.position.x);
+
+            Buttons.Hold("MoveRight");
+            Assert.True(Player.RunUntil(() => walker.rightMovementBlocked, 300));
+            Buttons.Release("MoveRight");
+            Assert.True(Player.RunUntil(() => SceneLoader.CurrentScene == "scene1", 900));
+
+            Assert.True(FlashbackManager.returningFromFlashback);
+            Assert.Empty(Player.Errors);
+        }
+
+        [Fact]
+        public void DatingSimShowsALineAPressThenSavesAndQuits()
+        {
+            Player.OpenScene("dating_sim");
+            TextMeshPro text = Text("MainText");
+            Make<DatingSimScene>("DatingSimScene", d =>
+            {
+                Set(d, "preSphinxLines", new List<string> { "Hello.", "Anyone?" });
+                Set(d, "sphinxLines", new List<string> { "A riddle." });
+                Set(d, "mainText", text);
+                Set(d, "namePanelAnim", new GameObject("NamePanel").AddComponent<Animation>());
+                Set(d, "sphinxAnim", new GameObject("Sphinx").AddComponent<Animator>());
+            });
+            List<string> shown = new List<string>();
+            for (int i = 0; i < 3; i++)
+            {
+                Buttons.Press("Confirm");
+                Player.Run(2);
+                shown.Add(text.text);
+            }
+            Assert.Equal(new[] { "Hello.", "Anyone?", "A riddle." }, shown);
+            Assert.Equal(0, ApplicationRecord.QuitCount);
+
+            Buttons.Press("Confirm");
+            Player.Run(2);
+
+            Assert.Equal(1, ApplicationRecord.QuitCount);
+            Assert.True(File.Exists(SaveManager.SaveDataPath + "/SaveData.hexsave"));
+        }
+
+        [Fact]
+        public void VisualEventSightingIsSavedAndSpentOnTheNextLoad()
+        {
+            Player.OpenScene("scene1");
+            SceneLoader.Initialize();
+            Tavern(Character.Type.Platformer);
+            VisualEvent ghost = Make<VisualEvent>("Ghost", v => Set(v, "maxPossibleSightings", 1));
+            Player.Run(2);
+            Assert.True(ghost.gameObject.activeSelf);
+            SaveManager.Save();
+
+            SaveManager.saveFile = null;
+            SaveManager.Load();
+            SceneLoader.Load("scene1");
+            Player.Run(1);
+            Tavern(Character.Type.Platformer);
+            VisualEvent again = Make<VisualEvent>("Ghost", v => Set(v, "maxPossibleSightings", 1));
+
+            Assert.False(again.gameObject.activeSelf);
+            Assert.Empty(Player.Errors);
+        }
+
+        [Fact]
+        public void TimeSlowLastsItsRealTimeThenRestoresFullSpeed()
+        {
+            Player.OpenScene("scene1");
+            ScreenEffects effects = Make<ScreenEffects>("Effects");
+
+            effects.TimeSlow(0.2f, 0.5f);
+            Player.Run(2);
+            Assert.Equal(0.2f, Time.timeScale);
+            Player.Run(20);
+            Assert.Equal(0.2f, Time.timeScale);
+            Player.Run(15);
+
+            Assert.Equal(1f, Time.timeScale);
+        }
+    }
+}
