@@ -62,7 +62,7 @@ public class Cabin : Room
             lampOn.SetActive(active);
             lampOff.SetActive(!active);
             
-            if (active) AudioController.Instance.PlaySoundAtLimitedFrequency(active ? "Laboratory_Light" : "Breaker_Flip 2", 0.4f, 1, 1);
+            AudioController.Instance.PlaySoundAtLimitedFrequency(active ? "Laboratory_Light" : "Breaker_Flip 2", 0.4f, 1, 1);
         }
         void SetBatteriesActive (bool active) {
             foreach (GrabbableObject g in gatedBatteries) {

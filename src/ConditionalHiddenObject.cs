@@ -53,9 +53,9 @@ public class ConditionalHiddenObject : MonoBehaviour
 
         if (characterRestriction != Character.Type.Any && CharacterSelector.instance.currentCharacter.type != characterRestriction) {
             restricted = true;
-        } else if (characterProgressMin > GameData.GetCharacterProgression(characterRestriction).progress) {
+        } else if (characterRestriction != Character.Type.Any && characterProgressMin > GameData.GetCharacterProgression(characterRestriction).progress) {
             restricted = true;
-        } else if (characterProgressMax < GameData.GetCharacterProgression(characterRestriction).progress) {
+        } else if (characterRestriction != Character.Type.Any && characterProgressMax < GameData.GetCharacterProgression(characterRestriction).progress) {
             restricted = true;
         }
         if (!GameData.ProgressFlagMet(mainProgressFlagRestriction)) {

@@ -132,8 +132,11 @@ namespace FlashbackFPP {
 				return;
 			}
 
-			// A destroyed AudioSource compares equal to null in Unity, so a clip that finishes and
-			// removes itself lets the next one start.
+			// AudioController keeps its sound sources pooled, so a finished recording is let go
+			// here, which lets the next one start.
+			if (currentVO != null && !currentVO.isPlaying) {
+				currentVO = null;
+			}
 			if (queuedVOIds.Count > 0 && currentVO == null) {
 				PlayVO(queuedVOIds.Dequeue());
 			}

@@ -99,7 +99,7 @@ namespace FlashbackFighter
 
 			if (player != null)
 			{
-				player.GetComponentInChildren<Animator>().SetBool("standing", occupied); //When occupied, stand!
+				player.anim.SetBool("standing", occupied); //When occupied, stand!
 				player.SetMovementLocked(occupied, occupied);
 				player.enabled = !occupied;
 

@@ -5,7 +5,7 @@ namespace FlashbackPlatformer
 {
 	/// <summary>
 	/// The player of the platformer flashback. Runs on "MoveLeft"/"MoveRight" and jumps on
-	/// "EnterDoor" or "Confirm", moving through a CharacterController2D under gravity. Tells the
+	/// "EnterDoor" ("Confirm" is the cursor's click), moving through a CharacterController2D under gravity. Tells the
 	/// PlatformerCollidables it touches and the LivingPlatform it stands on, counts coins, bounces
 	/// off stomped enemies and is knocked back when hurt.
 	/// </summary>
@@ -112,7 +112,7 @@ namespace FlashbackPlatformer
 				{
 					HandleLateralMovement(Input.GetButton("MoveLeft"), Input.GetButton("MoveRight"));
 
-					bool jumpPressed = Input.GetButtonDown("EnterDoor") || Input.GetButtonDown("Confirm");
+					bool jumpPressed = Input.GetButtonDown("EnterDoor");
 					if (jumpPressed && Grounded && !jumpLocked && disableJumpTimer <= 0f)
 					{
 						Jump();

@@ -1,0 +1,350 @@
+using System.Reflection;
+using FlashbackFPP;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class FppTests : StandInTest
+    {
+        /// <summary>A 3D interactable that counts hovers and clicks.</summary>
+        private class CountingInteractable3D : Interactable3D
+        {
+            public int enters;
+            public int clicks;
+
+            public override void OnCursorEnter()
+            {
+                enters++;
+            }
+
+            public override void OnCursorSelectStart()
+            {
+                clicks++;
+            }
+        }
+
+        private static void Set(object target, string field, object value)
+        {
+            System.Type type = target.GetType();
+            FieldInfo info = null;
+            while (info == null && type != null)
+            {
+                info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                type = type.BaseType;
+            }
+            info.SetValue(target, value);
+        }
+
+        /// <summary>The first-person player with its perspective camera and the 3D cursor before it.</summary>
+        private static FirstPersonController Rig()
+        {
+            GameObject player = new GameObject("Player");
+            player.SetActive(false);
+            player.AddComponent<CharacterController>();
+            FirstPersonController controller = player.AddComponent<FirstPersonController>();
+            Camera camera = new GameObject("Main Camera").AddComponent<Camera>();
+            camera.orthographic = false;
+            camera.tag = "MainCamera";
+            camera.transform.SetParent(player.transform);
+            camera.transform.localPosition = new Vector3(0f, 0.6f, 0f);
+            camera.gameObject.AddComponent<FPPCameraController>();
+            Set(controller, "view", camera.transform);
+            GameObject cursor = new GameObject("Cursor3D");
+            cursor.SetActive(false);
+            cursor.transform.SetParent(camera.transform);
+            cursor.transform.localPosition = new Vector3(0f, 0f, 1f);
+            cursor.AddComponent<Cursor3D>().visibleCursor = new GameObject("VisibleCursor").AddComponent<VisibleCursor>();
+            cursor.SetActive(true);
+            player.SetActive(true);
+            return controller;
+        }
+
+        private static T Box<T>(string name, Vector3 position) where T : Component
+        {
+            GameObject box = new GameObject(name);
+            box.transform.position = position;
+            box.AddComponent<BoxCollider>();
+            return box.AddComponent<T>();
+        }
+
+        [Fact]
+        public void WalkingUpToAnObjectHoversItAndConfirmClicksIt()
+        {
+            Player.OpenScene("fpp_scene1");
+            FirstPersonController player = Rig();
+            CountingInteractable3D target = Box<CountingInteractable3D>("Terminal", new Vector3(0f, 0.6f, 16f));
+            Player.Run(3);
+            Assert.Null(Cursor3D.instance.CurrentInteractable);
+
+            Axes.Set("Vertical", 1f);
+            Assert.True(Player.RunUntil(() => Cursor3D.instance.CurrentInteractable == target, 600));
+            Axes.Set("Vertical", 0f);
+            Buttons.Press("Confirm");
+            Player.Run(2);
+
+            Assert.True(player.transform.position.z > 5f);
+            Assert.Equal(1, target.enters);
+            Assert.Equal(1, target.clicks);
+            Assert.Empty(Player.Errors);
+        }
+
+        /// <summary>A computer before the player whose one puzzle scene holds a PuzzleScene when it loads.</summary>
+        private static ComputerScreen Computer(string puzzle)
+        {
+            ComputerScreen screen = Box<ComputerScreen>("Computer", new Vector3(0f, 0.6f, 3f));
+            ((System.Collections.Generic.List<string>)typeof(ComputerScreen).GetField("puzzlesToLoad", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(screen)).Add(puzzle);
+            Set(screen, "cameraMoveCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f));
+            SceneManager.sceneLoaded += (scene, mode) =>
+            {
+                if (scene.name == puzzle)
+                {
+                    new GameObject("Puzzle").AddComponent<PuzzleScene>();
+                }
+            };
+            return screen;
+        }
+
+        /// <summary>Clicks the computer, solves its puzzle and waits for the walk to come back.</summary>
+        private static void SolveComputer(ComputerScreen screen)
+        {
+            Buttons.Press("Confirm");
+            Assert.True(Player.RunUntil(() => PuzzleScene.instance != null, 300));
+            PuzzleScene.instance.SetPuzzleCompleted();
+            Assert.True(Player.RunUntil(() => !screen.InPuzzle, 600));
+        }
+
+        [Fact]
+        public void ComputerOpensItsPuzzleAndGivesWalkingBackWhenSolved()
+        {
+            Player.OpenScene("fpp_scene1");
+            FirstPersonController player = Rig();
+            new GameObject("Director").AddComponent<FPPScene>();
+            ComputerScreen screen = Computer("fpp_puzzle1");
+            Player.Run(3);
+
+            Buttons.Press("Confirm");
+            Assert.True(Player.RunUntil(() => PuzzleScene.instance != null, 300));
+            Assert.True(player.MoveLocked);
+            Assert.True(player.LookLocked);
+            Assert.True(SceneManager.GetSceneByName("fpp_puzzle1").isLoaded);
+
+            PuzzleScene.instance.SetPuzzleCompleted();
+            Assert.True(Player.RunUntil(() => !screen.InPuzzle, 600));
+
+            Assert.False(player.MoveLocked);
+            Assert.False(player.LookLocked);
+            Assert.False(SceneManager.GetSceneByName("fpp_puzzle1").isLoaded);
+            Assert.Empty(Player.Errors);
+        }
+
+        /// <summary>A room of two phases, each showing one object.</summary>
+        private static FPPRoom Room(out GameObject first, out GameObject second)
+        {
+            GameObject roomObject = new GameObject("Room");
+            roomObject.SetActive(false);
+            FPPRoom room = roomObject.AddComponent<FPPRoom>();
+            Set(room, "foldUpCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f));
+            Set(room, "foldDownCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f));
+            Set(room, "onFoldUpVO", "fpp_room_unfolds");
+            first = new GameObject("Desk");
+            second = new GameObject("Bed");
+            var phases = (System.Collections.Generic.List<FPPRoom.Phase>)typeof(FPPRoom).GetField("roomPhases", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(room);
+            phases.Add(new FPPRoom.Phase { id = "desk", activeObjects = { first } });
+            phases.Add(new FPPRoom.Phase { id = "bed", activeObjects = { second } });
+            roomObject.SetActive(true);
+            return room;
+        }
+
+        [Fact]
+        public void SolvingAComputerMovesTheRoomOnAPhaseThatIsSavedAndRestored()
+        {
+            Player.OpenScene("fpp_scene1");
+            SceneLoader.Initialize();
+            SaveLoad.SaveManager.saveFile = new SaveLoad.SaveFile();
+            Rig();
+            new GameObject("VoiceLog").AddComponent<VoiceLogManager>();
+            GameObject desk, bed;
+            FPPScene director = new GameObject("Director").AddComponent<FPPScene>();
+            Set(director, "room", Room(out desk, out bed));
+            ComputerScreen screen = Computer("fpp_puzzle1");
+            Player.Run(30);
+            Assert.True(GameData.FPPData.GetCurrentSceneState().reachedRoom);
+            Assert.False(Cursor3D.instance.enabled);
+            Assert.True(Player.RunUntil(() => Cursor3D.instance.enabled, 600));
+
+            SolveComputer(screen);
+            Assert.True(Player.RunUntil(() => GameData.FPPData.GetCurrentSceneState().phaseIndex == 1, 300));
+            Assert.False(desk.activeSelf);
+            Assert.True(bed.activeSelf);
+
+            SaveLoad.SaveManager.saveFile = new SaveLoad.SaveFile();
+            SaveLoad.SaveManager.LoadFromFile();
+            Player.OpenScene("fpp_scene1");
+            Rig();
+            director = new GameObject("Director").AddComponent<FPPScene>();
+            Set(director, "room", Room(out desk, out bed));
+            desk.SetActive(true);
+            bed.SetActive(false);
+            Player.Run(3);
+
+            Assert.False(desk.activeSelf);
+            Assert.True(bed.activeSelf);
+            Assert.True(Player.Errors.Count == 0, string.Join("\n", Player.Errors));
+        }
+
+        [Fact]
+        public void EToggleShowsAndHidesTheSubtitlesOfThePlayingCommentary()
+        {
+            Player.OpenScene("fpp_scene1");
+            SaveLoad.SaveManager.saveFile = new SaveLoad.SaveFile();
+            GameData.FPPData.subtitlesEnabled = false;
+            VoiceLogManager voice = new GameObject("VoiceLog").AddComponent<VoiceLogManager>();
+            GameObject ui = new GameObject("CommentaryUI");
+            ui.SetActive(false);
+            CommentaryUI commentary = ui.AddComponent<CommentaryUI>();
+            LerpPosition panel = new GameObject("CommentaryPanel").AddComponent<LerpPosition>();
+            LerpPosition subtitles = new GameObject("SubtitlesPanel").AddComponent<LerpPosition>();
+            Set(commentary, "commentaryUIPanel", panel);
+            Set(commentary, "subtitlesPanel", subtitles);
+            Set(commentary, "subtitleText", new GameObject("Subtitle").AddComponent<TMPro.TextMeshPro>());
+            ui.SetActive(true);
+            voice.QueueVO("fpp_intro");
+            Player.Run(3);
+            Assert.True(voice.IsPlaying);
+            Assert.Equal(-6.25f, subtitles.intendedPos.y, 3);
+
+            Keys.Press(KeyCode.E);
+            Player.Run(2);
+            Assert.True(GameData.FPPData.subtitlesEnabled);
+            Assert.Equal(-4.66f, subtitles.intendedPos.y, 3);
+
+            Keys.Press(KeyCode.E);
+            Player.Run(2);
+            Assert.Equal(-6.25f, subtitles.intendedPos.y, 3);
+            Assert.Equal(-8.265f, panel.intendedPos.x, 3);
+
+            Assert.True(Player.RunUntil(() => !voice.IsPlaying, 300));
+            Player.Run(2);
+            Assert.Equal(-12f, panel.intendedPos.x, 3);
+            Assert.Empty(Player.Errors);
+        }
+
+        /// <summary>The shotgun on the player's camera, with its crosshair ahead and the HUD.</summary>
+        private static FpsController Shotgun(FirstPersonController player)
+        {
+            Transform camera = player.GetComponentInChildren<Camera>().transform;
+            GameObject fade = new GameObject("FadeScreen");
+            fade.AddComponent<SpriteRenderer>();
+            Set(camera.gameObject.AddComponent<ScreenEffects>(), "fadeScreen", fade.AddComponent<LinearLerpAlpha>());
+            GameObject gun = new GameObject("Shotgun");
+            gun.SetActive(false);
+            gun.transform.SetParent(camera, false);
+            FpsController shotgun = gun.AddComponent<FpsController>();
+            GameObject crosshair = new GameObject("Crosshair");
+            crosshair.transform.SetParent(gun.transform, false);
+            crosshair.transform.localPosition = new Vector3(0f, 0f, 1f);
+            Set(shotgun, "crosshair", crosshair.transform);
+            Set(shotgun, "weaponAnim", gun.AddComponent<Animator>());
+            Set(shotgun, "impactPrefab", new GameObject("Impact"));
+            gun.SetActive(true);
+            new GameObject("Hud").AddComponent<FpsHud>();
+            return shotgun;
+        }
+
+        private static FpsEnemy Enemy(Vector3 position)
+        {
+            FpsEnemy enemy = Box<FpsEnemy>("Drone", position);
+            enemy.gameObject.layer = LayerMask.NameToLayer("Enemy");
+            enemy.GetComponent<BoxCollider>().size = new Vector3(2f, 2f, 2f);
+            return enemy;
+        }
+
+        [Fact]
+        public void ShotgunBlastKillsTheEnemyInSightsAndAnEmptyClipReloads()
+        {
+            Player.OpenScene("fpp_scene6");
+            FpsController shotgun = Shotgun(Rig());
+            FpsEnemy enemy = Enemy(new Vector3(0f, 0.6f, 8f));
+            Player.Run(2);
+            Assert.True(shotgun.EnemyInSights);
+
+            Buttons.Press("Confirm");
+            Player.Run(2);
+            Assert.True(enemy == null);
+            Assert.Equal(5, shotgun.Ammo);
+
+            for (int shot = 0; shot < 5; shot++)
+            {
+                Assert.True(Player.RunUntil(() => shotgun.CanShoot, 60));
+                Buttons.Press("Confirm");
+                Player.Run(1);
+            }
+            Assert.False(shotgun.CanShoot);
+            Assert.True(Player.RunUntil(() => shotgun.Ammo == 6, 60));
+            Assert.True(Player.Errors.Count == 0, string.Join("\n", Player.Errors));
+        }
+
+        [Fact]
+        public void EnemyHitsWearHealthThatRegeneratesAndTheLastOneReloadsTheScene()
+        {
+            Player.OpenScene("fpp_scene6");
+            SceneLoader.Initialize();
+            FpsController shotgun = Shotgun(Rig());
+            FpsEnemy enemy = Enemy(new Vector3(0f, 0.6f, 3f));
+            Player.Run(70);
+            Assert.True(shotgun.Health < 1f);
+            Object.Destroy(enemy.gameObject);
+            float hurt = shotgun.Health;
+            Player.Run(240);
+            Assert.True(shotgun.Health > hurt);
+
+            enemy = Enemy(new Vector3(0f, 0.6f, 3f));
+            Set(enemy, "attackInterval", 0.02f);
+            Assert.True(Player.RunUntil(() => SceneLoader.LastScene == "fpp_scene6", 600));
+            Assert.True(shotgun == null);
+            Assert.Equal("fpp_scene6", SceneLoader.CurrentScene);
+            Assert.True(Player.Errors.Count == 0, string.Join("\n", Player.Errors));
+        }
+
+        private static TarotCardInteractable Card(TarotCard card)
+        {
+            GameObject cardObject = new GameObject("Tarot_" + card);
+            cardObject.SetActive(false);
+            cardObject.AddComponent<BoxCollider2D>().size = new Vector2(1f, 1.5f);
+            TarotCardInteractable interactable = cardObject.AddComponent<TarotCardInteractable>();
+            interactable.card = card;
+            cardObject.SetActive(true);
+            return interactable;
+        }
+
+        [Fact]
+        public void ClickingATarotCardCollectsItOnceAndACollectedCardStaysGone()
+        {
+            Player.OpenScene("fpp_scene2");
+            SaveLoad.SaveManager.saveFile = new SaveLoad.SaveFile();
+            Camera camera = new GameObject("Main Camera").AddComponent<Camera>();
+            camera.tag = "MainCamera";
+            camera.transform.position = new Vector3(0f, 0f, -10f);
+            GameObject pointer = new GameObject("Cursor");
+            pointer.SetActive(false);
+            pointer.AddComponent<BoxCollider2D>().size = new Vector2(0.1f, 0.1f);
+            pointer.AddComponent<Cursor>().visibleCursor = new GameObject("VisibleCursor").AddComponent<VisibleCursor>();
+            pointer.SetActive(true);
+            TarotCardInteractable sado = Card(TarotCard.Sado);
+            Mouse.Position = new Vector3(960f, 540f, 0f);
+            Player.Run(3);
+
+            Buttons.Press("Confirm");
+            Player.Run(3);
+
+            Assert.False(sado.gameObject.activeSelf);
+            Assert.Equal(new[] { TarotCard.Sado }, GameData.FPPData.collectedCards);
+            Assert.False(Card(TarotCard.Sado).gameObject.activeSelf);
+            Assert.True(Card(TarotCard.Butler).gameObject.activeSelf);
+            Assert.True(Player.Errors.Count == 0, string.Join("\n", Player.Errors));
+        }
+    }
+}

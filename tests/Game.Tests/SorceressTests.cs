@@ -1,0 +1,554 @@
+using System.Reflection;
+using FlashbackSorceress;
+using SaveLoad;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class SorceressTests : StandInTest
+    {
+        private static void Set(object target, string field, object value)
+        {
+            System.Type type = target.GetType();
+            FieldInfo info = null;
+            while (info == null && type != null)
+            {
+                info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                type = type.BaseType;
+            }
+            info.SetValue(target, value);
+        }
+
+        /// <summary>Puts an asset the test built where Resources.Load finds it, as the game's Resources folder holds it.</summary>
+        private static void Asset(string path, Object asset)
+        {
+            System.Collections.IDictionary cache = (System.Collections.IDictionary)typeof(Resources).GetField("cache", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            cache[path] = new System.Collections.Generic.List<Object> { asset };
+        }
+
+        /// <summary>The overworld scene's camera, dialogue handler and loaded save.</summary>
+        private static void Overworld(string scene)
+        {
+            Player.OpenScene(scene);
+            SceneLoader.Initialize();
+            SaveManager.saveFile = new SaveFile();
+            SaveManager.Load();
+            new GameObject("DialogueHandler").AddComponent<DialogueHandler>();
+            GameObject cam = new GameObject("Main Camera");
+            cam.tag = "MainCamera";
+            cam.SetActive(false);
+            cam.AddComponent<Camera>();
+            cam.AddComponent<UnityStandardAssets.ImageEffects.VignetteAndChromaticAberration>();
+            GameObject fade = new GameObject("Fade");
+            fade.transform.SetParent(cam.transform, false);
+            fade.AddComponent<SpriteRenderer>();
+            Set(cam.AddComponent<ScreenEffects>(), "fadeScreen", fade.AddComponent<LinearLerpAlpha>());
+            OverworldCameraController controller = cam.AddComponent<OverworldCameraController>();
+            Set(controller, "motionSmoothCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f));
+            GameObject uiCamera = new GameObject("UICamera");
+            uiCamera.transform.SetParent(cam.transform, false);
+            controller.UICamera = uiCamera.AddComponent<Camera>();
+            foreach (string mist in new[] { "mist1", "mist2" })
+            {
+                MeshRenderer renderer = new GameObject(mist).AddComponent<MeshRenderer>();
+                renderer.sharedMaterial = new Material(Shader.Find("Mist"));
+                Set(controller, mist, renderer);
+            }
+            cam.SetActive(true);
+        }
+
+        /// <summary>The player as the overworld scenes hold it: body, collider, mover, sprite and animated child.</summary>
+        private static OverworldPlayerController Hero(Vector2 position, bool loadSavedPosition = false)
+        {
+            GameObject hero = new GameObject("Player");
+            hero.SetActive(false);
+            hero.transform.position = position;
+            hero.AddComponent<Rigidbody2D>();
+            hero.AddComponent<BoxCollider2D>().size = new Vector2(0.5f, 0.5f);
+            hero.AddComponent<SpriteRenderer>();
+            GameObject body = new GameObject("Anim");
+            body.transform.SetParent(hero.transform, false);
+            OverworldCharacterAnim anim = body.AddComponent<OverworldCharacterAnim>();
+            foreach (string side in new[] { "frontAnim", "backAnim", "sideAnim" })
+            {
+                GameObject view = new GameObject(side);
+                view.transform.SetParent(body.transform, false);
+                view.AddComponent<SpriteRenderer>();
+                Set(anim, side, view.AddComponent<Animator>());
+            }
+            OverworldMovement movement = hero.AddComponent<OverworldMovement>();
+            movement.moveSpeed = 4f;
+            Set(movement, "anim", anim);
+            OverworldPlayerController player = hero.AddComponent<OverworldPlayerController>();
+            player.movementEnabled = true;
+            player.loadSavedPosition = loadSavedPosition;
+            hero.SetActive(true);
+            return player;
+        }
+
+        [Fact]
+        public void WalkingIntoADoorSavesThePositionAndLoadsTheNextArea()
+        {
+            Overworld("flashback_sorceress_2");
+            // The saved position (the area's start, -12, 7.5) places the player below the door.
+            Hero(new Vector2(0f, 0f), true);
+            GameObject door = new GameObject("Door");
+            door.transform.position = new Vector3(-12f, 10.5f, 0f);
+            door.AddComponent<BoxCollider2D>().isTrigger = true;
+            OverworldDoorVolume volume = door.AddComponent<OverworldDoorVolume>();
+            Set(volume, "newScene", "flashback_sorceress_1");
+            Set(volume, "savedPositionAdjust", new Vector2(0f, -1f));
+            Player.Run(3);
+
+            Buttons.Hold("EnterDoor");
+            Assert.True(Player.RunUntil(() => SceneManager.GetActiveScene().name == "flashback_sorceress_1", 600), string.Join("\n", Player.Errors));
+
+            SaveManager.LoadFromFile();
+            SorceressFlashbackData.PositionEntry saved = SaveManager.saveFile.sorceressData.overworldPositions.Find(x => x.scene == "flashback_sorceress_2");
+            Assert.InRange(saved.position.y, 8.5f, 9.5f);
+            Assert.Equal(new Vector2(0f, -1f), saved.facing);
+            Assert.Empty(Player.Errors);
+        }
+    
+        [Fact]
+        public void TypingTheSecretNameOpensTheHiddenForest()
+        {
+            Overworld("flashback_sorceress_1");
+            GameObject root = new GameObject("NameEntry");
+            root.SetActive(false);
+            KeyboardInputHandler keyboard = root.AddComponent<KeyboardInputHandler>();
+            NameEntryUI entry = root.AddComponent<NameEntryUI>();
+            System.Collections.Generic.List<TMPro.TextMeshPro> slots = new System.Collections.Generic.List<TMPro.TextMeshPro>();
+            for (int i = 0; i < 9; i++)
+            {
+                slots.Add(new GameObject("Slot" + i).AddComponent<TMPro.TextMeshPro>());
+            }
+            Set(entry, "letterSlots", slots);
+            GameObject forest = new GameObject("Forest");
+            GameObject endervale = new GameObject("Endervale");
+            endervale.SetActive(false);
+            Set(entry, "forest", forest);
+            Set(entry, "endervale", endervale);
+            Set(entry, "volumes", new GameObject("Volumes"));
+            Set(entry, "uiTop", new GameObject("Top"));
+            Set(entry, "uiBottom", new GameObject("Bottom"));
+            root.SetActive(true);
+            Player.Run(2);
+            entry.SetShown(true);
+
+            Keys.Type("Enterval");
+            Player.Run(2);
+            Assert.Equal("ENTERVAL", string.Concat(slots.ConvertAll(x => x.text)));
+            Assert.True(forest.activeSelf);
+            Assert.True(entry.firstButtonPressed);
+
+            Keys.Type("e");
+            Player.Run(2);
+
+            Assert.False(forest.activeSelf);
+            Assert.True(endervale.activeSelf);
+            Assert.Equal("entervale", keyboard.KeyboardInput.ToLower());
+            Assert.Empty(Player.Errors);
+        }
+    
+        /// <summary>The battle scene's manager with its rows and text box, built once the battle scene is in.</summary>
+        private static BattleManager Battle(bool withChandrelle = false)
+        {
+            GameObject root = new GameObject("BattleManager");
+            root.SetActive(false);
+            if (withChandrelle)
+            {
+                GameObject chandrelle = new GameObject("Chandrelle");
+                chandrelle.transform.SetParent(root.transform, false);
+                chandrelle.AddComponent<BoxCollider2D>();
+                chandrelle.AddComponent<RecursiveSortingOrder>();
+                PlayerBattleUnit unit = chandrelle.AddComponent<PlayerBattleUnit>();
+                Set(unit, "targetUI", new GameObject("TargetUI").AddComponent<SpriteRenderer>());
+            }
+            BattleManager manager = root.AddComponent<BattleManager>();
+            foreach (string row in new[] { "playerPos", "enemyPos", "addsPos" })
+            {
+                GameObject place = new GameObject(row);
+                place.transform.SetParent(root.transform, false);
+                Set(manager, row, place.AddComponent<SecondaryPosition>());
+            }
+            Set(manager, "battleTextDisplayer", TextBox());
+            BattleUI ui = new GameObject("BattleUI").AddComponent<BattleUI>();
+            GameObject enemyPanel = new GameObject("EnemyUI");
+            enemyPanel.AddComponent<SecondaryPosition>();
+            ui.enemyUI = enemyPanel.AddComponent<UnitPanel>();
+            ui.targetMask = new GameObject("TargetMask").AddComponent<Animator>();
+            ui.playerUI = Panel();
+            ui.levelUpPanel = LevelUp();
+            Set(manager, "levelUpPrefab", new GameObject("LevelUpEffect"));
+            Chat();
+            root.SetActive(true);
+            return manager;
+        }
+
+        [Fact]
+        public void TouchingAnEnemyStartsABattleAndALostBattleWakesThePartyInTown()
+        {
+            Overworld("flashback_sorceress_2");
+            new GameObject("EncounterManager").AddComponent<EncounterManager>();
+            OverworldPlayerController player = Hero(new Vector2(-12f, 7.5f), true);
+            EncounterData data = ScriptableObject.CreateInstance<EncounterData>();
+            data.introText = "A slime appears!";
+            data.enemyUnits = new System.Collections.Generic.List<EncounterData.EnemySpawn>();
+            GameObject slime = new GameObject("Slime");
+            slime.transform.position = new Vector3(-12f, 9.5f, 0f);
+            slime.AddComponent<BoxCollider2D>().isTrigger = true;
+            slime.AddComponent<OverworldEnemyEncounter>().encounter = data;
+            Player.Run(3);
+
+            Buttons.Hold("EnterDoor");
+            Assert.True(Player.RunUntil(() => SceneManager.GetActiveScene().name == "flashback_sorceress_battle", 600), string.Join("\n", Player.Errors));
+            Buttons.Release("EnterDoor");
+            Assert.True(EncounterManager.EncounterOccurring);
+            Assert.Equal("flashback_sorceress_2", GameData.SorceressData.overworldScene);
+            Battle();
+
+            Assert.True(Player.RunUntil(() => SceneManager.GetActiveScene().name == "flashback_sorceress_1", 3000), string.Join("\n", Player.Errors));
+            Assert.False(EncounterManager.EncounterOccurring);
+            Assert.False(OverworldEnemyEncounter.enemyTriggered);
+            Assert.Equal("flashback_sorceress_1", GameData.SorceressData.overworldScene);
+            Assert.Equal(new Vector2(-2.75f, 33.65f), GameData.SorceressData.overworldPositions.Find(x => x.scene == "flashback_sorceress_1").position);
+            Assert.True(Player.Errors.Count == 0, string.Join("\n----", Player.Errors));
+        }
+    
+        /// <summary>A speaker with an animated body (inside a turning parent) and a face with eyes.</summary>
+        private static DialogueSpeaker Actor(string id, float x, bool active = true)
+        {
+            GameObject root = new GameObject(id);
+            root.transform.position = new Vector3(x, 0f, 0f);
+            DialogueSpeaker speaker = root.AddComponent<HumanDialogue>();
+            GameObject turn = new GameObject("Turn");
+            turn.transform.SetParent(root.transform, false);
+            GameObject body = new GameObject("Body");
+            body.transform.SetParent(turn.transform, false);
+            body.AddComponent<SpriteRenderer>();
+            body.AddComponent<Animator>();
+            body.AddComponent<RecursiveSortingOrder>();
+            GameObject face = new GameObject("Face");
+            face.transform.SetParent(body.transform, false);
+            CharacterFace characterFace = face.AddComponent<CharacterFace>();
+            characterFace.eyes = face.AddComponent<CharacterEyes>();
+            root.SetActive(active);
+            return speaker;
+        }
+
+        [Fact]
+        public void EndingReturnsToTheTavernWhenItsSequencePlaysOut()
+        {
+            Overworld("flashback_sorceress_ending");
+            GameObject root = new GameObject("Ending");
+            root.SetActive(false);
+            EndSceneSequence ending = root.AddComponent<EndSceneSequence>();
+            GameObject bulb = new GameObject("Bulb");
+            Set(ending, "lightBulb", bulb.AddComponent<SpriteRenderer>());
+            Set(ending, "lightObj", new GameObject("Light"));
+            Set(ending, "litScene", new GameObject("Lit"));
+            Set(ending, "effects", Camera.main.GetComponent<ScreenEffects>());
+            Set(ending, "door", new GameObject("Door").AddComponent<Animation>());
+            Set(ending, "irvingDialogue", Actor("Irving", 2.4f, false));
+            Set(ending, "sorceressDialogue", Actor("Sorceress", -1f));
+            Set(ending, "spacemarineDialogue", Actor("Spacemarine", 1f));
+            GameObject glitching = new GameObject("Glitching");
+            Actor("GlitchingSpacemarine", 1f).transform.SetParent(glitching.transform, false);
+            glitching.SetActive(false);
+            Set(ending, "glitchingSpacemarine", glitching);
+            GameObject vallamir = new GameObject("Vallamir");
+            Actor("Vallamir", 0f).transform.SetParent(vallamir.transform, false);
+            vallamir.SetActive(false);
+            Set(ending, "vallamirObj", vallamir);
+            Set(ending, "cameraMove", Camera.main.gameObject.AddComponent<LerpPosition>());
+            root.SetActive(true);
+
+            Assert.True(Player.RunUntil(() => vallamir.activeSelf, 6000), string.Join("\n", Player.Errors));
+            Player.Run(240);
+            root.SendMessage("OnSorceressPossess");
+            Player.Run(60);
+            root.SendMessage("OnSorceressHitGround");
+
+            Assert.True(Player.RunUntil(() => SceneManager.GetActiveScene().name == "scene1", 1200), string.Join("\n", Player.Errors));
+            Assert.True(FlashbackManager.returningFromFlashback);
+            Assert.True(Player.Errors.Count == 0, string.Join("\n----", Player.Errors));
+        }
+    
+        [Fact]
+        public void AWonBattlePaysItsGoldMarksTheEnemyBeatenAndReturnsToTheArea()
+        {
+            Overworld("flashback_sorceress_2");
+            new GameObject("EncounterManager").AddComponent<EncounterManager>();
+            Hero(new Vector2(-12f, 7.5f), true);
+            EncounterData data = ScriptableObject.CreateInstance<EncounterData>();
+            data.enemyUnits = new System.Collections.Generic.List<EncounterData.EnemySpawn>();
+            data.goldReward = 30;
+            GameObject slime = new GameObject("Slime");
+            slime.transform.position = new Vector3(-12f, 7.5f, 0f);
+            slime.AddComponent<BoxCollider2D>().isTrigger = true;
+            OverworldEnemyEncounter enemy = slime.AddComponent<OverworldEnemyEncounter>();
+            enemy.encounter = data;
+            enemy.saveLoadID = 4242;
+            int gold = GameData.SorceressData.gold;
+
+            Assert.True(Player.RunUntil(() => SceneManager.GetActiveScene().name == "flashback_sorceress_battle", 600), string.Join("\n", Player.Errors));
+            Battle(true);
+            Assert.True(Player.RunUntil(() => SceneManager.GetActiveScene().name == "flashback_sorceress_2", 3000), string.Join("\n", Player.Errors));
+
+            Assert.Equal(gold + 30, GameData.SorceressData.gold);
+            Assert.False(GameData.SorceressData.objectStates.Find(x => x.id == "4242").active);
+            Assert.False(EncounterManager.EncounterOccurring);
+            Assert.True(Player.Errors.Count == 0, string.Join("\n----", Player.Errors));
+        }
+    
+        /// <summary>The text box that tells of battle events and finds.</summary>
+        private static BattleTextDisplayer TextBox()
+        {
+            GameObject box = new GameObject("BattleText");
+            box.AddComponent<Animation>();
+            box.AddComponent<TMPro.TextMeshPro>();
+            BattleTextDisplayer text = box.AddComponent<BattleTextDisplayer>();
+            Set(text, "anim", box.GetComponent<Animation>());
+            Set(text, "text", box.AddComponent<SequentialText>());
+            return text;
+        }
+
+        /// <summary>The stream-chat overlay the flashback's scenes hold.</summary>
+        private static TwitchChatDisplayer Chat()
+        {
+            TwitchChatDisplayer chat = new GameObject("Chat").AddComponent<TwitchChatDisplayer>();
+            Set(chat, "window", new GameObject("Window"));
+            Set(chat, "glitchEffect", new GameObject("Glitch"));
+            Set(chat, "textMesh", new GameObject("ChatText").AddComponent<TMPro.TextMeshPro>());
+            Set(chat, "userNameColors", new System.Collections.Generic.List<Color> { Color.green });
+            return chat;
+        }
+
+        private static UnitPanel Panel()
+        {
+            GameObject root = new GameObject("PlayerUI");
+            root.SetActive(false);
+            UnitPanel panel = root.AddComponent<UnitPanel>();
+            foreach (string text in new[] { "healthText", "manaText", "nameText" })
+            {
+                Set(panel, text, new GameObject(text).AddComponent<TMPro.TextMeshPro>());
+            }
+            foreach (string bar in new[] { "healthBar", "manaBar" })
+            {
+                LayeredHealthBar layered = new GameObject(bar).AddComponent<LayeredHealthBar>();
+                GameObject top = new GameObject("Top");
+                top.AddComponent<SpriteRenderer>();
+                Set(layered, "topLayer", top.transform);
+                Set(panel, bar, layered);
+            }
+            Set(panel, "portraitParent", new GameObject("Portraits").transform);
+            root.SetActive(true);
+            return panel;
+        }
+
+        private static LevelUpPanel LevelUp()
+        {
+            GameObject root = new GameObject("LevelUpPanel");
+            root.SetActive(false);
+            root.AddComponent<SecondaryPosition>();
+            LevelUpPanel panel = root.AddComponent<LevelUpPanel>();
+            Set(panel, "anim", root.AddComponent<Animation>());
+            Set(panel, "portraitParent", new GameObject("Portraits").transform);
+            for (int i = 1; i <= 2; i++)
+            {
+                GameObject button = new GameObject("Button" + i);
+                button.transform.SetParent(root.transform, false);
+                button.transform.position = new Vector3(i == 1 ? -3f : 3f, 0f, 0f);
+                button.AddComponent<SpriteRenderer>();
+                button.AddComponent<BoxCollider2D>().size = new Vector2(2f, 2f);
+                new GameObject("Icons").transform.SetParent(button.transform, false);
+                Set(panel, "button" + i, button.AddComponent<SendMessageUpInteractable>());
+                Set(panel, "talent" + i + "Text", new GameObject("Text" + i).AddComponent<TMPro.TextMeshPro>());
+            }
+            root.SetActive(true);
+            return panel;
+        }
+
+        private static Talent MakeTalent(TalentType type, float magnitude)
+        {
+            Talent talent = ScriptableObject.CreateInstance<Talent>();
+            talent.type = type;
+            talent.magnitude = magnitude;
+            return talent;
+        }
+
+        [Fact]
+        public void LevellingUpAfterABattleAppliesTheTalentThePlayerClicks()
+        {
+            Overworld("flashback_sorceress_2");
+            new GameObject("EncounterManager").AddComponent<EncounterManager>();
+            Hero(new Vector2(-12f, 7.5f), true);
+            TalentTree tree = ScriptableObject.CreateInstance<TalentTree>();
+            tree.name = "TestTree";
+            tree.defaultLevel = new TalentTree.TalentLevel { level = 2, choice1 = MakeTalent(TalentType.Health, 25f), choice2 = MakeTalent(TalentType.Mana, 30f) };
+            Asset("Data/FlashbackSorceress/Talents/TestTree", tree);
+            UnitInfo chandrelle = GameData.SorceressData.partyData[0];
+            chandrelle.SetTalentTree(tree);
+            int maxMana = chandrelle.maxMana;
+            EncounterData data = ScriptableObject.CreateInstance<EncounterData>();
+            data.enemyUnits = new System.Collections.Generic.List<EncounterData.EnemySpawn>();
+            data.expReward = 100;
+            GameObject slime = new GameObject("Slime");
+            slime.transform.position = new Vector3(-12f, 7.5f, 0f);
+            slime.AddComponent<BoxCollider2D>().isTrigger = true;
+            slime.AddComponent<OverworldEnemyEncounter>().encounter = data;
+
+            Assert.True(Player.RunUntil(() => SceneManager.GetActiveScene().name == "flashback_sorceress_battle", 600), string.Join("\n", Player.Errors));
+            GameObject splash = new GameObject("ManaSplash");
+            splash.AddComponent<DamageSplash>();
+            new GameObject("Text").AddComponent<TMPro.TextMeshPro>().transform.SetParent(splash.transform, false);
+            Asset("Prefabs/UI/ManaSplash", splash);
+            GameObject cam = new GameObject("Main Camera");
+            cam.tag = "MainCamera";
+            cam.AddComponent<Camera>().transform.position = new Vector3(0f, 0f, -10f);
+            GameObject pointer = new GameObject("Cursor");
+            pointer.SetActive(false);
+            pointer.AddComponent<BoxCollider2D>().size = new Vector2(0.1f, 0.1f);
+            pointer.AddComponent<Cursor>().visibleCursor = new GameObject("VisibleCursor").AddComponent<VisibleCursor>();
+            pointer.SetActive(true);
+            BattleManager manager = Battle(true);
+            Transform second = BattleUI.instance.levelUpPanel.transform.Find("Button2");
+            Player.Run(1);
+            Assert.True(Player.RunUntil(() => second.GetComponent<Collider2D>().enabled, 3000), string.Join("\n", Player.Errors));
+
+            Vector3 screen = Camera.main.WorldToScreenPoint(second.position);
+            Mouse.Position = screen;
+            Player.Run(3);
+            Buttons.Press("Confirm");
+            Player.Run(2);
+            Assert.True(BattleUI.instance.levelUpPanel.SelectedTalent != null);
+            Assert.True(Player.RunUntil(() => SceneManager.GetActiveScene().name == "flashback_sorceress_2", 3000), string.Join("\n", Player.Errors));
+
+            Assert.Equal(2, chandrelle.Level);
+            Assert.Equal(maxMana + 30, chandrelle.maxMana);
+            Assert.True(Player.Errors.Count == 0, string.Join("\n----", Player.Errors));
+        }
+    
+        [Fact]
+        public void WalkingToTheBikeMountsItAndUnlocksItForGood()
+        {
+            Overworld("flashback_sorceress_2");
+            TwitchChatDisplayer chat = Chat();
+            OverworldPlayerController player = Hero(new Vector2(-12f, 7.5f), true);
+            GameObject trail = new GameObject("Trail");
+            trail.transform.SetParent(player.transform, false);
+            Set(player.GetComponent<OverworldMovement>(), "vehicleTrail", trail.AddComponent<TrailRenderer>());
+            GameObject bike = new GameObject("Bike");
+            bike.transform.position = new Vector3(-12f, 10f, 0f);
+            OverworldSavedObject bikeObj = bike.AddComponent<OverworldSavedObject>();
+            bikeObj.saveLoadID = 777;
+            GameObject volume = new GameObject("BikeVolume");
+            volume.transform.position = new Vector3(-12f, 9.5f, 0f);
+            volume.AddComponent<BoxCollider2D>().isTrigger = true;
+            Set(volume.AddComponent<BikePickupVolume>(), "bikeObj", bikeObj);
+            Player.Run(3);
+
+            Buttons.Hold("EnterDoor");
+            Assert.True(Player.RunUntil(() => GameData.SorceressData.HasFlag("BikeUnlocked"), 600), string.Join("\n", Player.Errors));
+            Buttons.Release("EnterDoor");
+            Player.Run(120);
+
+            Assert.True(player.GetComponent<OverworldMovement>().vehicle);
+            Assert.Equal(6f, player.GetComponent<OverworldMovement>().moveSpeed);
+            Assert.False(bike.activeSelf);
+            Assert.False(GameData.SorceressData.objectStates.Find(x => x.id == "777").active);
+            Assert.True(chat.displaying);
+            Assert.True(Player.Errors.Count == 0, string.Join("\n----", Player.Errors));
+        }
+    
+        [Fact]
+        public void ClickingAChestOpensItOnceAndAddsItsGold()
+        {
+            Overworld("flashback_sorceress_2");
+            OverworldPlayerController player = Hero(new Vector2(-12f, 7.5f), true);
+            BattleTextDisplayer text = TextBox();
+            GameObject items = new GameObject("ItemPanel");
+            items.SetActive(false);
+            ItemUseManager itemUse = items.AddComponent<ItemUseManager>();
+            Set(itemUse, "overworldUnitPanel", Panel());
+            Set(itemUse, "overworldLazarusPanel", Panel());
+            ItemPanelInteractable panel = items.AddComponent<ItemPanelInteractable>();
+            TMPro.TextMeshPro goldText = new GameObject("Gold").AddComponent<TMPro.TextMeshPro>();
+            Set(panel, "goldText", goldText);
+            items.SetActive(true);
+            GameObject pointer = new GameObject("Cursor");
+            pointer.SetActive(false);
+            pointer.AddComponent<BoxCollider2D>().size = new Vector2(0.1f, 0.1f);
+            pointer.AddComponent<Cursor>().visibleCursor = new GameObject("VisibleCursor").AddComponent<VisibleCursor>();
+            pointer.SetActive(true);
+            GameObject chestObject = new GameObject("Chest");
+            chestObject.transform.position = new Vector3(-10f, 7.5f, 0f);
+            chestObject.AddComponent<BoxCollider2D>().size = new Vector2(1f, 1f);
+            chestObject.AddComponent<Animation>();
+            OverworldChestInteractable chest = chestObject.AddComponent<OverworldChestInteractable>();
+            chest.saveLoadID = 555;
+            Sprite openSprite = Sprite.Create(null, new Rect(0f, 0f, 1f, 1f), Vector2.zero);
+            Set(chest, "chest", chestObject.AddComponent<SpriteRenderer>());
+            Set(chest, "openSprite", openSprite);
+            Set(chest, "gold", 25);
+            int gold = GameData.SorceressData.gold;
+            Player.Run(30);
+
+            Mouse.Position = Camera.main.WorldToScreenPoint(chestObject.transform.position);
+            Player.Run(3);
+            Buttons.Press("Confirm");
+            Player.Run(3);
+            Buttons.Press("Confirm");
+            Player.Run(3);
+
+            Assert.Equal(gold + 25, GameData.SorceressData.gold);
+            Assert.Equal((gold + 25).ToString(), goldText.text);
+            Assert.Same(openSprite, chestObject.GetComponent<SpriteRenderer>().sprite);
+            Assert.True(GameData.SorceressData.objectStates.Find(x => x.id == "555").active);
+            Assert.True(text.displaying);
+            Assert.True(Player.Errors.Count == 0, string.Join("\n----", Player.Errors));
+        }
+    
+        [Fact]
+        public void ClickingASignShowsItsText()
+        {
+            Overworld("flashback_sorceress_2");
+            Hero(new Vector2(-12f, 7.5f), true);
+            // The sign's bubble is the game's dialogue bubble.
+            Asset("Prefabs/Dialogue/SignDialogueBubble", Resources.Load<GameObject>("Prefabs/Dialogue/DialogueBubble"));
+            GameObject pointer = new GameObject("Cursor");
+            pointer.SetActive(false);
+            pointer.AddComponent<BoxCollider2D>().size = new Vector2(0.1f, 0.1f);
+            pointer.AddComponent<Cursor>().visibleCursor = new GameObject("VisibleCursor").AddComponent<VisibleCursor>();
+            pointer.SetActive(true);
+            GameObject signObject = new GameObject("Sign");
+            signObject.SetActive(false);
+            signObject.transform.position = new Vector3(-10f, 7.5f, 0f);
+            signObject.AddComponent<BoxCollider2D>().size = new Vector2(1f, 1f);
+            Set(signObject.AddComponent<OverworldDialogue>(), "isSign", true);
+            Set(signObject.AddComponent<OverworldSignInteractable>(), "signText", "East: the desert");
+            signObject.SetActive(true);
+            Player.Run(30);
+
+            Mouse.Position = Camera.main.WorldToScreenPoint(signObject.transform.position);
+            Player.Run(3);
+            Buttons.Press("Confirm");
+            DialogueSpeaker speaker = signObject.GetComponent<DialogueSpeaker>();
+            FieldInfo current = typeof(DialogueSpeaker).GetField("currentBubble", BindingFlags.Instance | BindingFlags.NonPublic);
+            string shown = null;
+            Assert.True(Player.RunUntil(() =>
+            {
+                DialogueBubble bubble = (DialogueBubble)current.GetValue(speaker);
+                shown = bubble == null ? shown : DialogueParser.GetUnformattedMessage(bubble.text.GetComponent<TMPro.TextMeshPro>().text, "<", ">");
+                return shown == "East: the desert";
+            }, 300), shown + string.Join("\n", Player.Errors));
+
+            Assert.True(speaker.isSpeaking);
+            Assert.True(Player.Errors.Count == 0, string.Join("\n----", Player.Errors));
+        }
+    }
+}

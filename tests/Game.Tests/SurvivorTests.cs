@@ -1,0 +1,712 @@
+using System.Collections.Generic;
+using System.Reflection;
+using FlashbackSurvivor;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class SurvivorTests : StandInTest
+    {
+        private const float SPACING = 1f;
+
+        private static void Set(object target, string field, object value)
+        {
+            System.Type type = target.GetType();
+            while (type != null)
+            {
+                FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                if (info != null)
+                {
+                    info.SetValue(target, value);
+                    return;
+                }
+                type = type.BaseType;
+            }
+            throw new System.ArgumentException(field);
+        }
+
+        /// <summary>Screen pixel of a world point for the camera at (0,0) with size 5.</summary>
+        private static Vector3 Screen(Vector2 world)
+        {
+            return Camera.main.WorldToScreenPoint(new Vector3(world.x, world.y, 0f));
+        }
+
+        private static void Hover(Vector2 world, int frames = 3)
+        {
+            Mouse.Position = Screen(world);
+            Player.Run(frames);
+        }
+
+        private static void Click(Vector2 world)
+        {
+            Hover(world);
+            Buttons.Press("Confirm");
+            Player.Run(2);
+        }
+
+        /// <summary>The camera rig, the game's Cursor and the scene-wide services of a battle scene.</summary>
+        private static SurvivorCameraController Rig()
+        {
+            GameObject camObj = new GameObject("Main Camera");
+            camObj.SetActive(false);
+            Camera camera = camObj.AddComponent<Camera>();
+            camera.orthographic = true;
+            camera.orthographicSize = 5f;
+            camObj.tag = "MainCamera";
+            camObj.transform.position = new Vector3(0f, 0f, -10f);
+            camObj.AddComponent<Animation>();
+            Effects(camObj);
+            SurvivorCameraController rig = camObj.AddComponent<SurvivorCameraController>();
+            Set(rig, "UIParent", new GameObject("UI").transform);
+            camObj.SetActive(true);
+
+            GameObject pointer = new GameObject("Cursor");
+            pointer.SetActive(false);
+            pointer.AddComponent<BoxCollider2D>().size = new Vector2(0.1f, 0.1f);
+            Cursor cursor = pointer.AddComponent<Cursor>();
+            cursor.visibleCursor = new GameObject("VisibleCursor").AddComponent<VisibleCursor>();
+            pointer.SetActive(true);
+
+            DialogueHandler handler = new GameObject("DialogueHandler").AddComponent<DialogueHandler>();
+            handler.zoomDuringDialogue = false;
+            handler.moveDuringDialogue = false;
+
+            GameObject banner = new GameObject("TurnBanner");
+            banner.AddComponent<Animation>();
+            TurnBanner turnBanner = banner.AddComponent<TurnBanner>();
+            Set(turnBanner, "teamText", new GameObject("BannerText").AddComponent<TMPro.TextMeshPro>());
+            return rig;
+        }
+
+        private static void Effects(GameObject camObj)
+        {
+            ScreenEffects effects = camObj.AddComponent<ScreenEffects>();
+            GameObject fade = new GameObject("Fade");
+            fade.AddComponent<SpriteRenderer>();
+            Set(effects, "fadeScreen", fade.AddComponent<LinearLerpAlpha>());
+            Set(effects, "glitchEffect", new GameObject("Glitch"));
+            Set(effects, "wipeTransition", new GameObject("Wipe").AddComponent<Animation>());
+        }
+
+        /// <summary>A width x height grid of tiles named as GridBuilder.FindGrid looks them up.</summary>
+        private static GridManager Grid(int width, int height)
+        {
+            GameObject root = new GameObject("Grid");
+            root.SetActive(false);
+            root.AddComponent<GridBuilder>();
+            GridManager grid = root.AddComponent<GridManager>();
+            grid.width = width;
+            grid.height = height;
+            grid.spacing = SPACING;
+            for (int x = 0; x < width; x++)
+            {
+                for (int y = 0; y < height; y++)
+                {
+                    GameObject tile = new GameObject("[ " + x + ", " + y + " ]");
+                    tile.transform.SetParent(root.transform);
+                    tile.transform.position = new Vector3(x * SPACING, y * SPACING, 0f);
+                    tile.AddComponent<SpriteRenderer>();
+                    tile.AddComponent<BoxCollider2D>().size = new Vector2(SPACING, SPACING);
+                    GridSpace space = tile.AddComponent<GridSpace>();
+                    space.x = x;
+                    space.y = y;
+                    space.pixelSpace = true;
+                }
+            }
+            root.SetActive(true);
+            return grid;
+        }
+
+        private static T MakeUnit<T>(string id, bool friendly, Vector2 pos, int move, int range, int damage, int health) where T : Unit
+        {
+            GameObject body = new GameObject(id);
+            body.SetActive(false);
+            body.transform.position = pos;
+            body.AddComponent<BoxCollider2D>().size = new Vector2(0.8f, 0.8f);
+            GameObject art = new GameObject("Art");
+            art.transform.SetParent(body.transform, false);
+            art.AddComponent<SpriteRenderer>();
+            art.AddComponent<Animator>();
+            art.AddComponent<MaterialSwapper>();
+            T unit = body.AddComponent<T>();
+            unit.anim = art.AddComponent<SurvivorAnimationController>();
+            unit.stats = new UnitStats(friendly, false, id, id, move, range, damage, health, 0, health, new List<StatusEffect>(), 0, 0);
+            body.SetActive(true);
+            return unit;
+        }
+
+        private class Battle
+        {
+            public SurvivorCameraController camera;
+            public GridManager grid;
+            public UnitManager units;
+            public CheatsHandler cheats;
+            public SceneSequencer sequencer;
+            public Unit survivor;
+            public EnemyUnit enemy;
+        }
+
+        /// <summary>A 5x3 battle: the survivor at (0,1), one enemy at (4,1), run by a SceneSequencer.</summary>
+        private static Battle MakeBattle(string scene, string nextScene, int enemyHealth = 1, int survivorHealth = 3, int enemyX = 4, int enemyMove = 1)
+        {
+            Player.OpenScene(scene);
+            SceneLoader.Initialize();
+            Battle b = new Battle();
+            // Made first so that its cancel check runs before the Cursor's click in a frame.
+            GameObject managerObj = new GameObject("UnitManager");
+            managerObj.SetActive(false);
+            b.camera = Rig();
+            b.grid = Grid(5, 3);
+            b.cheats = CheatsPanel();
+            b.units = managerObj.AddComponent<UnitManager>();
+            b.units.friendlyTeamName = "Survivor";
+            b.units.enemyTeamName = "Enemy";
+            b.survivor = MakeUnit<Unit>("survivor", true, new Vector2(0f, 1f), 3, 1, 1, survivorHealth);
+            b.enemy = MakeUnit<EnemyUnit>("raider", false, new Vector2(enemyX, 1f), enemyMove, 1, 1, enemyHealth);
+            b.units.team = new List<Unit> { b.survivor };
+            b.units.enemyTeam = new List<EnemyUnit> { b.enemy };
+            b.units.enabled = false;
+            managerObj.SetActive(true);
+
+            GameObject seqObj = new GameObject("Sequencer");
+            seqObj.SetActive(false);
+            b.sequencer = seqObj.AddComponent<SceneSequencer>();
+            Set(b.sequencer, "camera", b.camera);
+            Set(b.sequencer, "nextSceneId", nextScene);
+            Set(b.sequencer, "immediateStart", true);
+            seqObj.SetActive(true);
+            return b;
+        }
+
+        private static CheatsHandler CheatsPanel()
+        {
+            GameObject obj = new GameObject("Cheats");
+            obj.SetActive(false);
+            CheatsHandler cheats = obj.AddComponent<CheatsHandler>();
+            GameObject parent = new GameObject("Interface");
+            parent.transform.SetParent(obj.transform);
+            Set(cheats, "interfaceParent", parent);
+            Set(cheats, "text", new GameObject("Text").AddComponent<TMPro.TextMeshPro>());
+            Set(cheats, "activeCheatsText", new GameObject("Active").AddComponent<TMPro.TextMeshPro>());
+            Set(cheats, "glitchEffect", new GameObject("Glitch"));
+            Set(cheats, "buttonsCanvas", new GameObject("Buttons"));
+            Set(cheats, "missingCheatsText", new GameObject("Missing"));
+            Set(cheats, "uiCollider", new GameObject("UICollider"));
+            GameObject newUI = new GameObject("NewCheat");
+            Set(cheats, "newCheatUI", newUI);
+            Set(cheats, "newCheatUIPos", newUI.AddComponent<LerpPosition>());
+            Set(cheats, "newCheatUIText", new GameObject("NewCheatText").AddComponent<TMPro.TextMeshPro>());
+            obj.SetActive(true);
+            return cheats;
+        }
+
+        private static Vector2 At(int x, int y)
+        {
+            return new Vector2(x * SPACING, y * SPACING);
+        }
+
+        [Fact]
+        public void GridBattleMoveAttackAndVictoryLoadsTheNextScene()
+        {
+            Battle b = MakeBattle("flashback_survivor_2", "flashback_survivor_3");
+            Player.Run(120);
+            Assert.True(b.units.BattleStarted);
+            Assert.True(Player.Errors.Count == 0, Errors());
+
+            Click(At(0, 1));
+            Assert.True(b.survivor.SelectingMoveSpace);
+            Click(At(3, 1));
+            Player.Run(120);
+            Assert.Same(b.grid.grid[3, 1], b.survivor.currentSpace);
+            // Next to the enemy, the attack order opens by itself.
+            Assert.True(b.survivor.SelectingAttackSpace);
+
+            Click(At(4, 1));
+            Player.Run(300);
+
+            Assert.True(b.enemy.IsDead);
+            Player.Run(600);
+            Assert.True(Player.Errors.Count == 0, Errors());
+            Assert.Equal("flashback_survivor_3", SceneLoader.CurrentScene);
+            Assert.Contains("flashback_survivor_2", GameData.SurvivorData.progressFlags);
+        }
+
+        [Fact]
+        public void HoveringAnEnemyInReachPreviewsALethalHit()
+        {
+            Battle b = MakeBattle("flashback_survivor_2", "flashback_survivor_3");
+            Player.Run(120);
+            Hover(At(0, 1));
+            Assert.Same(b.survivor, b.units.examineUnit);
+
+            Buttons.Press("Confirm");
+            Player.Run(2);
+            Hover(At(4, 1));
+
+            UnitHealthBar bar = b.enemy.GetComponentInChildren<UnitHealthBar>();
+            Assert.True(GetField<GameObject>(bar, "lethalIcon").activeInHierarchy);
+            Assert.False(GetField<Transform>(bar, "topLayer").gameObject.activeSelf);
+            Assert.True(Player.Errors.Count == 0, Errors());
+        }
+
+        [Fact]
+        public void CameraPansWithTheMoveButtonsAndZoomsWithTheWheel()
+        {
+            Battle b = MakeBattle("flashback_survivor_2", "flashback_survivor_3");
+            Player.Run(120);
+            float startX = b.camera.transform.position.x;
+            Camera camera = b.camera.GetComponent<Camera>();
+            Assert.Equal(5f, camera.orthographicSize, 2);
+
+            Buttons.Hold("MoveRight");
+            Player.Run(30);
+            Buttons.Release("MoveRight");
+            Player.Run(60);
+            Mouse.Scroll(-0.5f);
+            Player.Run(120);
+
+            Assert.True(b.camera.transform.position.x > startX + 3f, b.camera.transform.position.ToString());
+            Assert.True(b.camera.UsedMoveControls);
+            Assert.Equal(7f, camera.orthographicSize, 1);
+            Assert.True(Player.Errors.Count == 0, Errors());
+        }
+
+        [Fact]
+        public void CheatPanelKeepsAtMostTwoCheatsAndEvictsTheOldest()
+        {
+            Battle b = MakeBattle("flashback_survivor_5", "flashback_survivor_6");
+            GameObject canvas = GetField<GameObject>(b.cheats, "buttonsCanvas");
+            foreach (CheatType type in new[] { CheatType.InfiniteSpeed, CheatType.InfiniteDamage, CheatType.InfiniteRange })
+            {
+                GameObject obj = new GameObject(type.ToString());
+                obj.transform.SetParent(canvas.transform);
+                obj.AddComponent<UnityEngine.UI.Image>();
+                new GameObject("Label").transform.SetParent(obj.transform);
+                obj.transform.Find("Label").gameObject.AddComponent<TMPro.TextMeshProUGUI>();
+                obj.AddComponent<CheatButton>().cheatType = type;
+            }
+            Player.Run(180);
+            Assert.True(GetField<GameObject>(b.cheats, "interfaceParent").activeSelf);
+
+            Buttons.Press("SelectChar1");
+            Player.Run(2);
+            Assert.Equal(9999, b.survivor.stats.MoveRange);
+            Buttons.Press("SelectChar2");
+            Player.Run(2);
+            Buttons.Press("SelectChar3");
+            Player.Run(120);
+
+            Assert.False(b.cheats.CheatIsActive(CheatType.InfiniteSpeed));
+            Assert.True(b.cheats.CheatIsActive(CheatType.InfiniteDamage));
+            Assert.True(b.cheats.CheatIsActive(CheatType.InfiniteRange));
+            Assert.Equal(3, b.survivor.stats.MoveRange);
+            Assert.Equal(9999, b.survivor.stats.AttackDamage);
+            Assert.Equal(1, b.enemy.stats.AttackDamage);
+
+            // With cheats disabled (hardcore mode) a press does nothing.
+            b.cheats.SetCheatsDisabled(true);
+            Buttons.Press("SelectChar1");
+            Player.Run(2);
+            Assert.False(b.cheats.CheatIsActive(CheatType.InfiniteSpeed));
+            Assert.True(Player.Errors.Count == 0, Errors());
+        }
+
+        [Fact]
+        public void ShootingModFiresAtAHoveredCoinAndCollectsIt()
+        {
+            Player.OpenScene("flashback_survivor_swk");
+            GameObject ground = new GameObject("Ground");
+            ground.transform.position = new Vector3(0f, -0.5f, 0f);
+            ground.AddComponent<BoxCollider2D>().size = new Vector2(80f, 1f);
+            Camera camera = new GameObject("Main Camera").AddComponent<Camera>();
+            camera.tag = "MainCamera";
+            camera.orthographic = true;
+            camera.orthographicSize = 5f;
+            camera.transform.position = new Vector3(0f, 0f, -10f);
+            GameObject pointer = new GameObject("Cursor");
+            pointer.SetActive(false);
+            pointer.AddComponent<BoxCollider2D>().size = new Vector2(0.1f, 0.1f);
+            Cursor cursor = pointer.AddComponent<Cursor>();
+            cursor.visibleCursor = new GameObject("VisibleCursor").AddComponent<VisibleCursor>();
+            pointer.SetActive(true);
+
+            GameObject body = new GameObject("Player");
+            body.transform.position = new Vector3(-2f, 1f, 0f);
+            body.AddComponent<BoxCollider2D>().size = new Vector2(1f, 2f);
+            body.AddComponent<Prime31.CharacterController2D>().platformMask = ~0;
+            body.AddComponent<Animator>();
+            FlashbackPlatformer.PlatformerController player = body.AddComponent<FlashbackPlatformer.PlatformerController>();
+            GameObject hand = new GameObject("LeftHand");
+            hand.transform.SetParent(body.transform);
+            hand.AddComponent<SpriteRenderer>();
+            Set(player, "leftHand", hand.AddComponent<CharacterHand>());
+            GameObject armObj = new GameObject("Arm");
+            armObj.transform.SetParent(body.transform, false);
+            SurvivorArmRotationSolver arm = armObj.AddComponent<SurvivorArmRotationSolver>();
+            arm.root = body.transform;
+            for (int i = 0; i < 3; i++)
+            {
+                SurvivorArmRotationSolver.JointsConfig config = new SurvivorArmRotationSolver.JointsConfig();
+                for (int j = 0; j < 3; j++)
+                {
+                    config.joints.Add(new SurvivorArmRotationSolver.JointInfo { joint = new GameObject("Joint" + j).transform });
+                }
+                arm.joints.Add(config);
+            }
+            arm.flare1 = new GameObject("Flare1").AddComponent<SpriteRenderer>();
+            arm.flare2 = new GameObject("Flare2").AddComponent<SpriteRenderer>();
+
+            GameObject reticle = new GameObject("Reticle");
+            reticle.AddComponent<LerpAlpha>();
+            reticle.AddComponent<LerpScale>();
+            reticle.AddComponent<SWKModReticle>();
+
+            GameObject coin = new GameObject("Coin");
+            coin.transform.position = new Vector3(3f, 3f, 0f);
+            coin.AddComponent<BoxCollider2D>().size = new Vector2(1f, 1f);
+            coin.AddComponent<FlashbackPlatformer.Coin>();
+            coin.AddComponent<CoinShootable>();
+            Player.Run(10);
+
+            Hover(new Vector2(3f, 3f));
+            Assert.True(player.jumpLocked);
+            Buttons.Press("Confirm");
+            Player.Run(3);
+
+            Assert.Equal(1, player.CoinCount);
+            Assert.True(coin == null);
+            Assert.True(arm.flare1.enabled);
+            Assert.True(Player.Errors.Count == 0, Errors());
+        }
+
+        private static MapNode Node(string name, int saveId, Vector2 pos, string eventId)
+        {
+            GameObject obj = new GameObject(name);
+            obj.SetActive(false);
+            obj.transform.position = pos;
+            obj.AddComponent<BoxCollider2D>().size = new Vector2(0.8f, 0.8f);
+            MapNode node = obj.AddComponent<MapNode>();
+            node.saveLoadID = saveId;
+            node.eventId = eventId;
+            node.connectedNodes = new List<MapNode>();
+            Set(node, "fill", new GameObject(name + "Fill").AddComponent<SpriteRenderer>());
+            Set(node, "combatIcon", new GameObject(name + "Icon"));
+            return node;
+        }
+
+        [Fact]
+        public void MapWalksAlongNodesToAnEncounterAndLoadsIt()
+        {
+            Player.OpenScene("flashback_survivor_map");
+            SceneLoader.Initialize();
+            MapNode a = Node("A", 1, new Vector2(-2f, 0f), "");
+            MapNode b = Node("B", 2, new Vector2(0f, 0f), "");
+            MapNode c = Node("C", 3, new Vector2(2f, 0f), "flashback_survivor_3");
+            a.connectedNodes.Add(b);
+            b.connectedNodes.Add(a);
+            b.connectedNodes.Add(c);
+            c.connectedNodes.Add(b);
+
+            GameObject playerObj = new GameObject("MapPlayer");
+            playerObj.SetActive(false);
+            playerObj.AddComponent<SpriteRenderer>();
+            GameObject art = new GameObject("Art");
+            art.transform.SetParent(playerObj.transform);
+            Animator animator = art.AddComponent<Animator>();
+            MultiDirectionalAnim anim = art.AddComponent<MultiDirectionalAnim>();
+            Set(anim, "frontAnim", animator);
+            Set(anim, "backAnim", animator);
+            Set(anim, "sideAnim", animator);
+            PlayerMapMovement walker = playerObj.AddComponent<PlayerMapMovement>();
+            walker.startNode = a;
+            walker.speed = 2f;
+            Set(walker, "anim", anim);
+            Set(walker, "motionSmoothCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f));
+            playerObj.SetActive(true);
+
+            GameObject map = new GameObject("Map");
+            map.AddComponent<MapController>();
+            map.AddComponent<MapNodeManager>().nodes = new List<MapNode> { a, b, c };
+
+            GameObject camObj = new GameObject("Main Camera");
+            camObj.SetActive(false);
+            Camera camera = camObj.AddComponent<Camera>();
+            camera.orthographic = true;
+            camObj.tag = "MainCamera";
+            camObj.transform.position = new Vector3(0f, 0f, -10f);
+            camObj.AddComponent<Animation>();
+            Effects(camObj);
+            camObj.AddComponent<UnityStandardAssets.ImageEffects.VignetteAndChromaticAberration>();
+            MapCameraController mapCamera = camObj.AddComponent<MapCameraController>();
+            foreach (string mist in new[] { "mist1", "mist2" })
+            {
+                MeshRenderer renderer = new GameObject(mist).AddComponent<MeshRenderer>();
+                renderer.sharedMaterial = new Material();
+                Set(mapCamera, mist, renderer);
+            }
+            Set(mapCamera, "dustParticles", new GameObject("Dust").AddComponent<ParticleSystem>());
+            camObj.SetActive(true);
+            GameObject pointer = new GameObject("Cursor");
+            pointer.SetActive(false);
+            pointer.AddComponent<BoxCollider2D>().size = new Vector2(0.1f, 0.1f);
+            Cursor cursor = pointer.AddComponent<Cursor>();
+            cursor.visibleCursor = new GameObject("VisibleCursor").AddComponent<VisibleCursor>();
+            pointer.SetActive(true);
+            a.gameObject.SetActive(true);
+            b.gameObject.SetActive(true);
+            c.gameObject.SetActive(true);
+            Player.Run(60);
+            Assert.Same(a, walker.CurrentNode);
+
+            Click(new Vector2(2f, 0f));
+            Player.Run(60);
+            Assert.Same(c, walker.CurrentNode);
+            Assert.Equal(3, GameData.SurvivorData.overworldNodeId);
+            Player.Run(240);
+
+            Assert.True(Player.Errors.Count == 0, Errors());
+            Assert.Equal("flashback_survivor_3", SceneLoader.CurrentScene);
+        }
+
+        private static SendMessageUpInteractable UpgradeButton(string name, Vector2 pos, GameObject target)
+        {
+            GameObject obj = new GameObject(name);
+            obj.transform.position = pos;
+            obj.AddComponent<BoxCollider2D>().size = new Vector2(2f, 2f);
+            SendMessageUpInteractable button = obj.AddComponent<SendMessageUpInteractable>();
+            button.messageTarget = target;
+            foreach (string part in new[] { "upgrade", "border" })
+            {
+                GameObject child = new GameObject(part);
+                child.transform.SetParent(obj.transform, false);
+                child.AddComponent<SpriteRenderer>();
+            }
+            foreach (string part in new[] { "name", "description" })
+            {
+                GameObject child = new GameObject(part);
+                child.transform.SetParent(obj.transform, false);
+                child.AddComponent<TMPro.TextMeshPro>();
+            }
+            return button;
+        }
+
+        [Fact]
+        public void PurgatoryChosenUpgradeIsKeptAndTheBossRushLoads()
+        {
+            Player.OpenScene("flashback_survivor_purgatory");
+            SceneLoader.Initialize();
+            Camera camera = new GameObject("Main Camera").AddComponent<Camera>();
+            camera.tag = "MainCamera";
+            camera.orthographic = true;
+            camera.transform.position = new Vector3(0f, 0f, -10f);
+            Effects(camera.gameObject);
+            GameObject pointer = new GameObject("Cursor");
+            pointer.SetActive(false);
+            pointer.AddComponent<BoxCollider2D>().size = new Vector2(0.1f, 0.1f);
+            Cursor cursor = pointer.AddComponent<Cursor>();
+            cursor.visibleCursor = new GameObject("VisibleCursor").AddComponent<VisibleCursor>();
+            pointer.SetActive(true);
+            DialogueHandler handler = new GameObject("DialogueHandler").AddComponent<DialogueHandler>();
+            handler.zoomDuringDialogue = false;
+            handler.moveDuringDialogue = false;
+
+            GameObject rustObj = new GameObject("rust");
+            HumanDialogue rust = rustObj.AddComponent<HumanDialogue>();
+            GameObject face = new GameObject("Face");
+            face.transform.SetParent(rustObj.transform);
+            rust.face = face.AddComponent<CharacterFace>();
+            GameObject mouth = new GameObject("Mouth");
+            mouth.transform.SetParent(rustObj.transform);
+            rust.mouth = mouth.AddComponent<CharacterMouth>();
+            rust.face.mouth = rust.mouth;
+
+            GameObject sceneObj = new GameObject("Purgatory");
+            sceneObj.SetActive(false);
+            PurgatoryScene scene = sceneObj.AddComponent<PurgatoryScene>();
+            UpgradeData speed = ScriptableObject.CreateInstance<UpgradeData>();
+            speed.name = "SurvivorMovement";
+            UpgradeData damage = ScriptableObject.CreateInstance<UpgradeData>();
+            damage.name = "SurvivorDamage";
+            Set(scene, "effects", camera.GetComponent<ScreenEffects>());
+            Set(scene, "upgradeInteractable1", UpgradeButton("Upgrade1", new Vector2(-3f, 0f), sceneObj));
+            SendMessageUpInteractable second = UpgradeButton("Upgrade2", new Vector2(3f, 0f), sceneObj);
+            Set(scene, "upgradeInteractable2", second);
+            Set(scene, "upgrade1", speed);
+            Set(scene, "upgrade2", damage);
+            Set(scene, "rust", rust);
+            Set(scene, "transitionAnim", camera.gameObject.AddComponent<Animation>());
+            Set(scene, "modWindow", new GameObject("ModWindow").AddComponent<AutoScrollText>());
+            sceneObj.SetActive(true);
+
+            Player.Run(60);
+            Click(new Vector2(3f, 0f));
+            Assert.Empty(GameData.SurvivorData.upgradeRefs);
+            for (int i = 0; i < 40 && !second.gameObject.activeInHierarchy; i++)
+            {
+                Buttons.Press("Confirm");
+                Player.Run(30);
+            }
+            Click(new Vector2(3f, 0f));
+            Player.Run(180);
+
+            Assert.True(Player.Errors.Count == 0, Errors());
+            Assert.Equal(new[] { "SurvivorDamage" }, GameData.SurvivorData.upgradeRefs.ConvertAll(r => r.fileName));
+            Assert.Equal("flashback_survivor_5", SceneLoader.CurrentScene);
+        }
+
+        /// <summary>The rewind panel, with its reverse and confirm buttons wired as the scene wires them.</summary>
+        private static TurnTracker Tracker(out UnityEngine.UI.Button reverse, out UnityEngine.UI.Button confirmButton)
+        {
+            GameObject trackerObj = new GameObject("TurnTracker");
+            trackerObj.SetActive(false);
+            TurnTracker tracker = trackerObj.AddComponent<TurnTracker>();
+            Set(tracker, "interfaceParent", new GameObject("ReverseUI"));
+            GameObject confirm = new GameObject("Confirm");
+            confirm.AddComponent<UnityEngine.UI.Image>();
+            confirmButton = confirm.AddComponent<UnityEngine.UI.Button>();
+            GameObject confirmLabel = new GameObject("ConfirmText");
+            confirmLabel.transform.SetParent(confirm.transform);
+            Set(tracker, "confirmText", confirmLabel.AddComponent<TMPro.TextMeshProUGUI>());
+            reverse = new GameObject("Reverse").AddComponent<UnityEngine.UI.Button>();
+            reverse.gameObject.AddComponent<UnityEngine.UI.Image>();
+            UnityEngine.UI.Button forward = new GameObject("Forward").AddComponent<UnityEngine.UI.Button>();
+            forward.gameObject.AddComponent<UnityEngine.UI.Image>();
+            Set(tracker, "reverseButton", reverse);
+            Set(tracker, "forwardButton", forward);
+            Set(tracker, "glitchEffect", new GameObject("ReverseGlitch"));
+            Set(tracker, "uiCollider", new GameObject("ReverseCollider"));
+            GameObject reset = new GameObject("Reset");
+            reset.transform.position = new Vector3(20f, 20f, 0f);
+            reset.AddComponent<BoxCollider2D>();
+            reset.AddComponent<LerpPosition>();
+            reset.AddComponent<RecursiveRendererSort>();
+            Set(reset.AddComponent<ResetTurnButton>(), "position", reset.AddComponent<SecondaryPosition>());
+            Set(tracker, "resetTurnButton", reset.GetComponent<ResetTurnButton>());
+            trackerObj.SetActive(true);
+            reverse.onClick.AddListener(tracker.OnReversePressed);
+            confirmButton.onClick.AddListener(tracker.OnConfirmPressed);
+            return tracker;
+        }
+
+        /// <summary>The survivor attacks the raider once, ends the turn and is killed by it.</summary>
+        private static void DieOnTheFirstTurn(Battle b)
+        {
+            Click(At(0, 1));
+            Click(At(1, 1));
+            Player.Run(600);
+        }
+
+        [Fact]
+        public void RewindAfterADeathRestoresTheTurnsUnitsAndScrap()
+        {
+            Battle b = MakeBattle("flashback_survivor_5", "flashback_survivor_6", enemyHealth: 3, survivorHealth: 1, enemyX: 1, enemyMove: 0);
+            UnityEngine.UI.Button reverse, confirmButton;
+            TurnTracker tracker = Tracker(out reverse, out confirmButton);
+            GameData.SurvivorData.scrap = 7;
+            Player.Run(120);
+            Assert.Single(tracker.PastTurns);
+
+            // The survivor hits the raider once, the turn ends and the raider kills the survivor.
+            Click(At(0, 1));
+            Click(At(1, 1));
+            Player.Run(60);
+            Assert.Equal(2, b.enemy.stats.currentHealth);
+            GameData.SurvivorData.scrap = 0;
+            Player.Run(600);
+            Assert.True(b.survivor.IsDead);
+            Assert.True(tracker.Reversing);
+
+            reverse.onClick.Invoke();
+            Player.Run(10);
+            confirmButton.onClick.Invoke();
+            Player.Run(60);
+
+            Assert.True(Player.Errors.Count == 0, Errors());
+            Assert.False(tracker.Reversing);
+            Unit survivor = b.units.team[0];
+            Assert.False(survivor.IsDead);
+            Assert.Same(b.grid.grid[0, 1], survivor.currentSpace);
+            Assert.Equal(3, b.units.enemyTeam[0].stats.currentHealth);
+            Assert.Equal(7, GameData.SurvivorData.scrap);
+            Assert.False(b.units.IsEnemyTurn);
+        }
+
+        [Fact]
+        public void SkullPlacedDuringARewindJoinsTheTeamOnTheChosenTile()
+        {
+            Battle b = MakeBattle("flashback_survivor_5", "flashback_survivor_6", enemyHealth: 3, survivorHealth: 1, enemyX: 1, enemyMove: 0);
+            UnityEngine.UI.Button reverse, confirmButton;
+            TurnTracker tracker = Tracker(out reverse, out confirmButton);
+            // The skull prefab the spawner copies, standing idle out of sight.
+            GameObject template = new GameObject("SkullTemplate");
+            template.SetActive(false);
+            template.transform.position = new Vector3(50f, 50f, 0f);
+            template.AddComponent<BoxCollider2D>().size = new Vector2(0.8f, 0.8f);
+            template.AddComponent<LerpPosition>();
+            template.AddComponent<RecursiveSortingOrder>();
+            GameObject art = new GameObject("Art");
+            art.transform.SetParent(template.transform, false);
+            art.AddComponent<SpriteRenderer>();
+            Animator animator = art.AddComponent<Animator>();
+            art.AddComponent<MaterialSwapper>();
+            SurvivorAnimationController skullAnim = art.AddComponent<SurvivorAnimationController>();
+            Set(skullAnim, "attackCompleteMessage", "OnSkullAttackComplete");
+            SkullUnit skullPrefab = template.AddComponent<SkullUnit>();
+            skullPrefab.anim = skullAnim;
+            skullPrefab.stats = new UnitStats(true, true, "skull", "skull", 3, 1, 1, 1, 0, 1, new List<StatusEffect>(), 0, 0);
+            Set(skullPrefab, "scaler", template.AddComponent<LerpScale>());
+            Set(skullPrefab, "animator", animator);
+            template.SetActive(true);
+            GameObject spawnerObj = new GameObject("SkullSpawner");
+            spawnerObj.SetActive(false);
+            spawnerObj.transform.position = new Vector3(4f, 3.5f, 0f);
+            spawnerObj.AddComponent<BoxCollider2D>().size = new Vector2(1f, 1f);
+            SkullSpawner spawner = spawnerObj.AddComponent<SkullSpawner>();
+            Set(spawner, "skullPrefab", skullPrefab);
+            Set(spawner, "glitchedSkull", new GameObject("GlitchedSkull"));
+            GameObject rays = new GameObject("Rays");
+            rays.AddComponent<AutoRotate>();
+            Set(spawner, "lightRays", rays);
+            spawnerObj.SetActive(true);
+            Player.Run(120);
+            DieOnTheFirstTurn(b);
+            Assert.True(tracker.Reversing);
+
+            reverse.onClick.Invoke();
+            Player.Run(10);
+            Hover(new Vector2(4f, 3.5f));
+            Click(new Vector2(4f, 3.5f));
+            // The skull trails the cursor; it is dropped once it has caught up.
+            Hover(At(2, 1), 90);
+            Buttons.Press("Confirm");
+            Player.Run(2);
+            SkullUnit skull = (SkullUnit)b.units.team.Find(u => u is SkullUnit);
+            Assert.True(skull.IsUnit);
+            Assert.Same(b.grid.grid[2, 1], skull.currentSpace);
+            Assert.Contains(skull, b.units.team);
+            Assert.True(Player.Errors.Count == 0, Errors());
+        }
+
+        private static T GetField<T>(object target, string field)
+        {
+            System.Type type = target.GetType();
+            while (type != null)
+            {
+                FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                if (info != null)
+                {
+                    return (T)info.GetValue(target);
+                }
+                type = type.BaseType;
+            }
+            throw new System.ArgumentException(field);
+        }
+
+        private static string Errors()
+        {
+            return string.Join("\n", Player.Errors);
+        }
+    }
+}
