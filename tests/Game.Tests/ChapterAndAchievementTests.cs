@@ -25,18 +25,6 @@ namespace Game.Tests
             typeof(AchievementHelper).GetField("codeProgress", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0);
         }
 
-        private static void Set(object target, string field, object value)
-        {
-            System.Type type = target.GetType();
-            FieldInfo info = null;
-            while (info == null && type != null)
-            {
-                info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                type = type.BaseType;
-            }
-            info.SetValue(target, value);
-        }
-
         /// <summary>A camera at the origin and the game's Cursor, the mouse at the screen's centre (world 0,0).</summary>
         private static Cursor MakeCursor()
         {

@@ -158,7 +158,7 @@ namespace Game.Tests
             GameObject bubbleText = new GameObject("Text");
             bubbleText.transform.SetParent(historyBubble.transform);
             bubbleText.AddComponent<TextMeshPro>();
-            SetField(panel, "bubbleObj", historyBubble);
+            Set(panel, "bubbleObj", historyBubble);
             Player.Run(2);
 
             handler.RunEventById(EVENT_ID, first, second);
@@ -216,7 +216,7 @@ namespace Game.Tests
             GameObject boardText = new GameObject("Text");
             boardText.transform.SetParent(signObject.transform);
             board.staticText = boardText.AddComponent<SequentialText>();
-            SetField(sign, "dialogue", board);
+            Set(sign, "dialogue", board);
             AddEvent("Sign", null, new DialogueEvent.Line("Sign", "Line one."), new DialogueEvent.Line("Sign", "Line two."));
             HumanDialogue radio = Speaker("Radio", 5f);
             radio.gameObject.AddComponent<LoopingDialogue>().message = "Looped line.";
@@ -253,12 +253,12 @@ namespace Game.Tests
                 speaker.gameObject.AddComponent<Character>();
                 speaker.GetComponent<CharacterMovement>().enabled = false;
             }
-            SetField(left, "voiceSoundId", "voiceA");
-            SetField(right, "voiceSoundId", "voiceB");
+            Set(left, "voiceSoundId", "voiceA");
+            Set(right, "voiceSoundId", "voiceB");
             IdleChatter chatter = new GameObject("Chatter").AddComponent<IdleChatter>();
-            SetField(chatter, "speakers", new List<HumanDialogue> { left, right });
-            SetField(chatter, "minimumDistanceApart", 3f);
-            SetField(chatter, "noHeadTracking", true);
+            Set(chatter, "speakers", new List<HumanDialogue> { left, right });
+            Set(chatter, "minimumDistanceApart", 3f);
+            Set(chatter, "noHeadTracking", true);
             HashSet<string> heard = new HashSet<string>();
 
             FramesUntil(() => false, heard, 600);
@@ -348,18 +348,6 @@ namespace Game.Tests
                 }
             }
             return frames;
-        }
-
-        private static void SetField(object target, string name, object value)
-        {
-            Type type = target.GetType();
-            FieldInfo field = null;
-            while (field == null && type != null)
-            {
-                field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                type = type.BaseType;
-            }
-            field.SetValue(target, value);
         }
     }
 }

@@ -29,20 +29,6 @@ namespace Game.Tests
             base.Dispose();
         }
 
-        private static void Set(object target, string field, object value)
-        {
-            for (Type type = target.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (info != null)
-                {
-                    info.SetValue(target, value);
-                    return;
-                }
-            }
-            throw new ArgumentException(field);
-        }
-
         private static T Make<T>(string name, Action<T> fields = null, Transform parent = null) where T : Component
         {
             GameObject go = new GameObject(name);

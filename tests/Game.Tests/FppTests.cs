@@ -26,18 +26,6 @@ namespace Game.Tests
             }
         }
 
-        private static void Set(object target, string field, object value)
-        {
-            System.Type type = target.GetType();
-            FieldInfo info = null;
-            while (info == null && type != null)
-            {
-                info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                type = type.BaseType;
-            }
-            info.SetValue(target, value);
-        }
-
         /// <summary>The first-person player with its perspective camera and the 3D cursor before it.</summary>
         private static FirstPersonController Rig()
         {

@@ -24,11 +24,6 @@ namespace Game.Tests
             public TextMeshProUGUI resolutionText, title;
         }
 
-        private static void SetField(object target, string field, object value)
-        {
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
-        }
-
         private static T Child<T>(GameObject parent, string name) where T : Component
         {
             GameObject go = new GameObject(name);
@@ -72,19 +67,19 @@ namespace Game.Tests
             m.french = Child<Button>(menuObject, "French");
             m.reset = Child<Button>(menuObject, "Reset");
             m.resetYes = Child<Button>(menuObject, "ResetYes");
-            SetField(o, "applyChangesText", new GameObject("ApplyChanges"));
-            SetField(o, "resolutionText", m.resolutionText);
-            SetField(o, "fullscreenToggle", m.fullscreen);
-            SetField(o, "qualitySlider", m.quality);
-            SetField(o, "qualityText", Child<TextMeshProUGUI>(menuObject, "QualityText"));
-            SetField(o, "gammaSlider", m.gamma);
-            SetField(o, "noiseEffectToggle", m.noise);
-            SetField(o, "volumeSlider", m.volume);
-            SetField(o, "dialogueSpeedSlider", m.dialogueSpeed);
-            SetField(o, "resetButton", m.reset.gameObject);
-            SetField(o, "resetConfirmYes", m.resetYes.gameObject);
-            SetField(o, "resetConfirmNo", new GameObject("ResetNo"));
-            SetField(m.pause, "optionsMenu", o);
+            Set(o, "applyChangesText", new GameObject("ApplyChanges"));
+            Set(o, "resolutionText", m.resolutionText);
+            Set(o, "fullscreenToggle", m.fullscreen);
+            Set(o, "qualitySlider", m.quality);
+            Set(o, "qualityText", Child<TextMeshProUGUI>(menuObject, "QualityText"));
+            Set(o, "gammaSlider", m.gamma);
+            Set(o, "noiseEffectToggle", m.noise);
+            Set(o, "volumeSlider", m.volume);
+            Set(o, "dialogueSpeedSlider", m.dialogueSpeed);
+            Set(o, "resetButton", m.reset.gameObject);
+            Set(o, "resetConfirmYes", m.resetYes.gameObject);
+            Set(o, "resetConfirmNo", new GameObject("ResetNo"));
+            Set(m.pause, "optionsMenu", o);
 
             m.volume.onValueChanged.AddListener(o.OnVolumeSliderUpdate);
             m.gamma.onValueChanged.AddListener(o.OnGammaSliderUpdate);
@@ -202,8 +197,8 @@ namespace Game.Tests
                 signText.gameObject.SetActive(false);
                 signText.gameObject.AddComponent<LocalizeTMPro>();
                 LocalizeSprite localizeSprite = sign.AddComponent<LocalizeSprite>();
-                SetField(localizeSprite, "noTextSprite", noText);
-                SetField(localizeSprite, "nonEnglishText", new List<TextMeshPro> { signText });
+                Set(localizeSprite, "noTextSprite", noText);
+                Set(localizeSprite, "nonEnglishText", new List<TextMeshPro> { signText });
                 Player.Run(1);
                 Assert.Same(noText, sign.GetComponent<SpriteRenderer>().sprite);
                 Assert.True(signText.gameObject.activeSelf);

@@ -473,20 +473,5 @@ namespace Game.Tests
             Buttons.Press("Confirm");
             Player.Run(1);
         }
-
-        /// <summary>Sets a serialized field, private ones included, as the scene file would.</summary>
-        private static void Set(object target, string field, object value)
-        {
-            for (System.Type type = target.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (info != null)
-                {
-                    info.SetValue(target, value);
-                    return;
-                }
-            }
-            throw new System.MissingFieldException(target.GetType().Name, field);
-        }
     }
 }

@@ -32,18 +32,6 @@ namespace Game.Tests
             Mouse.Position = new Vector3(0f, 0f, 0f);
         }
 
-        private static void Set(object target, string field, object value)
-        {
-            System.Type type = target.GetType();
-            FieldInfo info = null;
-            while (info == null && type != null)
-            {
-                info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                type = type.BaseType;
-            }
-            info.SetValue(target, value);
-        }
-
         /// <summary>Adds a component to an inactive object, sets its serialized fields, then wakes it as a scene load would.</summary>
         private static T Build<T>(string name, Vector2 at, params object[] fields) where T : Component
         {

@@ -10,18 +10,6 @@ namespace Game.Tests
 {
     public class SorceressTests : StandInTest
     {
-        private static void Set(object target, string field, object value)
-        {
-            System.Type type = target.GetType();
-            FieldInfo info = null;
-            while (info == null && type != null)
-            {
-                info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                type = type.BaseType;
-            }
-            info.SetValue(target, value);
-        }
-
         /// <summary>Puts an asset the test built where Resources.Load finds it, as the game's Resources folder holds it.</summary>
         private static void Asset(string path, Object asset)
         {

@@ -10,18 +10,6 @@ namespace Game.Tests
 {
     public class SpacemarineTests : StandInTest
     {
-        private static void SetField(object target, string name, object value)
-        {
-            System.Type type = target.GetType();
-            FieldInfo field = null;
-            while (field == null && type != null)
-            {
-                field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                type = type.BaseType;
-            }
-            field.SetValue(target, value);
-        }
-
         private static void NoErrors()
         {
             Assert.True(Player.Errors.Count == 0, string.Join("\n", Player.Errors));
@@ -54,7 +42,7 @@ namespace Game.Tests
             GameObject fade = new GameObject("FadeScreen");
             fade.transform.SetParent(cam.transform, false);
             fade.AddComponent<SpriteRenderer>();
-            SetField(cam.AddComponent<ScreenEffects>(), "fadeScreen", fade.AddComponent<LinearLerpAlpha>());
+            Set(cam.AddComponent<ScreenEffects>(), "fadeScreen", fade.AddComponent<LinearLerpAlpha>());
             cam.AddComponent<SpacemarineCameraController>();
             GameObject pointer = new GameObject("Cursor");
             pointer.SetActive(false);
@@ -125,7 +113,7 @@ namespace Game.Tests
             humanoid.transform.SetParent(squad.transform, true);
             humanoid.EquippedWeapon = weapon;
             SmPlayer marine = humanoid.gameObject.AddComponent<SmPlayer>();
-            SetField(humanoid.gameObject.AddComponent<PlayerHittable>(), "regenAnim", humanoid.gameObject.AddComponent<Animator>());
+            Set(humanoid.gameObject.AddComponent<PlayerHittable>(), "regenAnim", humanoid.gameObject.AddComponent<Animator>());
             humanoid.gameObject.SetActive(true);
             squad.AddComponent<SquadManager>();
             squad.SetActive(true);
@@ -213,9 +201,9 @@ namespace Game.Tests
             go.AddComponent<BoxCollider2D>().size = new Vector2(1f, 1f);
             DoorLock doorLock = go.AddComponent<DoorLock>();
             doorLock.saveLoadID = 7;
-            SetField(doorLock, "animator", go.AddComponent<Animator>());
-            SetField(doorLock, "changeMaterials", false);
-            SetField(doorLock, "disableObjects", new System.Collections.Generic.List<GameObject> { door });
+            Set(doorLock, "animator", go.AddComponent<Animator>());
+            Set(doorLock, "changeMaterials", false);
+            Set(doorLock, "disableObjects", new System.Collections.Generic.List<GameObject> { door });
             go.SetActive(true);
             return doorLock;
         }

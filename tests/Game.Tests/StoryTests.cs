@@ -23,20 +23,6 @@ namespace Game.Tests
             FlashbackManager.startingFlashback = false;
         }
 
-        private static void Set(object target, string field, object value)
-        {
-            for (Type type = target.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                if (info != null)
-                {
-                    info.SetValue(target, value);
-                    return;
-                }
-            }
-            throw new ArgumentException(field);
-        }
-
         /// <summary>A component on a new object whose serialized fields are set before it wakes, as a scene holds it.</summary>
         private static T Make<T>(string name, Action<T> fields = null, Transform parent = null) where T : Component
         {

@@ -11,22 +11,6 @@ namespace Game.Tests
     {
         private const float SPACING = 1f;
 
-        private static void Set(object target, string field, object value)
-        {
-            System.Type type = target.GetType();
-            while (type != null)
-            {
-                FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                if (info != null)
-                {
-                    info.SetValue(target, value);
-                    return;
-                }
-                type = type.BaseType;
-            }
-            throw new System.ArgumentException(field);
-        }
-
         /// <summary>Screen pixel of a world point for the camera at (0,0) with size 5.</summary>
         private static Vector3 Screen(Vector2 world)
         {

@@ -31,20 +31,6 @@ namespace Game.Tests
             pointer.SetActive(true);
         }
 
-        private static void Set(object target, string field, object value)
-        {
-            for (Type type = target.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                if (info != null)
-                {
-                    info.SetValue(target, value);
-                    return;
-                }
-            }
-            throw new ArgumentException(field);
-        }
-
         /// <summary>Adds a component to an inactive object, sets its serialized fields, then wakes it as a scene load would.</summary>
         private static T Build<T>(string name, Vector2 at, params object[] fields) where T : Component
         {

@@ -28,18 +28,6 @@ namespace Game.Tests
             Dispose();
         }
 
-        private static void Set(object target, string field, object value)
-        {
-            Type type = target.GetType();
-            FieldInfo info = null;
-            while (info == null && type != null)
-            {
-                info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                type = type.BaseType;
-            }
-            info.SetValue(target, value);
-        }
-
         private static GameObject Child(GameObject parent, string name, float x = 0f, float y = 0f)
         {
             GameObject child = new GameObject(name);
