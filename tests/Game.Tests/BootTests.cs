@@ -139,11 +139,7 @@ namespace Game.Tests
             Camera camera = new GameObject("Main Camera").AddComponent<Camera>();
             camera.tag = "MainCamera";
             camera.transform.position = new Vector3(0f, 0f, -10f);
-            GameObject pointer = new GameObject("Cursor");
-            pointer.SetActive(false);
-            pointer.AddComponent<BoxCollider2D>().size = new Vector2(0.1f, 0.1f);
-            pointer.AddComponent<Cursor>().visibleCursor = new GameObject("VisibleCursor").AddComponent<VisibleCursor>();
-            pointer.SetActive(true);
+            AddCursor();
 
             GameObject go = new GameObject("StartScreen");
             go.SetActive(false);

@@ -178,11 +178,7 @@ namespace Game.Tests
         /// <summary>The game's cursor, with its visible pointer (the flashback hides it).</summary>
         private static void MakeCursor()
         {
-            GameObject pointer = new GameObject("Cursor");
-            pointer.SetActive(false);
-            pointer.AddComponent<BoxCollider2D>().size = new Vector2(0.1f, 0.1f);
-            pointer.AddComponent<Cursor>().visibleCursor = new GameObject("VisibleCursor").AddComponent<VisibleCursor>();
-            pointer.SetActive(true);
+            AddCursor();
         }
 
         /// <summary>A talking character as DialogueTests builds one: its name is its actor id, with a face and a mouth.</summary>

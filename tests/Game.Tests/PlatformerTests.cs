@@ -452,12 +452,7 @@ namespace Game.Tests
 
         private static Cursor MouseCursor()
         {
-            GameObject pointer = new GameObject("Cursor");
-            pointer.SetActive(false);
-            pointer.AddComponent<BoxCollider2D>().size = new Vector2(0.1f, 0.1f);
-            Cursor cursor = pointer.AddComponent<Cursor>();
-            cursor.visibleCursor = new GameObject("VisibleCursor").AddComponent<VisibleCursor>();
-            pointer.SetActive(true);
+            Cursor cursor = AddCursor();
             return cursor;
         }
 

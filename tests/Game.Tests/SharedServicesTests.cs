@@ -41,12 +41,7 @@ namespace Game.Tests
             Camera camera = new GameObject("Main Camera").AddComponent<Camera>();
             camera.tag = "MainCamera";
             camera.transform.position = new Vector3(0f, 0f, -10f);
-            GameObject pointer = new GameObject("Cursor");
-            pointer.SetActive(false);
-            pointer.AddComponent<BoxCollider2D>().size = new Vector2(0.1f, 0.1f);
-            Cursor cursor = pointer.AddComponent<Cursor>();
-            cursor.visibleCursor = new GameObject("VisibleCursor").AddComponent<VisibleCursor>();
-            pointer.SetActive(true);
+            Cursor cursor = AddCursor();
             CountingInteractable low = Interactable("low", 1);
             CountingInteractable high = Interactable("high", 5);
             Mouse.Position = new Vector3(960f, 540f, 0f);

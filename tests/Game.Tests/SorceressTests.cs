@@ -398,11 +398,7 @@ namespace Game.Tests
             GameObject cam = new GameObject("Main Camera");
             cam.tag = "MainCamera";
             cam.AddComponent<Camera>().transform.position = new Vector3(0f, 0f, -10f);
-            GameObject pointer = new GameObject("Cursor");
-            pointer.SetActive(false);
-            pointer.AddComponent<BoxCollider2D>().size = new Vector2(0.1f, 0.1f);
-            pointer.AddComponent<Cursor>().visibleCursor = new GameObject("VisibleCursor").AddComponent<VisibleCursor>();
-            pointer.SetActive(true);
+            AddCursor();
             BattleManager manager = Battle(true);
             Transform second = BattleUI.instance.levelUpPanel.transform.Find("Button2");
             Player.Run(1);
@@ -468,11 +464,7 @@ namespace Game.Tests
             TMPro.TextMeshPro goldText = new GameObject("Gold").AddComponent<TMPro.TextMeshPro>();
             Set(panel, "goldText", goldText);
             items.SetActive(true);
-            GameObject pointer = new GameObject("Cursor");
-            pointer.SetActive(false);
-            pointer.AddComponent<BoxCollider2D>().size = new Vector2(0.1f, 0.1f);
-            pointer.AddComponent<Cursor>().visibleCursor = new GameObject("VisibleCursor").AddComponent<VisibleCursor>();
-            pointer.SetActive(true);
+            AddCursor();
             GameObject chestObject = new GameObject("Chest");
             chestObject.transform.position = new Vector3(-10f, 7.5f, 0f);
             chestObject.AddComponent<BoxCollider2D>().size = new Vector2(1f, 1f);
@@ -508,11 +500,7 @@ namespace Game.Tests
             Hero(new Vector2(-12f, 7.5f), true);
             // The sign's bubble is the game's dialogue bubble.
             Asset("Prefabs/Dialogue/SignDialogueBubble", Resources.Load<GameObject>("Prefabs/Dialogue/DialogueBubble"));
-            GameObject pointer = new GameObject("Cursor");
-            pointer.SetActive(false);
-            pointer.AddComponent<BoxCollider2D>().size = new Vector2(0.1f, 0.1f);
-            pointer.AddComponent<Cursor>().visibleCursor = new GameObject("VisibleCursor").AddComponent<VisibleCursor>();
-            pointer.SetActive(true);
+            AddCursor();
             GameObject signObject = new GameObject("Sign");
             signObject.SetActive(false);
             signObject.transform.position = new Vector3(-10f, 7.5f, 0f);

@@ -44,12 +44,7 @@ namespace Game.Tests
             fade.AddComponent<SpriteRenderer>();
             Set(cam.AddComponent<ScreenEffects>(), "fadeScreen", fade.AddComponent<LinearLerpAlpha>());
             cam.AddComponent<SpacemarineCameraController>();
-            GameObject pointer = new GameObject("Cursor");
-            pointer.SetActive(false);
-            pointer.AddComponent<BoxCollider2D>().size = new Vector2(0.1f, 0.1f);
-            Cursor cursor = pointer.AddComponent<Cursor>();
-            cursor.visibleCursor = new GameObject("VisibleCursor").AddComponent<VisibleCursor>();
-            pointer.SetActive(true);
+            Cursor cursor = AddCursor();
             new GameObject("EnemyManager").AddComponent<EnemyManager>();
         }
 

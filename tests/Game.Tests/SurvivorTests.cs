@@ -46,12 +46,7 @@ namespace Game.Tests
             Set(rig, "UIParent", new GameObject("UI").transform);
             camObj.SetActive(true);
 
-            GameObject pointer = new GameObject("Cursor");
-            pointer.SetActive(false);
-            pointer.AddComponent<BoxCollider2D>().size = new Vector2(0.1f, 0.1f);
-            Cursor cursor = pointer.AddComponent<Cursor>();
-            cursor.visibleCursor = new GameObject("VisibleCursor").AddComponent<VisibleCursor>();
-            pointer.SetActive(true);
+            Cursor cursor = AddCursor();
 
             DialogueHandler handler = new GameObject("DialogueHandler").AddComponent<DialogueHandler>();
             handler.zoomDuringDialogue = false;
@@ -309,12 +304,7 @@ namespace Game.Tests
             camera.orthographic = true;
             camera.orthographicSize = 5f;
             camera.transform.position = new Vector3(0f, 0f, -10f);
-            GameObject pointer = new GameObject("Cursor");
-            pointer.SetActive(false);
-            pointer.AddComponent<BoxCollider2D>().size = new Vector2(0.1f, 0.1f);
-            Cursor cursor = pointer.AddComponent<Cursor>();
-            cursor.visibleCursor = new GameObject("VisibleCursor").AddComponent<VisibleCursor>();
-            pointer.SetActive(true);
+            Cursor cursor = AddCursor();
 
             GameObject body = new GameObject("Player");
             body.transform.position = new Vector3(-2f, 1f, 0f);
@@ -432,12 +422,7 @@ namespace Game.Tests
             }
             Set(mapCamera, "dustParticles", new GameObject("Dust").AddComponent<ParticleSystem>());
             camObj.SetActive(true);
-            GameObject pointer = new GameObject("Cursor");
-            pointer.SetActive(false);
-            pointer.AddComponent<BoxCollider2D>().size = new Vector2(0.1f, 0.1f);
-            Cursor cursor = pointer.AddComponent<Cursor>();
-            cursor.visibleCursor = new GameObject("VisibleCursor").AddComponent<VisibleCursor>();
-            pointer.SetActive(true);
+            Cursor cursor = AddCursor();
             a.gameObject.SetActive(true);
             b.gameObject.SetActive(true);
             c.gameObject.SetActive(true);
@@ -486,12 +471,7 @@ namespace Game.Tests
             camera.orthographic = true;
             camera.transform.position = new Vector3(0f, 0f, -10f);
             Effects(camera.gameObject);
-            GameObject pointer = new GameObject("Cursor");
-            pointer.SetActive(false);
-            pointer.AddComponent<BoxCollider2D>().size = new Vector2(0.1f, 0.1f);
-            Cursor cursor = pointer.AddComponent<Cursor>();
-            cursor.visibleCursor = new GameObject("VisibleCursor").AddComponent<VisibleCursor>();
-            pointer.SetActive(true);
+            Cursor cursor = AddCursor();
             DialogueHandler handler = new GameObject("DialogueHandler").AddComponent<DialogueHandler>();
             handler.zoomDuringDialogue = false;
             handler.moveDuringDialogue = false;

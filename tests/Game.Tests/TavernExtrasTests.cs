@@ -24,11 +24,7 @@ namespace Game.Tests
             camera = Build<Camera>("Main Camera", Vector2.zero);
             camera.tag = "MainCamera";
             camera.transform.position = new Vector3(0f, 0f, -10f);
-            GameObject pointer = new GameObject("Cursor");
-            pointer.SetActive(false);
-            pointer.AddComponent<BoxCollider2D>().size = new Vector2(0.1f, 0.1f);
-            pointer.AddComponent<Cursor>().visibleCursor = new GameObject("VisibleCursor").AddComponent<VisibleCursor>();
-            pointer.SetActive(true);
+            AddCursor();
         }
 
         /// <summary>Adds a component to an inactive object, sets its serialized fields, then wakes it as a scene load would.</summary>

@@ -170,11 +170,7 @@ namespace Game.Tests
         /// <summary>The game's cursor on the main camera, with its visible pointer.</summary>
         private static void MakeCursor()
         {
-            GameObject pointer = new GameObject("Cursor");
-            pointer.SetActive(false);
-            pointer.AddComponent<BoxCollider2D>().size = new Vector2(0.1f, 0.1f);
-            pointer.AddComponent<Cursor>().visibleCursor = new GameObject("VisibleCursor").AddComponent<VisibleCursor>();
-            pointer.SetActive(true);
+            AddCursor();
         }
 
         /// <summary>Moves the mouse onto a world point and clicks there.</summary>
