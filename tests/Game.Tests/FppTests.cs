@@ -330,5 +330,207 @@ namespace Game.Tests
             Assert.True(Card(TarotCard.Butler).gameObject.activeSelf);
             Assert.True(Player.Errors.Count == 0, string.Join("\n", Player.Errors));
         }
+            /// <summary>A game-screen entity that keeps the verbs it is sent.</summary>
+        private class RecordingEntity : GameEntity
+        {
+            public readonly System.Collections.Generic.List<Verb> verbs = new System.Collections.Generic.List<Verb>();
+
+            public override void ProcessInstruction(CodeInstruction instruction)
+            {
+                verbs.Add(instruction.verb);
+            }
+        }
+
+        private static GameObject Sprite(string name, Transform parent)
+        {
+            GameObject sprite = new GameObject(name);
+            sprite.transform.SetParent(parent, false);
+            sprite.AddComponent<SpriteRenderer>();
+            return sprite;
+        }
+
+        /// <summary>
+        /// A programming puzzle scene: the code camera with the Cursor, the game screen above y 0 with a
+        /// "player" entity, and below it the code panel with a fixed "Jump" block at (-3,-3) and a
+        /// Confirm slot "Button A" at (3,-3); the sequencer is added by the caller, last.
+        /// </summary>
+        private static CodeBlock CodeScene(out CodeSlot slot, out RecordingEntity entity)
+        {
+            Camera camera = new GameObject("Main Camera").AddComponent<Camera>();
+            camera.tag = "MainCamera";
+            camera.transform.position = new Vector3(0f, 0f, -10f);
+            GameObject fade = Sprite("Fade", camera.transform);
+            Set(camera.gameObject.AddComponent<ScreenEffects>(), "fadeScreen", fade.AddComponent<LinearLerpAlpha>());
+            camera.gameObject.AddComponent<FPPCodeCameraController>();
+            AddCursor();
+
+            GameObject gameCamera = new GameObject("GameCamera");
+            gameCamera.SetActive(false);
+            gameCamera.transform.position = new Vector3(0f, 100f, -10f);
+            gameCamera.AddComponent<Camera>();
+            Animation background = new GameObject("Background").AddComponent<Animation>();
+            Sprite("mask", background.transform);
+            Set(gameCamera.AddComponent<FPPGameCameraController>(), "backgroundAnim", background);
+            gameCamera.SetActive(true);
+
+            GameObject screen = new GameObject("GamePanel");
+            screen.SetActive(false);
+            GamePanel gamePanel = screen.AddComponent<GamePanel>();
+            Set(gamePanel, "panelEdgeMarker", new GameObject("Edge").transform);
+            Set(gamePanel, "screenFlash", Sprite("Flash", screen.transform).AddComponent<LerpAlpha>());
+            Set(gamePanel, "loadingUI", new GameObject("Loading"));
+            Set(gamePanel, "pauseUI", new GameObject("PauseUI").AddComponent<Animator>());
+            entity = new GameObject("Player").AddComponent<RecordingEntity>();
+            entity.id = "player";
+            entity.transform.SetParent(screen.transform);
+            entity.transform.position = new Vector3(0f, 100f, 0f);
+            screen.SetActive(true);
+
+            new GameObject("NodesPanel").AddComponent<NodesPanel>();
+            new GameObject("InputListener").AddComponent<InputListener>();
+            GameObject console = new GameObject("Console");
+            console.AddComponent<AutoScrollText>();
+            new GameObject("ConsoleText").AddComponent<TMPro.TextMeshPro>().transform.SetParent(console.transform);
+            console.AddComponent<CodeConsole>();
+
+            GameObject panel = new GameObject("CodePanel");
+            panel.SetActive(false);
+            panel.transform.position = new Vector3(0f, -3f, 0f);
+            Set(panel.AddComponent<CodePanel>(), "codeblockTransition", new GameObject("Transition"));
+            GameObject blockObject = new GameObject("Jump");
+            blockObject.transform.SetParent(panel.transform);
+            blockObject.transform.position = new Vector3(-3f, -3f, 0f);
+            blockObject.AddComponent<BoxCollider2D>().size = new Vector2(1.5f, 1.5f);
+            Sprite("EditIcon", blockObject.transform);
+            Sprite("Border", blockObject.transform);
+            CodeBlock block = blockObject.AddComponent<CodeBlock>();
+            Set(block, "icons", new System.Collections.Generic.List<CodeBlock.ConditionalIcon>());
+            Set(block, "disconnectedIcon", Sprite("Disconnected", blockObject.transform).GetComponent<SpriteRenderer>());
+            Set(block, "defaultIcon", Sprite("Icon", blockObject.transform).GetComponent<SpriteRenderer>());
+            block.useFixedInstructions = true;
+            block.fixedInstructions.Add(new CodeInstruction { entity = new CodeEntity { id = "player" }, verb = Verb.Jump });
+            GameObject slotObject = new GameObject("Button A");
+            slotObject.transform.SetParent(panel.transform);
+            slotObject.transform.position = new Vector3(3f, -3f, 0f);
+            slotObject.AddComponent<BoxCollider2D>().size = new Vector2(1.5f, 1.5f);
+            Sprite("Border", slotObject.transform);
+            slot = slotObject.AddComponent<CodeSlot>();
+            Set(slot, "mappedButton", MappedButton.Confirm);
+            Set(slot, "inputType", InputType.Down);
+            Set(panel.AddComponent<CodeBlocksManager>(), "slotModes", new System.Collections.Generic.List<GameObject>());
+            panel.SetActive(true);
+            return block;
+        }
+
+        /// <summary>Screen pixel of a world point seen by the code camera (size 5 at the origin).</summary>
+        private static Vector3 Pixel(float x, float y)
+        {
+            return new Vector3(960f + x * 108f, 540f + y * 108f, 0f);
+        }
+
+        /// <summary>Presses on the block, drags it with the mouse in small steps onto the slot and lets go.</summary>
+        private static void DragBlock(CodeBlock block, CodeSlot slot)
+        {
+            Vector3 from = block.transform.position;
+            Vector3 to = slot.transform.position;
+            Mouse.Position = Pixel(from.x, from.y);
+            Player.Run(2);
+            Buttons.Hold("Confirm");
+            Player.Run(1);
+            for (int step = 1; step <= 30; step++)
+            {
+                Vector3 at = Vector3.Lerp(from, to, step / 30f);
+                Mouse.Position = Pixel(at.x, at.y);
+                Player.Run(1);
+            }
+            Buttons.Release("Confirm");
+            Player.Run(2);
+        }
+
+        [Fact]
+        public void ABlockDraggedIntoASlotRunsItsInstructionsOnTheGameWhenItsButtonIsPressed()
+        {
+            Player.OpenScene("fpp_puzzle1");
+            RecordingEntity entity;
+            CodeSlot slot;
+            CodeBlock block = CodeScene(out slot, out entity);
+            CodePuzzleSequencer sequencer = new GameObject("Sequencer").AddComponent<CodePuzzleSequencer>();
+            sequencer.sequences = new System.Collections.Generic.List<CodePuzzleSequencer.Sequence>();
+            Assert.True(Player.RunUntil(() => CodePanel.instance.gameObject.activeSelf && entity.gameObject.activeSelf, 600));
+            Player.Run(60);
+
+            DragBlock(block, slot);
+            Assert.Same(block, slot.Block);
+            Assert.Same(slot, block.Slot);
+            Assert.Equal(slot.transform.position, block.transform.position);
+
+            Mouse.Position = Pixel(0f, 2f);
+            Player.Run(3);
+            Buttons.Press("Confirm");
+            Player.Run(2);
+
+            Assert.Equal(new[] { Verb.Jump }, entity.verbs);
+            string console = CodeConsole.instance.GetComponentInChildren<TMPro.TextMeshPro>().text;
+            Assert.Contains("script: jump assigned to button input: button a", console);
+            Assert.Contains("player", console.Split('\n')[1]);
+            Assert.True(Player.Errors.Count == 0, string.Join("\n", Player.Errors));
+        }
+
+        private static CodePuzzleSequencer.Sequence Step(string id, CodePuzzleSequencer.TriggerType trigger, string coroutine)
+        {
+            return new CodePuzzleSequencer.Sequence
+            {
+                id = id,
+                trigger = trigger,
+                result = CodePuzzleSequencer.Result.CustomCoroutine,
+                coroutineId = coroutine,
+                condition = id == "hint1" ? CodePuzzleSequencer.ConditionType.None : CodePuzzleSequencer.ConditionType.PreviousEventCompleted,
+            };
+        }
+
+        [Fact]
+        public void PuzzleOneShowsItsFirstHintAfterTheIntroAndTheButtonHintOnceTheBlockIsSlotted()
+        {
+            Player.OpenScene("fpp_puzzle1");
+            RecordingEntity entity;
+            CodeSlot slot;
+            CodeBlock block = CodeScene(out slot, out entity);
+            GameObject sequencerObject = new GameObject("Sequencer");
+            sequencerObject.SetActive(false);
+            Puzzle1Sequencer sequencer = sequencerObject.AddComponent<Puzzle1Sequencer>();
+            GameObject hint1 = Sprite("Hint1", null), hint2 = Sprite("Hint2", null), hint3 = Sprite("Hint3", null);
+            hint1.SetActive(false);
+            hint2.SetActive(false);
+            hint3.SetActive(false);
+            Set(sequencer, "hint1", hint1);
+            Set(sequencer, "hint2", hint2);
+            Set(sequencer, "hint3", hint3);
+            CodePuzzleSequencer.Sequence slotted = Step("slotted", CodePuzzleSequencer.TriggerType.BlockSlotted, "HideHint1");
+            slotted.blockSlotted = block;
+            sequencer.sequences = new System.Collections.Generic.List<CodePuzzleSequencer.Sequence>
+            {
+                Step("hint1", CodePuzzleSequencer.TriggerType.OnIntroComplete, "ShowHint1"),
+                slotted,
+                Step("hint2", CodePuzzleSequencer.TriggerType.OnStart, "ShowHint2"),
+            };
+            sequencerObject.SetActive(true);
+
+            Assert.True(Player.RunUntil(() => hint1.activeSelf, 900));
+            Assert.False(hint2.activeSelf);
+
+            DragBlock(block, slot);
+            Assert.True(Player.RunUntil(() => hint2.activeSelf, 300));
+            Assert.False(hint1.activeSelf);
+            Assert.True(hint3.activeSelf);
+
+            Mouse.Position = Pixel(0f, 2f);
+            Buttons.Hold("Confirm");
+            Player.Run(3);
+            Assert.False(hint2.GetComponent<SpriteRenderer>().enabled);
+            Buttons.Release("Confirm");
+            Player.Run(10);
+            Assert.True(hint2.GetComponent<SpriteRenderer>().enabled);
+            Assert.True(Player.Errors.Count == 0, string.Join("\n", Player.Errors));
+        }
     }
 }

@@ -526,5 +526,146 @@ namespace Game.Tests
             Assert.True(speaker.isSpeaking);
             Assert.True(Player.Errors.Count == 0, string.Join("\n----", Player.Errors));
         }
+
+        /// <summary>A move whose effect (made once the battle scene is in, as prefabs outlive scenes) lands on its target after a short animation.</summary>
+        private static BattleMoveData Move(string name, int damage)
+        {
+            BattleMoveData move = ScriptableObject.CreateInstance<BattleMoveData>();
+            move.name = name;
+            move.displayedName = name;
+            move.type = MoveType.SingleTarget;
+            move.targets = MoveTargets.Enemy;
+            move.cannotCrit = true;
+            move.BaseDamage = damage;
+            return move;
+        }
+
+        private static void Effect(BattleMoveData move)
+        {
+            GameObject effect = new GameObject(move.name + "Effect");
+            effect.transform.position = new Vector3(100f, 100f, 0f);
+            effect.AddComponent<BattleMoveAnimation>().moveHitTimer = 0.1f;
+            move.animationPrefab = effect;
+        }
+
+        /// <summary>An animated battle unit's pointer, body and target marker, as its prefab holds them.</summary>
+        private static T Fighter<T>(GameObject unit) where T : BattleUnit
+        {
+            unit.AddComponent<BoxCollider2D>().size = new Vector2(1f, 1f);
+            if (unit.GetComponent<RecursiveSortingOrder>() == null)
+            {
+                unit.AddComponent<RecursiveSortingOrder>();
+            }
+            T fighter = unit.GetComponent<T>() ?? unit.AddComponent<T>();
+            foreach (string part in new[] { "anim", "selectionPointer" })
+            {
+                GameObject child = new GameObject(part);
+                child.transform.SetParent(unit.transform, false);
+                Set(fighter, part, child.AddComponent<Animator>());
+            }
+            if (unit.transform.Find("TargetUI") == null)
+            {
+                GameObject target = new GameObject("TargetUI");
+                target.transform.SetParent(unit.transform, false);
+                Set(fighter, "targetUI", target.AddComponent<SpriteRenderer>());
+            }
+            GameObject face = new GameObject("Face");
+            face.transform.SetParent(unit.transform, false);
+            face.AddComponent<CharacterFace>().eyes = face.AddComponent<CharacterEyes>();
+            return fighter;
+        }
+
+        private static void Click(Vector3 world)
+        {
+            Mouse.Position = Camera.main.WorldToScreenPoint(world);
+            Player.Run(3);
+            Buttons.Press("Confirm");
+            Player.Run(2);
+        }
+
+        [Fact]
+        public void PickingAMoveAndATargetHitsTheEnemyWhichStrikesBackUntilItFalls()
+        {
+            Overworld("flashback_sorceress_2");
+            new GameObject("EncounterManager").AddComponent<EncounterManager>();
+            Hero(new Vector2(-12f, 7.5f), true);
+            UnitInfo chandrelle = GameData.SorceressData.partyData[0];
+            BattleMoveData strike = Move("Strike", 10);
+            chandrelle.hasFixedMoves = true;
+            Set(chandrelle, "moves", new System.Collections.Generic.List<BattleMoveData> { strike });
+            BattleMoveData bite = Move("Bite", 7);
+            EncounterData.EnemySpawn spawn = new EncounterData.EnemySpawn();
+            EncounterData data = ScriptableObject.CreateInstance<EncounterData>();
+            data.showTwitchMessages = false;
+            data.goldReward = 12;
+            data.enemyUnits = new System.Collections.Generic.List<EncounterData.EnemySpawn> { spawn };
+            GameObject slime = new GameObject("Slime");
+            slime.transform.position = new Vector3(-12f, 7.5f, 0f);
+            slime.AddComponent<BoxCollider2D>().isTrigger = true;
+            slime.AddComponent<OverworldEnemyEncounter>().encounter = data;
+            int health = chandrelle.currentHealth;
+            int gold = GameData.SorceressData.gold;
+
+            Assert.True(Player.RunUntil(() => SceneManager.GetActiveScene().name == "flashback_sorceress_battle", 600), string.Join("\n", Player.Errors));
+            // The enemy's prefab, kept away from the field.
+            GameObject wolf = new GameObject("Wolf");
+            wolf.transform.position = new Vector3(100f, 0f, 0f);
+            EnemyBattleUnit enemyTemplate = Fighter<EnemyBattleUnit>(wolf);
+            enemyTemplate.info = new UnitInfo { displayedName = "Wolf", maxHealth = 15 + chandrelle.damageModifier, hasFixedMoves = true };
+            enemyTemplate.info.currentHealth = enemyTemplate.info.maxHealth;
+            Set(enemyTemplate.info, "moves", new System.Collections.Generic.List<BattleMoveData> { bite });
+            spawn.prefab = wolf;
+            spawn.localPosition = new Vector2(4f, 0f);
+            Effect(strike);
+            Effect(bite);
+            GameObject cam = new GameObject("Main Camera");
+            cam.tag = "MainCamera";
+            cam.AddComponent<Camera>().transform.position = new Vector3(0f, 0f, -10f);
+            AddCursor();
+            BattleManager manager = Battle(true);
+            PlayerBattleUnit hero = manager.GetComponentInChildren<PlayerBattleUnit>(true);
+            hero.transform.localPosition = new Vector3(-4f, 0f, 0f);
+            BattleUI.instance.enemyUI = Panel();
+            BattleUI.instance.enemyUI.gameObject.AddComponent<SecondaryPosition>();
+            Fighter<PlayerBattleUnit>(hero.gameObject);
+            GameObject button = new GameObject("MoveButton");
+            button.transform.position = new Vector3(-6f, -3f, 0f);
+            button.AddComponent<SpriteRenderer>();
+            button.AddComponent<BoxCollider2D>().size = new Vector2(2f, 1f);
+            button.AddComponent<LerpPosition>();
+            button.transform.SetParent(BattleUI.instance.playerUI.transform, true);
+            MoveInteractable moveButton = button.AddComponent<MoveInteractable>();
+            Set(moveButton, "text", new GameObject("MoveText").AddComponent<TMPro.TextMeshPro>());
+            Set(BattleUI.instance.playerUI, "moveButtons", new System.Collections.Generic.List<MoveInteractable> { moveButton });
+            GameObject items = new GameObject("ItemPanel");
+            items.transform.position = new Vector3(-100f, 0f, 0f);
+            items.AddComponent<BoxCollider2D>();
+            items.AddComponent<SecondaryPosition>();
+            items.AddComponent<LerpPosition>();
+            BattleUI.instance.itemPanel = items.AddComponent<ItemPanelInteractable>();
+            Set(BattleUI.instance.itemPanel, "slots", new System.Collections.Generic.List<InventorySlotInteractable>());
+            Set(BattleUI.instance.itemPanel, "descriptionPanel", new GameObject("ItemDescription"));
+
+            for (int turn = 0; turn < 2; turn++)
+            {
+                Assert.True(Player.RunUntil(() => hero.doingTurn && moveButton.moveData != null && button.GetComponent<Collider2D>().enabled && Vector2.Distance(button.transform.localPosition, button.GetComponent<LerpPosition>().LocalPosition) < 0.01f, 1200), string.Join("\n", Player.Errors));
+                Click(button.transform.position);
+                Assert.Same(strike, hero.currentMove);
+                EnemyBattleUnit enemy = manager.GetComponentInChildren<EnemyBattleUnit>();
+                Click(enemy.transform.position);
+                Assert.Same(enemy, Assert.Single(hero.currentTargets));
+                if (turn == 0)
+                {
+                    Assert.True(Player.RunUntil(() => chandrelle.currentHealth < health, 1200), string.Join("\n", Player.Errors));
+                    Assert.Equal(5, enemy.info.currentHealth);
+                    Assert.Equal(health - 7, chandrelle.currentHealth);
+                }
+            }
+
+            Assert.True(Player.RunUntil(() => SceneManager.GetActiveScene().name == "flashback_sorceress_2", 3000), string.Join("\n", Player.Errors));
+            Assert.Equal(gold + 12, GameData.SorceressData.gold);
+            Assert.Equal(health - 7, chandrelle.currentHealth);
+            Assert.True(Player.Errors.Count == 0, string.Join("\n----", Player.Errors));
+        }
     }
 }

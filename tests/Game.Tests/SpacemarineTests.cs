@@ -10,6 +10,12 @@ namespace Game.Tests
 {
     public class SpacemarineTests : StandInTest
     {
+        public SpacemarineTests()
+        {
+            // The game's save file outlives the stand-in's reset: each test starts with a fresh one.
+            SaveLoad.SaveManager.saveFile = new SaveLoad.SaveFile();
+        }
+
         private static void NoErrors()
         {
             Assert.True(Player.Errors.Count == 0, string.Join("\n", Player.Errors));
@@ -76,7 +82,8 @@ namespace Game.Tests
             GameObject projectile = new GameObject("Projectile");
             projectile.SetActive(false);
             projectile.AddComponent<SpriteRenderer>();
-            projectile.AddComponent<RayProjectile>();
+            // NumRays is a [Range(1, 10)] field: at 0 the ray offsets are 0/0 and no ray hits.
+            projectile.AddComponent<RayProjectile>().NumRays = 1;
 
             GameObject go = new GameObject("Rifle");
             go.SetActive(false);
@@ -216,9 +223,6 @@ namespace Game.Tests
 
             Buttons.Press("Confirm");
             Player.Run(10);
-            // The fired bullet was not seen to reach the lock in the stand-in; its hit is given as the bullet's would be.
-            doorLock.OnProjectileHit(null);
-            Player.Run(1);
             Assert.False(doorLock.Locked);
             Assert.False(door.activeSelf);
             SceneStateManager.instance.SaveSceneState();
@@ -230,6 +234,298 @@ namespace Game.Tests
             Player.Run(3);
             Assert.False(sameLock.Locked);
             Assert.False(sameDoor.activeSelf);
+            NoErrors();
+        }
+
+        /// <summary>The squad member HUD as its prefab holds it: frames, bars, ammo grid and texts, on a UI camera.</summary>
+        private static SquadmemberUI Hud()
+        {
+            GameObject uiCam = new GameObject("UICamera");
+            Camera uiCamera = uiCam.AddComponent<Camera>();
+            uiCamera.orthographic = true;
+            SpacemarineCameraController.instance.UICamera = uiCamera;
+            GameObject go = new GameObject("SquadmemberUI");
+            go.SetActive(false);
+            go.AddComponent<Animation>();
+            SquadmemberUI hud = go.AddComponent<SquadmemberUI>();
+            Set(hud, "uiCamera", uiCamera);
+            Set(hud, "connectingLine", Child(go.transform, "Line").gameObject.AddComponent<LineRenderer>());
+            Set(hud, "unitFrame", Child(go.transform, "UnitFrame"));
+            Set(hud, "infoFrame", Child(go.transform, "InfoFrame"));
+            Set(hud, "statusBar", Child(go.transform, "InfoFrame/StatusBar"));
+            Set(hud, "textScaler", Child(go.transform, "InfoFrame/Status").gameObject.AddComponent<LerpScale>());
+            Set(hud, "statusText", Child(go.transform, "InfoFrame/Status/Text").gameObject.AddComponent<TMPro.TextMeshPro>());
+            Transform health = Child(go.transform, "InfoFrame/Health");
+            health.gameObject.AddComponent<SpriteRenderer>();
+            Set(hud, "healthBarTopLayer", health);
+            Set(hud, "ammoGrid", Child(go.transform, "InfoFrame/AmmoGrid").gameObject.AddComponent<UnityEngine.UI.GridLayoutGroup>());
+            GameObject bullet = Child(go.transform, "InfoFrame/Bullet").gameObject;
+            bullet.AddComponent<UnityEngine.UI.Image>();
+            bullet.SetActive(false);
+            Set(hud, "bulletObj", bullet);
+            Set(hud, "weaponIcon", Child(go.transform, "InfoFrame/WeaponIcon").gameObject.AddComponent<SpriteRenderer>());
+            Set(hud, "reloadBar", Child(go.transform, "InfoFrame/ReloadBar"));
+            Set(hud, "ammoText", Child(go.transform, "InfoFrame/AmmoText").gameObject.AddComponent<TMPro.TextMeshPro>());
+            return hud;
+        }
+
+        /// <summary>A music loop whose Koreography carries text cues at the given seconds.</summary>
+        private static void MusicWithCues(string loop, params (float seconds, string cue)[] cues)
+        {
+            SonicBloom.Koreo.KoreographyTrack track = new SonicBloom.Koreo.KoreographyTrack { EventID = loop };
+            foreach (var (seconds, cue) in cues)
+            {
+                int sample = (int)(seconds * 44100);
+                track.AddEvent(new SonicBloom.Koreo.KoreographyEvent { StartSample = sample, EndSample = sample, Payload = new SonicBloom.Koreo.TextPayload { TextVal = cue } });
+            }
+            SonicBloom.Koreo.Koreography koreography = new SonicBloom.Koreo.Koreography { name = loop };
+            koreography.AddTrack(track);
+            SonicBloom.Koreo.Koreographer.Instance.LoadKoreography(koreography);
+            AudioController.Instance.SetLoop(loop);
+        }
+
+        [Fact]
+        public void TurretFirefightStartsOnTheMusicCues()
+        {
+            BuildScene("flashback_spacemarine_1");
+            new GameObject("SceneStateManager").AddComponent<SceneStateManager>();
+            GameObject ship = new GameObject("Ship");
+            ship.AddComponent<Animator>();
+            SmPlayer marine = Marine(Gun(5));
+            SquadManager.instance.transform.SetParent(ship.transform, true);
+            GameObject spawner = new GameObject("InitialSpawner");
+            spawner.SetActive(false);
+            SquadmemberUI hud = Hud();
+            MusicWithCues("spacemarine_firefight", (0.3f, "PreBeatDrop"), (0.6f, "Beat Drop"));
+            // The intro holds the music until its transmission ends (a blank clip lasts one second).
+            AudioController.Instance.PauseLoop();
+
+            GameObject go = new GameObject("Scene1Sequence");
+            go.SetActive(false);
+            Scene1Sequence sequence = go.AddComponent<Scene1Sequence>();
+            sequence.sequences = new System.Collections.Generic.List<SpacemarineSequencer.Sequence>
+            {
+                new SpacemarineSequencer.Sequence { id = "BattleStart", result = SpacemarineSequencer.Result.CustomCoroutine, coroutineId = "BattleStart" },
+            };
+            Set(sequence, "shipAudio", ship.AddComponent<AudioSource>());
+            Set(sequence, "shipAnim", ship.GetComponent<Animator>());
+            Set(sequence, "squadmemberUI", hud);
+            Set(sequence, "turretWeapons", new System.Collections.Generic.List<TurretWeapon>());
+            Set(sequence, "playerTurret", new GameObject("PlayerTurret").AddComponent<TurretVolume>());
+            Set(sequence, "initialSpawners", new System.Collections.Generic.List<EnemySpawner> { spawner.AddComponent<EnemySpawner>() });
+            spawner.GetComponent<EnemySpawner>().initialWaitTime = 1000f;
+            Set(sequence, "reverbZone", new GameObject("Reverb").AddComponent<AudioReverbZone>());
+            go.SetActive(true);
+
+            Player.Run(360);
+            Assert.True(marine.Humanoid.MovementLocked);
+            Assert.False(spawner.activeSelf);
+            AudioController.Instance.ResumeLoop(float.MaxValue);
+            Assert.True(Player.RunUntil(() => spawner.activeSelf, 300), "spawning on the pre-drop cue");
+            Assert.False(hud.gameObject.activeSelf);
+            Assert.True(Player.RunUntil(() => hud.gameObject.activeSelf, 300), "shooting on the drop");
+            Assert.True(SquadManager.instance.transform.parent == null, "the squad left the ship");
+            Assert.True(sequence.SequenceIsCompleted("BattleStart"));
+            NoErrors();
+        }
+
+        /// <summary>The radio-transmission handler with its four corner panels, each holding one speaker.</summary>
+        private static SpacemarineDialogueHandler RadioHandler(string actorId, out FlashbackDialogue[] speakers)
+        {
+            GameObject go = new GameObject("DialogueHandler");
+            go.SetActive(false);
+            SpacemarineDialogueHandler handler = go.AddComponent<SpacemarineDialogueHandler>();
+            handler.zoomDuringDialogue = false;
+            handler.moveDuringDialogue = false;
+            var transmissions = new System.Collections.Generic.List<RadioTransmission>();
+            speakers = new FlashbackDialogue[4];
+            for (int i = 0; i < 4; i++)
+            {
+                GameObject panel = new GameObject("Transmission" + i);
+                panel.AddComponent<Animation>();
+                GameObject speakerGo = Child(panel.transform, actorId).gameObject;
+                FlashbackDialogue speaker = speakerGo.AddComponent<SpacemarineRadioDialogue>();
+                speaker.face = Child(speakerGo.transform, "Face").gameObject.AddComponent<CharacterFace>();
+                speaker.mouth = Child(speakerGo.transform, "Mouth").gameObject.AddComponent<CharacterMouth>();
+                speaker.face.mouth = speaker.mouth;
+                GameObject portrait = Child(speakerGo.transform, "Portrait").gameObject;
+                portrait.AddComponent<Animator>();
+                Set(portrait.AddComponent<TransmissionPortrait>(), "gunflare", portrait.AddComponent<SpriteRenderer>());
+                transmissions.Add(panel.AddComponent<RadioTransmission>());
+                speakers[i] = speaker;
+            }
+            Set(handler, "transmissions", transmissions);
+            go.SetActive(true);
+            return handler;
+        }
+
+        private static string Shown(DialogueSpeaker speaker)
+        {
+            DialogueBubble bubble = (DialogueBubble)typeof(DialogueSpeaker)
+                .GetField("currentBubble", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(speaker);
+            // Only the letters typed so far: hidden ones are wrapped in a transparent colour.
+            return bubble == null ? null : System.Text.RegularExpressions.Regex.Replace(System.Text.RegularExpressions.Regex.Replace(
+                bubble.text.GetComponent<TMPro.TextMeshPro>().text, "<color=#00000000>.</color>", string.Empty), "<[^>]*>", string.Empty);
+        }
+
+        [Fact]
+        public void RadioTransmissionSpeaksTheSequenceDialogueAndCloses()
+        {
+            GameOptions.options = new SaveLoad.OptionsSaveData();
+            InGameOptions.Paused = false;
+            EventManager.Initialize(true);
+            BuildScene("flashback_spacemarine_2");
+            new GameObject("SceneStateManager").AddComponent<SceneStateManager>();
+            SmPlayer marine = Marine(Gun(5));
+            SpacemarineDialogueHandler handler = RadioHandler("Butler", out FlashbackDialogue[] speakers);
+            DialogueEvent e = new DialogueEvent();
+            e.id = "RadioCheck";
+            e.conditions.actorIds.Add("Butler");
+            e.mainLines.Add(new DialogueEvent.Line("Butler", "Squad, report in."));
+            EventManager.dialogueEvents.Add(e);
+
+            GameObject go = new GameObject("Sequencer");
+            go.SetActive(false);
+            SpacemarineSequencer sequencer = go.AddComponent<SpacemarineSequencer>();
+            sequencer.sequences = new System.Collections.Generic.List<SpacemarineSequencer.Sequence>
+            {
+                new SpacemarineSequencer.Sequence { id = "Radio", result = SpacemarineSequencer.Result.DialogueSequence, dialogueId = "RadioCheck", positions = TransmissionPositions.SingleBottomLeft },
+            };
+            go.SetActive(true);
+            Assert.True(Player.RunUntil(() => Shown(speakers[0]) == "Squad, report in.", 600));
+            RadioTransmission panel = speakers[0].GetComponentInParent<RadioTransmission>();
+            Assert.True(panel.Open);
+            Assert.True(handler.interactionOccurring);
+            Buttons.Press("Confirm");
+            Assert.True(Player.RunUntil(() => sequencer.SequenceIsCompleted("Radio"), 600), string.Join("\n", Player.Errors));
+            Assert.False(panel.Open);
+            NoErrors();
+        }
+
+        [Fact]
+        public void HudShowsAmmoAndHealthAndTheChapterFlagIsSavedWithTheSceneState()
+        {
+            BuildScene("flashback_spacemarine_2");
+            new GameObject("SceneStateManager").AddComponent<SceneStateManager>();
+            SmPlayer marine = Marine(Gun(5));
+            SquadmemberUI hud = Hud();
+            hud.gameObject.SetActive(true);
+            hud.SetSimpleMode(false);
+            GameObject go = new GameObject("Sequencer");
+            go.SetActive(false);
+            SpacemarineSequencer sequencer = go.AddComponent<SpacemarineSequencer>();
+            sequencer.sequences = new System.Collections.Generic.List<SpacemarineSequencer.Sequence>
+            {
+                new SpacemarineSequencer.Sequence { id = "Cleared", result = SpacemarineSequencer.Result.AddProgressFlag, progressFlagId = "CompoundCleared", trigger = SpacemarineSequencer.TriggerType.ExternallyTriggered },
+            };
+            go.SetActive(true);
+            Mouse.Position = new Vector3(1500f, 540f, 0f);
+            Player.Run(40);
+
+            Buttons.Press("Confirm");
+            Player.Run(3);
+            TMPro.TextMeshPro ammoText = hud.transform.Find("InfoFrame/AmmoText").GetComponent<TMPro.TextMeshPro>();
+            Assert.Equal("4", ammoText.text);
+            marine.Hittable.OnHit(1f, Vector2.right, ShooterType.Enemy);
+            Player.Run(1);
+            Assert.Equal(1.74f * marine.Hittable.NormalizedHealth, hud.transform.Find("InfoFrame/Health").localScale.y, 3);
+            Assert.True(marine.Hittable.NormalizedHealth < 1f);
+
+            SceneStateManager.instance.SaveSceneState();
+            sequencer.TriggerSequence("Cleared");
+            Player.Run(2);
+            SaveLoad.SaveManager.saveFile = new SaveLoad.SaveFile();
+            SaveLoad.SaveManager.Load();
+            Assert.True(GameData.SpacemarineData.HasFlag("CompoundCleared"));
+            Assert.Contains(GameData.SpacemarineData.sceneStates, state => state.sceneId == "flashback_spacemarine_2");
+            NoErrors();
+        }
+
+        /// <summary>The squad: the player's marine and the ally "Butler" on a nav agent, a unit left of it.</summary>
+        private static Humanoid SquadWithButler()
+        {
+            GameObject squad = new GameObject("Squad");
+            squad.SetActive(false);
+            Humanoid me = Unit("Player", ShooterType.Player, Vector2.zero);
+            me.transform.SetParent(squad.transform, true);
+            me.EquippedWeapon = Gun(5);
+            me.gameObject.AddComponent<SmPlayer>();
+            Set(me.gameObject.AddComponent<PlayerHittable>(), "regenAnim", me.gameObject.AddComponent<Animator>());
+            me.gameObject.SetActive(true);
+            Humanoid butler = Unit("Butler", ShooterType.Ally, new Vector2(-1f, 0f));
+            butler.speakerId = "Butler";
+            butler.transform.SetParent(squad.transform, true);
+            butler.gameObject.AddComponent<PolyNavAgent>();
+            butler.gameObject.AddComponent<AllyAI>();
+            butler.gameObject.SetActive(true);
+            squad.AddComponent<SquadManager>();
+            squad.SetActive(true);
+            return butler;
+        }
+
+        [Fact]
+        public void SquadFollowsTheSequenceWaypoint()
+        {
+            BuildScene("flashback_spacemarine_2");
+            new GameObject("SceneStateManager").AddComponent<SceneStateManager>();
+            Humanoid butler = SquadWithButler();
+            AllyAI ally = butler.GetComponent<AllyAI>();
+
+            Waypoint waypoint = new GameObject("Waypoint").AddComponent<Waypoint>();
+            Child(waypoint.transform, "Butler").position = new Vector3(-1f, 4f, 0f);
+            GameObject go = new GameObject("Sequencer");
+            go.SetActive(false);
+            SpacemarineSequencer sequencer = go.AddComponent<SpacemarineSequencer>();
+            sequencer.sequences = new System.Collections.Generic.List<SpacemarineSequencer.Sequence>
+            {
+                new SpacemarineSequencer.Sequence { id = "Advance", result = SpacemarineSequencer.Result.AlliesToWaypoint, waypoint = waypoint },
+            };
+            go.SetActive(true);
+
+            Assert.True(Player.RunUntil(() => sequencer.SequenceIsCompleted("Advance"), 900), string.Join("\n", Player.Errors) + butler.transform.position);
+            Assert.True(Vector2.Distance(butler.transform.position, new Vector2(-1f, 4f)) < 0.5f, "at the waypoint: " + butler.transform.position);
+            Assert.True(ally.DestinationReached);
+            NoErrors();
+        }
+
+        [Fact]
+        public void SecondFloorButlerUnlocksTheDoorWhenThePlayerReachesIt()
+        {
+            BuildScene("flashback_spacemarine_secondfloor");
+            new GameObject("SceneStateManager").AddComponent<SceneStateManager>();
+            Humanoid butler = SquadWithButler();
+            GameObject door = new GameObject("Door");
+            DoorLock doorLock = Lock(door);
+            SpriteRenderer ray = new GameObject("LockRay").AddComponent<SpriteRenderer>();
+            Waypoint lockWaypoint = new GameObject("LockWaypoint").AddComponent<Waypoint>();
+            lockWaypoint.transform.position = new Vector3(3f, 1f, 0f);
+            BoxCollider2D area = new GameObject("LockArea").AddComponent<BoxCollider2D>();
+            area.transform.position = new Vector3(3f, 0f, 0f);
+            area.size = new Vector2(1f, 2f);
+
+            GameObject go = new GameObject("SecondFloorSceneSequence");
+            go.SetActive(false);
+            SecondFloorSceneSequence sequence = go.AddComponent<SecondFloorSceneSequence>();
+            sequence.sequences = new System.Collections.Generic.List<SpacemarineSequencer.Sequence>
+            {
+                new SpacemarineSequencer.Sequence { id = "Unlock", result = SpacemarineSequencer.Result.CustomCoroutine, coroutineId = "UnlockDoor", trigger = SpacemarineSequencer.TriggerType.AreaReached, areaToReach = area },
+            };
+            Set(sequence, "elevatorAnims", new System.Collections.Generic.List<Animation>());
+            Set(sequence, "doorLock", doorLock);
+            Set(sequence, "lockRays", new System.Collections.Generic.List<SpriteRenderer> { ray });
+            Set(sequence, "lockWaypoint", lockWaypoint);
+            go.SetActive(true);
+            Player.Run(60);
+            Assert.True(doorLock.Locked);
+
+            Buttons.Hold("MoveRight");
+            Assert.True(Player.RunUntil(() => sequence.GetCurrentlyPlayingSequences().Count > 0, 300), "the player reached the lock area");
+            Buttons.Release("MoveRight");
+            Assert.True(Player.RunUntil(() => sequence.SequenceIsCompleted("Unlock"), 900), string.Join("\n", Player.Errors));
+            Assert.False(doorLock.Locked);
+            Assert.False(door.activeSelf);
+            Assert.Equal(TextColorUtil.GREEN_COLOR, ray.color);
+            Assert.True(Vector2.Distance(butler.transform.position, lockWaypoint.transform.position) < 0.5f, "butler at the lock: " + butler.transform.position);
             NoErrors();
         }
     }

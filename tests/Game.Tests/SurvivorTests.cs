@@ -128,7 +128,7 @@ namespace Game.Tests
         }
 
         /// <summary>A 5x3 battle: the survivor at (0,1), one enemy at (4,1), run by a SceneSequencer.</summary>
-        private static Battle MakeBattle(string scene, string nextScene, int enemyHealth = 1, int survivorHealth = 3, int enemyX = 4, int enemyMove = 1)
+        private static Battle MakeBattle(string scene, string nextScene, int enemyHealth = 1, int survivorHealth = 3, int enemyX = 4, int enemyMove = 1, System.Func<GameObject, SceneSequencer> sequencer = null)
         {
             Player.OpenScene(scene);
             SceneLoader.Initialize();
@@ -151,7 +151,7 @@ namespace Game.Tests
 
             GameObject seqObj = new GameObject("Sequencer");
             seqObj.SetActive(false);
-            b.sequencer = seqObj.AddComponent<SceneSequencer>();
+            b.sequencer = sequencer != null ? sequencer(seqObj) : seqObj.AddComponent<SceneSequencer>();
             Set(b.sequencer, "camera", b.camera);
             Set(b.sequencer, "nextSceneId", nextScene);
             Set(b.sequencer, "immediateStart", true);
@@ -253,6 +253,42 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void CameraFollowsTheActingEnemyOnTheEnemyTurn()
+        {
+            Battle b = MakeBattle("flashback_survivor_2", "flashback_survivor_3", enemyHealth: 3);
+            UnityEngine.UI.Button reverse, confirmButton;
+            Tracker(out reverse, out confirmButton);
+            Player.Run(120);
+            Click(At(0, 1));
+            Click(At(3, 1));
+            Player.Run(120);
+            // The player pans the camera well away to the left.
+            Buttons.Hold("MoveLeft");
+            Player.Run(60);
+            Buttons.Release("MoveLeft");
+            Player.Run(60);
+            Assert.True(b.camera.transform.position.x < -1f, b.camera.transform.position.ToString());
+
+            // Hitting the raider ends the turn; the raider then acts with the camera on it.
+            Click(At(4, 1));
+            float closest = float.MaxValue;
+            bool sawEnemyActing = false;
+            for (int i = 0; i < 600; i++)
+            {
+                Player.Frame();
+                sawEnemyActing |= b.units.activeEnemy == b.enemy;
+                if (b.units.IsEnemyTurn)
+                {
+                    closest = Mathf.Min(closest, Mathf.Abs(b.camera.transform.position.x - 4f));
+                }
+            }
+
+            Assert.True(Player.Errors.Count == 0, Errors());
+            Assert.True(sawEnemyActing);
+            Assert.True(closest < 0.25f, closest.ToString());
+        }
+
+        [Fact]
         public void CheatPanelKeepsAtMostTwoCheatsAndEvictsTheOldest()
         {
             Battle b = MakeBattle("flashback_survivor_5", "flashback_survivor_6");
@@ -290,6 +326,96 @@ namespace Game.Tests
             Player.Run(2);
             Assert.False(b.cheats.CheatIsActive(CheatType.InfiniteSpeed));
             Assert.True(Player.Errors.Count == 0, Errors());
+        }
+
+        [Fact]
+        public void SceneTwoUnlocksInfiniteMovementAtCombatStart()
+        {
+            Battle b = MakeBattle("flashback_survivor_2", "flashback_survivor_3", sequencer: obj =>
+            {
+                Scene2Sequencer scene = obj.AddComponent<Scene2Sequencer>();
+                Set(scene, "speakerIds", new List<string>());
+                Set(scene, "raiderDoorSpeakerIds", new List<string>());
+                return scene;
+            });
+            Tracker(out UnityEngine.UI.Button reverse, out UnityEngine.UI.Button confirmButton);
+            GameObject canvas = GetField<GameObject>(b.cheats, "buttonsCanvas");
+            canvas.transform.SetParent(GetField<GameObject>(b.cheats, "interfaceParent").transform);
+            foreach (CheatType type in new[] { CheatType.ExcessiveGore, CheatType.InfiniteSpeed, CheatType.MineFoot })
+            {
+                GameObject obj = new GameObject(type.ToString());
+                obj.transform.SetParent(canvas.transform);
+                obj.AddComponent<UnityEngine.UI.Image>();
+                new GameObject("Label").transform.SetParent(obj.transform);
+                obj.transform.Find("Label").gameObject.AddComponent<TMPro.TextMeshProUGUI>();
+                obj.AddComponent<CheatButton>().cheatType = type;
+            }
+            // The pop-up's button tells the panel it was clicked.
+            GameObject popUp = GetField<GameObject>(b.cheats, "newCheatUI");
+            popUp.transform.SetParent(b.cheats.transform, false);
+            popUp.AddComponent<BoxCollider2D>().size = new Vector2(2f, 1f);
+            SendMessageUpInteractable dismiss = popUp.AddComponent<SendMessageUpInteractable>();
+            Set(dismiss, "messageSuffix", "NewCheatButton");
+            Set(dismiss, "interactionPriority", 100);
+
+            Player.Run(400);
+            Assert.True(popUp.activeSelf);
+            Assert.Equal("Infinite Movement", GetField<TMPro.TextMeshPro>(b.cheats, "newCheatUIText").text);
+            Assert.False(b.cheats.GetCheatButton(CheatType.MineFoot).gameObject.activeSelf);
+            Assert.False(b.cheats.CheatIsActive(CheatType.InfiniteSpeed));
+
+            Click(popUp.transform.position);
+            Player.Run(120);
+
+            Assert.True(Player.Errors.Count == 0, Errors());
+            Assert.False(popUp.activeSelf);
+            Assert.True(b.cheats.CheatIsActive(CheatType.InfiniteSpeed));
+            Assert.Equal(9999, b.survivor.stats.MoveRange);
+        }
+
+        /// <summary>A speaking part under the unit, named by its actor id.</summary>
+        private static HumanDialogue Speaker(Unit unit, string id)
+        {
+            GameObject obj = new GameObject(id);
+            obj.transform.SetParent(unit.transform, false);
+            HumanDialogue speaker = obj.AddComponent<HumanDialogue>();
+            GameObject face = new GameObject("Face");
+            face.transform.SetParent(obj.transform);
+            speaker.face = face.AddComponent<CharacterFace>();
+            GameObject mouth = new GameObject("Mouth");
+            mouth.transform.SetParent(obj.transform);
+            speaker.mouth = mouth.AddComponent<CharacterMouth>();
+            speaker.face.mouth = speaker.mouth;
+            return speaker;
+        }
+
+        [Fact]
+        public void HardcoreSceneRunsItsSequenceToTheNextScene()
+        {
+            GameObject edges = new GameObject("HardcoreEdges");
+            edges.SetActive(false);
+            Battle b = MakeBattle("flashback_survivor_8", "flashback_survivor_9", sequencer: obj =>
+            {
+                Scene8Sequencer scene = obj.AddComponent<Scene8Sequencer>();
+                Set(scene, "speakerIds", new List<string> { "Survivor" });
+                Set(scene, "hardcoreModeEdges", edges);
+                return scene;
+            });
+            Tracker(out UnityEngine.UI.Button reverse, out UnityEngine.UI.Button confirmButton);
+            Speaker(b.survivor, "Survivor");
+            Player.Run(400);
+            Assert.True(edges.activeSelf);
+            Assert.Contains("HardcoreModeStarted", GameData.SurvivorData.progressFlags);
+
+            Click(At(0, 1));
+            Click(At(3, 1));
+            Player.Run(120);
+            Click(At(4, 1));
+            Player.Run(600);
+
+            Assert.True(Player.Errors.Count == 0, Errors());
+            Assert.Equal("flashback_survivor_9", SceneLoader.CurrentScene);
+            Assert.Contains("flashback_survivor_8", GameData.SurvivorData.progressFlags);
         }
 
         [Fact]
@@ -597,12 +723,9 @@ namespace Game.Tests
             Assert.False(b.units.IsEnemyTurn);
         }
 
-        [Fact]
-        public void SkullPlacedDuringARewindJoinsTheTeamOnTheChosenTile()
+        /// <summary>The skull spawner of a rewind scene with the skull prefab it copies.</summary>
+        private static void SkullSpawnerAt(Vector3 position)
         {
-            Battle b = MakeBattle("flashback_survivor_5", "flashback_survivor_6", enemyHealth: 3, survivorHealth: 1, enemyX: 1, enemyMove: 0);
-            UnityEngine.UI.Button reverse, confirmButton;
-            TurnTracker tracker = Tracker(out reverse, out confirmButton);
             // The skull prefab the spawner copies, standing idle out of sight.
             GameObject template = new GameObject("SkullTemplate");
             template.SetActive(false);
@@ -625,7 +748,7 @@ namespace Game.Tests
             template.SetActive(true);
             GameObject spawnerObj = new GameObject("SkullSpawner");
             spawnerObj.SetActive(false);
-            spawnerObj.transform.position = new Vector3(4f, 3.5f, 0f);
+            spawnerObj.transform.position = position;
             spawnerObj.AddComponent<BoxCollider2D>().size = new Vector2(1f, 1f);
             SkullSpawner spawner = spawnerObj.AddComponent<SkullSpawner>();
             Set(spawner, "skullPrefab", skullPrefab);
@@ -634,6 +757,71 @@ namespace Game.Tests
             rays.AddComponent<AutoRotate>();
             Set(spawner, "lightRays", rays);
             spawnerObj.SetActive(true);
+        }
+
+        /// <summary>Dies on the first turn, rewinds and drops the skull on the given tile.</summary>
+        private static SkullUnit PlaceSkull(Battle b, UnityEngine.UI.Button reverse, Vector2 tile)
+        {
+            DieOnTheFirstTurn(b);
+            reverse.onClick.Invoke();
+            Player.Run(10);
+            Hover(new Vector2(4f, 3.5f));
+            Click(new Vector2(4f, 3.5f));
+            // The skull trails the cursor; it is dropped once it has caught up.
+            Hover(tile, 90);
+            Buttons.Press("Confirm");
+            Player.Run(2);
+            return (SkullUnit)b.units.team.Find(u => u is SkullUnit);
+        }
+
+        [Fact]
+        public void RewindRestoresTheTurnsMinesGasAndMusicPosition()
+        {
+            Battle b = MakeBattle("flashback_survivor_5", "flashback_survivor_6", enemyHealth: 3, survivorHealth: 1, enemyX: 1, enemyMove: 0);
+            UnityEngine.UI.Button reverse, confirmButton;
+            Tracker(out reverse, out confirmButton);
+            // The gas cloud prefab, with the two cloud sprites and the animator the tile sets.
+            GameObject gas = new GameObject("PoisonGasCloud");
+            gas.AddComponent<Animator>();
+            foreach (string cloud in new[] { "gascloud_1", "gascloud_3" })
+            {
+                GameObject child = new GameObject(cloud);
+                child.transform.SetParent(gas.transform);
+                child.AddComponent<SpriteRenderer>();
+            }
+            gas.SetActive(false);
+            Set(b.grid, "gasPrefab", gas);
+            b.grid.SetMines(new List<Vector2> { new Vector2(2, 0) });
+            b.grid.SpawnPoisonGas(new List<Vector2> { new Vector2(2, 2) }, true);
+            Player.Run(120);
+
+            // During the turn a mine is laid and the gas clears; then the survivor dies.
+            b.grid.SetMines(new List<Vector2> { new Vector2(2, 0), new Vector2(3, 0) });
+            b.grid.ClearPoisonGas(true);
+            DieOnTheFirstTurn(b);
+            float recorded = TurnTracker.instance.PastTurns[0].loopTimeNormalized;
+            Assert.True(Mathf.Abs(AudioController.Instance.LoopTimeNormalized - recorded) > 0.2f);
+            reverse.onClick.Invoke();
+            Player.Frame();
+            // The music jumps back to where it was at the turn's start (the placeholder loop is 1 s).
+            float restored = AudioController.Instance.LoopTimeNormalized;
+            Assert.True(Mathf.Abs(restored - recorded) < 0.05f, recorded + " " + restored);
+            Player.Run(9);
+            confirmButton.onClick.Invoke();
+            Player.Run(60);
+
+            Assert.True(Player.Errors.Count == 0, Errors());
+            Assert.Equal(new List<Vector2> { new Vector2(2, 0) }, b.grid.GetMineLocations());
+            Assert.Equal(new List<Vector2> { new Vector2(2, 2) }, b.grid.GetGasLocations());
+        }
+
+        [Fact]
+        public void SkullPlacedDuringARewindJoinsTheTeamOnTheChosenTile()
+        {
+            Battle b = MakeBattle("flashback_survivor_5", "flashback_survivor_6", enemyHealth: 3, survivorHealth: 1, enemyX: 1, enemyMove: 0);
+            UnityEngine.UI.Button reverse, confirmButton;
+            TurnTracker tracker = Tracker(out reverse, out confirmButton);
+            SkullSpawnerAt(new Vector3(4f, 3.5f, 0f));
             Player.Run(120);
             DieOnTheFirstTurn(b);
             Assert.True(tracker.Reversing);
@@ -651,6 +839,34 @@ namespace Game.Tests
             Assert.Same(b.grid.grid[2, 1], skull.currentSpace);
             Assert.Contains(skull, b.units.team);
             Assert.True(Player.Errors.Count == 0, Errors());
+        }
+
+        [Fact]
+        public void SkullAttackKillsTheTargetOutrightAndIsSpent()
+        {
+            Battle b = MakeBattle("flashback_survivor_5", "flashback_survivor_6", enemyHealth: 3, survivorHealth: 1, enemyX: 1, enemyMove: 0);
+            UnityEngine.UI.Button reverse, confirmButton;
+            TurnTracker tracker = Tracker(out reverse, out confirmButton);
+            SkullSpawnerAt(new Vector3(4f, 3.5f, 0f));
+            Player.Run(120);
+            SkullUnit skull = PlaceSkull(b, reverse, At(2, 1));
+            confirmButton.onClick.Invoke();
+            Player.Run(120);
+            Unit raider = b.units.enemyTeam[0];
+
+            Click(At(2, 1));
+            Click(At(1, 1));
+            Player.Run(120);
+
+            Assert.True(Player.Errors.Count == 0, Errors());
+            // A 1-damage hit on a 3-health raider: only the skull's outright kill removes it.
+            Assert.Empty(b.units.enemyTeam);
+            Assert.Null(b.grid.grid[1, 1].occupyingUnit);
+            Assert.False(raider.enabled);
+            // The skull dies with it (Die leaves health alone, so IsDead stays false) and is spent.
+            Assert.False(skull.enabled);
+            Assert.DoesNotContain(skull, b.units.team);
+            Assert.True(tracker.SkullAlreadyUsed(true), "skull not marked used");
         }
 
         private static T GetField<T>(object target, string field)

@@ -60,6 +60,116 @@ namespace Game.Tests
             Player.Run(2);
         }
 
+        private static GameObject Child(GameObject parent, string name, float x = 0f, float y = 0f)
+        {
+            GameObject child = new GameObject(name);
+            child.transform.SetParent(parent.transform, false);
+            child.transform.localPosition = new Vector3(x, y, 0f);
+            return child;
+        }
+
+        /// <summary>
+        /// The tavern around the test's camera: a first floor (x -20..20, floor at 0) under the world manager,
+        /// the given characters there at their x (the first one selected), the selector, the camera's effects
+        /// and follower, the door hint, the dialogue handler and the flashback manager; extra characters the save
+        /// does not place (the barkeep) stand on the floor where they were built.
+        /// </summary>
+        private List<Character> MakeTavern(Character[] extras, params (Character.Type type, float x)[] placements)
+        {
+            EventManager.Initialize();
+            EventManager.dialogueEvents.Clear();
+            GameObject worldObject = new GameObject("World");
+            worldObject.SetActive(false);
+            WorldManager world = worldObject.AddComponent<WorldManager>();
+            GameObject floorObject = Child(worldObject, "FIRST FLOOR");
+            Room floor = floorObject.AddComponent<Room>();
+            floor.type = Room.Type.FirstFloor;
+            floor.leftBound = Child(floorObject, "LeftBound", -20f).transform;
+            floor.rightBound = Child(floorObject, "RightBound", 20f).transform;
+            floor.floorHeightMarker = Child(floorObject, "Floor").transform;
+            world.rooms = new List<Room> { floor };
+            SaveManager.saveFile.activeCharacter = placements[0].type;
+            List<Character> characters = new List<Character>();
+            foreach (var placement in placements)
+            {
+                characters.Add(MakeCharacter(placement.type));
+                SaveManager.saveFile.characterRoomPlacements.Add(new RoomPlacement { character = placement.type, roomName = "FIRST FLOOR", position = new Vector2(placement.x, 0f) });
+            }
+
+            foreach (Character extra in extras ?? new Character[0])
+            {
+                extra.currentRoom = floor;
+                extra.transform.SetParent(floor.transform, true);
+                characters.Add(extra);
+            }
+
+            GameObject selectorObject = new GameObject("CharacterSelector");
+            selectorObject.SetActive(false);
+            CharacterSelector selector = selectorObject.AddComponent<CharacterSelector>();
+            Set(selector, "characters", new List<Character>(characters));
+            GameObject pointer = Child(selectorObject, "SelectionPointer");
+            pointer.AddComponent<Animator>();
+            Set(selector, "selectionPointer", pointer.transform);
+            Set(selector, "portraits", new GameObject("Portraits").AddComponent<CharacterSelectionPortraits>());
+
+            GameObject cameraObject = camera.gameObject;
+            cameraObject.SetActive(false);
+            ScreenEffects effects = cameraObject.AddComponent<ScreenEffects>();
+            cameraObject.AddComponent<UnityStandardAssets.ImageEffects.ColorCorrectionCurves>().enabled = false;
+            GameObject fade = Child(cameraObject, "Fade");
+            fade.AddComponent<SpriteRenderer>();
+            Set(effects, "fadeScreen", fade.AddComponent<LinearLerpAlpha>());
+            Set(cameraObject.AddComponent<TavernCameraController>(), "lightCamera", Child(cameraObject, "LightCamera").AddComponent<Camera>());
+
+            GameObject hints = new GameObject("ControlsHints");
+            hints.SetActive(false);
+            Set(hints.AddComponent<ControlsHintManager>(), "enterDoorHint", Child(hints, "EnterDoorHint").AddComponent<ControlsHint>());
+            new GameObject("DialogueHandler").AddComponent<DialogueHandler>();
+            new GameObject("FlashbackManager").AddComponent<FlashbackManager>();
+
+            foreach (Character character in characters)
+            {
+                character.gameObject.SetActive(true);
+            }
+            selectorObject.SetActive(true);
+            cameraObject.SetActive(true);
+            worldObject.SetActive(true);
+            hints.SetActive(true);
+            return characters;
+        }
+
+        /// <summary>A character as the tavern holds one: body collider, animated body with a hand, a face with blinking eyes.</summary>
+        private static Character MakeCharacter(Character.Type type, bool barkeep = false)
+        {
+            GameObject go = new GameObject(barkeep ? "Barkeep" : type.ToString());
+            go.SetActive(false);
+            go.AddComponent<BoxCollider2D>().size = new Vector2(1f, 4f);
+            Character character = go.AddComponent<Character>();
+            character.type = type;
+            go.AddComponent<CharacterInteractable>();
+            HumanDialogue dialogue = barkeep ? go.AddComponent<BarkeepDialogue>() : go.AddComponent<CharacterDialogue>();
+            GameObject body = Child(go, "Body");
+            body.AddComponent<Animator>();
+            body.AddComponent<LerpScale>();
+            CharacterAnimationController anim = barkeep ? body.AddComponent<BarkeepAnimationController>() : body.AddComponent<CharacterAnimationController>();
+            if (!barkeep)
+            {
+                go.AddComponent<CharacterOverlapEffect>();
+            }
+            anim.leftHand = Child(body, "Hand", 0.5f, 0f).AddComponent<CharacterHand>();
+            GameObject face = Child(body, "Face", 0f, 1.5f);
+            dialogue.face = face.AddComponent<CharacterFace>();
+            face.AddComponent<HeadRotator>();
+            GameObject eyes = Child(face, "Eyes");
+            eyes.AddComponent<SpriteRenderer>();
+            dialogue.face.eyes = eyes.AddComponent<CharacterEyes>();
+            Set(dialogue.face, "headItemMarker", Child(face, "ItemMarker").transform);
+            Set(character, "layerSorter", body.AddComponent<RecursiveSortingOrder>());
+            character.animationController = anim;
+            character.Movement.animController = anim;
+            return character;
+        }
+
         [Fact]
         public void CrankedOvenBakesTheUncookedPieThenBurnsIt()
         {
@@ -144,6 +254,265 @@ namespace Game.Tests
 
             Assert.False(screenPC.activeSelf);
             Assert.Contains(UnityEngine.Object.FindObjectsOfType<AudioSource>(), a => a.isPlaying && a.clip != null && a.clip.name.EndsWith("Breaker_Flip 2"));
+        }
+        [Fact]
+        public void FillingTheCauldronLetsTheSorceressLieOnTheLabBenchAndStartsHerFlashback()
+        {
+            GameData.SetFlagValue(GameData.MainProgressFlag.GameStarted);
+            Character sorceress = MakeTavern(null, (Character.Type.Sorceress, 0f))[0];
+
+            GameObject cauldronObject = new GameObject("LabCauldron");
+            cauldronObject.SetActive(false);
+            cauldronObject.AddComponent<AudioSource>();
+            GameObject riserObject = Child(cauldronObject, "Riser");
+            riserObject.SetActive(false);
+            GameObject shape = Child(riserObject, "Shape");
+            shape.AddComponent<SpriteRenderer>();
+            GameObject fill = Child(riserObject, "Fill");
+            fill.AddComponent<SpriteRenderer>();
+            ShapeRiser riser = riserObject.AddComponent<ShapeRiser>();
+            Set(riser, "shape", shape.transform);
+            Set(riser, "fill", fill.transform);
+            var tiers = new List<ShapeRiser.Tier>();
+            for (int i = 0; i < 4; i++)
+            {
+                tiers.Add(new ShapeRiser.Tier { shapeHeight = 0.1f * i, fillScale = i });
+            }
+            Set(riser, "tiers", tiers);
+            riserObject.SetActive(true);
+            GameObject power = Clickable("PowerButton", new Vector2(-3f, 5f));
+            Set(power.AddComponent<SendMessageButton>(), "messageTarget", cauldronObject);
+            Set(power.GetComponent<SendMessageButton>(), "buttonUpMessage", "OnPowerButton");
+            power.SetActive(true);
+            GameObject fillButton = Clickable("FillButton", new Vector2(3f, 5f));
+            SendMessageButton fillSend = fillButton.AddComponent<SendMessageButton>();
+            Set(fillSend, "messageTarget", cauldronObject);
+            Set(fillSend, "buttonDownMessage", "OnFillButtonDown");
+            Set(fillSend, "buttonUpMessage", "OnFillButtonUp");
+            fillButton.SetActive(true);
+            GameObject screen = Child(cauldronObject, "Screen");
+            screen.AddComponent<SpriteRenderer>();
+            GameObject pipeObject = Clickable("PipeJoint", new Vector2(0f, 8f));
+            pipeObject.AddComponent<Animation>();
+            PipeJointInteractable pipe = pipeObject.AddComponent<PipeJointInteractable>();
+            Set(pipe, "rotator", Child(pipeObject, "Rotator").transform);
+            pipeObject.SetActive(true);
+            var configs = new List<LabCauldron.PipeConfig>();
+            var vats = new List<Transform>();
+            foreach (LabCauldron.Reagent reagent in Enum.GetValues(typeof(LabCauldron.Reagent)))
+            {
+                configs.Add(new LabCauldron.PipeConfig { reagent = reagent, configuration = new List<LabCauldron.PipeConfig.Config> { new LabCauldron.PipeConfig.Config { pipe = pipe, quadrant = (int)reagent } } });
+                vats.Add(Child(cauldronObject, "Vat" + reagent).transform);
+            }
+            GameObject benchLight = new GameObject("BenchLight");
+            benchLight.SetActive(false);
+            LabCauldron cauldron = cauldronObject.AddComponent<LabCauldron>();
+            Set(cauldron, "vatLiquids", vats);
+            Set(cauldron, "correctConfigs", configs);
+            Set(cauldron, "screen", screen);
+            Set(cauldron, "screenText", Child(cauldronObject, "ScreenText").AddComponent<TMPro.TextMeshPro>());
+            Set(cauldron, "liquidRiser", riser);
+            Set(cauldron, "fillButton", fillSend);
+            Set(cauldron, "anim", cauldronObject.AddComponent<Animator>());
+            Set(cauldron, "secondaryAudio", Child(cauldronObject, "SecondaryAudio").AddComponent<AudioSource>());
+            Set(cauldron, "benchLights", new List<GameObject> { benchLight });
+            cauldronObject.SetActive(true);
+
+            GameObject benchObject = new GameObject("LabBench");
+            benchObject.SetActive(false);
+            BoxCollider2D trigger = benchObject.AddComponent<BoxCollider2D>();
+            trigger.size = new Vector2(3f, 4f);
+            trigger.isTrigger = true;
+            benchObject.AddComponent<AudioSource>();
+            SpriteRenderer helmet = new GameObject("Helmet").AddComponent<SpriteRenderer>();
+            Child(helmet.gameObject, "cap").AddComponent<SpriteRenderer>();
+            var smoke = new List<ParticleSystem>();
+            for (int i = 0; i < 4; i++)
+            {
+                smoke.Add(Child(benchObject, "Smoke" + i).AddComponent<ParticleSystem>());
+            }
+            LabBenchVolume bench = benchObject.AddComponent<LabBenchVolume>();
+            Set(bench, "cauldron", cauldron);
+            Set(bench, "helmet", helmet);
+            Set(bench, "marker", Child(benchObject, "Marker", 1f).transform);
+            Set(bench, "fanJoint", benchObject.AddComponent<Animator>());
+            Set(bench, "pipes", Child(benchObject, "Pipes").AddComponent<Animator>());
+            Set(bench, "darkMask", Child(benchObject, "DarkMask"));
+            Set(bench, "sparks", Child(benchObject, "Sparks").AddComponent<ParticleSystem>());
+            Set(bench, "smokeParticles", smoke);
+            Set(bench, "lightningAnim", benchObject.AddComponent<Animation>());
+            Set(bench, "l1", Child(benchObject, "L1").AddComponent<SpriteRenderer>());
+            Set(bench, "l2", Child(benchObject, "L2").AddComponent<SpriteRenderer>());
+            Set(bench, "vallamir", new GameObject("Vallamir"));
+            Set(bench, "lightSwitches", new List<LabLightInteractable>());
+            benchObject.SetActive(true);
+            Player.Run(30);
+
+            Buttons.Press("EnterDoor");
+            Player.Run(5);
+            Assert.False(trigger.enabled);
+
+            Click(new Vector2(-3f, 5f));
+            Assert.True(cauldron.poweredOn);
+            Mouse.Position = camera.WorldToScreenPoint(new Vector2(3f, 5f));
+            Player.Run(3);
+            for (int reagent = 0; reagent < 3; reagent++)
+            {
+                if (reagent > 0)
+                {
+                    Click(new Vector2(0f, 8f));
+                    Player.Run(40);
+                    Mouse.Position = camera.WorldToScreenPoint(new Vector2(3f, 5f));
+                    Player.Run(3);
+                }
+                Buttons.Hold("Confirm");
+                Assert.True(Player.RunUntil(() => (int)cauldron.currentReagent > reagent || cauldron.completed, 600));
+                Buttons.Release("Confirm");
+                Player.Run(30);
+            }
+            Assert.True(cauldron.completed);
+            Assert.True(benchLight.activeSelf);
+            Assert.Equal(3, GameData.GetEnvironmentState("LabCauldron").intVal);
+
+            Player.Run(5);
+            Assert.True(trigger.enabled);
+            Buttons.Press("EnterDoor");
+            Assert.True(Player.RunUntil(() => SceneLoader.CurrentScene == "flashback_text", 3000));
+            Assert.True(GameData.ProgressFlagMet(GameData.MainProgressFlag.SorceressFlashbackStarted));
+            Assert.StartsWith("flashback_sorceress", FlashbackManager.queuedScene);
+            Assert.Empty(Player.Errors);
+        }
+        /// <summary>The lamp puzzle's secret slot above two lamps: the left one to turn on, the right one to turn off.</summary>
+        private static LampPuzzleSecretSlot MakeLampSlot(out GameObject door, out GameObject contents)
+        {
+            TavernLampInteractable Lamp(string name, float x, bool on)
+            {
+                GameObject go = Clickable(name, new Vector2(x, 0f));
+                TavernLampInteractable lamp = go.AddComponent<TavernLampInteractable>();
+                lamp.on = on;
+                Set(lamp, "lampLight", Child(go, "Light"));
+                go.SetActive(true);
+                return lamp;
+            }
+            TavernLampInteractable left = Lamp("LampLeft", -3f, false);
+            TavernLampInteractable right = Lamp("LampRight", 3f, true);
+            GameObject slot = Clickable("LampSecretSlot", new Vector2(0f, 4f));
+            door = Child(slot, "Door");
+            contents = Child(slot, "Contents");
+            LampPuzzleSecretSlot secret = slot.AddComponent<LampPuzzleSecretSlot>();
+            Set(secret, "door", door);
+            Set(secret, "contents", contents);
+            Set(secret, "anim", slot.AddComponent<Animation>());
+            Set(secret, "onLamps", new List<TavernLampInteractable> { left });
+            Set(secret, "offLamps", new List<TavernLampInteractable> { right });
+            slot.SetActive(true);
+            return secret;
+        }
+
+        [Fact]
+        public void SwitchingTheLampsRightOpensTheSecretSlotWhichStaysOpenAfterAReload()
+        {
+            MakeLampSlot(out GameObject door, out GameObject contents);
+            Player.Run(5);
+            Assert.False(contents.activeSelf);
+
+            Click(new Vector2(-3f, 0f));
+            Player.Run(5);
+            Assert.False(contents.activeSelf);
+            Click(new Vector2(3f, 0f));
+            Player.Run(5);
+            Assert.True(contents.activeSelf);
+            Assert.True(door.activeSelf);
+            Assert.Contains(UnityEngine.Object.FindObjectsOfType<AudioSource>(), a => a.isPlaying && a.clip != null && a.clip.name.EndsWith("PieMachine_DoorOpen"));
+
+            Player.OpenScene("scene1");
+            MakeLampSlot(out door, out contents);
+            Player.Run(2);
+            Assert.True(contents.activeSelf);
+            Assert.False(door.activeSelf);
+            Assert.Empty(Player.Errors);
+        }
+        [Fact]
+        public void NewGameIntroHasTheBarkeepAnswerThePhoneThenHandsControlToThePlatformer()
+        {
+            EventManager.Initialize();
+            GameObject wheelchair = new GameObject("Wheelchair");
+            wheelchair.AddComponent<AudioSource>();
+            Character barkeepCharacter = MakeCharacter(Character.Type.Other, true);
+            barkeepCharacter.transform.position = new Vector3(0f, 2.25f, 0f);
+            BarkeepNPC barkeep = barkeepCharacter.GetComponent<BarkeepNPC>() ?? barkeepCharacter.gameObject.AddComponent<BarkeepNPC>();
+            Set(barkeep, "animController", barkeepCharacter.animationController);
+            Set(barkeep, "wheelchairAudio", wheelchair.AddComponent<RoomAudioSource>());
+            List<Character> characters = MakeTavern(new[] { barkeepCharacter }, (Character.Type.Platformer, 6f), (Character.Type.Fighter, 10f));
+            Character platformer = characters[0];
+            foreach (string id in new[] { "BarkeepIntroPhonecall", "BarkeepIntroPhonecall2" })
+            {
+                DialogueEvent call = new DialogueEvent { id = id };
+                call.conditions.actorIds.Add("Barkeep");
+                call.mainLines.Add(new DialogueEvent.Line("Barkeep", "[w:0.5]"));
+                EventManager.dialogueEvents.Add(call);
+            }
+            GameObject world = WorldManager.instance.gameObject;
+            Transform floor = world.transform.GetChild(0);
+
+            GameObject slotObject = Child(floor.gameObject, "PhoneSlot", -4f, 1f);
+            slotObject.AddComponent<BoxCollider2D>().size = new Vector2(1f, 1f);
+            ObjectSlot phoneSlot = slotObject.AddComponent<ObjectSlot>();
+            GameObject phoneObject = Child(floor.gameObject, "Telephone", -4f, 1.2f);
+            phoneObject.SetActive(false);
+            phoneObject.AddComponent<SpriteRenderer>();
+            phoneObject.AddComponent<BoxCollider2D>().size = new Vector2(0.5f, 0.5f);
+            AudioSource ringing = phoneObject.AddComponent<AudioSource>();
+            TelephoneGrabbable phone = phoneObject.AddComponent<TelephoneGrabbable>();
+            phone.basePoint = Child(phoneObject, "Base", 0f, -0.2f).transform;
+            Set(phone, "grabParticles", Child(phoneObject, "GrabParticles").AddComponent<ParticleSystem>());
+            Set(phone, "onPickupDialogueId", "BarkeepIntroPhonecall");
+            Set(phone, "anim", Child(phoneObject, "Shaker").AddComponent<Animator>());
+            Set(phone, "ringingSource", ringing);
+            phoneObject.SetActive(true);
+            world.AddComponent<ItemManager>();
+            GameObject receiver = Child(floor.gameObject, "PhoneReceiver", -4f, 1f);
+            receiver.SetActive(false);
+            receiver.AddComponent<BoxCollider2D>();
+            GameObject gramophoneObject = Clickable("Gramophone", new Vector2(12f, 1f));
+            gramophoneObject.AddComponent<Animator>().enabled = false;
+            GameObject music = new GameObject("GramophoneMusic");
+            music.AddComponent<AudioSource>();
+            GramophoneInteractable gramophone = gramophoneObject.AddComponent<GramophoneInteractable>();
+            Set(gramophone, "audioSource", music.AddComponent<RoomAudioSource>());
+            gramophoneObject.SetActive(true);
+            GameObject stopObject = Child(floor.gameObject, "StopMovement", 15f);
+            stopObject.AddComponent<BoxCollider2D>().isTrigger = true;
+            stopObject.AddComponent<StopMovementVolume>();
+            Camera uiCamera = new GameObject("UICamera").AddComponent<Camera>();
+            GameObject hint = new GameObject("MoveHint");
+
+            IntroSequencer intro = Build<IntroSequencer>("IntroSequencer", Vector2.zero, "barkeep", barkeep, "initialCharacter", platformer,
+                "UICamera", uiCamera, "stopVolumes", new List<StopMovementVolume> { stopObject.GetComponent<StopMovementVolume>() },
+                "phoneSlot", phoneSlot, "phoneAnim", phoneObject.AddComponent<Animator>(), "phoneAudio", ringing, "phoneReceiver", receiver,
+                "gramophone", gramophone, "moveHint", hint.AddComponent<ControlsHint>());
+            Player.Run(90);
+            Assert.True(IntroSequencer.isIntro);
+            Assert.Same(barkeepCharacter, CharacterSelector.instance.currentCharacter);
+            Assert.Equal(4f, uiCamera.orthographicSize);
+
+            Buttons.Hold("MoveLeft");
+            Player.Run(120);
+            Buttons.Release("MoveLeft");
+            Assert.True(barkeepCharacter.transform.position.x < -0.5f);
+            Click(phoneObject.transform.position);
+            Assert.Same(phone, barkeepCharacter.heldObject);
+            Assert.True(Player.RunUntil(() => GameData.ProgressFlagMet(GameData.MainProgressFlag.GameStarted), 3000));
+            Player.Run(5);
+
+            Assert.False(IntroSequencer.isIntro);
+            Assert.Same(phone, phoneSlot.currentObject);
+            Assert.Same(platformer, CharacterSelector.instance.currentCharacter);
+            Assert.DoesNotContain(CharacterSelector.instance.Characters, c => c != null && c.name == "Barkeep");
+            Assert.NotNull(barkeep.GetComponent<NPCInteractable>());
+            Assert.True(stopObject == null);
+            Assert.Equal(5f, uiCamera.orthographicSize);
+            Assert.Empty(Player.Errors);
         }
     }
 }
