@@ -30,7 +30,7 @@ namespace FlashbackFPP
 
         public override void PlaceOnClosestSpace()
         {
-            PlaceOnSpace(GridManager.instance.ClosestSpaceToRealPos(transform.position));
+            PlaceOnSpace(GridManager.instance.ClosestSpaceToRealPos(transform.position, true));
         }
 
         public override void PlaceOnSpace(GridSpace space)

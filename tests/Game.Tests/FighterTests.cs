@@ -446,6 +446,88 @@ namespace Game.Tests
             Assert.Empty(Player.Errors);
         }
 
+        [Fact]
+        public void GauntletLossStepsTheIndexBackAndGoesToTheGameOverRoomWhoseTeleporterLeadsBack()
+        {
+            Player.OpenScene("flashback_fighter_2");
+            GameData.CreateFlashbackState("Part1FightIndex").intVal = 0;
+            ScreenEffects effects = Arena(true);
+            PlayerFighterController playerPrefab = Fighter<PlayerFighterController>("Player", true, -1f);
+            List<GameObject> opponents = new List<GameObject>();
+            foreach (string name in new[] { "OpponentFirst", "OpponentSecond" })
+            {
+                AIBasicStriking striker = Fighter<AIBasicStriking>(name, false, 1f);
+                striker.damageStats = new DamageStats { BaseAttackDamage = 60f };
+                Prefab("Head", striker.anim.transform).AddComponent<HeadRotator>();
+                opponents.Add(striker.gameObject);
+            }
+            ExitTeleporter teleporter = Make<ExitTeleporter>("Teleporter", t => t.gameObject.AddComponent<AudioSource>());
+            teleporter.gameObject.SetActive(false);
+            Part1FightSequencer fight = Sequencer<Part1FightSequencer>(effects, playerPrefab.gameObject, opponents[0], s =>
+            {
+                Set(s, "camController", FighterCameraController.instance);
+                Set(s, "fighterPrefabs", opponents);
+                Set(s, "backgroundObjects", new List<GameObject> { new GameObject("Bg1"), new GameObject("Bg2") });
+                Set(s, "colorTints", new List<Color> { Color.white, Color.yellow });
+                Set(s, "teleporter", teleporter);
+                Set(s, "newsRip1", NewsRip("NewsRip1"));
+                Set(s, "newsRip2", NewsRip("NewsRip2"));
+                Set(s, "hook", Make<GrabHook>("Hook", h => Set(h, "anim", h.gameObject.AddComponent<Animation>())));
+                Set(s, "uiAnimation", new GameObject("FightUI").AddComponent<Animation>());
+                Set(s, "patchPanel", Panel(Patch("SpringBoots", PatchType.SpecialBoots, 1.2f), Patch("ComboMaster", PatchType.ComboMaster, 2f)));
+                Set(s, "effectsCamera", new GameObject("EffectsCamera").AddComponent<Camera>());
+            });
+            Assert.True(Player.RunUntil(() => fight.player != null && fight.player.enabled, 600));
+            Assert.Equal("OpponentSecond", fight.opponent.gameObject.name);
+
+            // The player stands still and is knocked out three times.
+            for (int round = 1; round <= 3; round++)
+            {
+                FighterController player = fight.player;
+                Assert.True(Player.RunUntil(() => player.KnockedOut, 3000), "round " + round);
+                if (round < 3)
+                {
+                    Assert.True(Player.RunUntil(() => effects.GetComponent<Animation>().isPlaying, 300));
+                    effects.SendMessage("OnTransition");
+                    Assert.True(Player.RunUntil(() => fight.player.enabled, 300));
+                }
+            }
+            Assert.Equal(3, fight.OpponentWins);
+            Assert.True(Player.RunUntil(() => SceneLoader.CurrentScene == "flashback_fighter_gameover", 300));
+            Assert.Equal(0, GameData.GetFlashbackState("Part1FightIndex").intVal);
+
+            ScreenEffects roomEffects = Arena();
+            Set(roomEffects, "fadeScreen", Make<LinearLerpAlpha>("FadeScreen", f => f.gameObject.AddComponent<SpriteRenderer>()));
+            PlayerFighterController walker = Fighter<PlayerFighterController>("RoomPlayer", true, -3f);
+            walker.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(1f, 3f);
+            walker.gameObject.AddComponent<Rigidbody2D>().gravityScale = 0f;
+            walker = UnityEngine.Object.Instantiate(walker);
+            ExitTeleporter exit = Make<ExitTeleporter>("Teleporter", t =>
+            {
+                t.transform.position = new Vector3(1f, 0f, 0f);
+                t.gameObject.AddComponent<AudioSource>();
+                t.gameObject.AddComponent<BoxCollider2D>().isTrigger = true;
+            });
+            AIDummy dummy = Talking<AIDummy>("Dummy", false, 5f);
+            AIRefereeTutorial referee = Talking<AIRefereeTutorial>("Referee", false, 7f);
+            Make<GameOverSceneController>("GameOver", g =>
+            {
+                Set(g, "teleporter", exit);
+                Set(g, "camController", roomEffects.GetComponent<CameraController>());
+                Set(g, "dummy", dummy);
+                Set(g, "referee", referee);
+            });
+            Player.Run(2);
+            walker.enabled = true;
+            Buttons.Hold("MoveRight");
+            Assert.True(Player.RunUntil(() => !walker.enabled, 900));
+            Buttons.Release("MoveRight");
+            Buttons.Press("EnterDoor");
+            Assert.True(Player.RunUntil(() => SceneLoader.CurrentScene == "flashback_fighter_2", 300));
+            Assert.Equal(1f, Time.timeScale);
+            Assert.Empty(Player.Errors);
+        }
+
         /// <summary>A fighter standing in the scene, who talks.</summary>
         private static T Talking<T>(string name, bool isPlayer, float x, float health = 100f) where T : FighterController
         {
@@ -481,6 +563,13 @@ namespace Game.Tests
 
         [Fact]
         public void TutorialTakesMovingPunchingAndAimedStrikesInOrderBeforeDefence()
+        {
+            TutorialToDefence();
+            Assert.Empty(Player.Errors);
+        }
+
+        /// <summary>Runs the tutorial through moving and aimed strikes, to where the dummy starts striking.</summary>
+        private static (PlayerFighterController player, AIDummy dummy, DialogueSpeaker referee, Func<int> stage) TutorialToDefence()
         {
             Player.OpenScene("flashback_fighter_1");
             Arena();
@@ -521,6 +610,55 @@ namespace Game.Tests
             }
 
             Assert.True(Player.RunUntil(() => stage() == 1, 3000));
+            return (player, dummy, refereeSpeech, stage);
+        }
+
+        /// <summary>Runs frames; when the dummy starts a strike, holds the defence and sends the clip's strike keyframe.</summary>
+        private static bool DefendStrikes(AIDummy dummy, string trigger, string button, Func<bool> done, int frames = 3000)
+        {
+            for (int i = 0; i < frames && !done(); i++)
+            {
+                Player.Frame();
+                if (dummy.anim.GetBool(trigger))
+                {
+                    dummy.anim.ResetTrigger(trigger);
+                    Buttons.Hold(button);
+                    Player.Run(2);
+                    dummy.SendMessage("OnStrikeKeyframe");
+                    Player.Run(8);
+                    Buttons.Release(button);
+                    if (button == "MoveLeft")
+                    {
+                        Buttons.Hold("MoveRight");
+                        Player.Run(10);
+                        Buttons.Release("MoveRight");
+                    }
+                    Player.Run(50);
+                }
+            }
+            return done();
+        }
+
+        [Fact]
+        public void TutorialDefenceStepsTakeTwoBlocksTwoDucksAHeldJumpAndTwoJumpsBeforeTheCombo()
+        {
+            (PlayerFighterController player, AIDummy dummy, DialogueSpeaker referee, Func<int> stage) = TutorialToDefence();
+            List<FighterController.DefenseState> defences = new List<FighterController.DefenseState>();
+            player.DefendEvent += defences.Add;
+
+            Assert.True(DefendStrikes(dummy, "strikeFastMid", "MoveLeft", () => stage() == 2), "blocks");
+            Assert.True(DefendStrikes(dummy, "strikeFastHigh", "MoveDown", () => stage() == 3), "ducks");
+            Heard(referee, "Show me a nice, long jump.");
+            Buttons.Hold("EnterDoor");
+            Assert.True(Player.RunUntil(() => stage() == 4, 600), "held jump");
+            Buttons.Release("EnterDoor");
+            Assert.True(DefendStrikes(dummy, "strikeFastLow", "EnterDoor", () => stage() == 6), "jumps");
+            Heard(referee, "Now get a 10 Combo!");
+
+            foreach (FighterController.DefenseState kind in new[] { FighterController.DefenseState.Blocking, FighterController.DefenseState.Crouching, FighterController.DefenseState.Jumping })
+            {
+                Assert.True(defences.FindAll(d => d == kind).Count >= 2, kind.ToString());
+            }
             Assert.Empty(Player.Errors);
         }
 
@@ -535,6 +673,13 @@ namespace Game.Tests
 
         [Fact]
         public void PieCaughtHighIsServedThroughTheHighOvenDoorAndCountedOnTheScoreboard()
+        {
+            CookToFirstPieServed();
+            Assert.Empty(Player.Errors);
+        }
+
+        /// <summary>Runs the cooking through the first pie, caught high and served; gives the thrown pie, the cook, the granny and the table.</summary>
+        private static (CookingThrownPie pie, CookingPlayer cook, CookingGrannyDialogue granny, CookingTable table) CookToFirstPieServed()
         {
             Player.OpenScene("flashback_fighter_4");
             ScreenEffects effects = Arena();
@@ -612,6 +757,37 @@ namespace Game.Tests
             Player.Run(30);
             Assert.Equal("1", number.text);
             Assert.Equal(0, CookingScoreboard.instance.NumWaste);
+            return (pie, cook, granny, table);
+        }
+
+        [Fact]
+        public void PieTossedLowIsCaughtDuckingThenThePaceRisesAndStaysWhenPiesAreWasted()
+        {
+            (CookingThrownPie pie, CookingPlayer cook, CookingGrannyDialogue granny, CookingTable table) = CookToFirstPieServed();
+            Animation throws = pie.GetComponent<Animation>();
+
+            Heard(granny, "I toss 'em low.");
+            Assert.True(Player.RunUntil(() => throws.IsPlaying("pie_thrown_low"), 1200));
+            pie.SendMessage("AllowCatch");
+            Buttons.Hold("MoveDown");
+            Assert.True(Player.RunUntil(() => cook.holdingPie, 60));
+            Buttons.Release("MoveDown");
+            Heard(granny, "Let's pick up our feet.");
+            Assert.Equal(2.75f, table.cookingSpeed);
+
+            // Five pies are let fall: the throw clip's events open and close each catch window.
+            int before = CookingScoreboard.instance.TotalThrown;
+            for (int i = 0; i < 5; i++)
+            {
+                Assert.True(Player.RunUntil(() => throws.isPlaying, 1200), "throw " + i);
+                pie.SendMessage("AllowCatch");
+                pie.SendMessage("StopAllowCatch");
+                throws.Stop();
+                Player.Run(40);
+            }
+            Assert.True(Player.RunUntil(() => CookingScoreboard.instance.TotalThrown - before >= 5, 300));
+            Player.Run(120);
+            Assert.Equal(2.75f, table.cookingSpeed);
             Assert.Empty(Player.Errors);
         }
 
@@ -668,140 +844,6 @@ namespace Game.Tests
             Buttons.Press("Confirm");
             Assert.True(Player.RunUntil(() => SceneLoader.CurrentScene == "flashback_fighter_4", 600));
             Assert.Equal(new[] { "SpringBoots" }, GameData.FighterData.patchRefs.ConvertAll(r => r.fileName));
-        }
-            /// <summary>A fighter standing in the scene but switched off until the fight brings it in.</summary>
-        private static T Waiting<T>(string name, float health, Action<T> fields = null) where T : FighterController
-        {
-            T prefab = Fighter<T>(name, false, 1f, health);
-            FlashbackDialogue dialogue = prefab.gameObject.AddComponent<FlashbackDialogue>();
-            dialogue.face = Prefab("Face", prefab.transform).AddComponent<CharacterFace>();
-            dialogue.mouth = Prefab("Mouth", prefab.transform).AddComponent<CharacterMouth>();
-            dialogue.face.mouth = dialogue.mouth;
-            fields?.Invoke(prefab);
-            prefab.gameObject.SetActive(false);
-            T fighter = UnityEngine.Object.Instantiate(prefab);
-            fighter.gameObject.name = name;
-            return fighter;
-        }
-
-        private static CharacterFace Face(string name, Transform parent)
-        {
-            CharacterFace face = Prefab(name, parent).AddComponent<CharacterFace>();
-            face.mouth = Prefab(name + "Mouth", face.transform).AddComponent<CharacterMouth>();
-            return face;
-        }
-
-        private static void Defeat(Func<FighterController> opponent, int frames = 9000)
-        {
-            Buttons.Hold("Confirm");
-            Assert.True(Player.RunUntil(() => opponent() != null && opponent().KnockedOut, frames));
-            Buttons.Release("Confirm");
-        }
-
-        [Fact]
-        public void ChampionKnockedOutInTheFirstPhaseBringsTheGiantHeadAndTheDummy()
-        {
-            Player.OpenScene("flashback_fighter_4");
-            ScreenEffects effects = Arena();
-            new GameObject("FlashbackManager").AddComponent<FlashbackManager>();
-            Set(effects, "fadeScreen", Make<LinearLerpAlpha>("FadeScreen", f => f.gameObject.AddComponent<SpriteRenderer>()));
-            Set(effects, "glitchEffect", new GameObject("Glitch"));
-            GlitchedPlayerController playerPrefab = Fighter<GlitchedPlayerController>("Player", true, -1f);
-            FlashbackDialogue playerSpeech = playerPrefab.gameObject.AddComponent<FlashbackDialogue>();
-            playerSpeech.face = Face("Face", playerPrefab.transform);
-            playerSpeech.mouth = playerSpeech.face.mouth;
-            Prefab("Head", playerPrefab.anim.transform).AddComponent<HeadRotator>();
-            Set(playerPrefab, "defaultBody", playerPrefab.anim.gameObject);
-            Set(playerPrefab, "glitchingBody", Prefab("GlitchBody", playerPrefab.transform));
-            Make<HitSlider>("HitSlider", h =>
-            {
-                Set(h, "slider", new GameObject("Slider").transform);
-                Set(h, "hitZone", new GameObject("HitZone").transform);
-            });
-            Make<SwingingHealthBar>("SwingingBar", b => Set(b, "swingAnim", b.gameObject.AddComponent<Animation>()));
-            Make<InputControlledAudio>("Music", a =>
-            {
-                Type channelType = typeof(InputControlledAudio).GetNestedType("LoopChannel", BindingFlags.NonPublic);
-                object channel = Activator.CreateInstance(channelType);
-                Set(channel, "loops", new List<AudioClip> { new AudioClip { name = "champ_1" }, new AudioClip { name = "champ_2" } });
-                System.Collections.IList channels = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(channelType));
-                channels.Add(channel);
-                Set(a, "channels", channels);
-            });
-            AIChampionDummy dummy = Waiting<AIChampionDummy>("ChampionDummy", 5f, d =>
-            {
-                Set(d, "championFace", Face("ChampionFace", d.transform));
-                Set(d, "playerFace", Face("PlayerFace", d.transform));
-                Set(d, "eyeFace", Face("EyeFace", d.transform));
-                Set(d, "smokeParticles", d.gameObject.AddComponent<ParticleSystem>());
-                Set(d, "KOAnim", Prefab("KOBody", d.transform).AddComponent<Animator>());
-                Set(d, "defaultAnim", d.anim.gameObject);
-            });
-            ShellsGameOpponent shells = Waiting<ShellsGameOpponent>("Shells", 5f, s =>
-            {
-                Set(s, "shells", new List<LerpPosition> { Prefab("Shell", s.transform).AddComponent<LerpPosition>() });
-                Set(s, "swapTime", 0.05f);
-            });
-            AIChampionHands hands = Waiting<AIChampionHands>("Hands", 5f, h =>
-            {
-                GameObject left = Prefab("LeftHand", h.transform);
-                left.AddComponent<HittableCharacterAnimationController>();
-                GameObject right = Prefab("RightHand", h.transform);
-                right.AddComponent<HittableCharacterAnimationController>();
-                Set(h, "leftHandAnim", left.AddComponent<Animator>());
-                Set(h, "rightHandAnim", right.AddComponent<Animator>());
-                Set(h, "hitMarkers", new List<Transform> { h.transform, h.transform, h.transform });
-                Set(h, "aberration", Prefab("HandsAberration", h.transform).AddComponent<LerpChromaticAbberation>());
-                Set(h, "spiralEffect", Prefab("HandsSpiral", h.transform).AddComponent<AutoRotate>());
-            });
-            AIDummy clapper = Waiting<AIDummy>("Clapper", 5f);
-            GameObject head = new GameObject("GiantHead");
-            Animator headAnim = head.AddComponent<Animator>();
-            head.SetActive(false);
-            FullScreenDialogue headSpeech = Make<FullScreenDialogue>("HeadDialogue", d =>
-            {
-                d.face = Make<CharacterFace>("HeadFace", null, d.transform);
-                d.mouth = Make<CharacterMouth>("HeadMouth", null, d.transform);
-                d.face.mouth = d.mouth;
-            });
-            SpriteRenderer eye = new GameObject("ClapperEye").AddComponent<SpriteRenderer>();
-            Sprite closed = new Sprite { name = "closed" };
-            ChampionFightSequencer fight = Sequencer<ChampionFightSequencer>(effects, playerPrefab.gameObject, Fighter<AIDummy>("OpponentChampion", false, 1f, 5f).gameObject, s =>
-            {
-                Set(s, "reverbZone1", new GameObject("Reverb1"));
-                Set(s, "reverbZone2", new GameObject("Reverb2"));
-                Set(s, "hook", Make<GrabHook>("Hook", h => Set(h, "anim", h.gameObject.AddComponent<Animation>())));
-                Set(s, "giantHead", headAnim);
-                Set(s, "giantHeadDialogue", headSpeech);
-                Set(s, "cameraShake", new GameObject("Shake").AddComponent<Animation>());
-                Set(s, "spiralPattern", Make<LerpAlpha>("Spiral", a =>
-                {
-                    a.gameObject.AddComponent<SpriteRenderer>();
-                    a.gameObject.AddComponent<AutoRotate>();
-                }));
-                Set(s, "newsRip", NewsRip("NewsRip"));
-                Set(s, "dummyOpponent", dummy);
-                Set(s, "shellsOpponent", shells);
-                Set(s, "handsOpponent", hands);
-                Set(s, "clappingOpponent", clapper);
-                Set(s, "aberration", new GameObject("Aberration").AddComponent<LerpChromaticAbberation>());
-                Set(s, "grayScale", new GameObject("Gray").AddComponent<UnityStandardAssets.ImageEffects.Grayscale>());
-                Set(s, "deathScene", new GameObject("DeathScene"));
-                Set(s, "audioMixing", InputControlledAudio.instance);
-                Set(s, "clapperEye", eye);
-                Set(s, "eyeOpen", new Sprite { name = "open" });
-                Set(s, "eyeClosed", closed);
-                Set(s, "comboText", ComboTextUI.instance.gameObject);
-                Set(s, "p3MoveBlockers", new GameObject("Blockers"));
-            });
-            AimAt(0.5f);
-
-            Defeat(() => fight.opponent);
-            Heard(headSpeech, "LET'S GET YOU WARMED UP.");
-            Assert.True(head.activeSelf, "head");
-            Assert.True(Player.RunUntil(() => fight.opponent == dummy && fight.player.enabled, 300));
-            Assert.True(dummy.gameObject.activeSelf);
-            Assert.Empty(Player.Errors);
         }
     }
 }

@@ -532,5 +532,293 @@ namespace Game.Tests
             Assert.True(hint2.GetComponent<SpriteRenderer>().enabled);
             Assert.True(Player.Errors.Count == 0, string.Join("\n", Player.Errors));
         }
+            private static PuzzleNode Node(string name, Transform parent, float x, bool start = false, bool end = false)
+        {
+            GameObject node = new GameObject(name);
+            node.SetActive(false);
+            node.transform.SetParent(parent);
+            node.transform.position = new Vector3(x, 0f, 0f);
+            node.AddComponent<SpriteRenderer>();
+            PuzzleNode puzzleNode = node.AddComponent<PuzzleNode>();
+            puzzleNode.isStartNode = start;
+            puzzleNode.isEndNode = end;
+            puzzleNode.connectedNodes = new System.Collections.Generic.List<PuzzleNode>();
+            return puzzleNode;
+        }
+
+        /// <summary>
+        /// A code camera with the Cursor, and a nodes panel whose one puzzle has a "Jump" action box
+        /// with its handle at x -2, a row of nodes one unit apart and the "player" entity box at x 2.
+        /// </summary>
+        private static NodesPanel NodeScene(Verb verb)
+        {
+            Camera camera = new GameObject("Main Camera").AddComponent<Camera>();
+            camera.tag = "MainCamera";
+            camera.transform.position = new Vector3(0f, 0f, -10f);
+            camera.gameObject.AddComponent<FPPCodeCameraController>();
+            AddCursor();
+
+            GameObject segment = new GameObject("SegmentPrefab");
+            segment.AddComponent<MeshRenderer>();
+            segment.AddComponent<PathSegment>();
+            GameObject head = new GameObject("HeadPrefab");
+            head.AddComponent<SpriteRenderer>();
+            GameObject line = new GameObject("PathPrefab");
+            line.AddComponent<PathPool>();
+            PathRenderer renderer = line.AddComponent<PathRenderer>();
+            renderer.segment = segment;
+            renderer.headSpriteAsset = head;
+            renderer.mat = new Material();
+            foreach (GameObject prefab in new[] { segment, head, line })
+            {
+                prefab.transform.position = new Vector3(0f, -50f, 0f);
+            }
+
+            GameObject root = new GameObject("CodeRoot");
+            GameObject panelObject = new GameObject("NodesPanel");
+            panelObject.SetActive(false);
+            panelObject.transform.SetParent(root.transform);
+            GameObject puzzleObject = new GameObject("Puzzle");
+            puzzleObject.transform.SetParent(panelObject.transform);
+            NodesPuzzle puzzle = puzzleObject.AddComponent<NodesPuzzle>();
+            puzzle.wipeAnimation = puzzleObject.AddComponent<Animation>();
+            PathDrawer drawer = new GameObject("PathDrawer").AddComponent<PathDrawer>();
+            drawer.transform.SetParent(puzzleObject.transform);
+            Set(drawer, "pathRendererPrefab", line);
+            Set(drawer, "gridBackgroundAnim", drawer.gameObject.AddComponent<Animation>());
+
+            Transform manager = puzzleObject.transform;
+            System.Collections.Generic.List<PuzzleNode> nodes = new System.Collections.Generic.List<PuzzleNode>();
+            for (int i = 0; i < 5; i++)
+            {
+                nodes.Add(Node("Node" + i, manager, i - 2f, i == 0, i == 4));
+            }
+            for (int i = 0; i < 5; i++)
+            {
+                if (i > 0) nodes[i].connectedNodes.Add(nodes[i - 1]);
+                if (i < 4) nodes[i].connectedNodes.Add(nodes[i + 1]);
+                nodes[i].gameObject.SetActive(true);
+            }
+            puzzleObject.AddComponent<NodeManager>();
+
+            GameObject action = new GameObject("JumpBox");
+            action.transform.SetParent(puzzleObject.transform);
+            action.transform.position = new Vector3(-2f, 0f, 0f);
+            action.AddComponent<ActionBox>().verb = verb;
+            GameObject handleObject = new GameObject("Handle");
+            handleObject.SetActive(false);
+            handleObject.transform.SetParent(action.transform, false);
+            handleObject.AddComponent<BoxCollider2D>().size = new Vector2(0.8f, 0.8f);
+            GameObject handleSprite = new GameObject("HandleSprite");
+            handleSprite.transform.SetParent(handleObject.transform, false);
+            Set(handleObject.AddComponent<HandleInteractable>(), "handle", handleSprite);
+            handleObject.SetActive(true);
+
+            GameObject entity = new GameObject("PlayerBox");
+            entity.transform.SetParent(puzzleObject.transform);
+            entity.transform.position = new Vector3(2f, 0f, 0f);
+            entity.AddComponent<EntityBox>().entity = new CodeEntity { id = "player" };
+            GameObject hook = new GameObject("Hook");
+            hook.transform.SetParent(entity.transform, false);
+            hook.AddComponent<EntityHook>();
+
+            NodesPanel panel = panelObject.AddComponent<NodesPanel>();
+            ((System.Collections.Generic.List<NodesPuzzle>)typeof(NodesPanel).GetField("orderedPuzzles", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(panel)).Add(puzzle);
+            panelObject.SetActive(true);
+            return panel;
+        }
+
+        /// <summary>A block the panel pairs its puzzle with; held inactive, so only its identity matters.</summary>
+        private static CodeBlock UnslottedBlock()
+        {
+            GameObject blockObject = new GameObject("Block");
+            blockObject.SetActive(false);
+            return blockObject.AddComponent<CodeBlock>();
+        }
+
+        /// <summary>Presses on the handle at x -2 and drags the line with the mouse to x, then lets go.</summary>
+        private static void DrawLine(float toX)
+        {
+            Mouse.Position = Pixel(-2f, 0f);
+            Player.Run(2);
+            Buttons.Hold("Confirm");
+            Player.Run(1);
+            for (int step = 1; step <= 40; step++)
+            {
+                Mouse.Position = Pixel(Mathf.Lerp(-2f, toX, step / 40f), 0f);
+                Player.Run(1);
+            }
+            Buttons.Release("Confirm");
+            Player.Run(2);
+        }
+
+        [Fact]
+        public void ALineDrawnFromAnActionHandleToAnEntityDefinesTheBlocksInstruction()
+        {
+            Player.OpenScene("fpp_puzzle1");
+            NodesPanel panel = NodeScene(Verb.Jump);
+            CodeBlock block = UnslottedBlock();
+            Player.Run(2);
+            panel.ShowPuzzleForBlock(block);
+            Assert.Same(panel.CurrentPuzzle, PathDrawer.Instance.GetComponentInParent<NodesPuzzle>());
+            Assert.Empty(panel.GetInstructionsForBlock(block));
+
+            DrawLine(2f);
+
+            System.Collections.Generic.List<CodeInstruction> instructions = panel.GetInstructionsForBlock(block);
+            Assert.Single(instructions);
+            Assert.Equal(Verb.Jump, instructions[0].verb);
+            Assert.Equal("player", instructions[0].entity.id);
+            Assert.False(PathDrawer.Instance.IsDrawing);
+            Assert.True(Player.Errors.Count == 0, string.Join("\n", Player.Errors));
+        }
+
+        [Fact]
+        public void ALineLetGoShortOfTheEntityIsDiscarded()
+        {
+            Player.OpenScene("fpp_puzzle1");
+            NodesPanel panel = NodeScene(Verb.Jump);
+            CodeBlock block = UnslottedBlock();
+            Player.Run(2);
+            panel.ShowPuzzleForBlock(block);
+
+            DrawLine(0f);
+
+            Assert.Empty(panel.GetInstructionsForBlock(block));
+            Assert.False(PathDrawer.Instance.IsDrawing);
+            Assert.True(Player.Errors.Count == 0, string.Join("\n", Player.Errors));
+        }
+            private static T Actor<T>(string name, Transform parent, float x, bool active = true) where T : Component
+        {
+            GameObject actor = new GameObject(name);
+            actor.SetActive(false);
+            actor.transform.SetParent(parent, false);
+            actor.transform.localPosition = new Vector3(x, 0f, 0f);
+            T component = actor.AddComponent<T>();
+            actor.SetActive(active);
+            return component;
+        }
+
+        [Fact]
+        public void BarkeepServesTheFirstPatronAndTheMusicCuesBringIrvingAndTakeHimAway()
+        {
+            Player.OpenScene("fpp_scene7");
+            RecordingEntity entity;
+            CodeSlot slot;
+            CodeScene(out slot, out entity);
+            Camera.main.gameObject.AddComponent<NoiseEffect>();
+            Transform bar = new GameObject("Bartender").AddComponent<FlashbackBarkeep.BartenderGameManager>().transform;
+            bar.position = new Vector3(0f, 100f, 0f);
+            FlashbackBarkeep.Barkeep barkeep = Actor<FlashbackBarkeep.Barkeep>("Barkeep", bar, 0f);
+            GameObject wheelchair = new GameObject("Wheelchair");
+            wheelchair.SetActive(false);
+            Set(barkeep, "wheelchair", wheelchair);
+            Transform spot = new GameObject("Spot").transform;
+            spot.SetParent(bar, false);
+            spot.localPosition = new Vector3(0.5f, 0f, 0f);
+            FlashbackBarkeep.BarPatron first = Actor<FlashbackBarkeep.BarPatron>("FirstPatron", bar, 3f, false);
+            first.SetCounterSpot(spot);
+            FlashbackBarkeep.BarPatron irving = Actor<FlashbackBarkeep.BarPatron>("Irving", bar, -2f, false);
+            FlashbackBarkeep.PatronSpawner spawner = Actor<FlashbackBarkeep.PatronSpawner>("Spawner", bar, 3f);
+            spawner.enabled = false;
+            Set(spawner, "patronPrefab", Actor<FlashbackBarkeep.BarPatron>("PatronPrefab", null, 0f, false));
+            ((System.Collections.Generic.List<Transform>)typeof(FlashbackBarkeep.PatronSpawner).GetField("counterSpots", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(spawner)).Add(spot);
+
+            SonicBloom.Koreo.KoreographyTrack track = new SonicBloom.Koreo.KoreographyTrack { EventID = "FPP_Oh_Susannah" };
+            track.AddEvent(new SonicBloom.Koreo.KoreographyEvent { StartSample = 13230, EndSample = 13230, Payload = new SonicBloom.Koreo.TextPayload { TextVal = "Irving Appear" } });
+            track.AddEvent(new SonicBloom.Koreo.KoreographyEvent { StartSample = 30870, EndSample = 30870, Payload = new SonicBloom.Koreo.TextPayload { TextVal = "IrvingDisappear" } });
+            SonicBloom.Koreo.Koreography music = new SonicBloom.Koreo.Koreography { name = "FPP_Oh_Susannah" };
+            music.AddTrack(track);
+            SonicBloom.Koreo.Koreographer.Instance.LoadKoreography(music);
+
+            GameObject sequencerObject = new GameObject("Sequencer");
+            sequencerObject.SetActive(false);
+            BarkeepFlashbackSequencer sequencer = sequencerObject.AddComponent<BarkeepFlashbackSequencer>();
+            sequencer.sequences = new System.Collections.Generic.List<CodePuzzleSequencer.Sequence>();
+            Set(sequencer, "initialPatron", first);
+            Set(sequencer, "irving", irving);
+            Set(sequencer, "barkeep", barkeep);
+            Set(sequencer, "spawner", spawner);
+            sequencerObject.SetActive(true);
+
+            Assert.True(Player.RunUntil(() => first.gameObject.activeSelf, 300));
+            Assert.True(Player.RunUntil(() => first.WaitingForDrink, 300));
+            Buttons.Press("Confirm");
+            Assert.True(Player.RunUntil(() => first == null, 300));
+            Player.Run(1);
+            Assert.True(spawner.enabled);
+
+            Assert.True(Player.RunUntil(() => irving.gameObject.activeSelf, 300));
+            Assert.True(wheelchair.activeSelf);
+            Assert.False(spawner.enabled);
+            Assert.True(Player.RunUntil(() => !irving.gameObject.activeSelf, 300));
+            Assert.False(wheelchair.activeSelf);
+            Assert.True(spawner.enabled);
+            Assert.Contains("Koreographer: IrvingAppear", Player.Log);
+            Assert.True(Player.Errors.Count == 0, string.Join("\n", Player.Errors));
+        }
+            [Fact]
+        public void OnThePlayersTurnClickingTheTileAheadWalksTheFirstPersonUnitOntoIt()
+        {
+            Player.OpenScene("flashback_firstpersonprotagonist_4");
+            SceneLoader.Initialize();
+            FirstPersonController player = Rig();
+            player.transform.position = new Vector3(0f, 0f, 2f);
+            GameObject banner = new GameObject("TurnBanner");
+            banner.AddComponent<Animation>();
+            Set(banner.AddComponent<FlashbackSurvivor.TurnBanner>(), "teamText", new GameObject("BannerText").AddComponent<TMPro.TextMeshPro>());
+
+            GameObject root = new GameObject("Grid");
+            root.SetActive(false);
+            root.AddComponent<FlashbackSurvivor.GridBuilder>();
+            FlashbackSurvivor.GridManager grid = root.AddComponent<FlashbackSurvivor.GridManager>();
+            grid.width = 1;
+            grid.height = 4;
+            grid.spacing = 2f;
+            for (int y = 0; y < 4; y++)
+            {
+                GameObject tile = new GameObject("[ 0, " + y + " ]");
+                tile.transform.SetParent(root.transform);
+                tile.transform.position = new Vector3(0f, 0f, y * 2f);
+                tile.AddComponent<SpriteRenderer>();
+                tile.AddComponent<BoxCollider>().size = new Vector3(2f, 1.5f, 2f);
+                FlashbackSurvivor.GridSpace space = tile.AddComponent<FlashbackSurvivor.GridSpace>();
+                space.y = y;
+                tile.AddComponent<GridSpace3D>();
+            }
+            root.SetActive(true);
+
+            GameObject body = new GameObject("PlayerUnit");
+            body.SetActive(false);
+            body.transform.SetParent(player.transform, false);
+            GameObject art = new GameObject("Art");
+            art.transform.SetParent(body.transform, false);
+            art.AddComponent<SpriteRenderer>();
+            art.AddComponent<Animator>();
+            art.AddComponent<MaterialSwapper>();
+            PlayerUnit3D unit = body.AddComponent<PlayerUnit3D>();
+            unit.anim = art.AddComponent<FlashbackSurvivor.SurvivorAnimationController>();
+            unit.stats = new FlashbackSurvivor.UnitStats(true, false, "player", "player", 2, 1, 1, 3, 0, 3, new System.Collections.Generic.List<FlashbackSurvivor.StatusEffect>(), 0, 0);
+            body.SetActive(true);
+            GameObject managerObj = new GameObject("UnitManager");
+            managerObj.SetActive(false);
+            FlashbackSurvivor.UnitManager units = managerObj.AddComponent<FlashbackSurvivor.UnitManager>();
+            units.friendlyTeamName = "Player";
+            units.enemyTeamName = "Enemy";
+            units.team = new System.Collections.Generic.List<FlashbackSurvivor.Unit> { unit };
+            units.enemyTeam = new System.Collections.Generic.List<FlashbackSurvivor.EnemyUnit>();
+            managerObj.SetActive(true);
+            Player.Run(3);
+            Assert.Same(grid.grid[0, 1], unit.currentSpace);
+            Assert.Same(grid.grid[0, 2].GetComponent<GridSpace3D>(), Cursor3D.instance.CurrentInteractable);
+
+            Buttons.Press("Confirm");
+            Assert.True(Player.RunUntil(() => unit.Moving, 60));
+            Assert.True(Player.RunUntil(() => !unit.Moving, 600));
+
+            Assert.Same(grid.grid[0, 2], unit.currentSpace);
+            Assert.Equal(4f, player.transform.position.z, 1);
+            Assert.True(Player.Errors.Count == 0, string.Join("\n", Player.Errors));
+        }
     }
 }

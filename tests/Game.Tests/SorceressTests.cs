@@ -667,5 +667,120 @@ namespace Game.Tests
             Assert.Equal(health - 7, chandrelle.currentHealth);
             Assert.True(Player.Errors.Count == 0, string.Join("\n----", Player.Errors));
         }
+    
+        /// <summary>A dialogue event between the given actors with one line by the last of them.</summary>
+        private static void Talk(string id, string line, params string[] actors)
+        {
+            DialogueEvent e = new DialogueEvent();
+            e.id = id;
+            e.conditions.actorIds.AddRange(actors);
+            e.mainLines.Add(new DialogueEvent.Line(actors[actors.Length - 1], line));
+            EventManager.dialogueEvents.Add(e);
+        }
+
+        private static string Shown(DialogueSpeaker speaker)
+        {
+            DialogueBubble bubble = (DialogueBubble)typeof(DialogueSpeaker).GetField("currentBubble", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(speaker);
+            return bubble == null ? null : DialogueParser.GetUnformattedMessage(bubble.text.GetComponent<TMPro.TextMeshPro>().text, "<", ">");
+        }
+
+        /// <summary>The player's own speaker, a child named by its actor id.</summary>
+        private static OverworldDialogue Voice(Component owner, string actorId)
+        {
+            GameObject voice = new GameObject(actorId);
+            voice.transform.SetParent(owner.transform, false);
+            return voice.AddComponent<OverworldDialogue>();
+        }
+
+        [Fact]
+        public void ClickingAnNpcPlaysTheTalkItsProgressFlagPicks()
+        {
+            EventManager.Initialize(true);
+            Talk("BakerHello", "Fresh bread!", "Sorceress", "Baker");
+            Talk("BakerAfterKing", "The king ate my bread!", "Sorceress", "BakerMetKing");
+            Overworld("flashback_sorceress_2");
+            GameData.SorceressData.AddFlag("MetKing");
+            Asset("Prefabs/Dialogue/PixelDialogueBubble", Resources.Load<GameObject>("Prefabs/Dialogue/DialogueBubble"));
+            OverworldPlayerController player = Hero(new Vector2(-12f, 7.5f), true);
+            Voice(player, "Sorceress");
+            AddCursor();
+            GameObject baker = new GameObject("Baker");
+            baker.SetActive(false);
+            baker.transform.position = new Vector3(-10f, 7.5f, 0f);
+            baker.AddComponent<BoxCollider2D>().size = new Vector2(1f, 1f);
+            OverworldDialogue speaker = baker.AddComponent<OverworldDialogue>();
+            OverworldNPCInteractable npc = baker.AddComponent<OverworldNPCInteractable>();
+            Set(npc, "npcSpeaker", speaker);
+            Set(npc, "progressModifiers", new System.Collections.Generic.List<string> { "MetKing" });
+            baker.SetActive(true);
+            Player.Run(30);
+
+            Click(baker.transform.position);
+            string shown = null;
+            Assert.True(Player.RunUntil(() => (shown = Shown(speaker) ?? shown) == "The king ate my bread!", 600), shown + string.Join("\n", Player.Errors));
+
+            Assert.True(DialogueHandler.instance.interactionOccurring);
+            Assert.True(Player.Errors.Count == 0, string.Join("\n----", Player.Errors));
+        }
+
+        [Fact]
+        public void WalkingIntoAPartyEventLetsTheCompanionTalkThenSetsItsFlag()
+        {
+            EventManager.Initialize(true);
+            Talk("CompanionJoke", "Want to hear a joke?", "Sorceress", "Spacemarine");
+            Overworld("flashback_sorceress_2");
+            Asset("Prefabs/Dialogue/PixelDialogueBubble", Resources.Load<GameObject>("Prefabs/Dialogue/DialogueBubble"));
+            // The companion's prefab: a walker like the player, kept away from the field.
+            GameObject marine = new GameObject("SpacemarinePrefab");
+            marine.SetActive(false);
+            marine.transform.position = new Vector3(100f, 0f, 0f);
+            marine.AddComponent<Rigidbody2D>();
+            marine.AddComponent<SpriteRenderer>();
+            GameObject body = new GameObject("Anim");
+            body.transform.SetParent(marine.transform, false);
+            OverworldCharacterAnim anim = body.AddComponent<OverworldCharacterAnim>();
+            foreach (string side in new[] { "frontAnim", "backAnim", "sideAnim" })
+            {
+                GameObject view = new GameObject(side);
+                view.transform.SetParent(body.transform, false);
+                view.AddComponent<SpriteRenderer>();
+                Set(anim, side, view.AddComponent<Animator>());
+            }
+            OverworldMovement movement = marine.AddComponent<OverworldMovement>();
+            movement.moveSpeed = 4f;
+            Set(movement, "anim", anim);
+            Voice(marine.GetComponent<Transform>(), "Spacemarine");
+            marine.SetActive(true);
+            Asset("Prefabs/FlashbackSorceress/Overworld/Spacemarine", marine);
+            OverworldPlayerController player = Hero(new Vector2(-12f, 7.5f), true);
+            Voice(player, "Sorceress");
+            GameObject trigger = new GameObject("PartyEvent");
+            trigger.transform.position = new Vector3(-12f, 9.5f, 0f);
+            trigger.AddComponent<BoxCollider2D>().isTrigger = true;
+            OverworldPartyEvent partyEvent = trigger.AddComponent<OverworldPartyEvent>();
+            Set(partyEvent, "eventId", "CompanionJoke");
+            Set(partyEvent, "moveOutDirection", Vector2.right);
+            Set(partyEvent, "progressFlag", "HeardJoke");
+            Player.Run(3);
+
+            Buttons.Hold("EnterDoor");
+            Assert.True(Player.RunUntil(() => partyEvent.eventOccurring, 600), string.Join("\n", Player.Errors));
+            Buttons.Release("EnterDoor");
+            Assert.False(player.movementEnabled);
+            string shown = null;
+            Assert.True(Player.RunUntil(() =>
+            {
+                foreach (OverworldDialogue voice in Object.FindObjectsOfType<OverworldDialogue>())
+                {
+                    shown = voice.name == "Spacemarine" && voice.transform.root.gameObject != marine ? Shown(voice) ?? shown : shown;
+                }
+                return shown == "Want to hear a joke?";
+            }, 600), shown + string.Join("\n", Player.Errors));
+
+            Assert.True(Player.RunUntil(() => GameData.SorceressData.HasFlag("HeardJoke"), 3000), string.Join("\n", Player.Errors));
+            Assert.True(player.movementEnabled);
+            Assert.False(partyEvent.eventOccurring);
+            Assert.True(Player.Errors.Count == 0, string.Join("\n----", Player.Errors));
+        }
     }
 }

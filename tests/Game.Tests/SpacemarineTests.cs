@@ -79,13 +79,18 @@ namespace Game.Tests
         /// <summary>A gun as the weapon prefabs hold it, with a ray projectile to fire.</summary>
         private static Weapon Gun(int clipSize)
         {
+            return Gun<Weapon>(clipSize, "Rifle", null);
+        }
+
+        private static T Gun<T>(int clipSize, string name, System.Action<T> configure) where T : Weapon
+        {
             GameObject projectile = new GameObject("Projectile");
             projectile.SetActive(false);
             projectile.AddComponent<SpriteRenderer>();
             // NumRays is a [Range(1, 10)] field: at 0 the ray offsets are 0/0 and no ray hits.
             projectile.AddComponent<RayProjectile>().NumRays = 1;
 
-            GameObject go = new GameObject("Rifle");
+            GameObject go = new GameObject(name);
             go.SetActive(false);
             go.AddComponent<Rigidbody2D>().gravityScale = 0f;
             go.AddComponent<BoxCollider2D>();
@@ -93,8 +98,8 @@ namespace Game.Tests
             Child(go.transform, "side_view");
             Child(go.transform, "hand_positions/left");
             Child(go.transform, "hand_positions/right");
-            Weapon weapon = go.AddComponent<Weapon>();
-            weapon.prefabName = "Rifle";
+            T weapon = go.AddComponent<T>();
+            weapon.prefabName = name;
             weapon.ProjectilePrefab = projectile;
             weapon.AccuracyCurve = AnimationCurve.Linear(0f, 1f, 1f, 1f);
             weapon.ClipSize = clipSize;
@@ -102,6 +107,7 @@ namespace Game.Tests
             weapon.CoolDownDuration = 0.1f;
             weapon.ProjectileSpeed = 30f;
             weapon.BaseDamage = 10f;
+            configure?.Invoke(weapon);
             go.SetActive(true);
             return weapon;
         }
@@ -526,6 +532,242 @@ namespace Game.Tests
             Assert.False(door.activeSelf);
             Assert.Equal(TextColorUtil.GREEN_COLOR, ray.color);
             Assert.True(Vector2.Distance(butler.transform.position, lockWaypoint.transform.position) < 0.5f, "butler at the lock: " + butler.transform.position);
+            NoErrors();
+        }
+            [Fact]
+        public void MarinePicksUpTheDualSmgThrowingItsRifleAndSplitFires()
+        {
+            BuildScene("flashback_spacemarine_2");
+            Weapon rifle = Gun(5);
+            SmPlayer marine = Marine(rifle);
+            DualSMGWeapon smg = Gun<DualSMGWeapon>(6, "DualSMG", w =>
+            {
+                w.gameObject.AddComponent<Animator>();
+                Set(w, "leftSMG", Child(w.transform, "top_view/left").gameObject.AddComponent<SpriteRenderer>());
+                Set(w, "rightSMG", Child(w.transform, "top_view/right").gameObject.AddComponent<SpriteRenderer>());
+                Transform left = Child(w.transform, "top_view/left/muzzle");
+                left.localPosition = new Vector3(0f, 0.5f, 0f);
+                Transform right = Child(w.transform, "top_view/right/muzzle");
+                right.localPosition = new Vector3(0f, 0.5f, 0f);
+                Set(w, "leftBulletSpawnPos", left);
+                Set(w, "rightBulletSpawnPos", right);
+                w.gameObject.AddComponent<WeaponInteractable>();
+                w.transform.position = new Vector3(2f, 1f, 0f);
+            });
+            Camera cam = Camera.main;
+            for (int i = 0; i < 60; i++)
+            {
+                Mouse.Position = cam.WorldToScreenPoint(smg.transform.position);
+                Player.Frame();
+            }
+            Assert.True(smg.GetComponent<WeaponInteractable>().CanPickup());
+            Assert.Same(smg.GetComponent<WeaponInteractable>(), Cursor.instance.CurrentInteractable);
+
+            Buttons.Press("Confirm");
+            Player.Run(2);
+            Assert.Same(smg, marine.Humanoid.EquippedWeapon);
+            Assert.True(smg.Equipped);
+            Assert.False(rifle.Equipped);
+            Assert.Null(rifle.transform.parent);
+            Assert.Equal(5, rifle.LoadedAmmo);
+            Assert.False(smg.GetComponent<WeaponInteractable>().CanPickup());
+
+            // Split fire: AltClick held fires both guns for 1.25 times the damage, and is let go with it.
+            Mouse.Position = new Vector3(1500f, 540f, 0f);
+            Player.Run(40);
+            Buttons.Hold("AltClick");
+            Player.Run(2);
+            Assert.True(smg.SplitShooting);
+            Assert.Equal(12.5f, smg.BaseDamage, 3);
+            Assert.True(smg.LoadedAmmo < 6, "split fire shoots: " + smg.LoadedAmmo);
+            Buttons.Release("AltClick");
+            Player.Run(2);
+            Assert.False(smg.SplitShooting);
+            Assert.Equal(10f, smg.BaseDamage, 3);
+            NoErrors();
+        }
+            /// <summary>A melee guard on a nav agent, as the enemy prefabs hold it.</summary>
+        private static MeleeEnemy Guard(string name, Vector2 position, float detectRange, bool alertByLos, params Vector2[] patrol)
+        {
+            Humanoid unit = Unit(name, ShooterType.Enemy, position);
+            GameObject go = unit.gameObject;
+            go.layer = LayerMask.NameToLayer("Enemy");
+            go.AddComponent<PolyNavAgent>();
+            go.AddComponent<EnemyHittable>();
+            MeleeEnemy guard = go.AddComponent<MeleeEnemy>();
+            Set(guard, "movementDetectRange", detectRange);
+            Set(guard, "alertByLOS", alertByLos);
+            Set(guard, "weaponRange", detectRange);
+            Set(guard, "meleeRange", 1f);
+            Set(guard, "armsAnim", Child(go.transform, "Body/torso/arms").gameObject.AddComponent<Animator>());
+            var points = new System.Collections.Generic.List<Transform>();
+            foreach (Vector2 point in patrol)
+            {
+                Transform t = new GameObject(name + "Patrol").transform;
+                t.SetParent(go.transform, false);
+                t.position = point;
+                points.Add(t);
+            }
+            Set(guard, "patrolPattern", points);
+            go.SetActive(true);
+            return guard;
+        }
+
+        [Fact]
+        public void GuardPatrolsSeesThePlayerAlertsItsNeighbourAndAttacks()
+        {
+            BuildScene("flashback_spacemarine_2");
+            SmPlayer marine = Marine(Gun(5));
+            Vector2 first = new Vector2(7f, 2f), second = new Vector2(9f, 2f);
+            MeleeEnemy guard = Guard("Guard", new Vector2(7f, 0f), 3f, true, first, second);
+            MeleeEnemy neighbour = Guard("Neighbour", new Vector2(11f, 0f), 0f, false);
+            Mouse.Position = new Vector3(1500f, 540f, 0f);
+
+            Assert.True(Player.RunUntil(() => Vector2.Distance(guard.transform.position, first) < 0.2f, 600), "to the first patrol point: " + guard.transform.position);
+            Assert.True(Player.RunUntil(() => Vector2.Distance(guard.transform.position, second) < 0.2f, 600), "to the second patrol point: " + guard.transform.position);
+            Assert.False(guard.Alerted);
+            Assert.False(neighbour.Alerted);
+
+            Buttons.Hold("MoveRight");
+            Assert.True(Player.RunUntil(() => guard.Alerted, 300), "the guard saw the player");
+            Buttons.Release("MoveRight");
+            Assert.Same(marine.Humanoid, guard.Target);
+            Player.Run(2);
+            Assert.True(neighbour.Alerted);
+            Assert.Same(marine.Humanoid, neighbour.Target);
+
+            Animator arms = guard.transform.Find("Body/torso/arms").GetComponent<Animator>();
+            Assert.True(Player.RunUntil(() => arms.GetBool("Attacking"), 600), "the guard closed in: " + guard.transform.position + " / " + marine.transform.position);
+            Assert.True(Vector2.Distance(guard.transform.position, marine.transform.position) < 1f);
+            NoErrors();
+        }
+            [Fact]
+        public void DarkForestOpensUnarmedInTheShipAndSwitchesToTheForestAfterTheMemory()
+        {
+            GameOptions.options = new SaveLoad.OptionsSaveData();
+            InGameOptions.Paused = false;
+            EventManager.Initialize(true);
+            GameData.SpacemarineData.playerWeaponId = "Rifle";
+            BuildScene("flashback_spacemarine_darkforest");
+            new GameObject("SceneStateManager").AddComponent<SceneStateManager>();
+            Humanoid butler = SquadWithButler();
+            SpacemarineDialogueHandler handler = RadioHandler("Butler", out FlashbackDialogue[] speakers);
+            DialogueEvent e = new DialogueEvent();
+            e.id = "FlashbackShipMemory1";
+            // Radio events run without speakers of the scene: no actor condition.
+            e.mainLines.Add(new DialogueEvent.Line("Butler", "I remember this ship."));
+            EventManager.dialogueEvents.Add(e);
+            GameObject ship = new GameObject("Ship");
+            GameObject forest = new GameObject("Forest");
+
+            GameObject go = new GameObject("DarkForestSequence");
+            go.SetActive(false);
+            DarkForestSequence sequence = go.AddComponent<DarkForestSequence>();
+            sequence.sequences = new System.Collections.Generic.List<SpacemarineSequencer.Sequence>
+            {
+                new SpacemarineSequencer.Sequence { id = "Intro", result = SpacemarineSequencer.Result.CustomCoroutine, coroutineId = "IntroDialogue" },
+            };
+            Humanoid janitor = Unit("Janitor", ShooterType.Ally, new Vector2(2f, 2f));
+            Humanoid mojison = Unit("Mojison", ShooterType.Ally, new Vector2(-2f, 2f));
+            Humanoid weaselKid = Unit("WeaselKid", ShooterType.Ally, new Vector2(0f, 8f));
+            foreach (Humanoid h in new[] { janitor, mojison, weaselKid }) h.gameObject.SetActive(true);
+            Set(sequence, "janitor", janitor);
+            Set(sequence, "mojison", mojison);
+            Set(sequence, "weaselKid", weaselKid);
+            Set(sequence, "butler", butler);
+            Set(sequence, "ship", ship);
+            Set(sequence, "forestEnvironment", forest);
+            Set(sequence, "spacemarineDialogueHandler", handler);
+            Set(sequence, "mist", new GameObject("Mist"));
+            go.SetActive(true);
+            Player.Run(3);
+
+            Humanoid me = SmPlayer.instance.Humanoid;
+            Assert.Null(me.EquippedWeapon);
+            Assert.Equal(string.Empty, GameData.SpacemarineData.playerWeaponId);
+            Assert.True(me.MovementLocked);
+            Assert.True(butler.weaponIdle);
+            Assert.False(forest.activeSelf);
+
+            // Without positions of its own the memory speaks on the top panels.
+            Assert.True(Player.RunUntil(() => Shown(speakers[3]) == "I remember this ship.", 900), string.Join("\n", Player.Errors));
+            Assert.True(ship.activeSelf);
+            Assert.False(forest.activeSelf);
+            Assert.True(Player.RunUntil(() => forest.activeSelf, 600), string.Join("\n", Player.Errors));
+            Assert.False(ship.activeSelf);
+            Assert.False(me.MovementLocked);
+            Assert.False(butler.weaponIdle);
+            Assert.False(janitor.gameObject.activeSelf);
+            Assert.False(mojison.gameObject.activeSelf);
+            NoErrors();
+        }
+            [Fact]
+        public void ShowdownHoldsFireUntilConfirmThenSoundsTheAlarmOnceTheGuardsAreDown()
+        {
+            GameOptions.options = new SaveLoad.OptionsSaveData();
+            InGameOptions.Paused = false;
+            EventManager.Initialize(true);
+            BuildScene("flashback_spacemarine_4");
+            new GameObject("SceneStateManager").AddComponent<SceneStateManager>();
+            Humanoid butler = SquadWithButler();
+            // The squad stands below the line past which the guards would open fire first.
+            SquadManager.instance.transform.position = new Vector3(0f, -100f, 0f);
+            SpacemarineDialogueHandler handler = RadioHandler("Butler", out FlashbackDialogue[] speakers);
+            DialogueEvent e = new DialogueEvent();
+            e.id = "FlashbackScene4Showdown";
+            e.mainLines.Add(new DialogueEvent.Line("Butler", "Nobody move. Nobody breathe. Lower your weapons, all of you, and step away from the consoles."));
+            EventManager.dialogueEvents.Add(e);
+            SquadmemberUI hud = Hud();
+            hud.gameObject.SetActive(true);
+            GameObject env = new GameObject("Level4Environment");
+            env.SetActive(false);
+            Level4Environment environment = env.AddComponent<Level4Environment>();
+            Animation alarm = env.AddComponent<Animation>();
+            Light light = env.AddComponent<Light>();
+            Set(environment, "cameraLight", light);
+            Set(environment, "camColor1", Color.red);
+            Set(environment, "camColor2", Color.red);
+            Set(environment, "alarms", new System.Collections.Generic.List<Animation> { alarm });
+            env.SetActive(true);
+            MeleeEnemy guard = Guard("Guard", new Vector2(5f, -100f), 3f, true);
+            GameObject crosshair = new GameObject("Crosshair");
+            crosshair.AddComponent<SpriteRenderer>();
+            crosshair.AddComponent<LerpAlpha>();
+            crosshair.AddComponent<LerpScale>();
+            crosshair.AddComponent<CrosshairUI>();
+
+            GameObject go = new GameObject("Scene4Sequence");
+            go.SetActive(false);
+            Scene4Sequence sequence = go.AddComponent<Scene4Sequence>();
+            sequence.sequences = new System.Collections.Generic.List<SpacemarineSequencer.Sequence>
+            {
+                new SpacemarineSequencer.Sequence { id = "Showdown", result = SpacemarineSequencer.Result.CustomCoroutine, coroutineId = "IntroShowdown" },
+            };
+            Set(sequence, "initialEnemies", new System.Collections.Generic.List<EnemyAI> { guard });
+            go.SetActive(true);
+            Player.Run(3);
+            Assert.False(hud.gameObject.activeSelf);
+
+            Assert.True(Player.RunUntil(() => handler.interactionOccurring, 300));
+            Player.Run(70);
+            Assert.True(handler.interactionOccurring, "the showdown line holds until the player acts");
+            Buttons.Press("Confirm");
+            Player.Run(30);
+            Assert.False(handler.interactionOccurring);
+
+            Camera cam = Camera.main;
+            for (int i = 0; i < 600 && guard != null && !guard.IsDead; i++)
+            {
+                Mouse.Position = cam.WorldToScreenPoint(guard.transform.position);
+                if (i % 10 == 0) Buttons.Press("Confirm");
+                Player.Frame();
+            }
+            Assert.True(guard == null || guard.IsDead, "the guard went down");
+            Assert.True(Player.RunUntil(() => sequence.SequenceIsCompleted("Showdown"), 300), string.Join("\n", Player.Errors));
+            Assert.True(hud.gameObject.activeSelf);
+            Player.Run(2);
+            Assert.Equal(Color.red, light.color);
+            Assert.Equal("spacemarine_alarm", AudioController.Instance.LoopName);
             NoErrors();
         }
     }

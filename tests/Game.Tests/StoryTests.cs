@@ -13,7 +13,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>Flashback entry and return, the intro, the endings, the festival demo and the ambient effects.</summary>
-    public class StoryTests : StandInTest
+    public class StoryTests : StandInTest, IDisposable
     {
         public StoryTests()
         {
@@ -21,6 +21,14 @@ namespace Game.Tests
             FlashbackManager.queuedScene = null;
             FlashbackManager.returningFromFlashback = false;
             FlashbackManager.startingFlashback = false;
+        }
+
+        public new void Dispose()
+        {
+            ScriptDefines.SXSW_DEMO = false;
+            SXSWIntroSequencer.demoProgress = 0;
+            SXSWIntroSequencer.isIntro = false;
+            base.Dispose();
         }
 
         /// <summary>A component on a new object whose serialized fields are set before it wakes, as a scene holds it.</summary>
@@ -336,6 +344,272 @@ namespace Game.Tests
             Player.Run(15);
 
             Assert.Equal(1f, Time.timeScale);
+        }
+
+        private static GameObject Child(GameObject parent, string name, float x = 0f, float y = 0f)
+        {
+            GameObject child = new GameObject(name);
+            child.transform.SetParent(parent.transform, false);
+            child.transform.localPosition = new Vector3(x, y, 0f);
+            return child;
+        }
+
+        /// <summary>
+        /// The walkable tavern (as TavernExtrasTests builds it): a first floor (x -20..20) under the world manager,
+        /// the given characters there (the first one selected), the extras (the barkeep) where they were built,
+        /// the selector, the camera with its effects and follower, the door hint, the dialogue handler and the
+        /// flashback manager.
+        /// </summary>
+        private static List<Character> WalkableTavern(Character[] extras, params (Character.Type type, float x)[] placements)
+        {
+            EventManager.Initialize();
+            EventManager.dialogueEvents.Clear();
+            GameObject cameraObject = new GameObject("Main Camera");
+            cameraObject.SetActive(false);
+            cameraObject.AddComponent<Camera>();
+            cameraObject.tag = "MainCamera";
+            cameraObject.transform.position = new Vector3(0f, 0f, -10f);
+            AddCursor();
+            GameObject worldObject = new GameObject("World");
+            worldObject.SetActive(false);
+            WorldManager world = worldObject.AddComponent<WorldManager>();
+            GameObject floorObject = Child(worldObject, "FIRST FLOOR");
+            Room floor = floorObject.AddComponent<Room>();
+            floor.type = Room.Type.FirstFloor;
+            floor.leftBound = Child(floorObject, "LeftBound", -20f).transform;
+            floor.rightBound = Child(floorObject, "RightBound", 20f).transform;
+            floor.floorHeightMarker = Child(floorObject, "Floor").transform;
+            world.rooms = new List<Room> { floor };
+            SaveManager.saveFile.activeCharacter = placements[0].type;
+            List<Character> characters = new List<Character>();
+            foreach (var placement in placements)
+            {
+                characters.Add(MakeCharacter(placement.type));
+                SaveManager.saveFile.characterRoomPlacements.Add(new RoomPlacement { character = placement.type, roomName = "FIRST FLOOR", position = new Vector2(placement.x, 0f) });
+            }
+            foreach (Character extra in extras)
+            {
+                extra.currentRoom = floor;
+                extra.transform.SetParent(floor.transform, true);
+                characters.Add(extra);
+            }
+            GameObject selectorObject = new GameObject("CharacterSelector");
+            selectorObject.SetActive(false);
+            CharacterSelector selector = selectorObject.AddComponent<CharacterSelector>();
+            Set(selector, "characters", new List<Character>(characters));
+            GameObject pointer = Child(selectorObject, "SelectionPointer");
+            pointer.AddComponent<Animator>();
+            Set(selector, "selectionPointer", pointer.transform);
+            Set(selector, "portraits", new GameObject("Portraits").AddComponent<CharacterSelectionPortraits>());
+            ScreenEffects effects = cameraObject.AddComponent<ScreenEffects>();
+            cameraObject.AddComponent<ColorCorrectionCurves>().enabled = false;
+            GameObject fade = Child(cameraObject, "Fade");
+            fade.AddComponent<SpriteRenderer>();
+            Set(effects, "fadeScreen", fade.AddComponent<LinearLerpAlpha>());
+            Set(cameraObject.AddComponent<TavernCameraController>(), "lightCamera", Child(cameraObject, "LightCamera").AddComponent<Camera>());
+            GameObject hints = new GameObject("ControlsHints");
+            hints.SetActive(false);
+            Set(hints.AddComponent<ControlsHintManager>(), "enterDoorHint", Child(hints, "EnterDoorHint").AddComponent<ControlsHint>());
+            new GameObject("DialogueHandler").AddComponent<DialogueHandler>();
+            new GameObject("FlashbackManager").AddComponent<FlashbackManager>();
+            foreach (Character character in characters)
+            {
+                character.gameObject.SetActive(true);
+            }
+            selectorObject.SetActive(true);
+            cameraObject.SetActive(true);
+            worldObject.SetActive(true);
+            hints.SetActive(true);
+            return characters;
+        }
+
+        /// <summary>A character as the tavern holds one: body collider, animated body with a hand, a face with blinking eyes.</summary>
+        private static Character MakeCharacter(Character.Type type, bool barkeep = false)
+        {
+            GameObject go = new GameObject(barkeep ? "Barkeep" : type.ToString());
+            go.SetActive(false);
+            go.AddComponent<BoxCollider2D>().size = new Vector2(1f, 4f);
+            Character character = go.AddComponent<Character>();
+            character.type = type;
+            go.AddComponent<CharacterInteractable>();
+            HumanDialogue dialogue = barkeep ? go.AddComponent<BarkeepDialogue>() : go.AddComponent<CharacterDialogue>();
+            GameObject body = Child(go, "Body");
+            body.AddComponent<Animator>();
+            body.AddComponent<LerpScale>();
+            CharacterAnimationController anim = barkeep ? body.AddComponent<BarkeepAnimationController>() : body.AddComponent<CharacterAnimationController>();
+            if (!barkeep)
+            {
+                go.AddComponent<CharacterOverlapEffect>();
+            }
+            anim.leftHand = Child(body, "Hand", 0.5f, 0f).AddComponent<CharacterHand>();
+            GameObject face = Child(body, "Face", 0f, 1.5f);
+            dialogue.face = face.AddComponent<CharacterFace>();
+            face.AddComponent<HeadRotator>();
+            GameObject eyes = Child(face, "Eyes");
+            eyes.AddComponent<SpriteRenderer>();
+            dialogue.face.eyes = eyes.AddComponent<CharacterEyes>();
+            Set(dialogue.face, "headItemMarker", Child(face, "ItemMarker").transform);
+            Set(character, "layerSorter", body.AddComponent<RecursiveSortingOrder>());
+            character.animationController = anim;
+            character.Movement.animController = anim;
+            return character;
+        }
+
+        /// <summary>The barkeep as the tavern holds him: wandering wheelchair, side and front faces.</summary>
+        private static Character Barkeep()
+        {
+            Character barkeepCharacter = MakeCharacter(Character.Type.Other, true);
+            barkeepCharacter.transform.position = new Vector3(0f, 2.25f, 0f);
+            BarkeepNPC barkeep = barkeepCharacter.GetComponent<BarkeepNPC>() ?? barkeepCharacter.gameObject.AddComponent<BarkeepNPC>();
+            GameObject sideFace = barkeepCharacter.GetComponent<BarkeepDialogue>().face.gameObject;
+            GameObject frontFace = Child(barkeepCharacter.animationController.gameObject, "FrontFace", 0.5f, 1.5f);
+            frontFace.SetActive(false);
+            frontFace.AddComponent<CharacterFace>().eyes = Child(frontFace, "Eyes").AddComponent<CharacterEyes>();
+            frontFace.GetComponent<CharacterFace>().eyes.gameObject.AddComponent<SpriteRenderer>();
+            Set(frontFace.GetComponent<CharacterFace>(), "headItemMarker", Child(frontFace, "ItemMarker").transform);
+            frontFace.AddComponent<HeadRotator>();
+            Set(barkeepCharacter.GetComponent<BarkeepDialogue>(), "sideFace", sideFace);
+            Set(barkeepCharacter.GetComponent<BarkeepDialogue>(), "frontFace", frontFace);
+            Set(barkeep, "animController", barkeepCharacter.animationController);
+            GameObject wheelchair = new GameObject("Wheelchair");
+            wheelchair.AddComponent<AudioSource>();
+            Set(barkeep, "wheelchairAudio", wheelchair.AddComponent<RoomAudioSource>());
+            return barkeepCharacter;
+        }
+
+        [Fact]
+        public void FestivalDemoReloadAfterTheLastFlashbackPlaysTheEndingAndLoadsTheEndScreen()
+        {
+            ScriptDefines.SXSW_DEMO = true;
+            // The survivor flashback was the third part: the reload of the tavern plays the fourth.
+            SXSWIntroSequencer.demoProgress = 3;
+            Player.OpenScene("scene1_DEMO");
+            SceneLoader.Initialize();
+            Character barkeepCharacter = Barkeep();
+            BarkeepNPC barkeep = barkeepCharacter.GetComponent<BarkeepNPC>();
+            List<Character> characters = WalkableTavern(new[] { barkeepCharacter }, (Character.Type.Platformer, 6f), (Character.Type.Fighter, 10f));
+
+            GameObject gramophoneObject = new GameObject("Gramophone");
+            gramophoneObject.SetActive(false);
+            gramophoneObject.AddComponent<Animator>();
+            AudioSource music = new GameObject("GramophoneMusic").AddComponent<AudioSource>();
+            GramophoneInteractable gramophone = gramophoneObject.AddComponent<GramophoneInteractable>();
+            Set(gramophone, "audioSource", music.gameObject.AddComponent<RoomAudioSource>());
+            gramophoneObject.SetActive(true);
+            music.Play();
+            characters[1].Dialogue.mouth = Child(characters[1].Dialogue.face.gameObject, "Mouth").AddComponent<CharacterMouth>();
+            IdleChatter Chatter(string name) => Make<IdleChatter>(name, c => Set(c, "speakers", new List<HumanDialogue> { characters[1].Dialogue }));
+            IdleChatter chatter1 = Chatter("Chatter1");
+            IdleChatter chatter2 = Chatter("Chatter2");
+            Animator phoneAnim = new GameObject("Phone").AddComponent<Animator>();
+            phoneAnim.enabled = false;
+            AudioSource phoneAudio = phoneAnim.gameObject.AddComponent<AudioSource>();
+            phoneAudio.enabled = false;
+            Camera uiCamera = new GameObject("UICamera").AddComponent<Camera>();
+            Make<SXSWIntroSequencer>("SXSWIntroSequencer", s =>
+            {
+                Set(s, "barkeep", barkeep);
+                Set(s, "initialCharacter", characters[0]);
+                Set(s, "UICamera", uiCamera);
+                Set(s, "phoneAnim", phoneAnim);
+                Set(s, "phoneAudio", phoneAudio);
+                Set(s, "gramophone", gramophone);
+                Set(s, "chatter1", chatter1);
+                Set(s, "chatter2", chatter2);
+                s.part1Enable = new List<GameObject>();
+                s.part2Enable = new List<GameObject>();
+            });
+            Player.Run(10);
+            Assert.Equal(4, SXSWIntroSequencer.demoProgress);
+            Assert.Same(barkeepCharacter, CharacterSelector.instance.currentCharacter);
+            Assert.Equal(-2.75f, barkeepCharacter.transform.position.x);
+            Assert.Equal(4f, uiCamera.orthographicSize);
+
+            Assert.True(Player.RunUntil(() => SceneLoader.CurrentScene == "end_demo_SXSW", 3000));
+
+            Assert.True(phoneAnim.enabled);
+            Assert.False(music.isPlaying);
+            Assert.False(chatter1.enabled);
+            Assert.False(chatter2.enabled);
+            Assert.Empty(Player.Errors);
+        }
+
+        [Fact]
+        public void FinalSceneChoiceWaitsForTheCursorOnTheMarkerThenOpensTheHex()
+        {
+            Player.OpenScene("final_scene");
+            SceneLoader.Initialize();
+            Character barkeepCharacter = Barkeep();
+            WalkableTavern(new[] { barkeepCharacter }, (Character.Type.Platformer, 6f));
+            DialogueEvent opening = new DialogueEvent { id = "FinalSceneBarkeep1" };
+            opening.conditions.actorIds.Add("Barkeep");
+            opening.mainLines.Add(new DialogueEvent.Line("Barkeep", "[w:0.5]"));
+            EventManager.dialogueEvents.Add(opening);
+            KoreographyTrack track = new KoreographyTrack { EventID = "finalscene_1" };
+            track.AddEvent(new KoreographyEvent { StartSample = 22050, EndSample = 22050, Payload = new TextPayload { TextVal = "Pre Time Stop" } });
+            track.AddEvent(new KoreographyEvent { StartSample = 33075, EndSample = 33075, Payload = new TextPayload { TextVal = "Time Stop" } });
+            Koreography koreography = new Koreography { name = "finalscene_1" };
+            koreography.AddTrack(track);
+            Koreographer.Instance.LoadKoreography(koreography);
+            AudioController.Instance.SetLoop("finalscene_1");
+
+            GameObject artifact = new GameObject("Artifact");
+            artifact.AddComponent<Animation>();
+            artifact.AddComponent<JitterPosition>().enabled = false;
+            Transform marker = new GameObject("CursorMarker").transform;
+            marker.position = new Vector3(3f, 1f, 0f);
+            GameObject Inactive(string name)
+            {
+                GameObject go = new GameObject(name);
+                go.SetActive(false);
+                return go;
+            }
+            GameObject portalEdge = Inactive("PortalEdge");
+            GameObject windowPortal = Inactive("WindowPortal");
+            Make<FinalSceneSequencer>("FinalSceneSequencer", f =>
+            {
+                Set(f, "cam", Make<BasicCameraController>("Camera", c =>
+                {
+                    c.gameObject.AddComponent<Camera>();
+                    Set(c.gameObject.AddComponent<ScreenEffects>(), "fadeScreen", FadeScreen(c.transform));
+                }));
+                Set(f, "flasher", Make<LightningFlasher>("Flasher", l =>
+                {
+                    Set(l, "lightning", new GameObject("Lightning").AddComponent<SpriteRenderer>());
+                    Set(l, "lightningSprites", new List<Sprite> { null });
+                    Set(l, "startDelay", 1000f);
+                }));
+                Set(f, "artifact", artifact.transform);
+                Set(f, "artifactGlow", new GameObject("Glow").transform);
+                Set(f, "barkeepAnim", barkeepCharacter.animationController.GetComponent<Animator>());
+                Set(f, "barkeepSpeaker", barkeepCharacter.GetComponent<BarkeepDialogue>());
+                Set(f, "butlerAnim", new GameObject("Butler").AddComponent<Animator>());
+                Set(f, "characters", new List<Character>());
+                Set(f, "tableCorners", new List<Animation>());
+                Set(f, "windowPortal", windowPortal);
+                Set(f, "cursorMarker", marker);
+                Set(f, "effectsCamera", Inactive("EffectsCamera").AddComponent<Camera>());
+                Set(f, "edgeDistortion", Inactive("EdgeDistortion"));
+                Set(f, "edgeParticles", Inactive("EdgeParticles"));
+                Set(f, "portalEdge", portalEdge);
+                Set(f, "environmentAnim", new GameObject("Environment").AddComponent<Animation>());
+                Set(f, "spiderAnim", new GameObject("Spider").AddComponent<Animator>());
+                Set(f, "videoPlayer", new GameObject("Video").AddComponent<UnityEngine.Video.VideoPlayer>());
+            });
+
+            Assert.True(Player.RunUntil(() => Time.timeScale == 0.25f, 3000));
+            Assert.True(windowPortal.activeSelf);
+            Player.Run(300);
+            Assert.Equal(0.25f, Time.timeScale);
+            Assert.False(portalEdge.activeSelf);
+
+            Mouse.Position = Camera.main.WorldToScreenPoint(marker.position);
+            Assert.True(Player.RunUntil(() => portalEdge.activeSelf, 600));
+
+            Assert.Equal(1f, Time.timeScale);
+            Assert.False(Cursor.instance.enabled);
+            Assert.False(windowPortal.activeSelf);
+            Assert.Empty(Player.Errors);
         }
     }
 }

@@ -132,6 +132,10 @@ namespace Game.Tests
         {
             Player.OpenScene(scene);
             SceneLoader.Initialize();
+            // A fresh save: the save is static and outlives a test (a bought upgrade would change the units).
+            SaveLoad.SaveManager.saveFile = new SaveLoad.SaveFile();
+            // Nor do turns kept for a next scene (the map battle keeps them for the reverse battle).
+            typeof(TurnTracker).GetField("preservedTurns", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             Battle b = new Battle();
             // Made first so that its cancel check runs before the Cursor's click in a frame.
             GameObject managerObj = new GameObject("UnitManager");
@@ -373,6 +377,48 @@ namespace Game.Tests
             Assert.Equal(9999, b.survivor.stats.MoveRange);
         }
 
+        [Fact]
+        public void MapBattleStartsAtTheNodeAndTurnsIntoTheReverseBattle()
+        {
+            GameObject castle = new GameObject("Castle");
+            Battle b = MakeBattle("flashback_survivor_map_battle", "flashback_survivor_map", enemyHealth: 3, sequencer: obj =>
+            {
+                MapBattleSequencer scene = obj.AddComponent<MapBattleSequencer>();
+                Set(scene, "speakerIds", new List<string> { "survivor" });
+                SendMessageUpInteractable node = new GameObject("Node").AddComponent<SendMessageUpInteractable>();
+                node.transform.position = new Vector3(1f, 1f, 0f);
+                node.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(0.5f, 0.5f);
+                node.messageTarget = obj;
+                Set(scene, "node", node);
+                Set(scene, "castle", castle);
+                Set(scene, "castleMarker", castle.transform);
+                return scene;
+            });
+            Tracker(out UnityEngine.UI.Button reverse, out UnityEngine.UI.Button confirmButton);
+            // The survivor speaks for itself in this scene: the speaker sits on the unit.
+            HumanDialogue rust = b.survivor.gameObject.AddComponent<HumanDialogue>();
+            rust.face = new GameObject("Face").AddComponent<CharacterFace>();
+            rust.mouth = new GameObject("Mouth").AddComponent<CharacterMouth>();
+            rust.face.mouth = rust.mouth;
+            Set(b.sequencer, "rust", rust);
+            Set(b.sequencer, "reverseSurvivorPrefab", b.survivor);
+            Set(b.sequencer, "reverseRaiderPrefab", b.enemy);
+            Player.Run(60);
+            Assert.False(b.units.BattleStarted);
+
+            Click(new Vector2(1f, 1f));
+            Player.Run(400);
+            Assert.True(b.units.BattleStarted);
+            Click(At(1, 1));
+            Click(At(3, 1));
+            Player.Run(120);
+            Click(At(4, 1));
+            Player.Run(900);
+
+            Assert.True(Player.Errors.Count == 0, Errors());
+            Assert.Equal("flashback_survivor_reverse_battle", SceneLoader.CurrentScene);
+        }
+
         /// <summary>A speaking part under the unit, named by its actor id.</summary>
         private static HumanDialogue Speaker(Unit unit, string id)
         {
@@ -483,11 +529,24 @@ namespace Game.Tests
 
         private static MapNode Node(string name, int saveId, Vector2 pos, string eventId)
         {
+            return Node<MapNode>(name, saveId, pos, eventId);
+        }
+
+        /// <summary>Opens the map scene on a fresh save (the save is static and outlives a test).</summary>
+        private static void MapStart()
+        {
+            Player.OpenScene("flashback_survivor_map");
+            SceneLoader.Initialize();
+            SaveLoad.SaveManager.saveFile = new SaveLoad.SaveFile();
+        }
+
+        private static T Node<T>(string name, int saveId, Vector2 pos, string eventId) where T : MapNode
+        {
             GameObject obj = new GameObject(name);
             obj.SetActive(false);
             obj.transform.position = pos;
             obj.AddComponent<BoxCollider2D>().size = new Vector2(0.8f, 0.8f);
-            MapNode node = obj.AddComponent<MapNode>();
+            T node = obj.AddComponent<T>();
             node.saveLoadID = saveId;
             node.eventId = eventId;
             node.connectedNodes = new List<MapNode>();
@@ -496,19 +555,10 @@ namespace Game.Tests
             return node;
         }
 
-        [Fact]
-        public void MapWalksAlongNodesToAnEncounterAndLoadsIt()
+        /// <summary>The overworld: the walking figure on its start node, the map controller and the map camera; then the nodes wake.</summary>
+        private static PlayerMapMovement MapScene(MapNode start, params MapNode[] nodes)
         {
-            Player.OpenScene("flashback_survivor_map");
-            SceneLoader.Initialize();
-            MapNode a = Node("A", 1, new Vector2(-2f, 0f), "");
-            MapNode b = Node("B", 2, new Vector2(0f, 0f), "");
-            MapNode c = Node("C", 3, new Vector2(2f, 0f), "flashback_survivor_3");
-            a.connectedNodes.Add(b);
-            b.connectedNodes.Add(a);
-            b.connectedNodes.Add(c);
-            c.connectedNodes.Add(b);
-
+            MapNode a = start;
             GameObject playerObj = new GameObject("MapPlayer");
             playerObj.SetActive(false);
             playerObj.AddComponent<SpriteRenderer>();
@@ -528,7 +578,7 @@ namespace Game.Tests
 
             GameObject map = new GameObject("Map");
             map.AddComponent<MapController>();
-            map.AddComponent<MapNodeManager>().nodes = new List<MapNode> { a, b, c };
+            map.AddComponent<MapNodeManager>().nodes = new List<MapNode>(nodes);
 
             GameObject camObj = new GameObject("Main Camera");
             camObj.SetActive(false);
@@ -548,10 +598,27 @@ namespace Game.Tests
             }
             Set(mapCamera, "dustParticles", new GameObject("Dust").AddComponent<ParticleSystem>());
             camObj.SetActive(true);
-            Cursor cursor = AddCursor();
-            a.gameObject.SetActive(true);
-            b.gameObject.SetActive(true);
-            c.gameObject.SetActive(true);
+            AddCursor();
+            foreach (MapNode node in nodes)
+            {
+                node.gameObject.SetActive(true);
+            }
+            return walker;
+        }
+
+        [Fact]
+        public void MapWalksAlongNodesToAnEncounterAndLoadsIt()
+        {
+            MapStart();
+            MapNode a = Node("A", 1, new Vector2(-2f, 0f), "");
+            MapNode b = Node("B", 2, new Vector2(0f, 0f), "");
+            MapNode c = Node("C", 3, new Vector2(2f, 0f), "flashback_survivor_3");
+            a.connectedNodes.Add(b);
+            b.connectedNodes.Add(a);
+            b.connectedNodes.Add(c);
+            c.connectedNodes.Add(b);
+
+            PlayerMapMovement walker = MapScene(a, a, b, c);
             Player.Run(60);
             Assert.Same(a, walker.CurrentNode);
 
@@ -563,6 +630,115 @@ namespace Game.Tests
 
             Assert.True(Player.Errors.Count == 0, Errors());
             Assert.Equal("flashback_survivor_3", SceneLoader.CurrentScene);
+        }
+
+        /// <summary>A shop slot or panel button: a SendMessageUpInteractable reporting to the panel, with the named parts.</summary>
+        private static SendMessageUpInteractable PanelButton(string name, Vector2 pos, GameObject panel, params string[] parts)
+        {
+            GameObject obj = new GameObject(name);
+            obj.transform.SetParent(panel.transform);
+            obj.transform.position = pos;
+            obj.AddComponent<BoxCollider2D>().size = new Vector2(1f, 1f);
+            obj.AddComponent<SpriteRenderer>();
+            obj.AddComponent<MaterialSwapper>();
+            obj.AddComponent<RecursiveRendererSort>();
+            SendMessageUpInteractable button = obj.AddComponent<SendMessageUpInteractable>();
+            button.messageTarget = panel;
+            button.sendHoverOnMessage = true;
+            button.sendHoverOffMessage = true;
+            foreach (string part in parts)
+            {
+                GameObject child = new GameObject(part);
+                child.transform.SetParent(obj.transform, false);
+                if (part == "ScrapText" || part == "text")
+                {
+                    child.AddComponent<TMPro.TextMeshPro>();
+                }
+                else
+                {
+                    child.AddComponent<SpriteRenderer>();
+                }
+            }
+            return button;
+        }
+
+        [Fact]
+        public void MapShopSellsAnUpgradeForScrap()
+        {
+            MapStart();
+            GameData.SurvivorData.scrap = 5;
+            DialogueHandler handler = new GameObject("DialogueHandler").AddComponent<DialogueHandler>();
+            handler.zoomDuringDialogue = false;
+            handler.moveDuringDialogue = false;
+            MapNode a = Node("A", 1, new Vector2(-2f, -3f), "");
+            ShopMapNode shopNode = Node<ShopMapNode>("Shop", 2, new Vector2(0f, -3f), "");
+            a.connectedNodes.Add(shopNode);
+            shopNode.connectedNodes.Add(a);
+
+            UpgradeData armour = ScriptableObject.CreateInstance<UpgradeData>();
+            armour.name = "SurvivorHealth";
+            armour.displayedName = "Armour";
+            armour.description = "More health";
+            armour.scrapCost = 3;
+            GameObject shopObj = new GameObject("ScrapShop");
+            shopObj.SetActive(false);
+            shopObj.AddComponent<Animator>();
+            MapScrapShop shop = shopObj.AddComponent<MapScrapShop>();
+            GameObject mechanic = new GameObject("Mechanic");
+            mechanic.transform.SetParent(shopObj.transform);
+            Set(shop, "mechanic", mechanic.AddComponent<FlashbackSorceress.OverworldDialogue>());
+            // The mechanic's bubble prefab, as the Resources folder holds it.
+            System.Collections.IDictionary cache = (System.Collections.IDictionary)typeof(Resources).GetField("cache", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            cache["Prefabs/Dialogue/PixelDialogueBubble"] = new List<Object> { Resources.Load<GameObject>("Prefabs/Dialogue/DialogueBubble") };
+            Set(shop, "dialogueId", "survivor_shop");
+            Set(shop, "previousNode", a);
+            Set(shop, "glassesUpgrade", ScriptableObject.CreateInstance<UpgradeData>());
+            Set(shop, "inventory", new List<UpgradeData> { armour });
+            shopObj.SetActive(true);
+            Set(shopNode, "shop", shop);
+
+            GameObject panelObj = new GameObject("ScrapShopPanel");
+            panelObj.SetActive(false);
+            panelObj.AddComponent<Animator>();
+            ScrapShopPanel panel = panelObj.AddComponent<ScrapShopPanel>();
+            SendMessageUpInteractable slot = PanelButton("Slot1", new Vector2(-2f, 2f), panelObj, "icon", "delimiter", "scrap_icon", "ScrapText");
+            SendMessageUpInteractable owned = PanelButton("Owned1", new Vector2(-2f, -1f), panelObj, "icon");
+            SendMessageUpInteractable buy = PanelButton("Buy", new Vector2(2f, 2f), panelObj, "text");
+            Set(panel, "infoScreen", new GameObject("Info"));
+            Set(panel, "nameText", new GameObject("Name").AddComponent<TMPro.TextMeshPro>());
+            Set(panel, "descriptionText", new GameObject("Description").AddComponent<TMPro.TextMeshPro>());
+            Set(panel, "shopInteractables", new List<InteractableObject> { slot });
+            Set(panel, "ownedInteractables", new List<InteractableObject> { owned });
+            Set(panel, "backButton", PanelButton("Back", new Vector2(2f, -1f), panelObj));
+            Set(panel, "buyButton", buy);
+            GameObject scrapObj = new GameObject("ScrapPanel");
+            scrapObj.SetActive(false);
+            ScrapPanel scrap = scrapObj.AddComponent<ScrapPanel>();
+            Set(scrap, "icon", new GameObject("ScrapIcon").AddComponent<SpriteRenderer>());
+            Set(scrap, "text", new GameObject("ScrapCount").AddComponent<TMPro.TextMeshPro>());
+            Set(scrap, "panel", new GameObject("ScrapSlide").AddComponent<SecondaryPosition>());
+            scrapObj.SetActive(true);
+            Set(panel, "scrapPanel", scrap);
+            panelObj.SetActive(true);
+
+            PlayerMapMovement walker = MapScene(a, a, shopNode);
+            Player.Run(60);
+            Assert.False(panelObj.activeSelf);
+
+            Click(new Vector2(0f, -3f));
+            Player.Run(180);
+            Assert.Same(shopNode, walker.CurrentNode);
+            Assert.True(panelObj.activeSelf);
+            Assert.Equal("x3", slot.transform.Find("ScrapText").GetComponent<TMPro.TextMeshPro>().text);
+
+            Click(new Vector2(-2f, 2f));
+            Click(new Vector2(2f, 2f));
+            Player.Run(120);
+
+            Assert.True(Player.Errors.Count == 0, Errors());
+            Assert.Equal(2, GameData.SurvivorData.scrap);
+            Assert.Contains(armour, GameData.SurvivorData.Upgrades);
+            Assert.False(slot.transform.Find("ScrapText").gameObject.activeSelf);
         }
 
         private static SendMessageUpInteractable UpgradeButton(string name, Vector2 pos, GameObject target)

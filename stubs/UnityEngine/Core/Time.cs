@@ -34,7 +34,10 @@ namespace UnityEngine
         public static float deltaTime { get { return inFixedStep ? fixedDeltaTime : FrameLength * scale; } }
         public static float unscaledDeltaTime { get { return FrameLength; } }
         public static float smoothDeltaTime { get { return deltaTime; } }
-        public static float time { get; internal set; }
+        // Kept in double as Unity does inside, so tiny scaled steps (timeScale 0.0001) still add up late in a scene.
+        internal static double timeAsDoubleValue;
+        public static float time { get { return (float)timeAsDoubleValue; } internal set { timeAsDoubleValue = value; } }
+        public static double timeAsDouble { get { return timeAsDoubleValue; } }
         public static float unscaledTime { get; internal set; }
         public static float realtimeSinceStartup { get { return unscaledTime; } }
         public static float fixedTime { get; internal set; }

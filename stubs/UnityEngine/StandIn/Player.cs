@@ -87,7 +87,7 @@ namespace UnityEngine.StandIn
             InputState.NextFrame();
             float scaled = Time.FrameLength * Time.timeScale;
             Time.unscaledTime += Time.FrameLength;
-            Time.time += scaled;
+            Time.timeAsDoubleValue += scaled;
             RunStarts();
             fixedAccumulator += scaled;
             while (Time.fixedDeltaTime > 0f && fixedAccumulator >= Time.fixedDeltaTime - 1e-6f)
