@@ -34,7 +34,7 @@ namespace Game.Tests
         public void DemoPlacesAndSelectsItsCharacterShowsItsInterfaceAndFStartsTheFlashback()
         {
             Character platformer = MakeTavern(Character.Type.Platformer);
-            MakeCursor();
+            AddCursor();
             GameObject demoInterface = new GameObject("DemoInterface");
             demoInterface.SetActive(false);
             GameObject demoObject = new GameObject("DemoHandler");
@@ -67,7 +67,7 @@ namespace Game.Tests
         {
             GameOptions.options.skippableDialogue = true;
             MakeTavern(Character.Type.Platformer);
-            DialogueHandler handler = new GameObject("DialogueHandler").AddComponent<DialogueHandler>();
+            DialogueHandler handler = UnityEngine.Object.FindObjectOfType<DialogueHandler>();
             handler.zoomDuringDialogue = false;
             handler.moveDuringDialogue = false;
             HumanDialogue speaker = Speaker("SpeakerA", 4f);
@@ -93,92 +93,13 @@ namespace Game.Tests
             Assert.Empty(Player.Errors);
         }
 
-        // ---- helpers (the tavern as TavernTests builds it, cut to what these tests need) ----
+        // ---- helpers ----
 
-        private static GameObject Child(GameObject parent, string name, float x = 0f, float y = 0f)
-        {
-            GameObject child = new GameObject(name);
-            child.transform.SetParent(parent.transform, false);
-            child.transform.localPosition = new Vector3(x, y, 0f);
-            return child;
-        }
-
-        private static Character MakeCharacter(Character.Type type)
-        {
-            GameObject go = new GameObject(type.ToString());
-            go.SetActive(false);
-            go.AddComponent<BoxCollider2D>().size = new Vector2(1f, 4f);
-            Character character = go.AddComponent<Character>();
-            character.type = type;
-            go.AddComponent<CharacterInteractable>();
-            CharacterDialogue dialogue = go.AddComponent<CharacterDialogue>();
-            GameObject body = Child(go, "Body");
-            body.AddComponent<Animator>();
-            CharacterAnimationController anim = body.AddComponent<CharacterAnimationController>();
-            anim.leftHand = Child(body, "Hand", 0.5f, 0f).AddComponent<CharacterHand>();
-            GameObject face = Child(body, "Face", 0f, 1.5f);
-            dialogue.face = face.AddComponent<CharacterFace>();
-            Set(dialogue.face, "headItemMarker", Child(face, "ItemMarker").transform);
-            Set(character, "layerSorter", body.AddComponent<RecursiveSortingOrder>());
-            character.animationController = anim;
-            character.Movement.animController = anim;
-            return character;
-        }
-
-        /// <summary>
-        /// The tavern's first floor (x -20..20) under the world manager, one character saved there at
-        /// x 0, the selector with its portraits, the camera with its fade and the flashback manager.
-        /// </summary>
+        /// <summary>The walkable tavern with one character saved on its first floor at x 0.</summary>
         private static Character MakeTavern(Character.Type type)
         {
             Player.OpenScene("scene1");
-            GameObject worldObject = new GameObject("World");
-            worldObject.SetActive(false);
-            WorldManager world = worldObject.AddComponent<WorldManager>();
-            GameObject floorObject = Child(worldObject, "FIRST FLOOR");
-            Room floor = floorObject.AddComponent<Room>();
-            floor.type = Room.Type.FirstFloor;
-            floor.leftBound = Child(floorObject, "LeftBound", -20f).transform;
-            floor.rightBound = Child(floorObject, "RightBound", 20f).transform;
-            floor.floorHeightMarker = Child(floorObject, "Floor").transform;
-            world.rooms = new List<Room> { floor };
-            Character character = MakeCharacter(type);
-            SaveManager.saveFile.activeCharacter = type;
-            SaveManager.saveFile.characterRoomPlacements.Add(new RoomPlacement { character = type, roomName = "FIRST FLOOR", position = Vector2.zero });
-
-            GameObject selectorObject = new GameObject("CharacterSelector");
-            selectorObject.SetActive(false);
-            CharacterSelector selector = selectorObject.AddComponent<CharacterSelector>();
-            Set(selector, "characters", new List<Character> { character });
-            GameObject pointer = Child(selectorObject, "SelectionPointer");
-            pointer.AddComponent<Animator>();
-            Set(selector, "selectionPointer", pointer.transform);
-            Set(selector, "portraits", new GameObject("Portraits").AddComponent<CharacterSelectionPortraits>());
-
-            GameObject cameraObject = new GameObject("Main Camera");
-            cameraObject.SetActive(false);
-            cameraObject.tag = "MainCamera";
-            cameraObject.transform.position = new Vector3(0f, 0f, -10f);
-            cameraObject.AddComponent<Camera>();
-            ScreenEffects effects = cameraObject.AddComponent<ScreenEffects>();
-            cameraObject.AddComponent<UnityStandardAssets.ImageEffects.ColorCorrectionCurves>().enabled = false;
-            GameObject fade = Child(cameraObject, "Fade");
-            fade.AddComponent<SpriteRenderer>();
-            Set(effects, "fadeScreen", fade.AddComponent<LinearLerpAlpha>());
-            Set(cameraObject.AddComponent<TavernCameraController>(), "lightCamera", Child(cameraObject, "LightCamera").AddComponent<Camera>());
-            new GameObject("FlashbackManager").AddComponent<FlashbackManager>();
-
-            character.gameObject.SetActive(true);
-            selectorObject.SetActive(true);
-            cameraObject.SetActive(true);
-            worldObject.SetActive(true);
-            return character;
-        }
-
-        /// <summary>The game's cursor, with its visible pointer (the flashback hides it).</summary>
-        private static void MakeCursor()
-        {
-            AddCursor();
+            return WalkableTavern(MainCamera(), null, (type, 0f))[0];
         }
 
         /// <summary>A talking character as DialogueTests builds one: its name is its actor id, with a face and a mouth.</summary>

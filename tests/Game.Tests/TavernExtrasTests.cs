@@ -60,116 +60,6 @@ namespace Game.Tests
             Player.Run(2);
         }
 
-        private static GameObject Child(GameObject parent, string name, float x = 0f, float y = 0f)
-        {
-            GameObject child = new GameObject(name);
-            child.transform.SetParent(parent.transform, false);
-            child.transform.localPosition = new Vector3(x, y, 0f);
-            return child;
-        }
-
-        /// <summary>
-        /// The tavern around the test's camera: a first floor (x -20..20, floor at 0) under the world manager,
-        /// the given characters there at their x (the first one selected), the selector, the camera's effects
-        /// and follower, the door hint, the dialogue handler and the flashback manager; extra characters the save
-        /// does not place (the barkeep) stand on the floor where they were built.
-        /// </summary>
-        private List<Character> MakeTavern(Character[] extras, params (Character.Type type, float x)[] placements)
-        {
-            EventManager.Initialize();
-            EventManager.dialogueEvents.Clear();
-            GameObject worldObject = new GameObject("World");
-            worldObject.SetActive(false);
-            WorldManager world = worldObject.AddComponent<WorldManager>();
-            GameObject floorObject = Child(worldObject, "FIRST FLOOR");
-            Room floor = floorObject.AddComponent<Room>();
-            floor.type = Room.Type.FirstFloor;
-            floor.leftBound = Child(floorObject, "LeftBound", -20f).transform;
-            floor.rightBound = Child(floorObject, "RightBound", 20f).transform;
-            floor.floorHeightMarker = Child(floorObject, "Floor").transform;
-            world.rooms = new List<Room> { floor };
-            SaveManager.saveFile.activeCharacter = placements[0].type;
-            List<Character> characters = new List<Character>();
-            foreach (var placement in placements)
-            {
-                characters.Add(MakeCharacter(placement.type));
-                SaveManager.saveFile.characterRoomPlacements.Add(new RoomPlacement { character = placement.type, roomName = "FIRST FLOOR", position = new Vector2(placement.x, 0f) });
-            }
-
-            foreach (Character extra in extras ?? new Character[0])
-            {
-                extra.currentRoom = floor;
-                extra.transform.SetParent(floor.transform, true);
-                characters.Add(extra);
-            }
-
-            GameObject selectorObject = new GameObject("CharacterSelector");
-            selectorObject.SetActive(false);
-            CharacterSelector selector = selectorObject.AddComponent<CharacterSelector>();
-            Set(selector, "characters", new List<Character>(characters));
-            GameObject pointer = Child(selectorObject, "SelectionPointer");
-            pointer.AddComponent<Animator>();
-            Set(selector, "selectionPointer", pointer.transform);
-            Set(selector, "portraits", new GameObject("Portraits").AddComponent<CharacterSelectionPortraits>());
-
-            GameObject cameraObject = camera.gameObject;
-            cameraObject.SetActive(false);
-            ScreenEffects effects = cameraObject.AddComponent<ScreenEffects>();
-            cameraObject.AddComponent<UnityStandardAssets.ImageEffects.ColorCorrectionCurves>().enabled = false;
-            GameObject fade = Child(cameraObject, "Fade");
-            fade.AddComponent<SpriteRenderer>();
-            Set(effects, "fadeScreen", fade.AddComponent<LinearLerpAlpha>());
-            Set(cameraObject.AddComponent<TavernCameraController>(), "lightCamera", Child(cameraObject, "LightCamera").AddComponent<Camera>());
-
-            GameObject hints = new GameObject("ControlsHints");
-            hints.SetActive(false);
-            Set(hints.AddComponent<ControlsHintManager>(), "enterDoorHint", Child(hints, "EnterDoorHint").AddComponent<ControlsHint>());
-            new GameObject("DialogueHandler").AddComponent<DialogueHandler>();
-            new GameObject("FlashbackManager").AddComponent<FlashbackManager>();
-
-            foreach (Character character in characters)
-            {
-                character.gameObject.SetActive(true);
-            }
-            selectorObject.SetActive(true);
-            cameraObject.SetActive(true);
-            worldObject.SetActive(true);
-            hints.SetActive(true);
-            return characters;
-        }
-
-        /// <summary>A character as the tavern holds one: body collider, animated body with a hand, a face with blinking eyes.</summary>
-        private static Character MakeCharacter(Character.Type type, bool barkeep = false)
-        {
-            GameObject go = new GameObject(barkeep ? "Barkeep" : type.ToString());
-            go.SetActive(false);
-            go.AddComponent<BoxCollider2D>().size = new Vector2(1f, 4f);
-            Character character = go.AddComponent<Character>();
-            character.type = type;
-            go.AddComponent<CharacterInteractable>();
-            HumanDialogue dialogue = barkeep ? go.AddComponent<BarkeepDialogue>() : go.AddComponent<CharacterDialogue>();
-            GameObject body = Child(go, "Body");
-            body.AddComponent<Animator>();
-            body.AddComponent<LerpScale>();
-            CharacterAnimationController anim = barkeep ? body.AddComponent<BarkeepAnimationController>() : body.AddComponent<CharacterAnimationController>();
-            if (!barkeep)
-            {
-                go.AddComponent<CharacterOverlapEffect>();
-            }
-            anim.leftHand = Child(body, "Hand", 0.5f, 0f).AddComponent<CharacterHand>();
-            GameObject face = Child(body, "Face", 0f, 1.5f);
-            dialogue.face = face.AddComponent<CharacterFace>();
-            face.AddComponent<HeadRotator>();
-            GameObject eyes = Child(face, "Eyes");
-            eyes.AddComponent<SpriteRenderer>();
-            dialogue.face.eyes = eyes.AddComponent<CharacterEyes>();
-            Set(dialogue.face, "headItemMarker", Child(face, "ItemMarker").transform);
-            Set(character, "layerSorter", body.AddComponent<RecursiveSortingOrder>());
-            character.animationController = anim;
-            character.Movement.animController = anim;
-            return character;
-        }
-
         [Fact]
         public void CrankedOvenBakesTheUncookedPieThenBurnsIt()
         {
@@ -259,7 +149,7 @@ namespace Game.Tests
         public void FillingTheCauldronLetsTheSorceressLieOnTheLabBenchAndStartsHerFlashback()
         {
             GameData.SetFlagValue(GameData.MainProgressFlag.GameStarted);
-            Character sorceress = MakeTavern(null, (Character.Type.Sorceress, 0f))[0];
+            Character sorceress = WalkableTavern(camera.gameObject, null, (Character.Type.Sorceress, 0f))[0];
 
             GameObject cauldronObject = new GameObject("LabCauldron");
             cauldronObject.SetActive(false);
@@ -443,7 +333,7 @@ namespace Game.Tests
             BarkeepNPC barkeep = barkeepCharacter.GetComponent<BarkeepNPC>() ?? barkeepCharacter.gameObject.AddComponent<BarkeepNPC>();
             Set(barkeep, "animController", barkeepCharacter.animationController);
             Set(barkeep, "wheelchairAudio", wheelchair.AddComponent<RoomAudioSource>());
-            List<Character> characters = MakeTavern(new[] { barkeepCharacter }, (Character.Type.Platformer, 6f), (Character.Type.Fighter, 10f));
+            List<Character> characters = WalkableTavern(camera.gameObject, new[] { barkeepCharacter }, (Character.Type.Platformer, 6f), (Character.Type.Fighter, 10f));
             Character platformer = characters[0];
             foreach (string id in new[] { "BarkeepIntroPhonecall", "BarkeepIntroPhonecall2" })
             {

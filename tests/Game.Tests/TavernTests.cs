@@ -28,14 +28,6 @@ namespace Game.Tests
             Dispose();
         }
 
-        private static GameObject Child(GameObject parent, string name, float x = 0f, float y = 0f)
-        {
-            GameObject child = new GameObject(name);
-            child.transform.SetParent(parent.transform, false);
-            child.transform.localPosition = new Vector3(x, y, 0f);
-            return child;
-        }
-
         /// <summary>A room with its bounds markers and a floor marker at the given height.</summary>
         private static Room MakeRoom(string name, Room.Type type, float left, float right, float floorY, Room containing = null)
         {
@@ -47,29 +39,6 @@ namespace Game.Tests
             room.rightBound = Child(go, "RightBound", right).transform;
             room.floorHeightMarker = Child(go, "Floor", 0f, floorY).transform;
             return room;
-        }
-
-        /// <summary>A character as the tavern holds one: body collider, animated body with a hand, and a face.</summary>
-        private static Character MakeCharacter(Character.Type type)
-        {
-            GameObject go = new GameObject(type.ToString());
-            go.SetActive(false);
-            go.AddComponent<BoxCollider2D>().size = new Vector2(1f, 4f);
-            Character character = go.AddComponent<Character>();
-            character.type = type;
-            go.AddComponent<CharacterInteractable>();
-            CharacterDialogue dialogue = go.AddComponent<CharacterDialogue>();
-            GameObject body = Child(go, "Body");
-            body.AddComponent<Animator>();
-            CharacterAnimationController anim = body.AddComponent<CharacterAnimationController>();
-            anim.leftHand = Child(body, "Hand", 0.5f, 0f).AddComponent<CharacterHand>();
-            GameObject face = Child(body, "Face", 0f, 1.5f);
-            dialogue.face = face.AddComponent<CharacterFace>();
-            Set(dialogue.face, "headItemMarker", Child(face, "ItemMarker").transform);
-            Set(character, "layerSorter", body.AddComponent<RecursiveSortingOrder>());
-            character.animationController = anim;
-            character.Movement.animController = anim;
-            return character;
         }
 
         private sealed class Tavern
@@ -104,6 +73,9 @@ namespace Game.Tests
             t.world = worldObject.AddComponent<WorldManager>();
             t.floor = MakeRoom("FIRST FLOOR", Room.Type.FirstFloor, -20f, 20f, 0f);
             t.guestRoom = MakeRoom("GUEST ROOM 1", Room.Type.GuestRoom1, -10f, 16f, 0f, t.floor);
+            t.floor.transform.SetParent(t.world.transform);
+            t.guestRoom.transform.SetParent(t.world.transform);
+            t.world.rooms = new List<Room> { t.floor, t.guestRoom };
             SaveManager.saveFile.activeCharacter = active;
             foreach (var placement in placements)
             {
@@ -111,46 +83,12 @@ namespace Game.Tests
                 SaveManager.saveFile.characterRoomPlacements.Add(new RoomPlacement { character = placement.type, roomName = placement.room, position = new Vector2(placement.x, 0f) });
             }
 
-            GameObject selectorObject = new GameObject("CharacterSelector");
-            selectorObject.SetActive(false);
-            t.selector = selectorObject.AddComponent<CharacterSelector>();
-            Set(t.selector, "characters", new List<Character>(t.characters));
-            GameObject pointer = Child(selectorObject, "SelectionPointer");
-            pointer.AddComponent<Animator>();
-            Set(t.selector, "selectionPointer", pointer.transform);
-            Set(t.selector, "portraits", new GameObject("Portraits").AddComponent<CharacterSelectionPortraits>());
-
-            GameObject cameraObject = new GameObject("Main Camera");
-            cameraObject.SetActive(false);
-            cameraObject.tag = "MainCamera";
-            cameraObject.transform.position = new Vector3(0f, 0f, -10f);
-            cameraObject.AddComponent<Camera>();
-            ScreenEffects effects = cameraObject.AddComponent<ScreenEffects>();
-            cameraObject.AddComponent<UnityStandardAssets.ImageEffects.ColorCorrectionCurves>().enabled = false;
-            GameObject fade = Child(cameraObject, "Fade");
-            t.fade = fade.AddComponent<SpriteRenderer>();
-            Set(effects, "fadeScreen", fade.AddComponent<LinearLerpAlpha>());
-            t.camera = cameraObject.AddComponent<TavernCameraController>();
-            Set(t.camera, "lightCamera", Child(cameraObject, "LightCamera").AddComponent<Camera>());
-
-            t.floor.transform.SetParent(t.world.transform);
-            t.guestRoom.transform.SetParent(t.world.transform);
-            t.world.rooms = new List<Room> { t.floor, t.guestRoom };
-
-            GameObject hints = new GameObject("ControlsHints");
-            hints.SetActive(false);
-            Set(hints.AddComponent<ControlsHintManager>(), "enterDoorHint", Child(hints, "EnterDoorHint").AddComponent<ControlsHint>());
-            t.dialogue = new GameObject("DialogueHandler").AddComponent<DialogueHandler>();
-            new GameObject("FlashbackManager").AddComponent<FlashbackManager>();
-
-            foreach (Character character in t.characters)
-            {
-                character.gameObject.SetActive(true);
-            }
-            selectorObject.SetActive(true);
-            cameraObject.SetActive(true);
-            t.world.gameObject.SetActive(true);
-            hints.SetActive(true);
+            GameObject cameraObject = MainCamera();
+            TavernServices(t.characters, cameraObject, worldObject);
+            t.selector = UnityEngine.Object.FindObjectOfType<CharacterSelector>();
+            t.camera = cameraObject.GetComponent<TavernCameraController>();
+            t.fade = cameraObject.transform.Find("Fade").GetComponent<SpriteRenderer>();
+            t.dialogue = UnityEngine.Object.FindObjectOfType<DialogueHandler>();
             return t;
         }
 
@@ -168,11 +106,6 @@ namespace Game.Tests
         }
 
         /// <summary>The game's cursor on the main camera, with its visible pointer.</summary>
-        private static void MakeCursor()
-        {
-            AddCursor();
-        }
-
         /// <summary>Moves the mouse onto a world point and clicks there.</summary>
         private static void ClickAt(Vector3 world)
         {
@@ -289,7 +222,7 @@ namespace Game.Tests
             ObjectSlot table = MakeSlot(t.floor, "Table", -3f, 1f);
             CellarChestKeyGrabbable key = MakeItem<CellarChestKeyGrabbable>(t.floor, "CellarChestKey", 3.2f, 1.3f);
             t.world.gameObject.AddComponent<ItemManager>();
-            MakeCursor();
+            AddCursor();
             Character platformer = t.Get(Character.Type.Platformer);
             Player.Run(120);
             Assert.Same(key, shelf.currentObject);
@@ -316,7 +249,7 @@ namespace Game.Tests
         public void WalkingIntoADialogueTriggerRunsItsDialogueSetsItsFlagAndStartsTheFlashback()
         {
             Tavern t = MakeTavern(Character.Type.Fighter, (Character.Type.Fighter, "FIRST FLOOR", 0f));
-            MakeCursor();
+            AddCursor();
             DialogueSpeaker barkeep = Child(t.floor.gameObject, "Barkeep", 7f, 2.25f).AddComponent<DialogueSpeaker>();
             GameObject volumeObject = Child(t.floor.gameObject, "FighterTrigger", 3f, 2f);
             volumeObject.SetActive(false);
@@ -356,7 +289,7 @@ namespace Game.Tests
         public void OpeningTheChestWithTheKeyStartsThePlatformersFlashbackWhoeverHoldsIt()
         {
             Tavern t = MakeTavern(Character.Type.Fighter, (Character.Type.Fighter, "FIRST FLOOR", 0f));
-            MakeCursor();
+            AddCursor();
             CellarChestKeyGrabbable key = MakeItem<CellarChestKeyGrabbable>(t.floor, "CellarChestKey", 2f, 1f);
             GameObject chest = Child(t.floor.gameObject, "TreasureChest", -3f, 1f);
             chest.AddComponent<BoxCollider2D>().size = new Vector2(1.5f, 1f);
