@@ -3,7 +3,7 @@ namespace UnityEngine
 {
     /// <summary>
     /// Each fixed step a dynamic body gains gravity (Physics2D.gravity * gravityScale, only when
-    /// gravityScale is not 0) and its queued forces, then moves its transform by velocity and turns
+    /// gravityScale is not 0) and its queued forces, is damped by drag, then moves its transform by velocity and turns
     /// it by angularVelocity. A kinematic body only moves by its velocity. A sleeping body stays put.
     /// </summary>
     public class Rigidbody2D : Component
@@ -33,6 +33,9 @@ namespace UnityEngine
 
         /// <summary>A kinematic body ignores gravity and forces but still moves by its velocity.</summary>
         public bool isKinematic { get; set; }
+
+        /// <summary>Linear drag: each step velocity is scaled by 1 / (1 + dt * drag), as Box2D damps it.</summary>
+        public float drag { get; set; }
 
         /// <summary>Multiplier of Physics2D.gravity; Unity's default is 1.</summary>
         public float gravityScale { get; set; } = 1f;
@@ -111,6 +114,7 @@ namespace UnityEngine
                     linearVelocity += Physics2D.gravity * (gravityScale * dt);
                 }
                 linearVelocity += pendingForce / SafeMass * dt;
+                linearVelocity *= 1f / (1f + dt * drag);
             }
             pendingForce = Vector2.zero;
 
