@@ -9,15 +9,8 @@ using Xunit;
 
 namespace Game.Tests
 {
-    public class SorceressItemTests : StandInTest
+    public class SorceressItemTests : SorceressTest
     {
-        /// <summary>Puts an asset the test built where Resources.Load finds it, as the game's Resources folder holds it.</summary>
-        private static void Asset(string path, Object asset)
-        {
-            System.Collections.IDictionary cache = (System.Collections.IDictionary)typeof(Resources).GetField("cache", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-            cache[path] = new List<Object> { asset };
-        }
-
         /// <summary>An item asset of the game's item folder, so the inventory's references find it.</summary>
         private static ItemData Item(string name, int goldValue = 0, int healing = 0)
         {
@@ -35,100 +28,6 @@ namespace Game.Tests
             }
             Asset("Data/FlashbackSorceress/Items/" + name, item);
             return item;
-        }
-
-        /// <summary>The overworld scene's camera, dialogue handler and loaded save.</summary>
-        private static void Overworld(string scene)
-        {
-            Player.OpenScene(scene);
-            SceneLoader.Initialize();
-            SaveManager.saveFile = new SaveFile();
-            SaveManager.Load();
-            new GameObject("DialogueHandler").AddComponent<DialogueHandler>();
-            GameObject cam = new GameObject("Main Camera");
-            cam.tag = "MainCamera";
-            cam.SetActive(false);
-            cam.AddComponent<Camera>();
-            cam.AddComponent<UnityStandardAssets.ImageEffects.VignetteAndChromaticAberration>();
-            GameObject fade = new GameObject("Fade");
-            fade.transform.SetParent(cam.transform, false);
-            fade.AddComponent<SpriteRenderer>();
-            Set(cam.AddComponent<ScreenEffects>(), "fadeScreen", fade.AddComponent<LinearLerpAlpha>());
-            OverworldCameraController controller = cam.AddComponent<OverworldCameraController>();
-            Set(controller, "motionSmoothCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f));
-            GameObject uiCamera = new GameObject("UICamera");
-            uiCamera.transform.SetParent(cam.transform, false);
-            controller.UICamera = uiCamera.AddComponent<Camera>();
-            foreach (string mist in new[] { "mist1", "mist2" })
-            {
-                MeshRenderer renderer = new GameObject(mist).AddComponent<MeshRenderer>();
-                renderer.sharedMaterial = new Material(Shader.Find("Mist"));
-                Set(controller, mist, renderer);
-            }
-            cam.SetActive(true);
-        }
-
-        /// <summary>The player as the overworld scenes hold it: body, collider, mover, sprite and animated child.</summary>
-        private static OverworldPlayerController Hero(Vector2 position)
-        {
-            GameObject hero = new GameObject("Player");
-            hero.SetActive(false);
-            hero.transform.position = position;
-            hero.AddComponent<Rigidbody2D>();
-            hero.AddComponent<BoxCollider2D>().size = new Vector2(0.5f, 0.5f);
-            hero.AddComponent<SpriteRenderer>();
-            GameObject body = new GameObject("Anim");
-            body.transform.SetParent(hero.transform, false);
-            OverworldCharacterAnim anim = body.AddComponent<OverworldCharacterAnim>();
-            foreach (string side in new[] { "frontAnim", "backAnim", "sideAnim" })
-            {
-                GameObject view = new GameObject(side);
-                view.transform.SetParent(body.transform, false);
-                view.AddComponent<SpriteRenderer>();
-                Set(anim, side, view.AddComponent<Animator>());
-            }
-            OverworldMovement movement = hero.AddComponent<OverworldMovement>();
-            movement.moveSpeed = 4f;
-            Set(movement, "anim", anim);
-            OverworldPlayerController player = hero.AddComponent<OverworldPlayerController>();
-            player.movementEnabled = true;
-            player.loadSavedPosition = true;
-            hero.SetActive(true);
-            return player;
-        }
-
-        /// <summary>The text box that tells of finds.</summary>
-        private static BattleTextDisplayer TextBox()
-        {
-            GameObject box = new GameObject("BattleText");
-            box.AddComponent<Animation>();
-            box.AddComponent<TMPro.TextMeshPro>();
-            BattleTextDisplayer text = box.AddComponent<BattleTextDisplayer>();
-            Set(text, "anim", box.GetComponent<Animation>());
-            Set(text, "text", box.AddComponent<SequentialText>());
-            return text;
-        }
-
-        private static UnitPanel Panel()
-        {
-            GameObject root = new GameObject("PartyUI");
-            root.SetActive(false);
-            UnitPanel panel = root.AddComponent<UnitPanel>();
-            foreach (string text in new[] { "healthText", "manaText", "nameText" })
-            {
-                Set(panel, text, new GameObject(text).AddComponent<TMPro.TextMeshPro>());
-            }
-            foreach (string bar in new[] { "healthBar", "manaBar" })
-            {
-                LayeredHealthBar layered = new GameObject(bar).AddComponent<LayeredHealthBar>();
-                GameObject top = new GameObject("Top");
-                top.AddComponent<SpriteRenderer>();
-                Set(layered, "topLayer", top.transform);
-                Set(panel, bar, layered);
-            }
-            Set(panel, "portraitParent", new GameObject("Portraits").transform);
-            root.SetActive(true);
-            return panel;
         }
 
         private static GameObject Clickable(string name, Vector3 position, Transform parent = null)
@@ -191,14 +90,6 @@ namespace Game.Tests
             return panel;
         }
 
-        private static void Click(Vector3 world)
-        {
-            Mouse.Position = Camera.main.WorldToScreenPoint(world);
-            Player.Run(3);
-            Buttons.Press("Confirm");
-            Player.Run(3);
-        }
-
         [Fact]
         public void ClickingAPotionInTheItemPanelAndSayingYesHealsTheParty()
         {
@@ -209,7 +100,7 @@ namespace Game.Tests
             GameData.SorceressData.AddItem(potion);
             UnitInfo chandrelle = GameData.SorceressData.partyData[0];
             chandrelle.currentHealth = 50;
-            Hero(new Vector2(-12f, 7.5f));
+            Hero(new Vector2(-12f, 7.5f), true);
             ItemPanelInteractable panel = ItemPanel(out SendMessageUpInteractable yes);
             InventorySlotInteractable slot = panel.GetComponentInChildren<InventorySlotInteractable>();
             Player.Run(30);
@@ -233,7 +124,7 @@ namespace Game.Tests
         {
             Overworld("flashback_sorceress_2");
             ItemData ring = Item("SilverRing");
-            Hero(new Vector2(-12f, 7.5f));
+            Hero(new Vector2(-12f, 7.5f), true);
             ItemPanel(out _);
             BattleTextDisplayer text = BattleTextDisplayer.instance;
             GameObject loot = Clickable("Ring", new Vector3(-10f, 7.5f, 0f));
@@ -286,7 +177,7 @@ namespace Game.Tests
             Overworld("flashback_sorceress_2");
             Asset("Prefabs/Dialogue/PixelDialogueBubble", Resources.Load<GameObject>("Prefabs/Dialogue/DialogueBubble"));
             GameData.SorceressData.gold = 30;
-            Hero(new Vector2(-12f, 7.5f));
+            Hero(new Vector2(-12f, 7.5f), true);
             ItemPanel(out _);
             GameObject keeperObject = new GameObject("ShopKeep");
             keeperObject.transform.position = new Vector3(-8f, 9f, 0f);
@@ -315,7 +206,7 @@ namespace Game.Tests
             Overworld("flashback_sorceress_2");
             ItemData key = Item("RustyKey");
             GameData.SorceressData.AddItem(key);
-            Hero(new Vector2(-12f, 7.5f));
+            Hero(new Vector2(-12f, 7.5f), true);
             ItemPanel(out _);
             GameObject gate = new GameObject("Gate");
             gate.transform.position = new Vector3(-12f, 10f, 0f);
@@ -343,7 +234,7 @@ namespace Game.Tests
         {
             Overworld("flashback_sorceress_2");
             GameData.SorceressData.AddFlag("Orb3Found");
-            Hero(new Vector2(-12f, 7.5f));
+            Hero(new Vector2(-12f, 7.5f), true);
             GameObject pad = new GameObject("Teleporter");
             pad.SetActive(false);
             pad.transform.position = new Vector3(-12f, 9.5f, 0f);
@@ -395,7 +286,7 @@ namespace Game.Tests
             Overworld("flashback_sorceress_2");
             ItemData coin = Item("FerryCoin");
             GameData.SorceressData.AddItem(coin);
-            OverworldPlayerController player = Hero(new Vector2(-12f, 7.5f));
+            OverworldPlayerController player = Hero(new Vector2(-12f, 7.5f), true);
             OverworldDockVolume start = Dock(new Vector3(-12f, 9.5f, 0f));
             OverworldDockVolume island = Dock(new Vector3(-2f, 9.5f, 0f));
             Set(start, "coinItem", coin);
@@ -414,16 +305,6 @@ namespace Game.Tests
             Assert.Null(player.transform.parent);
             Assert.False(player.GetComponent<Collider2D>().isTrigger);
             Assert.True(Player.Errors.Count == 0, string.Join("\n----", Player.Errors));
-        }
-
-        /// <summary>The stream-chat overlay the flashback's scenes hold.</summary>
-        private static void Chat()
-        {
-            TwitchChatDisplayer chat = new GameObject("Chat").AddComponent<TwitchChatDisplayer>();
-            Set(chat, "window", new GameObject("Window"));
-            Set(chat, "glitchEffect", new GameObject("Glitch"));
-            Set(chat, "textMesh", new GameObject("ChatText").AddComponent<TMPro.TextMeshPro>());
-            Set(chat, "userNameColors", new List<Color> { Color.green });
         }
 
         /// <summary>The battle scene's manager with Chandrelle, the rows, the text box and the battle UI (its item panel holding one slot).</summary>
@@ -474,42 +355,12 @@ namespace Game.Tests
             return manager;
         }
 
-        /// <summary>An animated battle unit's pointer, body, target marker and face, as its prefab holds them.</summary>
-        private static T Fighter<T>(GameObject unit) where T : BattleUnit
-        {
-            unit.AddComponent<BoxCollider2D>().size = new Vector2(1f, 1f);
-            unit.AddComponent<RecursiveSortingOrder>();
-            T fighter = unit.AddComponent<T>();
-            foreach (string part in new[] { "anim", "selectionPointer" })
-            {
-                GameObject child = new GameObject(part);
-                child.transform.SetParent(unit.transform, false);
-                Set(fighter, part, child.AddComponent<Animator>());
-            }
-            GameObject target = new GameObject("TargetUI");
-            target.transform.SetParent(unit.transform, false);
-            Set(fighter, "targetUI", target.AddComponent<SpriteRenderer>());
-            GameObject face = new GameObject("Face");
-            face.transform.SetParent(unit.transform, false);
-            face.AddComponent<CharacterFace>().eyes = face.AddComponent<CharacterEyes>();
-            return fighter;
-        }
-
-        /// <summary>A move's effect (made once the battle scene is in, as prefabs outlive scenes) landing after a short animation.</summary>
-        private static void Effect(BattleMoveData move)
-        {
-            GameObject effect = new GameObject(move.name + "Effect");
-            effect.transform.position = new Vector3(100f, 100f, 0f);
-            effect.AddComponent<BattleMoveAnimation>().moveHitTimer = 0.1f;
-            move.animationPrefab = effect;
-        }
-
         [Fact]
         public void UsingAPotionOnTheBattleTurnHealsChandrelleAndUsesItUp()
         {
             Overworld("flashback_sorceress_2");
             new GameObject("EncounterManager").AddComponent<EncounterManager>();
-            Hero(new Vector2(-12f, 7.5f));
+            Hero(new Vector2(-12f, 7.5f), true);
             ItemData potion = Item("HealthPotionItem", healing: 40);
             potion.usableInWorld = false;
             potion.usableInBattle = true;

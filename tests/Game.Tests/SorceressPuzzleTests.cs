@@ -9,74 +9,8 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>The sorceress flashback's side jobs: fishing, the rune-roller door, the orbs and the stream chat.</summary>
-    public class SorceressPuzzleTests : StandInTest
+    public class SorceressPuzzleTests : SorceressTest
     {
-        /// <summary>Puts an asset the test built where Resources.Load finds it, as the game's Resources folder holds it.</summary>
-        private static void Asset(string path, Object asset)
-        {
-            System.Collections.IDictionary cache = (System.Collections.IDictionary)typeof(Resources).GetField("cache", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-            cache[path] = new List<Object> { asset };
-        }
-
-        /// <summary>The overworld scene's camera, dialogue handler and loaded save.</summary>
-        private static void Overworld(string scene)
-        {
-            Player.OpenScene(scene);
-            SceneLoader.Initialize();
-            SaveManager.saveFile = new SaveFile();
-            SaveManager.Load();
-            new GameObject("DialogueHandler").AddComponent<DialogueHandler>();
-            GameObject cam = new GameObject("Main Camera");
-            cam.tag = "MainCamera";
-            cam.SetActive(false);
-            cam.AddComponent<Camera>();
-            cam.AddComponent<UnityStandardAssets.ImageEffects.VignetteAndChromaticAberration>();
-            GameObject fade = new GameObject("Fade");
-            fade.transform.SetParent(cam.transform, false);
-            fade.AddComponent<SpriteRenderer>();
-            Set(cam.AddComponent<ScreenEffects>(), "fadeScreen", fade.AddComponent<LinearLerpAlpha>());
-            OverworldCameraController controller = cam.AddComponent<OverworldCameraController>();
-            Set(controller, "motionSmoothCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f));
-            GameObject uiCamera = new GameObject("UICamera");
-            uiCamera.transform.SetParent(cam.transform, false);
-            controller.UICamera = uiCamera.AddComponent<Camera>();
-            foreach (string mist in new[] { "mist1", "mist2" })
-            {
-                MeshRenderer renderer = new GameObject(mist).AddComponent<MeshRenderer>();
-                renderer.sharedMaterial = new Material(Shader.Find("Mist"));
-                Set(controller, mist, renderer);
-            }
-            cam.SetActive(true);
-        }
-
-        /// <summary>The player as the overworld scenes hold it, with the fishing rod's animator.</summary>
-        private static OverworldPlayerController Hero(Vector2 position)
-        {
-            GameObject hero = new GameObject("Player");
-            hero.SetActive(false);
-            hero.transform.position = position;
-            hero.AddComponent<Rigidbody2D>();
-            hero.AddComponent<BoxCollider2D>().size = new Vector2(0.5f, 0.5f);
-            hero.AddComponent<SpriteRenderer>();
-            GameObject body = new GameObject("Anim");
-            body.transform.SetParent(hero.transform, false);
-            OverworldCharacterAnim anim = body.AddComponent<OverworldCharacterAnim>();
-            foreach (string side in new[] { "frontAnim", "backAnim", "sideAnim", "fishingRod" })
-            {
-                GameObject view = new GameObject(side);
-                view.transform.SetParent(body.transform, false);
-                view.AddComponent<SpriteRenderer>();
-                Set(anim, side, view.AddComponent<Animator>());
-            }
-            OverworldMovement movement = hero.AddComponent<OverworldMovement>();
-            movement.moveSpeed = 4f;
-            Set(movement, "anim", anim);
-            OverworldPlayerController player = hero.AddComponent<OverworldPlayerController>();
-            player.movementEnabled = true;
-            hero.SetActive(true);
-            return player;
-        }
-
         /// <summary>The text box that tells of finds, and the item panel that follows the bag.</summary>
         private static BattleTextDisplayer TextBoxAndItems()
         {
@@ -94,36 +28,6 @@ namespace Game.Tests
             Set(items.AddComponent<ItemPanelInteractable>(), "goldText", new GameObject("Gold").AddComponent<TMPro.TextMeshPro>());
             items.SetActive(true);
             return text;
-        }
-
-        private static UnitPanel Panel()
-        {
-            GameObject root = new GameObject("PlayerUI");
-            root.SetActive(false);
-            UnitPanel panel = root.AddComponent<UnitPanel>();
-            foreach (string text in new[] { "healthText", "manaText", "nameText" })
-            {
-                Set(panel, text, new GameObject(text).AddComponent<TMPro.TextMeshPro>());
-            }
-            foreach (string bar in new[] { "healthBar", "manaBar" })
-            {
-                LayeredHealthBar layered = new GameObject(bar).AddComponent<LayeredHealthBar>();
-                GameObject top = new GameObject("Top");
-                top.AddComponent<SpriteRenderer>();
-                Set(layered, "topLayer", top.transform);
-                Set(panel, bar, layered);
-            }
-            Set(panel, "portraitParent", new GameObject("Portraits").transform);
-            root.SetActive(true);
-            return panel;
-        }
-
-        private static void Click(Vector3 world)
-        {
-            Mouse.Position = Camera.main.WorldToScreenPoint(world);
-            Player.Run(3);
-            Buttons.Press("Confirm");
-            Player.Run(3);
         }
 
         private static Sprite Blank()
@@ -319,17 +223,6 @@ namespace Game.Tests
             Assert.True(Player.Errors.Count == 0, string.Join("\n----", Player.Errors));
         }
 
-
-        /// <summary>The stream-chat overlay the flashback's scenes hold.</summary>
-        private static TwitchChatDisplayer Chat()
-        {
-            TwitchChatDisplayer chat = new GameObject("Chat").AddComponent<TwitchChatDisplayer>();
-            Set(chat, "window", new GameObject("Window"));
-            Set(chat, "glitchEffect", new GameObject("Glitch"));
-            Set(chat, "textMesh", new GameObject("ChatText").AddComponent<TMPro.TextMeshPro>());
-            Set(chat, "userNameColors", new List<Color> { Color.green });
-            return chat;
-        }
 
         [Fact]
         public void TheStreamChatHintsAtTheRunesThenScoldsTheSpoilerOnceTheDoorOpens()
