@@ -21,5 +21,12 @@ namespace FlashbackFPP {
 				reached = true;
 			}
 		}
+
+		/// <summary>The platformer character touching the goal's trigger reaches it.</summary>
+		private void OnTriggerEnter2D(Collider2D other) {
+			if (other.GetComponent<FlashbackPlatformer.PlatformerController>() != null) {
+				OnReached();
+			}
+		}
 	}
 }
