@@ -1,0 +1,748 @@
+using System.Collections.Generic;
+using System.Reflection;
+using FlashbackSurvivor;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>The survivor story scenes 1 to 4, the side missions and the side NPC nodes of the map.</summary>
+    public class SurvivorStoryTests : StandInTest
+    {
+        private const float SPACING = 1f;
+
+        /// <summary>Screen pixel of a world point for the camera at (0,0) with size 5.</summary>
+        private static Vector3 Screen(Vector2 world)
+        {
+            return Camera.main.WorldToScreenPoint(new Vector3(world.x, world.y, 0f));
+        }
+
+        private static void Hover(Vector2 world, int frames = 3)
+        {
+            Mouse.Position = Screen(world);
+            Player.Run(frames);
+        }
+
+        private static void Click(Vector2 world)
+        {
+            Hover(world);
+            Buttons.Press("Confirm");
+            Player.Run(2);
+        }
+
+        /// <summary>The camera rig, the game's Cursor and the scene-wide services of a battle scene.</summary>
+        private static SurvivorCameraController Rig()
+        {
+            GameObject camObj = new GameObject("Main Camera");
+            camObj.SetActive(false);
+            Camera camera = camObj.AddComponent<Camera>();
+            camera.orthographic = true;
+            camera.orthographicSize = 5f;
+            camObj.tag = "MainCamera";
+            camObj.transform.position = new Vector3(0f, 0f, -10f);
+            camObj.AddComponent<Animation>();
+            Effects(camObj);
+            SurvivorCameraController rig = camObj.AddComponent<SurvivorCameraController>();
+            Set(rig, "UIParent", new GameObject("UI").transform);
+            camObj.SetActive(true);
+
+            Cursor cursor = AddCursor();
+
+            DialogueHandler handler = new GameObject("DialogueHandler").AddComponent<DialogueHandler>();
+            handler.zoomDuringDialogue = false;
+            handler.moveDuringDialogue = false;
+
+            GameObject banner = new GameObject("TurnBanner");
+            banner.AddComponent<Animation>();
+            TurnBanner turnBanner = banner.AddComponent<TurnBanner>();
+            Set(turnBanner, "teamText", new GameObject("BannerText").AddComponent<TMPro.TextMeshPro>());
+            return rig;
+        }
+
+        private static void Effects(GameObject camObj)
+        {
+            ScreenEffects effects = camObj.AddComponent<ScreenEffects>();
+            GameObject fade = new GameObject("Fade");
+            fade.AddComponent<SpriteRenderer>();
+            Set(effects, "fadeScreen", fade.AddComponent<LinearLerpAlpha>());
+            Set(effects, "glitchEffect", new GameObject("Glitch"));
+            Set(effects, "wipeTransition", new GameObject("Wipe").AddComponent<Animation>());
+        }
+
+        /// <summary>A width x height grid of tiles named as GridBuilder.FindGrid looks them up.</summary>
+        private static GridManager Grid(int width, int height)
+        {
+            GameObject root = new GameObject("Grid");
+            root.SetActive(false);
+            root.AddComponent<GridBuilder>();
+            GridManager grid = root.AddComponent<GridManager>();
+            grid.width = width;
+            grid.height = height;
+            grid.spacing = SPACING;
+            for (int x = 0; x < width; x++)
+            {
+                for (int y = 0; y < height; y++)
+                {
+                    GameObject tile = new GameObject("[ " + x + ", " + y + " ]");
+                    tile.transform.SetParent(root.transform);
+                    tile.transform.position = new Vector3(x * SPACING, y * SPACING, 0f);
+                    tile.AddComponent<SpriteRenderer>();
+                    tile.AddComponent<BoxCollider2D>().size = new Vector2(SPACING, SPACING);
+                    GridSpace space = tile.AddComponent<GridSpace>();
+                    space.x = x;
+                    space.y = y;
+                    space.pixelSpace = true;
+                }
+            }
+            root.SetActive(true);
+            return grid;
+        }
+
+        private static T MakeUnit<T>(string id, bool friendly, Vector2 pos, int move, int range, int damage, int health) where T : Unit
+        {
+            GameObject body = new GameObject(id);
+            body.SetActive(false);
+            body.transform.position = pos;
+            body.AddComponent<BoxCollider2D>().size = new Vector2(0.8f, 0.8f);
+            GameObject art = new GameObject("Art");
+            art.transform.SetParent(body.transform, false);
+            art.AddComponent<SpriteRenderer>();
+            art.AddComponent<Animator>();
+            art.AddComponent<MaterialSwapper>();
+            T unit = body.AddComponent<T>();
+            unit.anim = art.AddComponent<SurvivorAnimationController>();
+            unit.stats = new UnitStats(friendly, false, id, id, move, range, damage, health, 0, health, new List<StatusEffect>(), 0, 0);
+            body.SetActive(true);
+            return unit;
+        }
+
+        private static CheatsHandler CheatsPanel()
+        {
+            GameObject obj = new GameObject("Cheats");
+            obj.SetActive(false);
+            CheatsHandler cheats = obj.AddComponent<CheatsHandler>();
+            GameObject parent = new GameObject("Interface");
+            parent.transform.SetParent(obj.transform);
+            Set(cheats, "interfaceParent", parent);
+            Set(cheats, "text", new GameObject("Text").AddComponent<TMPro.TextMeshPro>());
+            Set(cheats, "activeCheatsText", new GameObject("Active").AddComponent<TMPro.TextMeshPro>());
+            Set(cheats, "glitchEffect", new GameObject("Glitch"));
+            Set(cheats, "buttonsCanvas", new GameObject("Buttons"));
+            Set(cheats, "missingCheatsText", new GameObject("Missing"));
+            Set(cheats, "uiCollider", new GameObject("UICollider"));
+            GameObject newUI = new GameObject("NewCheat");
+            Set(cheats, "newCheatUI", newUI);
+            Set(cheats, "newCheatUIPos", newUI.AddComponent<LerpPosition>());
+            Set(cheats, "newCheatUIText", new GameObject("NewCheatText").AddComponent<TMPro.TextMeshPro>());
+            obj.SetActive(true);
+            return cheats;
+        }
+
+        private static Vector2 At(int x, int y)
+        {
+            return new Vector2(x * SPACING, y * SPACING);
+        }
+
+        private static MapNode Node(string name, int saveId, Vector2 pos, string eventId)
+        {
+            return Node<MapNode>(name, saveId, pos, eventId);
+        }
+
+        /// <summary>Opens the map scene on a fresh save (the save is static and outlives a test).</summary>
+        private static void MapStart()
+        {
+            Player.OpenScene("flashback_survivor_map");
+            SceneLoader.Initialize();
+            SaveLoad.SaveManager.saveFile = new SaveLoad.SaveFile();
+        }
+
+        private static T Node<T>(string name, int saveId, Vector2 pos, string eventId) where T : MapNode
+        {
+            GameObject obj = new GameObject(name);
+            obj.SetActive(false);
+            obj.transform.position = pos;
+            obj.AddComponent<BoxCollider2D>().size = new Vector2(0.8f, 0.8f);
+            T node = obj.AddComponent<T>();
+            node.saveLoadID = saveId;
+            node.eventId = eventId;
+            node.connectedNodes = new List<MapNode>();
+            Set(node, "fill", new GameObject(name + "Fill").AddComponent<SpriteRenderer>());
+            Set(node, "combatIcon", new GameObject(name + "Icon"));
+            return node;
+        }
+
+        /// <summary>The overworld: the walking figure on its start node, the map controller and the map camera; then the nodes wake.</summary>
+        private static PlayerMapMovement MapScene(MapNode start, params MapNode[] nodes)
+        {
+            MapNode a = start;
+            GameObject playerObj = new GameObject("MapPlayer");
+            playerObj.SetActive(false);
+            playerObj.AddComponent<SpriteRenderer>();
+            GameObject art = new GameObject("Art");
+            art.transform.SetParent(playerObj.transform);
+            Animator animator = art.AddComponent<Animator>();
+            MultiDirectionalAnim anim = art.AddComponent<MultiDirectionalAnim>();
+            Set(anim, "frontAnim", animator);
+            Set(anim, "backAnim", animator);
+            Set(anim, "sideAnim", animator);
+            PlayerMapMovement walker = playerObj.AddComponent<PlayerMapMovement>();
+            walker.startNode = a;
+            walker.speed = 2f;
+            Set(walker, "anim", anim);
+            Set(walker, "motionSmoothCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f));
+            playerObj.SetActive(true);
+
+            GameObject map = new GameObject("Map");
+            map.AddComponent<MapController>();
+            map.AddComponent<MapNodeManager>().nodes = new List<MapNode>(nodes);
+
+            GameObject camObj = new GameObject("Main Camera");
+            camObj.SetActive(false);
+            Camera camera = camObj.AddComponent<Camera>();
+            camera.orthographic = true;
+            camObj.tag = "MainCamera";
+            camObj.transform.position = new Vector3(0f, 0f, -10f);
+            camObj.AddComponent<Animation>();
+            Effects(camObj);
+            camObj.AddComponent<UnityStandardAssets.ImageEffects.VignetteAndChromaticAberration>();
+            MapCameraController mapCamera = camObj.AddComponent<MapCameraController>();
+            foreach (string mist in new[] { "mist1", "mist2" })
+            {
+                MeshRenderer renderer = new GameObject(mist).AddComponent<MeshRenderer>();
+                renderer.sharedMaterial = new Material();
+                Set(mapCamera, mist, renderer);
+            }
+            Set(mapCamera, "dustParticles", new GameObject("Dust").AddComponent<ParticleSystem>());
+            camObj.SetActive(true);
+            AddCursor();
+            foreach (MapNode node in nodes)
+            {
+                node.gameObject.SetActive(true);
+            }
+            return walker;
+        }
+
+        /// <summary>The rewind panel, with its reverse and confirm buttons wired as the scene wires them.</summary>
+        private static TurnTracker Tracker(out UnityEngine.UI.Button reverse, out UnityEngine.UI.Button confirmButton)
+        {
+            GameObject trackerObj = new GameObject("TurnTracker");
+            trackerObj.SetActive(false);
+            TurnTracker tracker = trackerObj.AddComponent<TurnTracker>();
+            Set(tracker, "interfaceParent", new GameObject("ReverseUI"));
+            GameObject confirm = new GameObject("Confirm");
+            confirm.AddComponent<UnityEngine.UI.Image>();
+            confirmButton = confirm.AddComponent<UnityEngine.UI.Button>();
+            GameObject confirmLabel = new GameObject("ConfirmText");
+            confirmLabel.transform.SetParent(confirm.transform);
+            Set(tracker, "confirmText", confirmLabel.AddComponent<TMPro.TextMeshProUGUI>());
+            reverse = new GameObject("Reverse").AddComponent<UnityEngine.UI.Button>();
+            reverse.gameObject.AddComponent<UnityEngine.UI.Image>();
+            UnityEngine.UI.Button forward = new GameObject("Forward").AddComponent<UnityEngine.UI.Button>();
+            forward.gameObject.AddComponent<UnityEngine.UI.Image>();
+            Set(tracker, "reverseButton", reverse);
+            Set(tracker, "forwardButton", forward);
+            Set(tracker, "glitchEffect", new GameObject("ReverseGlitch"));
+            Set(tracker, "uiCollider", new GameObject("ReverseCollider"));
+            GameObject reset = new GameObject("Reset");
+            reset.transform.position = new Vector3(20f, 20f, 0f);
+            reset.AddComponent<BoxCollider2D>();
+            reset.AddComponent<LerpPosition>();
+            reset.AddComponent<RecursiveRendererSort>();
+            Set(reset.AddComponent<ResetTurnButton>(), "position", reset.AddComponent<SecondaryPosition>());
+            Set(tracker, "resetTurnButton", reset.GetComponent<ResetTurnButton>());
+            trackerObj.SetActive(true);
+            reverse.onClick.AddListener(tracker.OnReversePressed);
+            confirmButton.onClick.AddListener(tracker.OnConfirmPressed);
+            return tracker;
+        }
+
+        private static T GetField<T>(object target, string field)
+        {
+            System.Type type = target.GetType();
+            while (type != null)
+            {
+                FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                if (info != null)
+                {
+                    return (T)info.GetValue(target);
+                }
+                type = type.BaseType;
+            }
+            throw new System.ArgumentException(field);
+        }
+
+        private static string Errors()
+        {
+            return string.Join("\n", Player.Errors);
+        }
+
+        private class Battle
+        {
+            public SurvivorCameraController camera;
+            public GridManager grid;
+            public UnitManager units;
+            public CheatsHandler cheats;
+            public SceneSequencer sequencer;
+            public Unit survivor;
+            public Unit rocky;
+            public List<EnemyUnit> enemies = new List<EnemyUnit>();
+        }
+
+        /// <summary>A battle scene: the survivor at (0,1) and Rocky at (0,0), both speaking, and 1-health enemies at the given tiles.</summary>
+        private static Battle MakeBattle(string scene, string nextScene, int width, int height, System.Func<GameObject, SceneSequencer> sequencer, params Vector2[] enemyAt)
+        {
+            Player.OpenScene(scene);
+            SceneLoader.Initialize();
+            SaveLoad.SaveManager.saveFile = new SaveLoad.SaveFile();
+            typeof(TurnTracker).GetField("preservedTurns", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            Battle b = new Battle();
+            GameObject managerObj = new GameObject("UnitManager");
+            managerObj.SetActive(false);
+            b.camera = Rig();
+            b.grid = Grid(width, height);
+            b.cheats = CheatsPanel();
+            CheatButtons(b.cheats);
+            b.units = managerObj.AddComponent<UnitManager>();
+            b.units.friendlyTeamName = "Survivor";
+            b.units.enemyTeamName = "Enemy";
+            b.survivor = MakeUnit<Unit>("Survivor", true, At(0, 1), 3, 1, 1, 10);
+            b.rocky = MakeUnit<Unit>("Rocky", true, At(0, 0), 3, 1, 1, 10);
+            Speak(b.survivor);
+            Speak(b.rocky);
+            foreach (Vector2 pos in enemyAt)
+            {
+                b.enemies.Add(MakeUnit<EnemyUnit>("raider", false, pos, 0, 1, 1, 1));
+            }
+            b.units.team = new List<Unit> { b.survivor, b.rocky };
+            b.units.enemyTeam = new List<EnemyUnit>(b.enemies);
+            b.units.enabled = false;
+            Tracker(out UnityEngine.UI.Button reverse, out UnityEngine.UI.Button confirm);
+            managerObj.SetActive(true);
+
+            GameObject seqObj = new GameObject("Sequencer");
+            seqObj.SetActive(false);
+            b.sequencer = sequencer(seqObj);
+            Set(b.sequencer, "camera", b.camera);
+            Set(b.sequencer, "nextSceneId", nextScene);
+            Set(b.sequencer, "immediateStart", true);
+            Set(b.sequencer, "speakerIds", new List<string> { "Survivor", "Rocky" });
+            seqObj.SetActive(true);
+            return b;
+        }
+
+        /// <summary>The panel's buttons, one per cheat, on the panel's canvas.</summary>
+        private static void CheatButtons(CheatsHandler cheats)
+        {
+            GameObject canvas = GetField<GameObject>(cheats, "buttonsCanvas");
+            canvas.transform.SetParent(GetField<GameObject>(cheats, "interfaceParent").transform);
+            foreach (CheatType type in System.Enum.GetValues(typeof(CheatType)))
+            {
+                GameObject obj = new GameObject(type.ToString());
+                obj.transform.SetParent(canvas.transform);
+                obj.AddComponent<UnityEngine.UI.Image>();
+                new GameObject("Label").transform.SetParent(obj.transform);
+                obj.transform.Find("Label").gameObject.AddComponent<TMPro.TextMeshProUGUI>();
+                obj.AddComponent<CheatButton>().cheatType = type;
+            }
+        }
+
+        /// <summary>A speaking part on the unit itself (the sequencers find the unit from its speaker), named by the unit.</summary>
+        private static HumanDialogue Speak(Component unit)
+        {
+            HumanDialogue speaker = unit.gameObject.AddComponent<HumanDialogue>();
+            GameObject face = new GameObject("Face");
+            Unit asUnit = unit.GetComponent<Unit>();
+            face.transform.SetParent(asUnit != null ? asUnit.anim.transform : unit.transform, false);
+            face.AddComponent<SpriteRenderer>();
+            speaker.face = face.AddComponent<CharacterFace>();
+            GameObject mouth = new GameObject("Mouth");
+            mouth.transform.SetParent(unit.transform, false);
+            speaker.mouth = mouth.AddComponent<CharacterMouth>();
+            speaker.face.mouth = speaker.mouth;
+            return speaker;
+        }
+
+        /// <summary>The player selects the unit, walks it to the tile and attacks the target tile.</summary>
+        private static void MoveAndAttack(Vector2 unit, Vector2 to, Vector2 target)
+        {
+            Click(unit);
+            Click(to);
+            Player.Run(120);
+            Click(target);
+            Player.Run(240);
+        }
+
+        /// <summary>Runs frames until the condition holds or the frames run out.</summary>
+        private static void RunUntil(System.Func<bool> done, int frames)
+        {
+            for (int i = 0; i < frames && !done(); i++)
+            {
+                Player.Frame();
+            }
+        }
+
+        [Fact]
+        public void SceneTwoEndsWithPartOneCompleteAndTheMapQueued()
+        {
+            FlashbackManager.queuedScene = null;
+            GameObject newsRip = null;
+            Battle b = MakeBattle("flashback_survivor_2", "flashback_survivor_3", 5, 3, obj =>
+            {
+                Scene2Sequencer scene = obj.AddComponent<Scene2Sequencer>();
+                new GameObject("FlashbackManager").AddComponent<FlashbackManager>();
+                GameObject butler = new GameObject("Butler");
+                new GameObject("ButlerArt").transform.SetParent(butler.transform);
+                butler.transform.GetChild(0).gameObject.AddComponent<Animator>();
+                newsRip = new GameObject("NewsRip");
+                newsRip.SetActive(false);
+                Camera back = new GameObject("BackCamera").AddComponent<Camera>();
+                back.gameObject.SetActive(false);
+                Set(scene, "raiderDoorSpeakerIds", new List<string>());
+                Set(scene, "cacheMaster", Speak(new GameObject("CacheMaster").transform));
+                Set(scene, "butler", Speak(butler.transform));
+                Set(scene, "environmentFadeAnim", new GameObject("EnvironmentFade").AddComponent<Animation>());
+                Set(scene, "backCamera", back);
+                Set(scene, "newsRip", newsRip);
+                return scene;
+            }, At(4, 1));
+            Player.Run(400);
+            Assert.True(b.units.BattleStarted);
+
+            MoveAndAttack(At(0, 1), At(3, 1), At(4, 1));
+            RunUntil(() => FlashbackManager.queuedScene != null, 4000);
+
+            Assert.True(Player.Errors.Count == 0, Errors());
+            Assert.True(b.enemies[0].IsDead);
+            Assert.True(newsRip.activeSelf);
+            Assert.Contains("Part1Complete", GameData.SurvivorData.progressFlags);
+            Assert.Equal("flashback_survivor_map", FlashbackManager.queuedScene);
+        }
+
+        [Fact]
+        public void SideMissionOnePaysFiftyScrapAfterTheBattle()
+        {
+            Unit wizarro = null;
+            Battle b = MakeBattle("flashback_survivor_side1", "flashback_survivor_map", 5, 3, obj =>
+            {
+                SideMission1Sequencer scene = obj.AddComponent<SideMission1Sequencer>();
+                // The scrap burst prefab, as the Resources folder would hold it.
+                GameObject burst = new GameObject("ScrapBurst");
+                burst.transform.position = new Vector3(50f, 50f, 0f);
+                GameObject emitter = new GameObject("Emitter");
+                emitter.transform.SetParent(burst.transform);
+                emitter.AddComponent<ParticleSystem>();
+                emitter.AddComponent<ParticleSystemRenderer>();
+                System.Collections.IDictionary cache = (System.Collections.IDictionary)typeof(Resources).GetField("cache", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+                cache["Prefabs/FlashbackSurvivor/ScrapBurst"] = new List<Object> { burst };
+                wizarro = MakeUnit<Unit>("Wizarro", true, At(1, 2), 1, 1, 1, 5);
+                wizarro.gameObject.AddComponent<RecursiveSortingOrder>();
+                Set(scene, "wizarro", Speak(wizarro));
+                return scene;
+            }, At(4, 1));
+            b.units.team.Add(wizarro);
+            Set(b.sequencer, "speakerIds", new List<string> { "Survivor", "Rocky", "Wizarro" });
+            ScrapPanelAt();
+            GameData.SurvivorData.scrap = 5;
+            Player.Run(400);
+            Assert.True(b.units.BattleStarted);
+
+            MoveAndAttack(At(0, 1), At(3, 1), At(4, 1));
+            RunUntil(() => SceneLoader.CurrentScene == "flashback_survivor_map", 1200);
+
+            Assert.True(Player.Errors.Count == 0, Errors());
+            Assert.Equal(55, GameData.SurvivorData.scrap);
+            Assert.Equal("flashback_survivor_map", SceneLoader.CurrentScene);
+            Assert.Contains("flashback_survivor_side1", GameData.SurvivorData.progressFlags);
+        }
+
+        private static ScrapPanel ScrapPanelAt()
+        {
+            GameObject obj = new GameObject("ScrapPanel");
+            obj.SetActive(false);
+            obj.AddComponent<BoxCollider2D>();
+            ScrapPanel panel = obj.AddComponent<ScrapPanel>();
+            Set(panel, "icon", new GameObject("ScrapIcon").AddComponent<SpriteRenderer>());
+            Set(panel, "text", new GameObject("ScrapText").AddComponent<TMPro.TextMeshPro>());
+            Set(panel, "panel", obj.AddComponent<SecondaryPosition>());
+            obj.SetActive(true);
+            return panel;
+        }
+
+        [Fact]
+        public void SideMissionTwoPansOverTheFieldThenFightsToTheMap()
+        {
+            Battle b = MakeBattle("flashback_survivor_side2", "flashback_survivor_map", 5, 3, obj => obj.AddComponent<SideMission2Sequencer>(), At(4, 1));
+            Player.Run(90);
+            Assert.True(b.camera.transform.position.x < -2f, b.camera.transform.position.ToString());
+            Assert.False(b.units.BattleStarted);
+            Player.Run(400);
+            Assert.True(b.units.BattleStarted);
+
+            MoveAndAttack(At(0, 1), At(3, 1), At(4, 1));
+            RunUntil(() => SceneLoader.CurrentScene == "flashback_survivor_map", 1200);
+
+            Assert.True(Player.Errors.Count == 0, Errors());
+            Assert.Equal("flashback_survivor_map", SceneLoader.CurrentScene);
+            Assert.Contains("flashback_survivor_side2", GameData.SurvivorData.progressFlags);
+        }
+
+        [Fact]
+        public void SideNodesOpenTheGateHandOverTheHammerAndLoadThePonyMod()
+        {
+            MapStart();
+            UpgradeData ticket = ScriptableObject.CreateInstance<UpgradeData>();
+            ticket.name = "Ticket";
+            ticket.type = UpgradeType.Ticket;
+            GameData.SurvivorData.AddUpgrade(ticket);
+            GameData.GetSideQuestState("Vallamir").intVal = 1;
+            DialogueHandler handler = new GameObject("DialogueHandler").AddComponent<DialogueHandler>();
+            handler.zoomDuringDialogue = false;
+            handler.moveDuringDialogue = false;
+
+            MapNode hub = Node("Hub", 1, new Vector2(0f, 0f), "");
+            LoueyMapNode louey = Node<LoueyMapNode>("Louey", 2, new Vector2(2f, 0f), "");
+            MapNode pastGate = Node("PastGate", 3, new Vector2(4f, 0f), "");
+            LamiaMapNode lamia = Node<LamiaMapNode>("Lamia", 4, new Vector2(-2f, 0f), "");
+            PonyModNode pony = Node<PonyModNode>("Pony", 5, new Vector2(0f, 2f), "");
+            foreach (MapNode side in new MapNode[] { louey, lamia, pony })
+            {
+                hub.connectedNodes.Add(side);
+                side.connectedNodes.Add(hub);
+            }
+            GameObject fence = new GameObject("Fence");
+            GameObject hammer = new GameObject("Hammer");
+            Set(louey, "loueySpeaker", Speak(new GameObject("Louey").transform));
+            Set(louey, "fence", fence);
+            Set(louey, "pastGateNode", pastGate);
+            Set(lamia, "lamiaSpeaker", Speak(new GameObject("Lamia").transform));
+            Set(lamia, "hammer", hammer);
+
+            GameObject seqObj = new GameObject("MapSequences");
+            seqObj.SetActive(false);
+            MapSequences sequences = seqObj.AddComponent<MapSequences>();
+            AutoScrollText modWindow = new GameObject("ModWindow").AddComponent<AutoScrollText>();
+            modWindow.gameObject.SetActive(false);
+            Set(sequences, "modWindow", modWindow);
+            foreach (string field in new[] { "part1StartNode", "part1EndNode", "part2StartNode", "part2EndNode", "aliensNode1", "bossRushStartNode", "bossRushEndNode", "hardcoreStartNode" })
+            {
+                Set(sequences, field, hub);
+            }
+            PlayerMapMovement walker = MapScene(hub, hub, louey, pastGate, lamia, pony);
+            Set(sequences, "player", walker);
+            seqObj.SetActive(true);
+            MapNodeManager.instance.mapSequences = sequences;
+            Player.Run(60);
+
+            // Louey, with the ticket held, opens the gate; the node past it can then be reached.
+            Click(louey.transform.position);
+            Player.Run(180);
+            Assert.Contains("GateOpen", GameData.SurvivorData.progressFlags);
+            Assert.False(fence.activeSelf);
+            Click(pastGate.transform.position);
+            Player.Run(120);
+            Assert.Same(pastGate, walker.CurrentNode);
+
+            // Lamia hands over the hammer: the quest goes to stage 2 and the hammer is gone.
+            Click(louey.transform.position);
+            Player.Run(120);
+            Click(lamia.transform.position);
+            Player.Run(240);
+            Assert.Same(lamia, walker.CurrentNode);
+            Assert.Equal(2, GameData.GetSideQuestState("Vallamir").intVal);
+            Assert.False(hammer.activeSelf);
+
+            // The pony node loads the friendly mod once its log has scrolled.
+            Click(pony.transform.position);
+            RunUntil(() => GameData.SurvivorData.PonyMod, 900);
+
+            Assert.True(Player.Errors.Count == 0, Errors());
+            Assert.True(GameData.SurvivorData.PonyMod);
+            Assert.False(modWindow.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void SceneOneTutorialLeadsTileByTileToTheSecondScene()
+        {
+            GameObject glow = null;
+            Battle b = MakeBattle("flashback_survivor_1", "flashback_survivor_2", 5, 3, obj =>
+            {
+                Scene1Sequencer scene = obj.AddComponent<Scene1Sequencer>();
+                GameObject mask = new GameObject("FocusMask");
+                mask.AddComponent<SpriteRenderer>();
+                mask.AddComponent<LerpScale>();
+                Set(scene, "focusMask", mask.AddComponent<LinearLerpAlpha>());
+                glow = new GameObject("TileGlow");
+                glow.SetActive(false);
+                Set(scene, "tileGlow", glow);
+                Set(scene, "unitPanel", new GameObject("UnitPanel"));
+                Set(scene, "endTurnButton", new GameObject("EndTurn"));
+                return scene;
+            }, At(3, 0));
+            // The raider takes two hits and speaks the taunt.
+            b.enemies[0].gameObject.name = "Raider";
+            b.enemies[0].stats.currentHealth = 2;
+            Speak(b.enemies[0]);
+            GridSpace[,] grid = b.grid.grid;
+            Set(b.sequencer, "speakerIds", new List<string> { "Survivor", "Rocky", "Raider" });
+            Set(b.sequencer, "tutorialSpace1", grid[0, 0]);
+            Set(b.sequencer, "tutorialSpace2", grid[2, 0]);
+            Set(b.sequencer, "tutorialSpace3", grid[3, 0]);
+            Set(b.sequencer, "tutorialSpace4", grid[0, 1]);
+            Set(b.sequencer, "tutorialSpace5", grid[3, 1]);
+            Set(b.sequencer, "tutorialAttackSpaces", new List<GridSpace> { grid[2, 1], grid[4, 1], grid[3, 2], grid[1, 1], grid[3, 0] });
+            RunUntil(() => glow.activeSelf, 900);
+            // Only the first tile is open: the survivor can't be picked yet.
+            Click(At(0, 1));
+            Assert.False(b.survivor.SelectingMoveSpace);
+
+            Click(At(0, 0));
+            Assert.True(b.rocky.SelectingMoveSpace);
+            RunUntil(() => !grid[2, 0].Disabled, 300);
+            Click(At(2, 0));
+            RunUntil(() => !grid[3, 0].Disabled, 300);
+            Click(At(3, 0));
+            RunUntil(() => b.survivor.GetComponent<Collider2D>().enabled && grid[0, 1].Disabled == false, 600);
+            Click(At(0, 1));
+            RunUntil(() => !grid[3, 1].Disabled, 300);
+            Click(At(3, 1));
+            RunUntil(() => !grid[3, 0].Disabled, 300);
+            Player.Run(5);
+            Click(At(3, 0));
+            RunUntil(() => SceneLoader.CurrentScene == "flashback_survivor_2", 1800);
+
+            Assert.True(Player.Errors.Count == 0, Errors());
+            Assert.True(b.enemies[0].IsDead);
+            Assert.Equal("flashback_survivor_2", SceneLoader.CurrentScene);
+            Assert.Contains("flashback_survivor_1", GameData.SurvivorData.progressFlags);
+        }
+
+        [Fact]
+        public void SceneFourEndsWithTheSurvivorPossessedAndItsFlagSet()
+        {
+            AutoScrollText modWindow = null;
+            Battle b = MakeBattle("flashback_survivor_4", "flashback_survivor_map", 7, 4, obj =>
+            {
+                Scene4Sequencer scene = obj.AddComponent<Scene4Sequencer>();
+                GameObject caller = new GameObject("DroneCaller");
+                Set(scene, "droneCaller", caller.AddComponent<Animator>());
+                modWindow = new GameObject("ModWindow").AddComponent<AutoScrollText>();
+                modWindow.gameObject.SetActive(false);
+                Set(scene, "modWindow", modWindow);
+                GameObject controller = new GameObject("MindController");
+                controller.AddComponent<Animation>();
+                new GameObject("Art").transform.SetParent(controller.transform);
+                controller.transform.GetChild(0).gameObject.AddComponent<Animator>();
+                Set(scene, "mindController", controller);
+                return scene;
+            }, At(1, 0), At(1, 1), At(2, 0));
+            foreach (EnemyUnit rat in b.enemies)
+            {
+                Speak(rat);
+            }
+            Set(b.sequencer, "radRats", b.enemies);
+            RunUntil(() => b.units.BattleStarted, 1800);
+            Assert.True(b.enemies.TrueForAll(rat => rat.stats.HasStatusEffect(StatusEffect.DronePossessed)));
+            // The rats walked (2.2, 1.5) into the field before the fight.
+            Assert.Same(b.grid.grid[3, 1], b.enemies[0].currentSpace);
+            Assert.Same(b.grid.grid[3, 2], b.enemies[1].currentSpace);
+            Assert.Same(b.grid.grid[4, 1], b.enemies[2].currentSpace);
+            Player.Run(400);
+
+            MoveAndAttack(At(0, 0), At(2, 1), At(3, 1));
+            Player.Run(5);
+            MoveAndAttack(At(0, 1), At(2, 2), At(3, 2));
+            RunUntil(() => b.units.IsEnemyTurn, 600);
+            RunUntil(() => !b.units.IsEnemyTurn, 1200);
+            Player.Run(60);
+            MoveAndAttack(At(2, 1), At(3, 1), At(4, 1));
+
+            // The survivor's drone lands: the attach clip's keyframe reaches the drone.
+            MindControlDrone drone = null;
+            RunUntil(() => (drone = System.Array.Find(Object.FindObjectsOfType<MindControlDrone>(), d => GetField<System.Action>(d, "onAttachCallback") != null)) != null, 1800);
+            Assert.NotNull(drone);
+            RunUntil(() => drone.GetComponentInChildren<Animator>().GetBool("attach"), 600);
+            drone.SendMessage("OnHitHeadKeyframe");
+            Player.Run(5);
+            Assert.True(b.survivor.anim.GetComponent<Animator>().GetBool("mindcontrolled"));
+            RunUntil(() => SceneLoader.CurrentScene == "flashback_survivor_map", 600);
+
+            Assert.True(Player.Errors.Count == 0, Errors());
+            Assert.Contains("flashback_survivor_4", GameData.SurvivorData.progressFlags);
+            Assert.Equal("flashback_survivor_map", SceneLoader.CurrentScene);
+        }
+
+        /// <summary>Each turn every ready friendly walks next to the first enemy left and attacks it, until done.</summary>
+        private static void FightUntil(Battle b, System.Func<bool> done, int turns)
+        {
+            for (int i = 0; i < turns * 20 && !done(); i++)
+            {
+                Unit ready = b.units.team.Find(u => u != null && !u.IsDead && !u.CompletedOrders);
+                EnemyUnit target = b.units.enemyTeam.Find(e => e != null && !e.IsDead);
+                if (b.units.IsEnemyTurn || ready == null || target == null || b.units.Paused || !b.units.enabled)
+                {
+                    Player.Run(30);
+                    continue;
+                }
+                GridSpace from = ready.currentSpace;
+                // Next to the target when it is within a walk, else one step (the range cheat reaches it).
+                GridSpace to = b.grid.grid[target.currentSpace.x - 1, target.currentSpace.y];
+                if (to.occupyingUnit != null || Mathf.Abs(to.x - from.x) + Mathf.Abs(to.y - from.y) > ready.stats.MoveRange)
+                {
+                    to = b.grid.grid[from.x, from.y + (from.y + 1 < b.grid.height && b.grid.grid[from.x, from.y + 1].occupyingUnit == null ? 1 : -1)];
+                }
+                if (!ready.SelectingAttackSpace)
+                {
+                    Click(from.transform.position);
+                    Click(to.transform.position);
+                    RunUntil(() => ready.SelectingAttackSpace, 200);
+                }
+                Player.Run(5);
+                Click(target.currentSpace.transform.position);
+                Player.Run(240);
+            }
+        }
+
+        [Fact]
+        public void SceneThreeBeamsInASecondWaveWhenTheFirstIsBeaten()
+        {
+            Battle b = MakeBattle("flashback_survivor_3", "flashback_survivor_map", 11, 6, obj =>
+            {
+                Scene3Sequencer scene = obj.AddComponent<Scene3Sequencer>();
+                GameObject beam = new GameObject("TractorBeam");
+                beam.SetActive(false);
+                beam.AddComponent<Animator>();
+                beam.AddComponent<RecursiveRendererSort>();
+                beam.AddComponent<SurvivorBattleSortedObject>();
+                Set(scene, "tractorBeam", beam);
+                return scene;
+            }, At(3, 0), At(3, 2), At(8, 0), At(8, 3));
+            Set(b.sequencer, "raider1", b.enemies[0]);
+            Set(b.sequencer, "raider2", b.enemies[1]);
+            Set(b.sequencer, "crypton1", b.enemies[2]);
+            Set(b.sequencer, "crypton2", b.enemies[3]);
+            Set(b.sequencer, "startingSpace1", b.grid.grid[2, 2]);
+            Set(b.sequencer, "startingSpace2", b.grid.grid[3, 1]);
+            b.enemies[0].gameObject.name = "Raider1";
+            b.enemies[1].gameObject.name = "Raider2";
+            Speak(b.enemies[0]);
+            Speak(b.enemies[1]);
+            RunUntil(() => b.units.BattleStarted, 1800);
+            // The aliens shot both raiders and took their places.
+            Assert.True(b.enemies[0].IsDead && b.enemies[1].IsDead);
+            Assert.Same(b.grid.grid[2, 2], b.enemies[2].currentSpace);
+            Player.Run(400);
+
+            FightUntil(b, () => GetField<bool>(b.sequencer, "wave2Spawned"), 2);
+
+            Assert.True(Player.Errors.Count == 0, Errors());
+            // The battle goes on: four cryptons beamed onto their tiles.
+            Assert.False(b.sequencer.CanEndBattle() && b.units.EnemyTeamDestroyed);
+            Assert.Equal(4, b.units.enemyTeam.Count);
+            Assert.True(b.units.enemyTeam.TrueForAll(e => e is CryptonEnemy));
+            Assert.Same(b.units.enemyTeam[0], b.grid.grid[10, 0].occupyingUnit);
+            Assert.Same(b.units.enemyTeam[3], b.grid.grid[9, 4].occupyingUnit);
+            Assert.Equal("flashback_survivor_3", SceneLoader.CurrentScene);
+        }
+    }
+}
