@@ -1,0 +1,662 @@
+using System.Collections.Generic;
+using FlashbackSpacemarine;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+using SmPlayer = FlashbackSpacemarine.Player;
+using Player = UnityEngine.StandIn.Player;
+using BattleManager = FlashbackSorceress.BattleManager;
+using BattleTextDisplayer = FlashbackSorceress.BattleTextDisplayer;
+using TwitchChatDisplayer = FlashbackSorceress.TwitchChatDisplayer;
+using UnitPanel = FlashbackSorceress.UnitPanel;
+using LevelUpPanel = FlashbackSorceress.LevelUpPanel;
+using BattleUI = FlashbackSorceress.BattleUI;
+
+namespace Game.Tests
+{
+    public class SpacemarineLateTests : StandInTest
+    {
+        public SpacemarineLateTests()
+        {
+            SaveLoad.SaveManager.saveFile = new SaveLoad.SaveFile();
+            GameOptions.options = new SaveLoad.OptionsSaveData();
+            InGameOptions.Paused = false;
+            FlashbackManager.returningFromFlashback = false;
+            EventManager.Initialize(true);
+        }
+
+        private static void NoErrors()
+        {
+            Assert.True(Player.Errors.Count == 0, string.Join("\n", Player.Errors));
+        }
+
+        private static Transform Child(Transform parent, string path)
+        {
+            Transform current = parent;
+            foreach (string part in path.Split('/'))
+            {
+                Transform next = current.Find(part);
+                if (next == null)
+                {
+                    next = new GameObject(part).transform;
+                    next.SetParent(current, false);
+                }
+                current = next;
+            }
+            return current;
+        }
+
+        /// <summary>The camera with its screen effects, and the game's cursor.</summary>
+        private static ScreenEffects BuildScene(string scene)
+        {
+            Player.OpenScene(scene);
+            GameObject cam = new GameObject("Main Camera");
+            cam.tag = "MainCamera";
+            cam.transform.position = new Vector3(0f, 0f, -10f);
+            cam.AddComponent<Camera>();
+            GameObject fade = new GameObject("FadeScreen");
+            fade.transform.SetParent(cam.transform, false);
+            fade.AddComponent<SpriteRenderer>();
+            ScreenEffects effects = cam.AddComponent<ScreenEffects>();
+            Set(effects, "fadeScreen", fade.AddComponent<LinearLerpAlpha>());
+            cam.AddComponent<SpacemarineCameraController>();
+            AddCursor();
+            new GameObject("EnemyManager").AddComponent<EnemyManager>();
+            return effects;
+        }
+
+        private static FlashbackDialogue Speaker(string actorId, Vector2 position)
+        {
+            GameObject go = new GameObject(actorId);
+            go.transform.position = position;
+            FlashbackDialogue speaker = go.AddComponent<FlashbackDialogue>();
+            speaker.face = Child(go.transform, "Face").gameObject.AddComponent<CharacterFace>();
+            speaker.mouth = Child(go.transform, "Mouth").gameObject.AddComponent<CharacterMouth>();
+            speaker.face.mouth = speaker.mouth;
+            return speaker;
+        }
+
+        /// <summary>A humanoid rig as the unit prefabs hold it, top-down (no gravity).</summary>
+        private static Humanoid Unit(string name, ShooterType type, Vector2 position)
+        {
+            GameObject go = new GameObject(name);
+            go.SetActive(false);
+            go.transform.position = position;
+            go.AddComponent<Rigidbody2D>().gravityScale = 0f;
+            go.AddComponent<BoxCollider2D>().size = new Vector2(0.8f, 0.8f);
+            Transform torso = Child(go.transform, "Body/torso");
+            torso.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(0.6f, 0.6f);
+            Child(go.transform, "Body/torso/legs").gameObject.AddComponent<Animator>();
+            Child(go.transform, "Body/torso/unarmed_positions").gameObject.AddComponent<Animator>();
+            Child(go.transform, "Body/torso/unarmed_positions/left_hand_unarmed");
+            Child(go.transform, "Body/torso/unarmed_positions/right_hand_unarmed");
+            Child(go.transform, "Body/torso/upper_body/head");
+            Child(go.transform, "Body/left_target");
+            Child(go.transform, "Body/right_target");
+            Humanoid humanoid = go.AddComponent<Humanoid>();
+            humanoid.shooterType = type;
+            return humanoid;
+        }
+
+        /// <summary>An automatic shotgun-like gun as the weapon prefabs hold it, with a ray projectile.</summary>
+        private static Weapon Gun(int clipSize, int shotsPerRound)
+        {
+            GameObject projectile = new GameObject("Projectile");
+            projectile.SetActive(false);
+            projectile.AddComponent<SpriteRenderer>();
+            projectile.AddComponent<RayProjectile>().NumRays = 1;
+            GameObject go = new GameObject("Gun");
+            go.SetActive(false);
+            go.AddComponent<Rigidbody2D>().gravityScale = 0f;
+            go.AddComponent<BoxCollider2D>();
+            Child(go.transform, "top_view/bullet_spawn_point");
+            Child(go.transform, "side_view");
+            Child(go.transform, "hand_positions/left");
+            Child(go.transform, "hand_positions/right");
+            Weapon weapon = go.AddComponent<Weapon>();
+            weapon.prefabName = "Gun";
+            weapon.ProjectilePrefab = projectile;
+            weapon.AccuracyCurve = AnimationCurve.Linear(0f, 1f, 1f, 1f);
+            weapon.ClipSize = clipSize;
+            weapon.ShotsPerRound = shotsPerRound;
+            weapon.AutoFire = true;
+            weapon.ReloadDuration = 0.5f;
+            weapon.CoolDownDuration = 0.1f;
+            weapon.ProjectileSpeed = 30f;
+            weapon.BaseDamage = 10f;
+            go.SetActive(true);
+            return weapon;
+        }
+
+        /// <summary>The player's marine, in the squad, with its shield.</summary>
+        private static SmPlayer Marine(Weapon weapon, Vector2 position)
+        {
+            GameObject squad = new GameObject("Squad");
+            squad.SetActive(false);
+            Humanoid humanoid = Unit("Player", ShooterType.Player, position);
+            humanoid.gameObject.layer = LayerMask.NameToLayer("Player");
+            humanoid.transform.SetParent(squad.transform, true);
+            humanoid.EquippedWeapon = weapon;
+            SmPlayer marine = humanoid.gameObject.AddComponent<SmPlayer>();
+            Set(humanoid.gameObject.AddComponent<PlayerHittable>(), "regenAnim", humanoid.gameObject.AddComponent<Animator>());
+            humanoid.gameObject.SetActive(true);
+            squad.AddComponent<SquadManager>();
+            squad.SetActive(true);
+            return marine;
+        }
+
+        /// <summary>A part of the boss that takes shots: a collider on the Enemy layer passing hits up.</summary>
+        private static GameObject HitPart(Transform parent, string name, Vector2 localPosition, Vector2 size)
+        {
+            GameObject go = Child(parent, name).gameObject;
+            go.transform.localPosition = localPosition;
+            go.layer = LayerMask.NameToLayer("Enemy");
+            go.AddComponent<BoxCollider2D>().size = size;
+            go.AddComponent<SendMessageHittable>();
+            return go;
+        }
+
+        private static void AimAt(Vector3 world)
+        {
+            Mouse.Position = Camera.main.WorldToScreenPoint(world);
+        }
+
+        [Fact]
+        public void GiantBossCrushesTheFrozenMarineArmsPushBackUnderFireAndItDiesToShots()
+        {
+            BuildScene("flashback_spacemarine_artifactroom");
+            SmPlayer marine = Marine(Gun(10000, 20), new Vector2(0f, -4f));
+
+            GameObject bar = new GameObject("CardHealthbar");
+            bar.SetActive(false);
+            Set(bar.AddComponent<CardHealthbar>(), "cardObj", Child(bar.transform, "Card").gameObject);
+            Set(bar.GetComponent<CardHealthbar>(), "numCards", 5);
+            Set(bar.GetComponent<CardHealthbar>(), "cardSpacing", 0.5f);
+            bar.SetActive(true);
+            // Awake hides it; the gauntlet's third phase shows it as the boss appears.
+            bar.SetActive(true);
+
+            GameObject boss = new GameObject("GiantSado");
+            boss.SetActive(false);
+            GiantSadoEnemy giant = boss.AddComponent<GiantSadoEnemy>();
+            GameObject head = HitPart(boss.transform, "Head", new Vector2(0f, 5f), new Vector2(3f, 2f));
+            head.AddComponent<Animator>();
+            head.AddComponent<MaterialSwapper>();
+            Transform arms = Child(boss.transform, "Arms");
+            GiantArmEnemy[] sides = new GiantArmEnemy[2];
+            for (int i = 0; i < 2; i++)
+            {
+                float sign = i == 0 ? -1f : 1f;
+                Transform arm = Child(arms, i == 0 ? "LeftArm" : "RightArm");
+                arm.localPosition = new Vector2(6f * sign, 0f);
+                sides[i] = arm.gameObject.AddComponent<GiantArmEnemy>();
+                Set(sides[i], "moveStart", 6f * sign);
+                Set(sides[i], "moveEnd", 1f * sign);
+                Set(sides[i], "defaultArm", Child(arm, "Default").gameObject);
+                Set(sides[i], "deathArm", Child(arm, "Death").gameObject);
+                Set(sides[i], "deathCollider", Child(arm, "DeathCollider").gameObject);
+                HitPart(arm, "Hit", Vector2.zero, new Vector2(1f, 1f));
+            }
+            Set(giant, "spiderSpawnPoint", head.transform);
+            Set(giant, "arms", arms);
+            Set(giant, "leftArm", sides[0]);
+            Set(giant, "rightArm", sides[1]);
+            Set(giant, "headAnim", head.GetComponent<Animator>());
+            Set(giant, "leftArmAnim", sides[0].gameObject.AddComponent<Animator>());
+            Set(giant, "rightArmAnim", sides[1].gameObject.AddComponent<Animator>());
+            Set(giant, "hitEffect", head.AddComponent<AnimatedHit>());
+            GameObject root = Child(boss.transform, "RootEffect").gameObject;
+            root.SetActive(false);
+            Set(giant, "rootEffect", root);
+            boss.SetActive(true);
+            Player.Run(2);
+            Assert.True(bar.activeSelf);
+            Assert.Equal(5, bar.GetComponentsInChildren<Transform>().Length - 1);
+
+            // The hands attack pulls the marine to the arms and holds it there while they close in.
+            Assert.True(Player.RunUntil(() => root.activeSelf, 600), string.Join("\n", Player.Errors));
+            Assert.Equal((Vector2)arms.position, (Vector2)marine.transform.position);
+            Buttons.Hold("MoveDown");
+            Player.Run(30);
+            Buttons.Release("MoveDown");
+            Assert.Equal((Vector2)arms.position, (Vector2)marine.transform.position);
+            Assert.True(Player.RunUntil(() => sides[0].ClosingIn, 400));
+            Player.Run(40);
+            Buttons.Hold("Confirm");
+            for (int i = 0; i < 30; i++)
+            {
+                AimAt(sides[0].transform.position);
+                Player.Frame();
+            }
+            Buttons.Release("Confirm");
+            Assert.True(sides[0].transform.localPosition.x < sides[1].transform.localPosition.x * -1f - 0.5f,
+                "the shot arm was pushed back: " + sides[0].transform.localPosition + " / " + sides[1].transform.localPosition);
+
+            // Firing at the head brings down the 1250 hits of its card healthbar.
+            Buttons.Hold("Confirm");
+            for (int i = 0; i < 600 && giant != null; i++)
+            {
+                AimAt(head.transform.position);
+                Player.Frame();
+            }
+            Assert.True(giant == null, string.Join("\n", Player.Errors));
+            Buttons.Release("Confirm");
+            Assert.False(bar.activeSelf);
+            Assert.False(marine.Humanoid.MovementLocked);
+            NoErrors();
+        }
+
+        private static SpacemarineDialogueHandler RadioHandler(string actorId)
+        {
+            GameObject go = new GameObject("DialogueHandler");
+            go.SetActive(false);
+            SpacemarineDialogueHandler handler = go.AddComponent<SpacemarineDialogueHandler>();
+            handler.zoomDuringDialogue = false;
+            handler.moveDuringDialogue = false;
+            var transmissions = new List<RadioTransmission>();
+            for (int i = 0; i < 4; i++)
+            {
+                GameObject panel = new GameObject("Transmission" + i);
+                panel.AddComponent<Animation>();
+                GameObject speakerGo = Child(panel.transform, actorId).gameObject;
+                FlashbackDialogue speaker = speakerGo.AddComponent<SpacemarineRadioDialogue>();
+                speaker.face = Child(speakerGo.transform, "Face").gameObject.AddComponent<CharacterFace>();
+                speaker.mouth = Child(speakerGo.transform, "Mouth").gameObject.AddComponent<CharacterMouth>();
+                speaker.face.mouth = speaker.mouth;
+                GameObject portrait = Child(speakerGo.transform, "Portrait").gameObject;
+                portrait.AddComponent<Animator>();
+                Set(portrait.AddComponent<TransmissionPortrait>(), "gunflare", portrait.AddComponent<SpriteRenderer>());
+                transmissions.Add(panel.AddComponent<RadioTransmission>());
+            }
+            Set(handler, "transmissions", transmissions);
+            go.SetActive(true);
+            return handler;
+        }
+
+        private static void RadioLine(string id, string actorId, string text)
+        {
+            DialogueEvent e = new DialogueEvent();
+            e.id = id;
+            e.mainLines.Add(new DialogueEvent.Line(actorId, text));
+            EventManager.dialogueEvents.Add(e);
+        }
+
+        /// <summary>A shootable cell lock on the Enemy layer, as the detention cells hold them.</summary>
+        private static DoorLock CellLock(int id, Vector2 position)
+        {
+            GameObject go = new GameObject("CellLock" + id);
+            go.SetActive(false);
+            go.layer = LayerMask.NameToLayer("Enemy");
+            go.transform.position = position;
+            go.AddComponent<BoxCollider2D>().size = new Vector2(1f, 1f);
+            DoorLock doorLock = go.AddComponent<DoorLock>();
+            doorLock.saveLoadID = id;
+            Set(doorLock, "animator", go.AddComponent<Animator>());
+            Set(doorLock, "changeMaterials", false);
+            Set(doorLock, "disableObjects", new List<GameObject>());
+            go.SetActive(true);
+            return doorLock;
+        }
+
+        private static void ShootAt(Vector3 world, int frames)
+        {
+            Buttons.Hold("Confirm");
+            for (int i = 0; i < frames; i++)
+            {
+                AimAt(world);
+                Player.Frame();
+            }
+            Buttons.Release("Confirm");
+            Player.Frame();
+        }
+
+        [Fact]
+        public void DetentionCellsShotOpenDropTheFloorAndTheSpecterCatchingTheMarineEndsInTheDarkForest()
+        {
+            BuildScene("flashback_spacemarine_detention");
+            CameraController cam = SpacemarineCameraController.instance;
+            Set(cam, "topBoundsMarker", new GameObject("Top") { transform = { position = new Vector3(0f, 50f) } }.transform);
+            Set(cam, "bottomBoundsMarker", new GameObject("Bottom") { transform = { position = new Vector3(0f, -50f) } }.transform);
+            new GameObject("SceneStateManager").AddComponent<SceneStateManager>();
+            SmPlayer marine = Marine(Gun(50, 1), Vector2.zero);
+            Humanoid butler = Unit("Butler", ShooterType.Ally, new Vector2(-1f, 0f));
+            butler.speakerId = "Butler";
+            butler.transform.SetParent(SquadManager.instance.transform, true);
+            butler.gameObject.AddComponent<PolyNavAgent>();
+            butler.gameObject.AddComponent<AllyAI>();
+            butler.gameObject.SetActive(true);
+            SquadManager.instance.Allies.Add(butler.GetComponent<AllyAI>());
+            SpacemarineDialogueHandler handler = RadioHandler("Butler");
+            RadioLine("FlashbackDetentionCenterRun", "Butler", "Run!");
+
+            DoorLock[] locks = { CellLock(31, new Vector2(5f, 2f)), CellLock(32, new Vector2(-5f, 2f)) };
+            GameObject floor = new GameObject("Floor");
+            GameObject sado = new GameObject("Sado");
+            GameObject face = new GameObject("GiantFace");
+            face.SetActive(false);
+            LerpPosition faceLerp = face.AddComponent<LerpPosition>();
+            GameObject specterGo = new GameObject("Specter");
+            specterGo.SetActive(false);
+            specterGo.transform.position = new Vector3(0f, 12f);
+            SpecterEnemy specter = specterGo.AddComponent<SpecterEnemy>();
+            GameObject escape = new GameObject("EscapeExit");
+            escape.SetActive(false);
+
+            GameObject go = new GameObject("DetentionCenterSequence");
+            go.SetActive(false);
+            DetentionCenterSequence sequence = go.AddComponent<DetentionCenterSequence>();
+            sequence.sequences = new List<SpacemarineSequencer.Sequence>();
+            Set(sequence, "sadoAudio", new GameObject("SadoAudio").AddComponent<AudioSource>());
+            Set(sequence, "cellLocks", new List<DoorLock>(locks));
+            Set(sequence, "dial", new GameObject("Dial").AddComponent<AutoRotate>());
+            Set(sequence, "sado", sado);
+            Set(sequence, "giantFace", face);
+            Set(sequence, "floor", floor);
+            Set(sequence, "specter", specter);
+            Set(sequence, "dannyOnlineTrigger", new GameObject("DannyOnline"));
+            Set(sequence, "waypointsParent", new GameObject("Waypoints"));
+            Set(sequence, "prisonersComplainTrigger", new GameObject("PrisonersComplain"));
+            Set(sequence, "escapeExitTrigger", escape);
+            go.SetActive(true);
+            Player.Run(90);
+
+            foreach (DoorLock doorLock in locks)
+            {
+                ShootAt(doorLock.transform.position, 15);
+                Assert.False(doorLock.Locked, doorLock.name + " was shot open");
+            }
+            Assert.True(Player.RunUntil(() => !floor.activeSelf, 900), string.Join("\n", Player.Errors));
+            Assert.False(sado.activeSelf);
+            Assert.True(face.activeSelf);
+            Assert.True(Player.RunUntil(() => handler.interactionOccurring, 300), string.Join("\n", Player.Errors));
+            Assert.True(specterGo.activeSelf);
+            Player.Run(20);
+            Buttons.Press("Confirm");
+            Assert.True(Player.RunUntil(() => escape.activeSelf, 300), string.Join("\n", Player.Errors));
+            Assert.False(butler.gameObject.activeSelf);
+
+            // Caught in the chase: death does not reload the checkpoint but moves on to the dark forest.
+            Assert.True(Player.RunUntil(() => SceneLoader.CurrentScene == "flashback_spacemarine_darkforest", 1200), string.Join("\n", Player.Errors));
+            Assert.True(marine == null || marine.Hittable.IsDead);
+            NoErrors();
+        }
+
+        [Fact]
+        public void BattleRoyaleCountsSurvivorsDownInTheFeedAndTheShrinkingBlueHurtsTheMarine()
+        {
+            BuildScene("flashback_spacemarine_artifactroom");
+            new GameObject("SceneStateManager").AddComponent<SceneStateManager>();
+            SmPlayer marine = Marine(Gun(50, 1), new Vector2(0f, -8f));
+            RadioHandler("Butler");
+            RadioLine("FlashbackBattleRoyale1", "Butler", "Last one standing.");
+            RadioLine("FlashbackBattleRoyale2", "Butler", "The blue is closing.");
+
+            GameObject ui = new GameObject("BattleRoyaleUI");
+            ui.SetActive(false);
+            BattleRoyaleUI royaleUi = ui.AddComponent<BattleRoyaleUI>();
+            TMPro.TextMeshPro alive = Child(ui.transform, "NumAlive").gameObject.AddComponent<TMPro.TextMeshPro>();
+            TMPro.TextMeshPro message = Child(ui.transform, "Message").gameObject.AddComponent<TMPro.TextMeshPro>();
+            message.gameObject.AddComponent<Animation>();
+            Transform kills = Child(ui.transform, "Kills");
+            GameObject row = Child(ui.transform, "KillRow").gameObject;
+            row.AddComponent<Animation>();
+            Child(row.transform, "Text").gameObject.AddComponent<TMPro.TextMeshPro>();
+            Set(royaleUi, "numAliveText", alive);
+            Set(royaleUi, "messageText", message);
+            Set(royaleUi, "killsParent", kills);
+            Set(royaleUi, "killsUI", row);
+            ui.SetActive(true);
+            // Awake hides the UI; the gauntlet's second phase shows it.
+            ui.SetActive(true);
+
+            GameObject zone = new GameObject("BlueZone");
+            zone.SetActive(false);
+            BattleRoyaleBlueZone blue = zone.AddComponent<BattleRoyaleBlueZone>();
+            BoxCollider2D damage = zone.AddComponent<BoxCollider2D>();
+            damage.isTrigger = true;
+            damage.size = new Vector2(40f, 20f);
+            GameObject arrows = new GameObject("Arrows");
+            LerpColor arrowsColor = Child(arrows.transform, "Sprite").gameObject.AddComponent<LerpColor>();
+            Set(blue, "damageCollider", damage);
+            Set(blue, "startPos", new Vector2(0f, -30f));
+            Set(blue, "endPos", new Vector2(0f, 10f));
+            Set(blue, "circleCenter", new Vector2(0f, 20f));
+            Set(blue, "directionArrows", arrows.transform);
+            zone.SetActive(true);
+
+            GameObject go = new GameObject("BattleRoyaleManager");
+            go.SetActive(false);
+            go.AddComponent<BattleRoyaleManager>();
+            go.SetActive(true);
+            Player.Run(3);
+            Assert.Equal("100", alive.text);
+
+            float health = marine.Hittable.NormalizedHealth;
+            Assert.True(Player.RunUntil(() => alive.text == "90", 3600), string.Join("\n", Player.Errors));
+            Assert.True(kills.childCount > 0, "the kill feed shows rows");
+            Assert.Contains("killed", kills.GetChild(0).GetComponentInChildren<TMPro.TextMeshPro>().text);
+            Assert.Equal(health, marine.Hittable.NormalizedHealth);
+            // Ten seconds after the warning the blue rises over the marine standing at its edge.
+            Assert.True(Player.RunUntil(() => message.text == "Shrinking safe area.", 1200), string.Join("\n", Player.Errors));
+            Assert.True(Player.RunUntil(() => marine.Hittable.NormalizedHealth < health, 3000), "the blue reached the marine: " + zone.transform.position);
+            NoErrors();
+        }
+
+        private static BattleManager Battle()
+        {
+            GameObject root = new GameObject("BattleManager");
+            root.SetActive(false);
+            BattleManager manager = root.AddComponent<BattleManager>();
+            foreach (string row in new[] { "playerPos", "enemyPos", "addsPos" })
+            {
+                GameObject place = new GameObject(row);
+                place.transform.SetParent(root.transform, false);
+                Set(manager, row, place.AddComponent<SecondaryPosition>());
+            }
+            Set(manager, "battleTextDisplayer", TextBox());
+            BattleUI ui = new GameObject("BattleUI").AddComponent<BattleUI>();
+            GameObject enemyPanel = new GameObject("EnemyUI");
+            enemyPanel.AddComponent<SecondaryPosition>();
+            ui.enemyUI = enemyPanel.AddComponent<UnitPanel>();
+            ui.targetMask = new GameObject("TargetMask").AddComponent<Animator>();
+            ui.playerUI = Panel();
+            ui.levelUpPanel = LevelUp();
+            Set(manager, "levelUpPrefab", new GameObject("LevelUpEffect"));
+            Chat();
+            root.SetActive(true);
+            return manager;
+        }
+
+        private static BattleTextDisplayer TextBox()
+        {
+            GameObject box = new GameObject("BattleText");
+            box.AddComponent<Animation>();
+            box.AddComponent<TMPro.TextMeshPro>();
+            BattleTextDisplayer text = box.AddComponent<BattleTextDisplayer>();
+            Set(text, "anim", box.GetComponent<Animation>());
+            Set(text, "text", box.AddComponent<SequentialText>());
+            return text;
+        }
+
+        /// <summary>The stream-chat overlay the flashback's scenes hold.</summary>
+        private static TwitchChatDisplayer Chat()
+        {
+            TwitchChatDisplayer chat = new GameObject("Chat").AddComponent<TwitchChatDisplayer>();
+            Set(chat, "window", new GameObject("Window"));
+            Set(chat, "glitchEffect", new GameObject("Glitch"));
+            Set(chat, "textMesh", new GameObject("ChatText").AddComponent<TMPro.TextMeshPro>());
+            Set(chat, "userNameColors", new System.Collections.Generic.List<Color> { Color.green });
+            return chat;
+        }
+
+        private static UnitPanel Panel()
+        {
+            GameObject root = new GameObject("PlayerUI");
+            root.SetActive(false);
+            UnitPanel panel = root.AddComponent<UnitPanel>();
+            foreach (string text in new[] { "healthText", "manaText", "nameText" })
+            {
+                Set(panel, text, new GameObject(text).AddComponent<TMPro.TextMeshPro>());
+            }
+            foreach (string bar in new[] { "healthBar", "manaBar" })
+            {
+                LayeredHealthBar layered = new GameObject(bar).AddComponent<LayeredHealthBar>();
+                GameObject top = new GameObject("Top");
+                top.AddComponent<SpriteRenderer>();
+                Set(layered, "topLayer", top.transform);
+                Set(panel, bar, layered);
+            }
+            Set(panel, "portraitParent", new GameObject("Portraits").transform);
+            root.SetActive(true);
+            return panel;
+        }
+
+        private static LevelUpPanel LevelUp()
+        {
+            GameObject root = new GameObject("LevelUpPanel");
+            root.SetActive(false);
+            root.AddComponent<SecondaryPosition>();
+            LevelUpPanel panel = root.AddComponent<LevelUpPanel>();
+            Set(panel, "anim", root.AddComponent<Animation>());
+            Set(panel, "portraitParent", new GameObject("Portraits").transform);
+            for (int i = 1; i <= 2; i++)
+            {
+                GameObject button = new GameObject("Button" + i);
+                button.transform.SetParent(root.transform, false);
+                button.transform.position = new Vector3(i == 1 ? -3f : 3f, 0f, 0f);
+                button.AddComponent<SpriteRenderer>();
+                button.AddComponent<BoxCollider2D>().size = new Vector2(2f, 2f);
+                new GameObject("Icons").transform.SetParent(button.transform, false);
+                Set(panel, "button" + i, button.AddComponent<SendMessageUpInteractable>());
+                Set(panel, "talent" + i + "Text", new GameObject("Text" + i).AddComponent<TMPro.TextMeshPro>());
+            }
+            root.SetActive(true);
+            return panel;
+        }
+
+
+        [Fact]
+        public void PixelHeroTouchingAnEnemyFightsThroughTheEncounterManagerAndALostBattleReturnsToTheSavedPixelScene()
+        {
+            BuildScene("flashback_spacemarine_rnd");
+            SceneLoader.Initialize();
+            new GameObject("SceneStateManager").AddComponent<SceneStateManager>();
+            new GameObject("DialogueHandler").AddComponent<SpacemarineDialogueHandler>();
+            new GameObject("SpacemarineRPGManager").AddComponent<SpacemarineRPGManager>();
+            new GameObject("EncounterManager").AddComponent<SpacemarineEncounterManager>();
+            Marine(Gun(50, 1), new Vector2(4f, 0f));
+            // The chapter's save holds the RPG hero (the battle scene's Lazarus unit builds it); it comes in hurt.
+            GameData.SpacemarineData.RPGUnitInfo.currentHealth = 1;
+
+            GameObject hero = new GameObject("PixelPlayer");
+            hero.SetActive(false);
+            hero.AddComponent<Rigidbody2D>().gravityScale = 0f;
+            hero.AddComponent<BoxCollider2D>().size = new Vector2(0.5f, 0.5f);
+            hero.AddComponent<SpriteRenderer>();
+            GameObject body = Child(hero.transform, "Anim").gameObject;
+            FlashbackSorceress.OverworldCharacterAnim anim = body.AddComponent<FlashbackSorceress.OverworldCharacterAnim>();
+            foreach (string side in new[] { "frontAnim", "backAnim", "sideAnim" })
+            {
+                GameObject view = Child(body.transform, side).gameObject;
+                view.AddComponent<SpriteRenderer>();
+                Set(anim, side, view.AddComponent<Animator>());
+            }
+            FlashbackSorceress.OverworldMovement movement = hero.AddComponent<FlashbackSorceress.OverworldMovement>();
+            movement.moveSpeed = 4f;
+            Set(movement, "anim", anim);
+            SpacemarineOverworldController controller = hero.AddComponent<SpacemarineOverworldController>();
+            controller.movementEnabled = true;
+            hero.SetActive(true);
+            // Awake hides the pixel form; the gate shows it and sends it on in the held direction.
+            hero.SetActive(true);
+
+            FlashbackSorceress.EncounterData data = ScriptableObject.CreateInstance<FlashbackSorceress.EncounterData>();
+            data.enemyUnits = new List<FlashbackSorceress.EncounterData.EnemySpawn>();
+            GameObject bug = new GameObject("PixelBug");
+            bug.transform.position = new Vector3(3f, 0f, 0f);
+            bug.AddComponent<BoxCollider2D>().isTrigger = true;
+            bug.AddComponent<FlashbackSorceress.OverworldEnemyEncounter>().encounter = data;
+            Player.Run(3);
+
+            Buttons.Hold("MoveRight");
+            controller.ContinueInInputDirection();
+            Assert.True(Player.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "flashback_sorceress_battle", 600), string.Join("\n", Player.Errors));
+            Buttons.Release("MoveRight");
+            Assert.Equal("flashback_spacemarine_rnd", GameData.SorceressData.overworldScene);
+            Assert.NotNull(GameData.SpacemarineData.sceneStates.Find(x => x.sceneId == "flashback_spacemarine_rnd"));
+            Battle();
+
+            // Lost: the hero is healed and the squad goes back to the pixel scene's start.
+            Assert.True(Player.RunUntil(() => SceneLoader.CurrentScene == "flashback_spacemarine_rnd", 3000), string.Join("\n", Player.Errors));
+            FlashbackSorceress.UnitInfo rpg = GameData.SpacemarineData.RPGUnitInfo;
+            Assert.Equal(rpg.maxHealth, rpg.currentHealth);
+            Assert.Equal(new Vector2(-1f, 0f), GameData.SpacemarineData.sceneStates.Find(x => x.sceneId == "flashback_spacemarine_rnd").squadStates[0].pos);
+            NoErrors();
+        }
+
+        [Fact]
+        public void FinalWalkOutLoopsIrvingThenTheDoorReturnsToScene1()
+        {
+            ScreenEffects effects = BuildScene("flashback_spacemarine_final");
+            DialogueEvent e = new DialogueEvent();
+            e.id = "FlashbackSpacemarineFinal";
+            e.conditions.actorIds.Add("Irving");
+            e.mainLines.Add(new DialogueEvent.Line("Irving", "Go. Now."));
+            EventManager.dialogueEvents.Add(e);
+            DialogueHandler handler = new GameObject("DialogueHandler").AddComponent<DialogueHandler>();
+            FlashbackDialogue irving = Speaker("Irving", new Vector2(-3f, 0f));
+            GameObject hints = new GameObject("ControlsHints");
+            hints.SetActive(false);
+            Set(hints.AddComponent<ControlsHintManager>(), "enterDoorHint", Child(hints.transform, "EnterDoorHint").gameObject.AddComponent<ControlsHint>());
+            hints.SetActive(true);
+
+            GameObject marineGo = new GameObject("Spacemarine");
+            marineGo.SetActive(false);
+            marineGo.AddComponent<Rigidbody2D>().gravityScale = 0f;
+            marineGo.AddComponent<BoxCollider2D>().size = new Vector2(1f, 2f);
+            Character marine = marineGo.AddComponent<Character>();
+            GameObject body = Child(marineGo.transform, "Body").gameObject;
+            body.AddComponent<Animator>();
+            marine.animationController = body.AddComponent<CharacterAnimationController>();
+            marine.Movement.animController = marine.animationController;
+
+            GameObject sceneGo = new GameObject("SpacemarineFinalScene");
+            sceneGo.SetActive(false);
+            SpacemarineFinalScene scene = sceneGo.AddComponent<SpacemarineFinalScene>();
+            Set(scene, "irvingDialogue", irving);
+            Set(scene, "spacemarine", marine);
+            Set(scene, "sneakMarker1", new GameObject("Sneak1") { transform = { position = new Vector3(4f, 0f) } }.transform);
+            Set(scene, "sneakMarker2", new GameObject("Sneak2") { transform = { position = new Vector3(1f, 0f) } }.transform);
+            Set(scene, "screenEffects", effects);
+            Set(scene, "videoSource", sceneGo.AddComponent<AudioSource>());
+
+            GameObject doorGo = new GameObject("FinalDoor");
+            doorGo.SetActive(false);
+            doorGo.transform.position = new Vector3(8f, 0f);
+            doorGo.AddComponent<BoxCollider2D>().isTrigger = true;
+            Animation doorAnim = Child(doorGo.transform, "Door").gameObject.AddComponent<Animation>();
+            Set(doorGo.AddComponent<SpacemarineFinalDoor>(), "sceneController", scene);
+
+            marineGo.SetActive(true);
+            sceneGo.SetActive(true);
+            doorGo.SetActive(true);
+            Player.Run(3);
+            Assert.True(handler.interactionOccurring, string.Join("\n", Player.Errors));
+
+            // Walking right: the sneak plays between the markers, then the door frame is reached.
+            Buttons.Hold("MoveRight");
+            Assert.True(Player.RunUntil(() => marineGo.transform.position.x > 2f, 600));
+            Player.Frame();
+            Assert.True(body.GetComponent<Animator>().GetBool("sneaking"));
+            Assert.True(Player.RunUntil(() => marineGo.transform.position.x > 8f, 600));
+            Buttons.Release("MoveRight");
+            Player.Run(2);
+            Buttons.Press("EnterDoor");
+            Player.Run(2);
+            Assert.False(marineGo.activeSelf);
+            Assert.True(Player.RunUntil(() => SceneLoader.CurrentScene == "scene1", 900), string.Join("\n", Player.Errors));
+            Assert.True(FlashbackManager.returningFromFlashback);
+            NoErrors();
+        }
+    }
+}
