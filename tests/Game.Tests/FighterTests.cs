@@ -792,6 +792,42 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void PiesCaughtAndServedWithoutWasteRaiseThePaceTwiceMore()
+        {
+            (CookingThrownPie pie, CookingPlayer cook, _, CookingTable table) = CookToFirstPieServed();
+            Animation throws = pie.GetComponent<Animation>();
+            List<float> paces = new List<float>();
+
+            // Every pie is caught as it comes (jumping for high, ducking for low) and served through the high door.
+            for (int i = 0; i < 40 && table.cookingSpeed > 1.55f; i++)
+            {
+                Assert.True(Player.RunUntil(() => throws.isPlaying || table.cookingSpeed == 1.55f, 1200), "throw " + i);
+                if (!throws.isPlaying)
+                {
+                    break;
+                }
+                string button = pie.throwType == FighterController.StrikeType.FastHigh ? "EnterDoor" : "MoveDown";
+                pie.SendMessage("AllowCatch");
+                Buttons.Hold(button);
+                Assert.True(Player.RunUntil(() => cook.holdingPie, 60), "catch " + i);
+                Buttons.Release(button);
+                Player.Run(20);
+                StrikeAt(2f);
+                Assert.False(cook.holdingPie);
+                if (!paces.Contains(table.cookingSpeed))
+                {
+                    paces.Add(table.cookingSpeed);
+                }
+            }
+
+            Assert.Equal(1.55f, table.cookingSpeed);
+            Assert.Contains(2.25f, paces);
+            Assert.Equal(4f, UnityEngine.Object.FindObjectOfType<CookingOven>().cookTime);
+            Assert.Equal(0, CookingScoreboard.instance.NumWaste);
+            Assert.Empty(Player.Errors);
+        }
+
+        [Fact]
         public void MontageMovesToTheNextOpponentAfterItsHitsAndEndsOnThePatchPanelAndTheCooking()
         {
             Player.OpenScene("flashback_fighter_3");
@@ -844,6 +880,170 @@ namespace Game.Tests
             Buttons.Press("Confirm");
             Assert.True(Player.RunUntil(() => SceneLoader.CurrentScene == "flashback_fighter_4", 600));
             Assert.Equal(new[] { "SpringBoots" }, GameData.FighterData.patchRefs.ConvertAll(r => r.fileName));
+        }
+
+        /// <summary>A fighter standing in the scene but switched off until the fight brings it in.</summary>
+        private static T Waiting<T>(string name, float health, Action<T> fields = null) where T : FighterController
+        {
+            T prefab = Fighter<T>(name, false, 1f, health);
+            FlashbackDialogue dialogue = prefab.gameObject.AddComponent<FlashbackDialogue>();
+            dialogue.face = Prefab("Face", prefab.transform).AddComponent<CharacterFace>();
+            dialogue.mouth = Prefab("Mouth", prefab.transform).AddComponent<CharacterMouth>();
+            dialogue.face.mouth = dialogue.mouth;
+            fields?.Invoke(prefab);
+            prefab.gameObject.SetActive(false);
+            T fighter = UnityEngine.Object.Instantiate(prefab);
+            fighter.gameObject.name = name;
+            return fighter;
+        }
+
+        private static CharacterFace Face(string name, Transform parent)
+        {
+            CharacterFace face = Prefab(name, parent).AddComponent<CharacterFace>();
+            face.mouth = Prefab(name + "Mouth", face.transform).AddComponent<CharacterMouth>();
+            return face;
+        }
+
+        /// <summary>Plays a phase as a player would: walks up while out of reach, punches while in it, until the opponent is down.</summary>
+        private static void Defeat(FightSequencer fight, FighterController opponent, int frames = 6000)
+        {
+            Assert.True(Player.RunUntil(() => fight.opponent == opponent && fight.player.enabled, 6000), opponent.name + " comes in");
+            for (int i = 0; i < frames && !opponent.KnockedOut; i++)
+            {
+                bool inReach = fight.player.InRange(fight.player.attackRange - 0.5f);
+                if (inReach)
+                {
+                    Buttons.Release("MoveRight");
+                    Buttons.Hold("Confirm");
+                }
+                else
+                {
+                    Buttons.Release("Confirm");
+                    Buttons.Hold("MoveRight");
+                }
+                Player.Frame();
+            }
+            Buttons.Release("Confirm");
+            Buttons.Release("MoveRight");
+            Assert.True(opponent.KnockedOut, opponent.name + " knocked out");
+        }
+
+        /// <summary>The champion's arena: the sequencer with its first opponent, the giant head, and the later opponents waiting switched off.</summary>
+        private static (ChampionFightSequencer fight, FullScreenDialogue headSpeech, GameObject head, FighterController[] later) ChampionArena()
+        {
+            Player.OpenScene("flashback_fighter_4");
+            ScreenEffects effects = Arena();
+            new GameObject("FlashbackManager").AddComponent<FlashbackManager>();
+            Set(effects, "fadeScreen", Make<LinearLerpAlpha>("FadeScreen", f => f.gameObject.AddComponent<SpriteRenderer>()));
+            Set(effects, "glitchEffect", new GameObject("Glitch"));
+            GlitchedPlayerController playerPrefab = Fighter<GlitchedPlayerController>("Player", true, -1f);
+            FlashbackDialogue playerSpeech = playerPrefab.gameObject.AddComponent<FlashbackDialogue>();
+            playerSpeech.face = Face("Face", playerPrefab.transform);
+            playerSpeech.mouth = playerSpeech.face.mouth;
+            Prefab("Head", playerPrefab.anim.transform).AddComponent<HeadRotator>();
+            Set(playerPrefab, "defaultBody", playerPrefab.anim.gameObject);
+            Set(playerPrefab, "glitchingBody", Prefab("GlitchBody", playerPrefab.transform));
+            Make<HitSlider>("HitSlider", h =>
+            {
+                Set(h, "slider", new GameObject("Slider").transform);
+                Set(h, "hitZone", new GameObject("HitZone").transform);
+            });
+            Make<SwingingHealthBar>("SwingingBar", b => Set(b, "swingAnim", b.gameObject.AddComponent<Animation>()));
+            Make<InputControlledAudio>("Music", a =>
+            {
+                Type channelType = typeof(InputControlledAudio).GetNestedType("LoopChannel", BindingFlags.NonPublic);
+                object channel = Activator.CreateInstance(channelType);
+                Set(channel, "loops", new List<AudioClip> { new AudioClip { name = "champ_1" }, new AudioClip { name = "champ_2" } });
+                System.Collections.IList channels = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(channelType));
+                channels.Add(channel);
+                Set(a, "channels", channels);
+            });
+            AIChampionDummy dummy = Waiting<AIChampionDummy>("ChampionDummy", 5f, d =>
+            {
+                Set(d, "championFace", Face("ChampionFace", d.transform));
+                Set(d, "playerFace", Face("PlayerFace", d.transform));
+                Set(d, "eyeFace", Face("EyeFace", d.transform));
+                Set(d, "smokeParticles", d.gameObject.AddComponent<ParticleSystem>());
+                Set(d, "KOAnim", Prefab("KOBody", d.transform).AddComponent<Animator>());
+                Set(d, "defaultAnim", d.anim.gameObject);
+            });
+            ShellsGameOpponent shells = Waiting<ShellsGameOpponent>("Shells", 5f, s =>
+            {
+                Set(s, "shells", new List<LerpPosition> { Prefab("Shell", s.transform).AddComponent<LerpPosition>() });
+                Set(s, "swapTime", 0.05f);
+            });
+            AIChampionHands hands = Waiting<AIChampionHands>("Hands", 5f, h =>
+            {
+                GameObject left = Prefab("LeftHand", h.transform);
+                left.AddComponent<HittableCharacterAnimationController>();
+                GameObject right = Prefab("RightHand", h.transform);
+                right.AddComponent<HittableCharacterAnimationController>();
+                Set(h, "leftHandAnim", left.AddComponent<Animator>());
+                Set(h, "rightHandAnim", right.AddComponent<Animator>());
+                Set(h, "hitMarkers", new List<Transform> { h.transform, h.transform, h.transform });
+                Set(h, "aberration", Prefab("HandsAberration", h.transform).AddComponent<LerpChromaticAbberation>());
+                Set(h, "spiralEffect", Prefab("HandsSpiral", h.transform).AddComponent<AutoRotate>());
+            });
+            AIDummy clapper = Waiting<AIDummy>("Clapper", 5f);
+            GameObject head = new GameObject("GiantHead");
+            Animator headAnim = head.AddComponent<Animator>();
+            head.SetActive(false);
+            FullScreenDialogue headSpeech = Make<FullScreenDialogue>("HeadDialogue", d =>
+            {
+                d.face = Make<CharacterFace>("HeadFace", null, d.transform);
+                d.mouth = Make<CharacterMouth>("HeadMouth", null, d.transform);
+                d.face.mouth = d.mouth;
+            });
+            SpriteRenderer eye = new GameObject("ClapperEye").AddComponent<SpriteRenderer>();
+            ChampionFightSequencer fight = Sequencer<ChampionFightSequencer>(effects, playerPrefab.gameObject, Fighter<AIDummy>("OpponentChampion", false, 1f, 5f).gameObject, s =>
+            {
+                Set(s, "reverbZone1", new GameObject("Reverb1"));
+                Set(s, "reverbZone2", new GameObject("Reverb2"));
+                Set(s, "hook", Make<GrabHook>("Hook", h => Set(h, "anim", h.gameObject.AddComponent<Animation>())));
+                Set(s, "giantHead", headAnim);
+                Set(s, "giantHeadDialogue", headSpeech);
+                Set(s, "cameraShake", new GameObject("Shake").AddComponent<Animation>());
+                Set(s, "spiralPattern", Make<LerpAlpha>("Spiral", a =>
+                {
+                    a.gameObject.AddComponent<SpriteRenderer>();
+                    a.gameObject.AddComponent<AutoRotate>();
+                }));
+                Set(s, "newsRip", NewsRip("NewsRip"));
+                Set(s, "dummyOpponent", dummy);
+                Set(s, "shellsOpponent", shells);
+                Set(s, "handsOpponent", hands);
+                Set(s, "clappingOpponent", clapper);
+                Set(s, "aberration", new GameObject("Aberration").AddComponent<LerpChromaticAbberation>());
+                Set(s, "grayScale", new GameObject("Gray").AddComponent<UnityStandardAssets.ImageEffects.Grayscale>());
+                Set(s, "deathScene", new GameObject("DeathScene"));
+                Set(s, "audioMixing", InputControlledAudio.instance);
+                Set(s, "clapperEye", eye);
+                Set(s, "eyeOpen", new Sprite { name = "open" });
+                Set(s, "eyeClosed", new Sprite { name = "closed" });
+                Set(s, "comboText", ComboTextUI.instance.gameObject);
+                Set(s, "p3MoveBlockers", new GameObject("Blockers"));
+            });
+            return (fight, headSpeech, head, new FighterController[] { dummy, shells, hands, clapper });
+        }
+
+        [Fact]
+        public void ChampionFightGoesThroughItsPhasesToTheCooking()
+        {
+            (ChampionFightSequencer fight, FullScreenDialogue headSpeech, GameObject head, FighterController[] later) = ChampionArena();
+            AimAt(0.5f);
+            Assert.True(Player.RunUntil(() => fight.opponent != null, 60));
+
+            Defeat(fight, fight.opponent);
+            Heard(headSpeech, "LET'S GET YOU WARMED UP.");
+            Assert.True(head.activeSelf, "head");
+            foreach (FighterController opponent in later)
+            {
+                Defeat(fight, opponent);
+            }
+            Assert.True(Player.RunUntil(() => !fight.player.gameObject.activeSelf, 3000), "glitched out");
+            Assert.True(Player.RunUntil(() => SceneLoader.CurrentScene == "flashback_text", 3000));
+            Assert.Equal("flashback_fighter_5", FlashbackManager.queuedScene);
+            Assert.Empty(Player.Errors);
         }
     }
 }
