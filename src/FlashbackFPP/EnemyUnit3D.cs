@@ -45,7 +45,7 @@ namespace FlashbackFPP
 
         public override void PlaceOnClosestSpace()
         {
-            PlaceOnSpace(GridManager.instance.ClosestSpaceToRealPos(transform.position));
+            PlaceOnSpace(GridManager.instance.ClosestSpaceToRealPos(transform.position, true));
         }
 
         /// <summary>

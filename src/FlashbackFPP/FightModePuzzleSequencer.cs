@@ -43,7 +43,8 @@ namespace FlashbackFPP
         /// </summary>
         private void FindFightableEnemies() {
             foreach(GameEntity entity in GamePanel.instance.Entities) {
-                FightableEnemy fightable = entity.GetComponentInChildren<FightableEnemy>();
+                // base.Start has just hidden the game panel, so inactive children are searched too.
+                FightableEnemy fightable = entity.GetComponentInChildren<FightableEnemy>(true);
                 if (fightable != null) {
                     fightableEnemies.Add(fightable);
                 }

@@ -75,6 +75,8 @@ namespace FlashbackFPP
         protected override void StartAttackAnimation(GridSpace gridSpace)
         {
             this.shotgunAnim.SetTrigger("fire");
+            // The body's attack reports AttackAnimationComplete when the shot lands.
+            anim.Attack(gridSpace, IsRangedAttacker);
 
             // Aims the view about 1.8 units above the target's base; the look target is cleared
             // when the attack animation completes.

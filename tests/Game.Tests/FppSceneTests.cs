@@ -1,0 +1,549 @@
+using System.Collections.Generic;
+using System.Reflection;
+using FlashbackFPP;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class FppSceneTests : StandInTest
+    {
+        /// <summary>A game-screen entity that keeps the verbs it is sent.</summary>
+        private class RecordingEntity : GameEntity
+        {
+            public readonly List<Verb> verbs = new List<Verb>();
+
+            public override void ProcessInstruction(CodeInstruction instruction)
+            {
+                verbs.Add(instruction.verb);
+            }
+        }
+
+        private static GameObject Sprite(string name, Transform parent)
+        {
+            GameObject sprite = new GameObject(name);
+            sprite.transform.SetParent(parent, false);
+            sprite.AddComponent<SpriteRenderer>();
+            return sprite;
+        }
+
+        /// <summary>
+        /// What every programming puzzle scene holds: the puzzle root, the code camera (size 5 at the
+        /// origin) with its effects and the Cursor, and the in-screen game camera at y 100.
+        /// </summary>
+        private static void CodeCameras()
+        {
+            new GameObject("Puzzle").AddComponent<PuzzleScene>();
+            Camera camera = new GameObject("Main Camera").AddComponent<Camera>();
+            camera.tag = "MainCamera";
+            camera.transform.position = new Vector3(0f, 0f, -10f);
+            GameObject fade = Sprite("Fade", camera.transform);
+            Set(camera.gameObject.AddComponent<ScreenEffects>(), "fadeScreen", fade.AddComponent<LinearLerpAlpha>());
+            camera.gameObject.AddComponent<OLDTVScreen>();
+            camera.gameObject.AddComponent<FPPCodeCameraController>();
+            AddCursor();
+
+            GameObject gameCamera = new GameObject("GameCamera");
+            gameCamera.SetActive(false);
+            gameCamera.transform.position = new Vector3(0f, 100f, -10f);
+            gameCamera.AddComponent<Camera>();
+            gameCamera.AddComponent<OLDTVScreen>();
+            Animation background = new GameObject("Background").AddComponent<Animation>();
+            Sprite("mask", background.transform);
+            Set(gameCamera.AddComponent<FPPGameCameraController>(), "backgroundAnim", background);
+            gameCamera.SetActive(true);
+        }
+
+        /// <summary>The game screen above y 0 holding the given entities, with the node panel, input listener and console.</summary>
+        private static GamePanel Screen(params GameEntity[] entities)
+        {
+            GameObject screen = new GameObject("GamePanel");
+            screen.SetActive(false);
+            GamePanel gamePanel = screen.AddComponent<GamePanel>();
+            Set(gamePanel, "panelEdgeMarker", new GameObject("Edge").transform);
+            Set(gamePanel, "screenFlash", Sprite("Flash", screen.transform).AddComponent<LerpAlpha>());
+            Set(gamePanel, "loadingUI", new GameObject("Loading"));
+            Set(gamePanel, "pauseUI", new GameObject("PauseUI").AddComponent<Animator>());
+            foreach (GameEntity entity in entities)
+            {
+                entity.transform.SetParent(screen.transform);
+            }
+            screen.SetActive(true);
+            return gamePanel;
+        }
+
+        private static void Tools()
+        {
+            new GameObject("NodesPanel").AddComponent<NodesPanel>();
+            new GameObject("InputListener").AddComponent<InputListener>();
+            GameObject console = new GameObject("Console");
+            console.AddComponent<AutoScrollText>();
+            new GameObject("ConsoleText").AddComponent<TMPro.TextMeshPro>().transform.SetParent(console.transform);
+            console.AddComponent<CodeConsole>();
+        }
+
+        private static RecordingEntity Entity(string id, Vector3 position)
+        {
+            RecordingEntity entity = new GameObject(id).AddComponent<RecordingEntity>();
+            entity.id = id;
+            entity.transform.position = position;
+            return entity;
+        }
+
+        /// <summary>The code panel at y -3; its blocks and slots are added by the caller with <see cref="Block"/> and <see cref="Slot"/>.</summary>
+        private static GameObject CodePanelObject()
+        {
+            GameObject panel = new GameObject("CodePanel");
+            panel.SetActive(false);
+            panel.transform.position = new Vector3(0f, -3f, 0f);
+            Set(panel.AddComponent<CodePanel>(), "codeblockTransition", new GameObject("Transition"));
+            return panel;
+        }
+
+        private static CodeBlock Block(Transform parent, string name, float x, float y, string entity, Verb verb)
+        {
+            GameObject blockObject = new GameObject(name);
+            blockObject.transform.SetParent(parent);
+            blockObject.transform.position = new Vector3(x, y, 0f);
+            blockObject.AddComponent<BoxCollider2D>().size = new Vector2(1.5f, 1.5f);
+            Sprite("EditIcon", blockObject.transform);
+            Sprite("Border", blockObject.transform);
+            CodeBlock block = blockObject.AddComponent<CodeBlock>();
+            Set(block, "icons", new List<CodeBlock.ConditionalIcon>());
+            Set(block, "disconnectedIcon", Sprite("Disconnected", blockObject.transform).GetComponent<SpriteRenderer>());
+            Set(block, "defaultIcon", Sprite("Icon", blockObject.transform).GetComponent<SpriteRenderer>());
+            block.useFixedInstructions = true;
+            block.fixedInstructions.Add(new CodeInstruction { entity = new CodeEntity { id = entity }, verb = verb });
+            return block;
+        }
+
+        private static CodeSlot Slot(Transform parent, string name, float x, float y, MappedButton button)
+        {
+            GameObject slotObject = new GameObject(name);
+            slotObject.transform.SetParent(parent);
+            slotObject.transform.position = new Vector3(x, y, 0f);
+            slotObject.AddComponent<BoxCollider2D>().size = new Vector2(1.5f, 1.5f);
+            Sprite("Border", slotObject.transform);
+            CodeSlot slot = slotObject.AddComponent<CodeSlot>();
+            Set(slot, "mappedButton", button);
+            Set(slot, "inputType", InputType.Down);
+            return slot;
+        }
+
+        private static void FinishPanel(GameObject panel, params GameObject[] slotModes)
+        {
+            Set(panel.AddComponent<CodeBlocksManager>(), "slotModes", new List<GameObject>(slotModes));
+            panel.SetActive(true);
+        }
+
+        /// <summary>Screen pixel of a world point seen by the code camera.</summary>
+        private static Vector3 Pixel(float x, float y)
+        {
+            return new Vector3(960f + x * 108f, 540f + y * 108f, 0f);
+        }
+
+        /// <summary>Presses on the block, drags it with the mouse in small steps onto the slot and lets go.</summary>
+        private static void DragBlock(CodeBlock block, CodeSlot slot)
+        {
+            Vector3 from = block.transform.position;
+            Vector3 to = slot.transform.position;
+            Mouse.Position = Pixel(from.x, from.y);
+            Player.Run(2);
+            Buttons.Hold("Confirm");
+            Player.Run(1);
+            for (int step = 1; step <= 30; step++)
+            {
+                Vector3 at = Vector3.Lerp(from, to, step / 30f);
+                Mouse.Position = Pixel(at.x, at.y);
+                Player.Run(1);
+            }
+            Buttons.Release("Confirm");
+            Player.Run(2);
+        }
+
+        private static T Sequencer<T>(System.Action<T> fields) where T : CodePuzzleSequencer
+        {
+            GameObject sequencerObject = new GameObject("Sequencer");
+            sequencerObject.SetActive(false);
+            T sequencer = sequencerObject.AddComponent<T>();
+            sequencer.sequences = new List<CodePuzzleSequencer.Sequence>();
+            fields(sequencer);
+            sequencerObject.SetActive(true);
+            return sequencer;
+        }
+
+        [Fact]
+        public void BombWithEveryVisibleSlotFilledLocksTheBlocksAndCompletesTwoSecondsLater()
+        {
+            Player.OpenScene("fpp_scene6_bomb");
+            new GameObject("Director").AddComponent<FPPScene6>();
+            CodeCameras();
+            Tools();
+            GameObject panel = CodePanelObject();
+            CodeBlock red = Block(panel.transform, "CutRed", -3f, -3f, "bomb", Verb.Punch);
+            CodeBlock blue = Block(panel.transform, "CutBlue", -1f, -3f, "bomb", Verb.Jump);
+            GameObject mode = new GameObject("Mode0");
+            mode.transform.SetParent(panel.transform);
+            GameObject hidden = new GameObject("Mode1");
+            hidden.transform.SetParent(panel.transform);
+            CodeSlot first = Slot(mode.transform, "Wire1", 1f, -3f, MappedButton.AI);
+            CodeSlot second = Slot(mode.transform, "Wire2", 3f, -3f, MappedButton.AI);
+            Slot(hidden.transform, "Unused", 3f, 0f, MappedButton.AI);
+            FinishPanel(panel, mode, hidden);
+            GameObject close = new GameObject("CloseButton");
+            SpriteRenderer icon = Sprite("BombIcon", null).GetComponent<SpriteRenderer>();
+            Sequencer<BombPuzzleSequencer>(s =>
+            {
+                Set(s, "closeButton", close);
+                Set(s, "bombIcon", icon);
+            });
+            Assert.True(Player.RunUntil(() => CodePanel.instance.gameObject.activeSelf, 600));
+            Player.Run(30);
+
+            DragBlock(red, first);
+            Player.Run(30);
+            Assert.True(close.activeSelf);
+            Assert.True(red.GetComponent<BoxCollider2D>().enabled);
+
+            DragBlock(blue, second);
+            Player.Run(1);
+            Assert.False(close.activeSelf);
+            Assert.False(red.GetComponent<BoxCollider2D>().enabled);
+            Assert.False(second.GetComponent<BoxCollider2D>().enabled);
+            Player.Run(60);
+            Assert.False(PuzzleScene.instance.Completed);
+            Assert.True(Player.RunUntil(() => PuzzleScene.instance.Completed, 90));
+            Assert.True(Player.Errors.Count == 0, string.Join("\n", Player.Errors));
+        }
+        /// <summary>A fighter of the in-screen game, held inactive: the sequencers read only where it stands.</summary>
+        private static FlashbackFighter.ExternallyControlledFighter StandingFighter(string name, float x)
+        {
+            GameObject fighter = new GameObject(name);
+            fighter.SetActive(false);
+            fighter.transform.position = new Vector3(x, 100f, 0f);
+            return fighter.AddComponent<FlashbackFighter.ExternallyControlledFighter>();
+        }
+
+        [Fact]
+        public void SadoPunchingTheDummyUpCloseGlitchesTheScreenAndCompletesTheScene()
+        {
+            Player.OpenScene("fpp_sado");
+            CodeCameras();
+            Tools();
+            RecordingEntity sadoEntity = Entity("Sdo", new Vector3(-4f, 100f, 0f));
+            GamePanel game = Screen(sadoEntity);
+            FlashbackFighter.ExternallyControlledFighter sado = StandingFighter("Sado", -4f);
+            FlashbackFighter.ExternallyControlledFighter dummy = StandingFighter("Dummy", 0f);
+            GameObject panel = CodePanelObject();
+            CodeBlock punch = Block(panel.transform, "Punch", -3f, -3f, "Sdo", Verb.Punch);
+            CodeSlot slot = Slot(panel.transform, "Button A", 3f, -3f, MappedButton.Confirm);
+            FinishPanel(panel);
+            GameObject regularArm = new GameObject("Arm");
+            GameObject specterArm = new GameObject("SpecterArm");
+            specterArm.SetActive(false);
+            Animation head = new GameObject("GiantHead").AddComponent<Animation>();
+            Sequencer<SadoPuzzleSequencer>(s =>
+            {
+                Set(s, "sado", sado);
+                Set(s, "dummy", dummy);
+                Set(s, "regularArm", regularArm);
+                Set(s, "specterArm", specterArm);
+                Set(s, "giantHeadAnim", head);
+            });
+            Assert.True(Player.RunUntil(() => CodePanel.instance.gameObject.activeSelf && game.gameObject.activeSelf, 600));
+            Player.Run(60);
+            DragBlock(punch, slot);
+            Mouse.Position = Pixel(0f, 2f);
+            Player.Run(3);
+
+            Buttons.Press("Confirm");
+            Player.Run(60);
+            Assert.Equal(new[] { Verb.Punch }, sadoEntity.verbs);
+            Assert.True(regularArm.activeSelf);
+            Assert.False(PuzzleScene.instance.Completed);
+
+            sado.transform.position = new Vector3(-2f, 100f, 0f);
+            Buttons.Press("Confirm");
+            Player.Run(2);
+            Assert.False(regularArm.activeSelf);
+            Assert.True(specterArm.activeSelf);
+            Assert.True(game.Paused);
+            Assert.Equal(0.5f, FPPCodeCameraController.instance.GetComponent<OLDTVScreen>().staticMagnetude);
+            Assert.False(PuzzleScene.instance.Completed);
+            Assert.True(Player.RunUntil(() => PuzzleScene.instance.Completed, 75));
+            Assert.True(Player.Errors.Count == 0, string.Join("\n", Player.Errors));
+        }
+
+        [Fact]
+        public void ContractScrolledToItsFootBySwipingTheBarIsSignedByClickingTheSignBox()
+        {
+            Player.OpenScene("fpp_contract");
+            CodeCameras();
+            new GameObject("VoiceLog").AddComponent<VoiceLogManager>();
+            GameObject loading = new GameObject("GameworksLoading");
+            GameworksLoadingUI loadingUI = loading.AddComponent<GameworksLoadingUI>();
+            Set(loadingUI, "totalLength", 1f);
+            Set(loadingUI, "anim", loading.AddComponent<Animator>());
+            Set(loadingUI, "text", new GameObject("LoadingText").AddComponent<TMPro.TextMeshPro>());
+            loadingUI.loadingItems.Add("Loading contract");
+            SpriteRenderer signature = Sprite("Signature", null).GetComponent<SpriteRenderer>();
+            TMPro.TextMeshPro doc = new GameObject("Doc").AddComponent<TMPro.TextMeshPro>();
+            doc.text = "Fee: 2,500,000";
+
+            GameObject sequencerObject = new GameObject("Sequencer");
+            sequencerObject.SetActive(false);
+            GameObject page = new GameObject("Page");
+            page.transform.SetParent(sequencerObject.transform);
+            GameObject signBox = Sprite("SignBox", page.transform);
+            signBox.transform.localPosition = new Vector3(0f, -6f, 0f);
+            signBox.AddComponent<BoxCollider2D>().size = new Vector2(3f, 1f);
+            Set(signBox.AddComponent<SendMessageUpInteractable>(), "messageSuffix", "SignBox");
+            GameObject bar = Sprite("Scrollbar", sequencerObject.transform);
+            bar.transform.localPosition = new Vector3(4f, 2f, 0f);
+            bar.AddComponent<BoxCollider2D>().size = new Vector2(1f, 1f);
+            ScrollbarInteractable scrollbar = bar.AddComponent<ScrollbarInteractable>();
+            Set(scrollbar, "barMaxY", 2f);
+            Set(scrollbar, "barMinY", -2f);
+            Set(scrollbar, "scrollingPage", page.transform);
+            Set(scrollbar, "pageMaxY", 0f);
+            Set(scrollbar, "pageMinY", 6f);
+            ContractPuzzleSequencer sequencer = sequencerObject.AddComponent<ContractPuzzleSequencer>();
+            sequencer.sequences = new List<CodePuzzleSequencer.Sequence>();
+            Set(sequencer, "signature", signature);
+            Set(sequencer, "scrollBar", bar);
+            Set(sequencer, "documentPage", page);
+            Set(sequencer, "loadingUI", loadingUI);
+            Set(sequencer, "doc", doc);
+            sequencerObject.SetActive(true);
+            Player.Run(2);
+            Assert.False(page.activeSelf);
+            Assert.True(Player.RunUntil(() => bar.activeSelf && page.activeSelf, 900));
+
+            Mouse.Position = Pixel(4f, 2f);
+            Player.Run(3);
+            Buttons.Hold("Confirm");
+            Player.Run(1);
+            for (int step = 1; step <= 40; step++)
+            {
+                Mouse.Position = Pixel(4f, 2f - step * 0.1f);
+                Player.Run(1);
+            }
+            Buttons.Release("Confirm");
+            Player.Run(2);
+            Assert.Equal(-2f, bar.transform.localPosition.y, 2);
+            Assert.Equal(6f, page.transform.localPosition.y, 2);
+            Assert.False(signature.enabled);
+
+            Mouse.Position = Pixel(0f, 0f);
+            Player.Run(3);
+            Buttons.Press("Confirm");
+            Player.Run(2);
+            Assert.True(signature.enabled);
+            Assert.False(signBox.GetComponent<SpriteRenderer>().enabled);
+            Assert.True(Player.RunUntil(() => PuzzleScene.instance.Completed, 300));
+            Assert.True(Player.Errors.Count == 0, string.Join("\n", Player.Errors));
+        }
+
+        /// <summary>The first-person player with its perspective camera and the 3D cursor before it.</summary>
+        private static FirstPersonController Rig()
+        {
+            GameObject player = new GameObject("Player");
+            player.SetActive(false);
+            player.AddComponent<CharacterController>();
+            FirstPersonController controller = player.AddComponent<FirstPersonController>();
+            Camera camera = new GameObject("Main Camera").AddComponent<Camera>();
+            camera.orthographic = false;
+            camera.tag = "MainCamera";
+            camera.transform.SetParent(player.transform);
+            camera.transform.localPosition = new Vector3(0f, 0.6f, 0f);
+            GameObject fade = Sprite("FadeScreen", camera.transform);
+            Set(camera.gameObject.AddComponent<ScreenEffects>(), "fadeScreen", fade.AddComponent<LinearLerpAlpha>());
+            camera.gameObject.AddComponent<FPPCameraController>();
+            Set(controller, "view", camera.transform);
+            GameObject cursor = new GameObject("Cursor3D");
+            cursor.SetActive(false);
+            cursor.transform.SetParent(camera.transform);
+            cursor.transform.localPosition = new Vector3(0f, 0f, 1f);
+            cursor.AddComponent<Cursor3D>().visibleCursor = new GameObject("VisibleCursor").AddComponent<VisibleCursor>();
+            cursor.SetActive(true);
+            player.SetActive(true);
+            return controller;
+        }
+
+        private static T GridUnit<T>(string id, Transform parent, Vector3 position, bool friendly, int move, int health) where T : FlashbackSurvivor.Unit
+        {
+            GameObject body = new GameObject(id);
+            body.SetActive(false);
+            body.transform.SetParent(parent, false);
+            body.transform.position = position;
+            GameObject art = new GameObject("Art");
+            art.transform.SetParent(body.transform, false);
+            art.AddComponent<SpriteRenderer>();
+            art.AddComponent<Animator>();
+            art.AddComponent<MaterialSwapper>();
+            T unit = body.AddComponent<T>();
+            unit.anim = art.AddComponent<FlashbackSurvivor.SurvivorAnimationController>();
+            unit.stats = new FlashbackSurvivor.UnitStats(friendly, false, id, id, move, 1, 1, health, 0, health, new List<FlashbackSurvivor.StatusEffect>(), 0, 0);
+            return unit;
+        }
+
+        [Fact]
+        public void GridEnemyStandsOnItsFloorTileStepsUpAndHitsAndThePlayersShotEndsTheTurn()
+        {
+            Player.OpenScene("flashback_firstpersonprotagonist_4");
+            SceneLoader.Initialize();
+            FirstPersonController player = Rig();
+            player.transform.position = new Vector3(0f, 0f, 2f);
+            GameObject banner = new GameObject("TurnBanner");
+            banner.AddComponent<Animation>();
+            Set(banner.AddComponent<FlashbackSurvivor.TurnBanner>(), "teamText", new GameObject("BannerText").AddComponent<TMPro.TextMeshPro>());
+            GameObject root = new GameObject("Grid");
+            root.SetActive(false);
+            root.AddComponent<FlashbackSurvivor.GridBuilder>();
+            FlashbackSurvivor.GridManager grid = root.AddComponent<FlashbackSurvivor.GridManager>();
+            grid.width = 1;
+            grid.height = 5;
+            grid.spacing = 2f;
+            for (int y = 0; y < 5; y++)
+            {
+                GameObject tile = new GameObject("[ 0, " + y + " ]");
+                tile.transform.SetParent(root.transform);
+                tile.transform.position = new Vector3(0f, 0f, y * 2f);
+                tile.AddComponent<SpriteRenderer>();
+                tile.AddComponent<BoxCollider>().size = new Vector3(2f, 1.5f, 2f);
+                tile.AddComponent<FlashbackSurvivor.GridSpace>().y = y;
+                tile.AddComponent<GridSpace3D>();
+            }
+            root.SetActive(true);
+
+            PlayerUnit3D unit = GridUnit<PlayerUnit3D>("player", player.transform, player.transform.position, true, 2, 3);
+            Set(unit, "shotgunAnim", unit.gameObject.AddComponent<Animator>());
+            unit.gameObject.SetActive(true);
+            EnemyUnit3D enemy = GridUnit<EnemyUnit3D>("drone", null, new Vector3(0f, 0f, 8f), false, 1, 1);
+            enemy.gameObject.AddComponent<BoxCollider>().size = new Vector3(1.5f, 3f, 2.4f);
+            enemy.gameObject.AddComponent<Unit3DInteractable>();
+            enemy.gameObject.SetActive(true);
+            GameObject managerObj = new GameObject("UnitManager");
+            managerObj.SetActive(false);
+            FlashbackSurvivor.UnitManager units = managerObj.AddComponent<FlashbackSurvivor.UnitManager>();
+            units.friendlyTeamName = "Player";
+            units.enemyTeamName = "Enemy";
+            units.team = new List<FlashbackSurvivor.Unit> { unit };
+            units.enemyTeam = new List<FlashbackSurvivor.EnemyUnit> { enemy };
+            managerObj.SetActive(true);
+            Player.Run(3);
+            Assert.Same(grid.grid[0, 4], enemy.currentSpace);
+            Assert.Equal(8f, enemy.transform.position.z, 2);
+
+            Buttons.Press("Confirm");
+            Assert.True(Player.RunUntil(() => unit.Moving, 60));
+            Assert.True(Player.RunUntil(() => enemy.currentSpace == grid.grid[0, 3] && unit.stats.currentHealth == 2 && !units.IsEnemyTurn, 1200), string.Join("\n", Player.Errors));
+            Assert.Equal(6f, enemy.transform.position.z, 1);
+            Player.Run(30);
+            Assert.Same(enemy.GetComponent<Unit3DInteractable>(), Cursor3D.instance.CurrentInteractable);
+
+            Buttons.Press("Confirm");
+            Assert.True(Player.RunUntil(() => enemy.IsDead, 600));
+            Assert.True(Player.RunUntil(() => unit.CompletedOrders, 300));
+            Assert.True(Player.Errors.Count == 0, string.Join("\n", Player.Errors));
+        }
+
+        [Fact]
+        public void WalkingIntoTheBrawlerSwitchesTheSlotsToFightModeUntilItIsPunchedOut()
+        {
+            Player.OpenScene("fpp_puzzle_fight");
+            CodeCameras();
+            Tools();
+            GameObject ground = new GameObject("Ground");
+            ground.transform.position = new Vector3(0f, 99.5f, 0f);
+            ground.AddComponent<BoxCollider2D>().size = new Vector2(80f, 1f);
+            GameObject body = new GameObject("Willie");
+            body.SetActive(false);
+            body.transform.position = new Vector3(-2f, 101f, 0f);
+            body.AddComponent<BoxCollider2D>().size = new Vector2(1f, 2f);
+            body.AddComponent<Prime31.CharacterController2D>().platformMask = ~0;
+            body.AddComponent<Animator>();
+            FlashbackPlatformer.PlatformerController controller = body.AddComponent<FlashbackPlatformer.PlatformerController>();
+            Set(controller, "inputControlled", false);
+            GameObject hand = Sprite("LeftHand", body.transform);
+            Set(controller, "leftHand", hand.AddComponent<CharacterHand>());
+            PlatformerEntity willie = new GameObject("PlayerEntity").AddComponent<PlatformerEntity>();
+            willie.id = "player";
+            Set(willie, "isMainCharacter", true);
+            Set(willie, "controller", controller);
+            body.SetActive(true);
+            RecordingEntity brawlerEntity = Entity("groonda", new Vector3(2f, 100f, 0f));
+            GameObject brawler = new GameObject("Groonda");
+            brawler.transform.SetParent(brawlerEntity.transform);
+            brawler.transform.position = new Vector3(2f, 100f, 0f);
+            GameObject bodyBox = new GameObject("Body");
+            bodyBox.transform.SetParent(brawler.transform);
+            bodyBox.transform.position = new Vector3(2f, 101f, 0f);
+            BoxCollider2D bodyCollider = bodyBox.AddComponent<BoxCollider2D>();
+            bodyCollider.size = new Vector2(1f, 2f);
+            bodyCollider.isTrigger = true;
+            Set(bodyBox.AddComponent<FlashbackPlatformer.EnemyCollider>(), "isHead", false);
+            FlashbackPlatformer.FightableEnemy enemy = brawler.AddComponent<FlashbackPlatformer.FightableEnemy>();
+            Set(enemy, "bodyCollider", bodyCollider);
+            Set(enemy, "headCollider", bodyCollider);
+            Set(enemy, "anim", brawler.AddComponent<Animator>());
+            Set(enemy, "turnOffColliderAfterFight", true);
+            Sprite("CombatUIButton", null).AddComponent<FlashbackPlatformer.CombatUIButton>();
+            GamePanel game = Screen(willie, brawlerEntity);
+
+            GameObject panel = CodePanelObject();
+            GameObject walkMode = new GameObject("WalkSlots");
+            walkMode.transform.SetParent(panel.transform);
+            GameObject fightMode = new GameObject("FightSlots");
+            fightMode.transform.SetParent(panel.transform);
+            CodeBlock walk = Block(panel.transform, "MoveRight", -3f, -3f, "player", Verb.MoveHorizontal);
+            walk.fixedInstructions[0].intPrimative = 1;
+            CodeSlot walkSlot = Slot(walkMode.transform, "Right", 3f, -3f, MappedButton.MoveRight);
+            Set(walkSlot, "inputType", InputType.Hold);
+            CodeBlock punch = Block(panel.transform, "Punch", -1f, -3f, "player", Verb.Punch);
+            Slot(fightMode.transform, "Button A", 1f, -3f, MappedButton.Confirm);
+            FinishPanel(panel, walkMode, fightMode);
+            GameObject fightUI = new GameObject("FightUI");
+            GameObject robe = new GameObject("Robe");
+            robe.transform.position = new Vector3(4f, 100f, 0f);
+            GameObject butler = new GameObject("RobedButler");
+            butler.SetActive(false);
+            new GameObject("ButlerArt").AddComponent<Animator>().transform.SetParent(butler.transform);
+            Sequencer<FightModePuzzleSequencer>(s =>
+            {
+                Set(s, "punchBlock", punch);
+                Set(s, "fightUI", fightUI);
+                Set(s, "robe", robe);
+                Set(s, "robedButler", butler);
+            });
+            Assert.True(Player.RunUntil(() => CodePanel.instance.gameObject.activeSelf && game.gameObject.activeSelf, 600));
+            Player.Run(60);
+            Assert.True(walkMode.activeSelf);
+            Assert.False(fightMode.activeSelf);
+            DragBlock(walk, walkSlot);
+            Assert.Same(walk, walkSlot.Block);
+            Mouse.Position = Pixel(0f, 2f);
+            Player.Run(3);
+
+            Buttons.Hold("MoveRight");
+            Assert.True(Player.RunUntil(() => enemy.Fighting, 300), "willie at " + body.transform.position);
+            Buttons.Release("MoveRight");
+            Player.Run(2);
+            Assert.False(walkMode.activeSelf);
+            Assert.True(fightMode.activeSelf);
+            Assert.False(fightUI.activeSelf);
+
+            for (int i = 0; i < 5; i++)
+            {
+                Buttons.Press("Confirm");
+                Player.Run(6);
+            }
+            Assert.False(enemy.Fighting);
+            Assert.True(walkMode.activeSelf);
+            Assert.False(fightMode.activeSelf);
+            Assert.True(butler.activeSelf && !robe.activeSelf);
+            Assert.True(Player.Errors.Count == 0, string.Join("\n", Player.Errors));
+        }
+    }
+}
