@@ -545,5 +545,168 @@ namespace Game.Tests
             Assert.True(butler.activeSelf && !robe.activeSelf);
             Assert.True(Player.Errors.Count == 0, string.Join("\n", Player.Errors));
         }
+
+        /// <summary>A fighter entity of the in-screen game holding its fighter (body, markers, stats) at local x.</summary>
+        private static FighterEntity FighterOnScreen(string id, float x, float health, bool active = true)
+        {
+            GameObject entityObject = new GameObject(id);
+            entityObject.SetActive(false);
+            entityObject.transform.position = new Vector3(0f, 100f, 0f);
+            GameObject root = new GameObject(id + "Fighter");
+            root.SetActive(active);
+            root.transform.SetParent(entityObject.transform, false);
+            root.transform.localPosition = new Vector3(x, 0f, 0f);
+            GameObject body = new GameObject("Body");
+            body.transform.SetParent(root.transform, false);
+            Animator anim = body.AddComponent<Animator>();
+            body.AddComponent<FlashbackFighter.HittableCharacterAnimationController>();
+            Sprite("Sprite", body.transform);
+            root.AddComponent<LerpPosition>();
+            FlashbackFighter.ExternallyControlledFighter fighter = root.AddComponent<FlashbackFighter.ExternallyControlledFighter>();
+            fighter.anim = anim;
+            fighter.handHitMarker = fighter.footHitMarker = fighter.blockMarker = body.transform;
+            fighter.damageStats = new FlashbackFighter.DamageStats { BaseAttackDamage = 10f };
+            fighter.moveSpeed = 3f;
+            fighter.attackRange = 3f;
+            Set(fighter, "maxHealth", health);
+            FighterEntity entity = entityObject.AddComponent<FighterEntity>();
+            entity.id = id;
+            entity.controller = fighter;
+            return entity;
+        }
+
+        private static T Make<T>(string name) where T : Component
+        {
+            return new GameObject(name).AddComponent<T>();
+        }
+
+        [Fact]
+        public void FighterSceneGivesThePunchBlockAndAKnockoutOfTheOpponentPostsTheNextGoalDismissedByConfirm()
+        {
+            Player.OpenScene("fpp_fighter");
+            CodeCameras();
+            Tools();
+            DialogueHandler handler = new GameObject("DialogueHandler").AddComponent<DialogueHandler>();
+            handler.zoomDuringDialogue = false;
+            handler.moveDuringDialogue = false;
+            GameObject healthBars = new GameObject("HealthBars");
+            healthBars.SetActive(false);
+            FlashbackFighter.HealthBarUI bars = healthBars.AddComponent<FlashbackFighter.HealthBarUI>();
+            foreach (string bar in new[] { "playerHealthBar", "opponentHealthBar", "opponentManaBar" })
+            {
+                LayeredHealthBar layered = Make<LayeredHealthBar>(bar);
+                Set(layered, "topLayer", new GameObject(bar + "Top").transform);
+                Set(bars, bar, layered);
+            }
+            Set(bars, "opponentName", Make<TMPro.TextMeshPro>("OpponentName"));
+            Set(bars, "opponentPortraits", new GameObject("Portraits").transform);
+            healthBars.SetActive(true);
+            GameObject effect = (GameObject)typeof(GameObject).GetMethod("CreatePrefab", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { "HitEffect" });
+            FlashbackFighter.HitEffect hit = effect.AddComponent<FlashbackFighter.HitEffect>();
+            Set(hit, "anim", effect.AddComponent<Animator>());
+            Set(hit, "particles", effect.AddComponent<ParticleSystem>());
+            Set(hit, "breakParticles", effect.AddComponent<ParticleSystem>());
+            typeof(FlashbackFighter.HitEffect).GetField("loadedPrefab", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, effect);
+
+            FighterEntity willie = FighterOnScreen("willie", -1f, 100f);
+            FighterEntity shinobi = FighterOnScreen("shinobi", 1f, 10f);
+            FighterEntity shinobee = FighterOnScreen("shinobee", 1f, 100f, false);
+            FighterEntity irving = FighterOnScreen("irving", 1f, 100f, false);
+            willie.opponent = shinobi.controller;
+            shinobi.opponent = willie.controller;
+            willie.controller.SetOpponent(shinobi.controller);
+            shinobi.controller.SetOpponent(willie.controller);
+            GameObject panel = CodePanelObject();
+            CodeBlock punch = Block(panel.transform, "Punch", -3f, -3f, "willie", Verb.Punch);
+            CodeSlot slot = Slot(panel.transform, "Button A", 3f, -3f, MappedButton.Confirm);
+            CodeBlock block2 = Block(panel.transform, "Block", -1f, -3f, "willie", Verb.Block);
+            CodeSlot slot2 = Slot(panel.transform, "Button B", 1f, -3f, MappedButton.MoveLeft);
+            block2.gameObject.SetActive(false);
+            slot2.gameObject.SetActive(false);
+            GameObject aiObject = new GameObject("AI");
+            aiObject.SetActive(false);
+            aiObject.AddComponent<AnimatingSprite>();
+            CodeSlotAI ai = aiObject.AddComponent<CodeSlotAI>();
+            Set(ai, "timerText", aiObject.AddComponent<TextMesh>());
+            aiObject.SetActive(true);
+            FinishPanel(panel);
+            GameObject senderHost = shinobi.gameObject;
+            FighterInstructionSender sender = senderHost.AddComponent<FighterInstructionSender>();
+            Set(sender, "aiToReactTo", ai);
+            Set(sender, "receiver", shinobi);
+            Set(sender, "instructions", new List<CodeInstruction> { new CodeInstruction { entity = new CodeEntity { id = "shinobi" }, verb = Verb.Block } });
+            foreach (FighterEntity fighter in new[] { willie, shinobi, shinobee, irving })
+            {
+                fighter.gameObject.SetActive(true);
+            }
+            GamePanel game = Screen(willie, shinobi, shinobee, irving);
+
+            GameObject postObject = new GameObject("ForumPost");
+            postObject.SetActive(false);
+            FPPForumPost post = postObject.AddComponent<FPPForumPost>();
+            LerpPosition positioner = new GameObject("Post").AddComponent<LerpPosition>();
+            positioner.transform.SetParent(postObject.transform);
+            Set(post, "positioner", positioner);
+            Set(post, "usernameSR", Sprite("Avatar", positioner.transform).GetComponent<SpriteRenderer>());
+            foreach (string text in new[] { "usernameText", "commentText", "objectiveText", "postsText" })
+            {
+                Set(post, text, Make<TMPro.TextMeshPro>(text));
+            }
+            postObject.SetActive(true);
+
+            FighterPuzzleSequencer sequencer = Sequencer<FighterPuzzleSequencer>(s =>
+            {
+                Set(s, "endUltimateMarker", new GameObject("EndMarker").transform);
+                Set(s, "playerFighter", willie);
+                Set(s, "fighter1", shinobi);
+                Set(s, "fighter2", shinobee);
+                Set(s, "fighter3", irving);
+                Set(s, "block1", punch);
+                Set(s, "block2", block2);
+                Set(s, "slot2", slot2);
+                Set(s, "block3", punch);
+                Set(s, "slot3", slot);
+                Set(s, "forumPosts", new List<ForumPostInfo>
+                {
+                    new ForumPostInfo { username = "gitgud", posts = 12, comment = "too easy", objective = "Make Willie lose" },
+                    new ForumPostInfo { username = "blocky", posts = 3, comment = "no blocks?", objective = "Make Willie block" },
+                });
+                s.sequences.Add(new CodePuzzleSequencer.Sequence
+                {
+                    id = "fight",
+                    trigger = CodePuzzleSequencer.TriggerType.OnIntroComplete,
+                    result = CodePuzzleSequencer.Result.CustomCoroutine,
+                    coroutineId = "CommenceFight",
+                });
+            });
+            Player.Run(1);
+            Assert.False(punch.gameObject.activeSelf);
+            Assert.True(Player.RunUntil(() => punch.gameObject.activeSelf, 900), string.Join("\n", Player.Errors));
+            Assert.True(Player.RunUntil(() => game.CanPause, 120));
+            DragBlock(punch, slot);
+            Assert.Same(punch, slot.Block);
+            Mouse.Position = Pixel(0f, 2f);
+            Player.Run(3);
+
+            for (int i = 0; i < 20 && !shinobi.controller.KnockedOut; i++)
+            {
+                Buttons.Press("Confirm");
+                Player.Run(20);
+            }
+            Assert.True(shinobi.controller.KnockedOut, string.Join("\n", Player.Errors));
+            Assert.True(Player.RunUntil(() => positioner.gameObject.activeSelf && game.Paused, 600), string.Join("\n", Player.Errors));
+            Assert.Equal("Make Willie lose", post.GetType().GetField("objectiveText", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(post) is TMPro.TextMeshPro t ? t.text : null);
+
+            Player.Run(120);
+            Buttons.Press("Confirm");
+            Assert.True(Player.RunUntil(() => !game.Paused, 120));
+            Player.Run(2);
+            Assert.Equal(1.7f, positioner.LocalPosition.y, 2);
+            Assert.False(shinobi.controller.KnockedOut);
+            Assert.True(shinobi.controller.gameObject.activeSelf);
+            Assert.False(block2.gameObject.activeSelf);
+            Assert.Equal("MakeWillieLose", typeof(FighterPuzzleSequencer).GetField("phase", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(sequencer).ToString());
+            Assert.True(Player.Errors.Count == 0, string.Join("\n", Player.Errors));
+        }
     }
 }
