@@ -703,8 +703,113 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>The player pans the camera with the move buttons until the point is in view.</summary>
+        private static void PanTo(Battle b, Vector2 world)
+        {
+            System.Func<bool> inView = () =>
+            {
+                float x = b.camera.Target.x;
+                return world.x < x + 7f && world.x > x - 7f;
+            };
+            string button = world.x > b.camera.Target.x ? "MoveRight" : "MoveLeft";
+            if (!inView())
+            {
+                Buttons.Hold(button);
+                RunUntil(inView, 300);
+                Buttons.Release(button);
+            }
+            RunUntil(() => b.camera.WithinRangeOfTarget(0.05f), 300);
+        }
+
+        /// <summary>The end-turn button, low on the left of the battle camera's view.</summary>
+        private static GameObject EndTurnButton(Battle b)
+        {
+            GameObject obj = new GameObject("EndTurn");
+            obj.SetActive(false);
+            obj.transform.SetParent(b.camera.transform, false);
+            obj.transform.localPosition = new Vector3(-7f, -4f, 10f);
+            obj.AddComponent<BoxCollider2D>().size = new Vector2(1f, 1f);
+            obj.AddComponent<RecursiveRendererSort>();
+            obj.AddComponent<LerpPosition>();
+            Set(obj.AddComponent<EndTurnButton>(), "position", obj.AddComponent<SecondaryPosition>());
+            obj.SetActive(true);
+            return obj;
+        }
+
+        /// <summary>
+        /// With the range cheat on, each turn a friendly with an enemy in its row or column shoots it, one
+        /// that hasn't walked steps toward the nearest enemy's row, and when none can do either the turn ends.
+        /// </summary>
+        private static void ShootUntil(Battle b, GameObject endTurn, System.Func<bool> done, int turns)
+        {
+            for (int i = 0; i < turns * 20 && !done(); i++)
+            {
+                List<EnemyUnit> left = b.units.enemyTeam.FindAll(e => e != null && !e.IsDead);
+                List<Unit> ready = b.units.team.FindAll(u => u != null && !u.IsDead && !u.CompletedOrders);
+                if (b.units.IsEnemyTurn || ready.Count == 0 || left.Count == 0 || b.units.Paused || !b.units.enabled)
+                {
+                    Player.Run(30);
+                    continue;
+                }
+                System.Func<Unit, EnemyUnit> inLine = u => left.Find(e => e.currentSpace.x == u.currentSpace.x || e.currentSpace.y == u.currentSpace.y);
+                Unit unit = ready.Find(u => inLine(u) != null) ?? ready.Find(u => u.WaitingOnMove);
+                if (unit == null)
+                {
+                    Click(endTurn.transform.position);
+                    Player.Run(60);
+                    continue;
+                }
+                GridSpace from = unit.currentSpace;
+                if (!unit.SelectingGridSpace)
+                {
+                    Click(from.transform.position);
+                }
+                EnemyUnit target = inLine(unit);
+                if (target == null)
+                {
+                    // Up or down its column toward the nearest enemy's row, as far as a walk goes.
+                    left.Sort((p, q) => Mathf.Abs(p.currentSpace.y - from.y).CompareTo(Mathf.Abs(q.currentSpace.y - from.y)));
+                    int y = from.y + Mathf.Clamp(left[0].currentSpace.y - from.y, -unit.stats.MoveRange, unit.stats.MoveRange);
+                    while (b.grid.grid[from.x, y].occupyingUnit != null)
+                    {
+                        y -= System.Math.Sign(y - from.y);
+                    }
+                    Click(b.grid.grid[from.x, y].transform.position);
+                    RunUntil(() => unit.SelectingAttackSpace || unit.WaitingOnAttack || unit.CompletedOrders, 200);
+                    continue;
+                }
+                PanTo(b, target.currentSpace.transform.position);
+                Click(target.currentSpace.transform.position);
+                Player.Run(240);
+            }
+        }
+
+        /// <summary>The new-cheat pop-up's button, which tells the panel it was clicked.</summary>
+        private static GameObject PopUp(CheatsHandler cheats)
+        {
+            GameObject popUp = GetField<GameObject>(cheats, "newCheatUI");
+            // Hidden until a scene unlocks a cheat, as the scene holds it.
+            popUp.SetActive(false);
+            popUp.transform.SetParent(cheats.transform, false);
+            popUp.AddComponent<BoxCollider2D>().size = new Vector2(2f, 1f);
+            SendMessageUpInteractable dismiss = popUp.AddComponent<SendMessageUpInteractable>();
+            Set(dismiss, "messageSuffix", "NewCheatButton");
+            Set(dismiss, "interactionPriority", 100);
+            return popUp;
+        }
+
+        /// <summary>Waits for the pop-up to show and settle, checks its cheat, then clicks it away.</summary>
+        private static void DismissPopUp(GameObject popUp, CheatsHandler cheats, string cheat)
+        {
+            RunUntil(() => popUp.activeSelf, 1800);
+            Player.Run(60);
+            Assert.Equal(cheat, GetField<TMPro.TextMeshPro>(cheats, "newCheatUIText").text);
+            Click(popUp.transform.position);
+            Player.Run(120);
+        }
+
         [Fact]
-        public void SceneThreeBeamsInASecondWaveWhenTheFirstIsBeaten()
+        public void SceneThreePlaysBothWavesWithTheUnlockedCheatsToTheMap()
         {
             Battle b = MakeBattle("flashback_survivor_3", "flashback_survivor_map", 11, 6, obj =>
             {
@@ -727,11 +832,15 @@ namespace Game.Tests
             b.enemies[1].gameObject.name = "Raider2";
             Speak(b.enemies[0]);
             Speak(b.enemies[1]);
+            GameObject popUp = PopUp(b.cheats);
+            GameObject endTurn = EndTurnButton(b);
             RunUntil(() => b.units.BattleStarted, 1800);
             // The aliens shot both raiders and took their places.
             Assert.True(b.enemies[0].IsDead && b.enemies[1].IsDead);
             Assert.Same(b.grid.grid[2, 2], b.enemies[2].currentSpace);
-            Player.Run(400);
+            DismissPopUp(popUp, b.cheats, "Infinite Damage");
+            Assert.True(b.cheats.CheatIsActive(CheatType.InfiniteDamage));
+            Player.Run(60);
 
             FightUntil(b, () => GetField<bool>(b.sequencer, "wave2Spawned"), 2);
 
@@ -743,6 +852,17 @@ namespace Game.Tests
             Assert.Same(b.units.enemyTeam[0], b.grid.grid[10, 0].occupyingUnit);
             Assert.Same(b.units.enemyTeam[3], b.grid.grid[9, 4].occupyingUnit);
             Assert.Equal("flashback_survivor_3", SceneLoader.CurrentScene);
+
+            // The range cheat unlocks: clicked away, it is switched on and reaches across the field.
+            DismissPopUp(popUp, b.cheats, "Infinite Range");
+            Assert.True(b.cheats.CheatIsActive(CheatType.InfiniteRange));
+            Assert.Equal(9999, b.survivor.stats.AttackRange);
+            ShootUntil(b, endTurn, () => b.units.EnemyTeamDestroyed, 4);
+            RunUntil(() => SceneLoader.CurrentScene == "flashback_survivor_map", 3600);
+
+            Assert.True(Player.Errors.Count == 0, Errors());
+            Assert.Equal("flashback_survivor_map", SceneLoader.CurrentScene);
+            Assert.Contains("flashback_survivor_3", GameData.SurvivorData.progressFlags);
         }
     }
 }
