@@ -14,82 +14,8 @@ using ConditionType = FlashbackSpacemarine.SpacemarineSequencer.ConditionType;
 namespace Game.Tests
 {
     /// <summary>The artifact-room gauntlet and the detention break-out's escape.</summary>
-    public class SpacemarineArtifactTests : StandInTest
+    public class SpacemarineArtifactTests : SpacemarineTest
     {
-        public SpacemarineArtifactTests()
-        {
-            SaveLoad.SaveManager.saveFile = new SaveLoad.SaveFile();
-            GameOptions.options = new SaveLoad.OptionsSaveData();
-            InGameOptions.Paused = false;
-            FlashbackManager.returningFromFlashback = false;
-            // No dialogue data: every radio event id is unknown and the sequences go on at once.
-            EventManager.Initialize(true);
-        }
-
-        private static void NoErrors()
-        {
-            Assert.True(Player.Errors.Count == 0, string.Join("\n", Player.Errors));
-        }
-
-        private static Transform Child(Transform parent, string path)
-        {
-            Transform current = parent;
-            foreach (string part in path.Split('/'))
-            {
-                Transform next = current.Find(part);
-                if (next == null)
-                {
-                    next = new GameObject(part).transform;
-                    next.SetParent(current, false);
-                }
-                current = next;
-            }
-            return current;
-        }
-
-        /// <summary>The camera with its screen effects, and the game's cursor.</summary>
-        private static ScreenEffects BuildScene(string scene)
-        {
-            Player.OpenScene(scene);
-            GameObject cam = new GameObject("Main Camera");
-            cam.tag = "MainCamera";
-            cam.transform.position = new Vector3(0f, 0f, -10f);
-            cam.AddComponent<Camera>();
-            GameObject fade = new GameObject("FadeScreen");
-            fade.transform.SetParent(cam.transform, false);
-            fade.AddComponent<SpriteRenderer>();
-            ScreenEffects effects = cam.AddComponent<ScreenEffects>();
-            Set(effects, "fadeScreen", fade.AddComponent<LinearLerpAlpha>());
-            cam.AddComponent<SpacemarineCameraController>();
-            AddCursor();
-            new GameObject("EnemyManager").AddComponent<EnemyManager>();
-            return effects;
-        }
-
-        /// <summary>A humanoid rig as the unit prefabs hold it, top-down (no gravity).</summary>
-        private static Humanoid Unit(string name, ShooterType type, Vector2 position)
-        {
-            GameObject go = new GameObject(name);
-            go.SetActive(false);
-            go.transform.position = position;
-            go.AddComponent<Rigidbody2D>().gravityScale = 0f;
-            go.AddComponent<BoxCollider2D>().size = new Vector2(0.8f, 0.8f);
-            Transform torso = Child(go.transform, "Body/torso");
-            torso.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(0.6f, 0.6f);
-            Child(go.transform, "Body/torso/legs").gameObject.AddComponent<Animator>();
-            Child(go.transform, "Body/torso/unarmed_positions").gameObject.AddComponent<Animator>();
-            Child(go.transform, "Body/torso/unarmed_positions/left_hand_unarmed");
-            Child(go.transform, "Body/torso/unarmed_positions/right_hand_unarmed");
-            Child(go.transform, "Body/torso/upper_body/head");
-            Child(go.transform, "Body/torso/left_arm/bicep/fore/hand/hand_sprite").gameObject.AddComponent<SpriteRenderer>();
-            Child(go.transform, "Body/torso/right_arm/bicep/fore/hand/hand_sprite").gameObject.AddComponent<SpriteRenderer>();
-            Child(go.transform, "Body/left_target");
-            Child(go.transform, "Body/right_target");
-            Humanoid humanoid = go.AddComponent<Humanoid>();
-            humanoid.shooterType = type;
-            return humanoid;
-        }
-
         /// <summary>An automatic shotgun-like gun as the weapon prefabs hold it, with a ray projectile.</summary>
         private static Weapon Gun(int clipSize, int shotsPerRound)
         {
@@ -123,39 +49,6 @@ namespace Game.Tests
             weapon.BaseDamage = 10f;
             go.SetActive(true);
             return weapon;
-        }
-
-        /// <summary>The player's marine, in the squad, with its shield.</summary>
-        private static SmPlayer Marine(Weapon weapon, Vector2 position)
-        {
-            GameObject squad = new GameObject("Squad");
-            squad.SetActive(false);
-            Humanoid humanoid = Unit("Player", ShooterType.Player, position);
-            humanoid.gameObject.layer = LayerMask.NameToLayer("Player");
-            humanoid.transform.SetParent(squad.transform, true);
-            humanoid.EquippedWeapon = weapon;
-            SmPlayer marine = humanoid.gameObject.AddComponent<SmPlayer>();
-            Set(humanoid.gameObject.AddComponent<PlayerHittable>(), "regenAnim", humanoid.gameObject.AddComponent<Animator>());
-            humanoid.gameObject.SetActive(true);
-            squad.AddComponent<SquadManager>();
-            squad.SetActive(true);
-            return marine;
-        }
-
-        /// <summary>A part of the boss that takes shots: a collider on the Enemy layer passing hits up.</summary>
-        private static GameObject HitPart(Transform parent, string name, Vector2 localPosition, Vector2 size)
-        {
-            GameObject go = Child(parent, name).gameObject;
-            go.transform.localPosition = localPosition;
-            go.layer = LayerMask.NameToLayer("Enemy");
-            go.AddComponent<BoxCollider2D>().size = size;
-            go.AddComponent<SendMessageHittable>();
-            return go;
-        }
-
-        private static void AimAt(Vector3 world)
-        {
-            Mouse.Position = Camera.main.WorldToScreenPoint(world);
         }
 
 
@@ -490,23 +383,6 @@ namespace Game.Tests
             Assert.True(Player.RunUntil(() => SceneLoader.CurrentScene == "flashback_spacemarine_final", 1200), string.Join("\n", Player.Errors));
             NoErrors();
         }
-        /// <summary>A shootable cell lock on the Enemy layer, as the detention cells hold them.</summary>
-        private static DoorLock CellLock(int id, Vector2 position)
-        {
-            GameObject go = new GameObject("CellLock" + id);
-            go.SetActive(false);
-            go.layer = LayerMask.NameToLayer("Enemy");
-            go.transform.position = position;
-            go.AddComponent<BoxCollider2D>().size = new Vector2(1f, 1f);
-            DoorLock doorLock = go.AddComponent<DoorLock>();
-            doorLock.saveLoadID = id;
-            Set(doorLock, "animator", go.AddComponent<Animator>());
-            Set(doorLock, "changeMaterials", false);
-            Set(doorLock, "disableObjects", new List<GameObject>());
-            go.SetActive(true);
-            return doorLock;
-        }
-
         [Fact]
         public void DetentionEscapeOutrunningTheSpecterFlagsTheEscapeAndLoadsTheArtifactRoom()
         {

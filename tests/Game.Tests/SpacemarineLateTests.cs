@@ -14,57 +14,8 @@ using BattleUI = FlashbackSorceress.BattleUI;
 
 namespace Game.Tests
 {
-    public class SpacemarineLateTests : StandInTest
+    public class SpacemarineLateTests : SpacemarineTest
     {
-        public SpacemarineLateTests()
-        {
-            SaveLoad.SaveManager.saveFile = new SaveLoad.SaveFile();
-            GameOptions.options = new SaveLoad.OptionsSaveData();
-            InGameOptions.Paused = false;
-            FlashbackManager.returningFromFlashback = false;
-            EventManager.Initialize(true);
-        }
-
-        private static void NoErrors()
-        {
-            Assert.True(Player.Errors.Count == 0, string.Join("\n", Player.Errors));
-        }
-
-        private static Transform Child(Transform parent, string path)
-        {
-            Transform current = parent;
-            foreach (string part in path.Split('/'))
-            {
-                Transform next = current.Find(part);
-                if (next == null)
-                {
-                    next = new GameObject(part).transform;
-                    next.SetParent(current, false);
-                }
-                current = next;
-            }
-            return current;
-        }
-
-        /// <summary>The camera with its screen effects, and the game's cursor.</summary>
-        private static ScreenEffects BuildScene(string scene)
-        {
-            Player.OpenScene(scene);
-            GameObject cam = new GameObject("Main Camera");
-            cam.tag = "MainCamera";
-            cam.transform.position = new Vector3(0f, 0f, -10f);
-            cam.AddComponent<Camera>();
-            GameObject fade = new GameObject("FadeScreen");
-            fade.transform.SetParent(cam.transform, false);
-            fade.AddComponent<SpriteRenderer>();
-            ScreenEffects effects = cam.AddComponent<ScreenEffects>();
-            Set(effects, "fadeScreen", fade.AddComponent<LinearLerpAlpha>());
-            cam.AddComponent<SpacemarineCameraController>();
-            AddCursor();
-            new GameObject("EnemyManager").AddComponent<EnemyManager>();
-            return effects;
-        }
-
         private static FlashbackDialogue Speaker(string actorId, Vector2 position)
         {
             GameObject go = new GameObject(actorId);
@@ -74,28 +25,6 @@ namespace Game.Tests
             speaker.mouth = Child(go.transform, "Mouth").gameObject.AddComponent<CharacterMouth>();
             speaker.face.mouth = speaker.mouth;
             return speaker;
-        }
-
-        /// <summary>A humanoid rig as the unit prefabs hold it, top-down (no gravity).</summary>
-        private static Humanoid Unit(string name, ShooterType type, Vector2 position)
-        {
-            GameObject go = new GameObject(name);
-            go.SetActive(false);
-            go.transform.position = position;
-            go.AddComponent<Rigidbody2D>().gravityScale = 0f;
-            go.AddComponent<BoxCollider2D>().size = new Vector2(0.8f, 0.8f);
-            Transform torso = Child(go.transform, "Body/torso");
-            torso.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(0.6f, 0.6f);
-            Child(go.transform, "Body/torso/legs").gameObject.AddComponent<Animator>();
-            Child(go.transform, "Body/torso/unarmed_positions").gameObject.AddComponent<Animator>();
-            Child(go.transform, "Body/torso/unarmed_positions/left_hand_unarmed");
-            Child(go.transform, "Body/torso/unarmed_positions/right_hand_unarmed");
-            Child(go.transform, "Body/torso/upper_body/head");
-            Child(go.transform, "Body/left_target");
-            Child(go.transform, "Body/right_target");
-            Humanoid humanoid = go.AddComponent<Humanoid>();
-            humanoid.shooterType = type;
-            return humanoid;
         }
 
         /// <summary>An automatic shotgun-like gun as the weapon prefabs hold it, with a ray projectile.</summary>
@@ -126,39 +55,6 @@ namespace Game.Tests
             weapon.BaseDamage = 10f;
             go.SetActive(true);
             return weapon;
-        }
-
-        /// <summary>The player's marine, in the squad, with its shield.</summary>
-        private static SmPlayer Marine(Weapon weapon, Vector2 position)
-        {
-            GameObject squad = new GameObject("Squad");
-            squad.SetActive(false);
-            Humanoid humanoid = Unit("Player", ShooterType.Player, position);
-            humanoid.gameObject.layer = LayerMask.NameToLayer("Player");
-            humanoid.transform.SetParent(squad.transform, true);
-            humanoid.EquippedWeapon = weapon;
-            SmPlayer marine = humanoid.gameObject.AddComponent<SmPlayer>();
-            Set(humanoid.gameObject.AddComponent<PlayerHittable>(), "regenAnim", humanoid.gameObject.AddComponent<Animator>());
-            humanoid.gameObject.SetActive(true);
-            squad.AddComponent<SquadManager>();
-            squad.SetActive(true);
-            return marine;
-        }
-
-        /// <summary>A part of the boss that takes shots: a collider on the Enemy layer passing hits up.</summary>
-        private static GameObject HitPart(Transform parent, string name, Vector2 localPosition, Vector2 size)
-        {
-            GameObject go = Child(parent, name).gameObject;
-            go.transform.localPosition = localPosition;
-            go.layer = LayerMask.NameToLayer("Enemy");
-            go.AddComponent<BoxCollider2D>().size = size;
-            go.AddComponent<SendMessageHittable>();
-            return go;
-        }
-
-        private static void AimAt(Vector3 world)
-        {
-            Mouse.Position = Camera.main.WorldToScreenPoint(world);
         }
 
         [Fact]
@@ -279,23 +175,6 @@ namespace Game.Tests
             e.id = id;
             e.mainLines.Add(new DialogueEvent.Line(actorId, text));
             EventManager.dialogueEvents.Add(e);
-        }
-
-        /// <summary>A shootable cell lock on the Enemy layer, as the detention cells hold them.</summary>
-        private static DoorLock CellLock(int id, Vector2 position)
-        {
-            GameObject go = new GameObject("CellLock" + id);
-            go.SetActive(false);
-            go.layer = LayerMask.NameToLayer("Enemy");
-            go.transform.position = position;
-            go.AddComponent<BoxCollider2D>().size = new Vector2(1f, 1f);
-            DoorLock doorLock = go.AddComponent<DoorLock>();
-            doorLock.saveLoadID = id;
-            Set(doorLock, "animator", go.AddComponent<Animator>());
-            Set(doorLock, "changeMaterials", false);
-            Set(doorLock, "disableObjects", new List<GameObject>());
-            go.SetActive(true);
-            return doorLock;
         }
 
         private static void ShootAt(Vector3 world, int frames)
@@ -465,73 +344,6 @@ namespace Game.Tests
             Chat();
             root.SetActive(true);
             return manager;
-        }
-
-        private static BattleTextDisplayer TextBox()
-        {
-            GameObject box = new GameObject("BattleText");
-            box.AddComponent<Animation>();
-            box.AddComponent<TMPro.TextMeshPro>();
-            BattleTextDisplayer text = box.AddComponent<BattleTextDisplayer>();
-            Set(text, "anim", box.GetComponent<Animation>());
-            Set(text, "text", box.AddComponent<SequentialText>());
-            return text;
-        }
-
-        /// <summary>The stream-chat overlay the flashback's scenes hold.</summary>
-        private static TwitchChatDisplayer Chat()
-        {
-            TwitchChatDisplayer chat = new GameObject("Chat").AddComponent<TwitchChatDisplayer>();
-            Set(chat, "window", new GameObject("Window"));
-            Set(chat, "glitchEffect", new GameObject("Glitch"));
-            Set(chat, "textMesh", new GameObject("ChatText").AddComponent<TMPro.TextMeshPro>());
-            Set(chat, "userNameColors", new System.Collections.Generic.List<Color> { Color.green });
-            return chat;
-        }
-
-        private static UnitPanel Panel()
-        {
-            GameObject root = new GameObject("PlayerUI");
-            root.SetActive(false);
-            UnitPanel panel = root.AddComponent<UnitPanel>();
-            foreach (string text in new[] { "healthText", "manaText", "nameText" })
-            {
-                Set(panel, text, new GameObject(text).AddComponent<TMPro.TextMeshPro>());
-            }
-            foreach (string bar in new[] { "healthBar", "manaBar" })
-            {
-                LayeredHealthBar layered = new GameObject(bar).AddComponent<LayeredHealthBar>();
-                GameObject top = new GameObject("Top");
-                top.AddComponent<SpriteRenderer>();
-                Set(layered, "topLayer", top.transform);
-                Set(panel, bar, layered);
-            }
-            Set(panel, "portraitParent", new GameObject("Portraits").transform);
-            root.SetActive(true);
-            return panel;
-        }
-
-        private static LevelUpPanel LevelUp()
-        {
-            GameObject root = new GameObject("LevelUpPanel");
-            root.SetActive(false);
-            root.AddComponent<SecondaryPosition>();
-            LevelUpPanel panel = root.AddComponent<LevelUpPanel>();
-            Set(panel, "anim", root.AddComponent<Animation>());
-            Set(panel, "portraitParent", new GameObject("Portraits").transform);
-            for (int i = 1; i <= 2; i++)
-            {
-                GameObject button = new GameObject("Button" + i);
-                button.transform.SetParent(root.transform, false);
-                button.transform.position = new Vector3(i == 1 ? -3f : 3f, 0f, 0f);
-                button.AddComponent<SpriteRenderer>();
-                button.AddComponent<BoxCollider2D>().size = new Vector2(2f, 2f);
-                new GameObject("Icons").transform.SetParent(button.transform, false);
-                Set(panel, "button" + i, button.AddComponent<SendMessageUpInteractable>());
-                Set(panel, "talent" + i + "Text", new GameObject("Text" + i).AddComponent<TMPro.TextMeshPro>());
-            }
-            root.SetActive(true);
-            return panel;
         }
 
 

@@ -11,41 +11,10 @@ using Result = FlashbackSpacemarine.SpacemarineSequencer.Result;
 namespace Game.Tests
 {
     /// <summary>The spacemarine's special weapons and the scene sequences from the compound raid to the bomb run.</summary>
-    public class SpacemarineSequenceTests : StandInTest
+    public class SpacemarineSequenceTests : SpacemarineTest
     {
-        public SpacemarineSequenceTests()
-        {
-            SaveLoad.SaveManager.saveFile = new SaveLoad.SaveFile();
-            FlashbackManager.queuedScene = null;
-            GameOptions.options = new SaveLoad.OptionsSaveData();
-            InGameOptions.Paused = false;
-            // No dialogue data: every radio event id is unknown and the sequences go on at once.
-            EventManager.Initialize(true);
-        }
-
-        private static void NoErrors()
-        {
-            Assert.True(Player.Errors.Count == 0, string.Join("\n", Player.Errors));
-        }
-
-        private static Transform Child(Transform parent, string path)
-        {
-            Transform current = parent;
-            foreach (string part in path.Split('/'))
-            {
-                Transform next = current.Find(part);
-                if (next == null)
-                {
-                    next = new GameObject(part).transform;
-                    next.SetParent(current, false);
-                }
-                current = next;
-            }
-            return current;
-        }
-
         /// <summary>The camera (with its sniper masks), the game's cursor, the managers and the radio handler of a spacemarine scene.</summary>
-        private static void BuildScene(string scene)
+        private static new void BuildScene(string scene)
         {
             Player.OpenScene(scene);
             GameObject cam = new GameObject("Main Camera");
@@ -75,29 +44,6 @@ namespace Game.Tests
             radio.moveDuringDialogue = false;
             Set(radio, "transmissions", new List<RadioTransmission>());
             handler.SetActive(true);
-        }
-
-        /// <summary>A humanoid rig as the unit prefabs hold it, top-down (no gravity).</summary>
-        private static Humanoid Unit(string name, ShooterType type, Vector2 position)
-        {
-            GameObject go = new GameObject(name);
-            go.SetActive(false);
-            go.transform.position = position;
-            go.AddComponent<Rigidbody2D>().gravityScale = 0f;
-            go.AddComponent<BoxCollider2D>().size = new Vector2(0.8f, 0.8f);
-            Transform torso = Child(go.transform, "Body/torso");
-            torso.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(0.6f, 0.6f);
-            Child(go.transform, "Body/torso/legs").gameObject.AddComponent<Animator>();
-            Child(go.transform, "Body/torso/unarmed_positions").gameObject.AddComponent<Animator>();
-            Child(go.transform, "Body/torso/unarmed_positions/left_hand_unarmed");
-            Child(go.transform, "Body/torso/unarmed_positions/right_hand_unarmed");
-            Child(go.transform, "Body/torso/upper_body/head");
-            Child(go.transform, "Body/left_target");
-            Child(go.transform, "Body/right_target");
-            Humanoid humanoid = go.AddComponent<Humanoid>();
-            humanoid.shooterType = type;
-            humanoid.speakerId = name;
-            return humanoid;
         }
 
         /// <summary>A gun as the weapon prefabs hold it, with a ray projectile, an animator and a pickup.</summary>

@@ -8,74 +8,8 @@ using Player = UnityEngine.StandIn.Player;
 
 namespace Game.Tests
 {
-    public class SpacemarineTests : StandInTest
+    public class SpacemarineTests : SpacemarineTest
     {
-        public SpacemarineTests()
-        {
-            // The game's save file outlives the stand-in's reset: each test starts with a fresh one.
-            SaveLoad.SaveManager.saveFile = new SaveLoad.SaveFile();
-        }
-
-        private static void NoErrors()
-        {
-            Assert.True(Player.Errors.Count == 0, string.Join("\n", Player.Errors));
-        }
-
-        private static Transform Child(Transform parent, string path)
-        {
-            Transform current = parent;
-            foreach (string part in path.Split('/'))
-            {
-                Transform next = current.Find(part);
-                if (next == null)
-                {
-                    next = new GameObject(part).transform;
-                    next.SetParent(current, false);
-                }
-                current = next;
-            }
-            return current;
-        }
-
-        /// <summary>The camera, the game's cursor and the scene-wide managers a spacemarine scene holds.</summary>
-        private static void BuildScene(string scene)
-        {
-            Player.OpenScene(scene);
-            GameObject cam = new GameObject("Main Camera");
-            cam.tag = "MainCamera";
-            cam.transform.position = new Vector3(0f, 0f, -10f);
-            cam.AddComponent<Camera>();
-            GameObject fade = new GameObject("FadeScreen");
-            fade.transform.SetParent(cam.transform, false);
-            fade.AddComponent<SpriteRenderer>();
-            Set(cam.AddComponent<ScreenEffects>(), "fadeScreen", fade.AddComponent<LinearLerpAlpha>());
-            cam.AddComponent<SpacemarineCameraController>();
-            Cursor cursor = AddCursor();
-            new GameObject("EnemyManager").AddComponent<EnemyManager>();
-        }
-
-        /// <summary>A humanoid rig as the unit prefabs hold it, top-down (no gravity).</summary>
-        private static Humanoid Unit(string name, ShooterType type, Vector2 position)
-        {
-            GameObject go = new GameObject(name);
-            go.SetActive(false);
-            go.transform.position = position;
-            go.AddComponent<Rigidbody2D>().gravityScale = 0f;
-            go.AddComponent<BoxCollider2D>().size = new Vector2(0.8f, 0.8f);
-            Transform torso = Child(go.transform, "Body/torso");
-            torso.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(0.6f, 0.6f);
-            Child(go.transform, "Body/torso/legs").gameObject.AddComponent<Animator>();
-            Child(go.transform, "Body/torso/unarmed_positions").gameObject.AddComponent<Animator>();
-            Child(go.transform, "Body/torso/unarmed_positions/left_hand_unarmed");
-            Child(go.transform, "Body/torso/unarmed_positions/right_hand_unarmed");
-            Child(go.transform, "Body/torso/upper_body/head");
-            Child(go.transform, "Body/left_target");
-            Child(go.transform, "Body/right_target");
-            Humanoid humanoid = go.AddComponent<Humanoid>();
-            humanoid.shooterType = type;
-            return humanoid;
-        }
-
         /// <summary>A gun as the weapon prefabs hold it, with a ray projectile to fire.</summary>
         private static Weapon Gun(int clipSize)
         {
@@ -110,22 +44,6 @@ namespace Game.Tests
             configure?.Invoke(weapon);
             go.SetActive(true);
             return weapon;
-        }
-
-        /// <summary>The player's marine, in the squad, with its shield.</summary>
-        private static SmPlayer Marine(Weapon weapon)
-        {
-            GameObject squad = new GameObject("Squad");
-            squad.SetActive(false);
-            Humanoid humanoid = Unit("Player", ShooterType.Player, Vector2.zero);
-            humanoid.transform.SetParent(squad.transform, true);
-            humanoid.EquippedWeapon = weapon;
-            SmPlayer marine = humanoid.gameObject.AddComponent<SmPlayer>();
-            Set(humanoid.gameObject.AddComponent<PlayerHittable>(), "regenAnim", humanoid.gameObject.AddComponent<Animator>());
-            humanoid.gameObject.SetActive(true);
-            squad.AddComponent<SquadManager>();
-            squad.SetActive(true);
-            return marine;
         }
 
         private static float Health(Hittable hittable)

@@ -1,0 +1,130 @@
+using System.Collections.Generic;
+using FlashbackSpacemarine;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+using SmPlayer = FlashbackSpacemarine.Player;
+using Player = UnityEngine.StandIn.Player;
+
+namespace Game.Tests
+{
+    /// <summary>The spacemarine scenes' objects as the spacemarine tests build them (its RPG section on the sorceress battle).</summary>
+    public abstract class SpacemarineTest : SorceressTest
+    {
+        /// <summary>No dialogue data here: every radio event id is unknown and the sequences go on at once.</summary>
+        protected SpacemarineTest()
+        {
+            EventManager.Initialize(true);
+        }
+
+        protected static Transform Child(Transform parent, string path)
+        {
+            Transform current = parent;
+            foreach (string part in path.Split('/'))
+            {
+                Transform next = current.Find(part);
+                if (next == null)
+                {
+                    next = new GameObject(part).transform;
+                    next.SetParent(current, false);
+                }
+                current = next;
+            }
+            return current;
+        }
+
+        protected static void NoErrors()
+        {
+            Assert.True(Player.Errors.Count == 0, string.Join("\n", Player.Errors));
+        }
+
+        protected static void AimAt(Vector3 world)
+        {
+            Mouse.Position = Camera.main.WorldToScreenPoint(world);
+        }
+
+        protected static DoorLock CellLock(int id, Vector2 position)
+        {
+            GameObject go = new GameObject("CellLock" + id);
+            go.SetActive(false);
+            go.layer = LayerMask.NameToLayer("Enemy");
+            go.transform.position = position;
+            go.AddComponent<BoxCollider2D>().size = new Vector2(1f, 1f);
+            DoorLock doorLock = go.AddComponent<DoorLock>();
+            doorLock.saveLoadID = id;
+            Set(doorLock, "animator", go.AddComponent<Animator>());
+            Set(doorLock, "changeMaterials", false);
+            Set(doorLock, "disableObjects", new List<GameObject>());
+            go.SetActive(true);
+            return doorLock;
+        }
+
+        protected static GameObject HitPart(Transform parent, string name, Vector2 localPosition, Vector2 size)
+        {
+            GameObject go = Child(parent, name).gameObject;
+            go.transform.localPosition = localPosition;
+            go.layer = LayerMask.NameToLayer("Enemy");
+            go.AddComponent<BoxCollider2D>().size = size;
+            go.AddComponent<SendMessageHittable>();
+            return go;
+        }
+
+        protected static SmPlayer Marine(Weapon weapon, Vector2 position = default)
+        {
+            GameObject squad = new GameObject("Squad");
+            squad.SetActive(false);
+            Humanoid humanoid = Unit("Player", ShooterType.Player, position);
+            humanoid.gameObject.layer = LayerMask.NameToLayer("Player");
+            humanoid.transform.SetParent(squad.transform, true);
+            humanoid.EquippedWeapon = weapon;
+            SmPlayer marine = humanoid.gameObject.AddComponent<SmPlayer>();
+            Set(humanoid.gameObject.AddComponent<PlayerHittable>(), "regenAnim", humanoid.gameObject.AddComponent<Animator>());
+            humanoid.gameObject.SetActive(true);
+            squad.AddComponent<SquadManager>();
+            squad.SetActive(true);
+            return marine;
+        }
+
+        protected static Humanoid Unit(string name, ShooterType type, Vector2 position)
+        {
+            GameObject go = new GameObject(name);
+            go.SetActive(false);
+            go.transform.position = position;
+            go.AddComponent<Rigidbody2D>().gravityScale = 0f;
+            go.AddComponent<BoxCollider2D>().size = new Vector2(0.8f, 0.8f);
+            Transform torso = Child(go.transform, "Body/torso");
+            torso.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(0.6f, 0.6f);
+            Child(go.transform, "Body/torso/legs").gameObject.AddComponent<Animator>();
+            Child(go.transform, "Body/torso/unarmed_positions").gameObject.AddComponent<Animator>();
+            Child(go.transform, "Body/torso/unarmed_positions/left_hand_unarmed");
+            Child(go.transform, "Body/torso/unarmed_positions/right_hand_unarmed");
+            Child(go.transform, "Body/torso/upper_body/head");
+            Child(go.transform, "Body/left_target");
+            Child(go.transform, "Body/right_target");
+            Child(go.transform, "Body/torso/left_arm/bicep/fore/hand/hand_sprite").gameObject.AddComponent<SpriteRenderer>();
+            Child(go.transform, "Body/torso/right_arm/bicep/fore/hand/hand_sprite").gameObject.AddComponent<SpriteRenderer>();
+            Humanoid humanoid = go.AddComponent<Humanoid>();
+            humanoid.shooterType = type;
+            humanoid.speakerId = name;
+            return humanoid;
+        }
+
+        protected static ScreenEffects BuildScene(string scene)
+        {
+            Player.OpenScene(scene);
+            GameObject cam = new GameObject("Main Camera");
+            cam.tag = "MainCamera";
+            cam.transform.position = new Vector3(0f, 0f, -10f);
+            cam.AddComponent<Camera>();
+            GameObject fade = new GameObject("FadeScreen");
+            fade.transform.SetParent(cam.transform, false);
+            fade.AddComponent<SpriteRenderer>();
+            ScreenEffects effects = cam.AddComponent<ScreenEffects>();
+            Set(effects, "fadeScreen", fade.AddComponent<LinearLerpAlpha>());
+            cam.AddComponent<SpacemarineCameraController>();
+            AddCursor();
+            new GameObject("EnemyManager").AddComponent<EnemyManager>();
+            return effects;
+        }
+    }
+}
