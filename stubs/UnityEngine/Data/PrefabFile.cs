@@ -4,6 +4,7 @@
 // looks up on it and their serialized fields:
 //   { "components": [ { "type": "DialogueBubble", "fields": { "text": "Body/Text", "respondToClicks": true } } ],
 //     "children": [ { "name": "Body", "children": [ { "name": "Text", "components": [ { "type": "SequentialText" } ] } ] } ] }
+// A child may give its local "position": { "x": 1, "y": 0 } (as a prefab's transform holds it).
 // A string given to a field of an engine-object type (GameObject, Transform, a component) is the path
 // of an object inside the prefab ("" is the root), and the field gets that object or its component of
 // the field's type; every other field value is read with JsonUtility's rules.
@@ -69,6 +70,10 @@ namespace UnityEngine
             {
                 GameObject childObject = GameObject.CreatePrefab((string)child["name"] ?? "GameObject");
                 childObject.transform.SetParent(target.transform, false);
+                if (child["position"] is JsonObject at)
+                {
+                    childObject.transform.localPosition = new Vector3((float?)at["x"] ?? 0f, (float?)at["y"] ?? 0f, (float?)at["z"] ?? 0f);
+                }
                 AddContents(childObject, child as JsonObject, pending);
             }
         }

@@ -1,6 +1,6 @@
 // The stand-in's engine loop: the one entry the host and the tests call to run frames. Each frame is
-// 1/60 s: pending Starts, FixedUpdate and physics, Update, Invokes and coroutines, LateUpdate,
-// end-of-frame coroutines, destroys and scene loads, in Unity's order.
+// 1/60 s: pending Starts, FixedUpdate and physics, Update, Invokes and coroutines, Starts of objects
+// made there, LateUpdate, end-of-frame coroutines, destroys and scene loads, in Unity's order.
 using System;
 using System.Collections.Generic;
 using UnityEngine.SceneManagement;
@@ -109,6 +109,8 @@ namespace UnityEngine.StandIn
             CallOnRunning("Update");
             RunInvocations();
             StepCoroutines(Phase.Update);
+            // Objects made during Update or its coroutines start before LateUpdate, as in Unity.
+            RunStarts();
             CallOnRunning("LateUpdate");
             LateFrame?.Invoke();
             StepCoroutines(Phase.EndOfFrame);
