@@ -8,7 +8,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>The boss rush, the hardcore epilogue, the return chain and the chapter's exit.</summary>
-    public class SurvivorBossTests : StandInTest, System.IDisposable
+    public class SurvivorBossTests : SurvivorTest, System.IDisposable
     {
         private readonly List<DialogueEvent> addedEvents = new List<DialogueEvent>();
 
@@ -28,225 +28,6 @@ namespace Game.Tests
             e.mainLines.Add(new DialogueEvent.Line(actor, "..."));
             EventManager.dialogueEvents.Add(e);
             addedEvents.Add(e);
-        }
-
-        /// <summary>The end-turn button, off the grid.</summary>
-        private static void EndTurnButtonAt(Vector2 pos)
-        {
-            GameObject obj = new GameObject("EndTurn");
-            obj.SetActive(false);
-            obj.transform.position = pos;
-            obj.AddComponent<BoxCollider2D>().size = new Vector2(1f, 1f);
-            obj.AddComponent<RecursiveRendererSort>();
-            obj.AddComponent<LerpPosition>();
-            Set(obj.AddComponent<EndTurnButton>(), "position", obj.AddComponent<SecondaryPosition>());
-            obj.SetActive(true);
-        }
-
-        private GameObject managerObj;
-        private UnitManager units;
-        private GridManager grid;
-        private SurvivorCameraController camera;
-
-        private static Vector3 Screen(Vector2 world)
-        {
-            return Camera.main.WorldToScreenPoint(new Vector3(world.x, world.y, 0f));
-        }
-
-        private static void Click(Vector2 world)
-        {
-            Mouse.Position = Screen(world);
-            Player.Run(3);
-            Buttons.Press("Confirm");
-            Player.Run(2);
-        }
-
-        /// <summary>Opens a battle scene on a fresh save: camera rig, Cursor, dialogue, banner, grid and cheat panel.</summary>
-        private void Begin(string scene, int width, int height)
-        {
-            Player.OpenScene(scene);
-            SceneLoader.Initialize();
-            SaveLoad.SaveManager.saveFile = new SaveLoad.SaveFile();
-            typeof(TurnTracker).GetField("preservedTurns", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-            // Made first so that its cancel check runs before the Cursor's click in a frame.
-            managerObj = new GameObject("UnitManager");
-            managerObj.SetActive(false);
-            Rig();
-            grid = Grid(width, height);
-            CheatsPanel();
-            units = managerObj.AddComponent<UnitManager>();
-            units.friendlyTeamName = "Survivor";
-            units.enemyTeamName = "Enemy";
-        }
-
-        /// <summary>The camera rig, the Cursor, the dialogue handler and the turn banner.</summary>
-        private void Rig()
-        {
-            GameObject camObj = new GameObject("Main Camera");
-            camObj.SetActive(false);
-            Camera cam = camObj.AddComponent<Camera>();
-            cam.orthographic = true;
-            cam.orthographicSize = 5f;
-            camObj.tag = "MainCamera";
-            camObj.transform.position = new Vector3(0f, 0f, -10f);
-            camObj.AddComponent<Animation>();
-            Effects(camObj);
-            camObj.AddComponent<UnityStandardAssets.ImageEffects.VignetteAndChromaticAberration>();
-            camera = camObj.AddComponent<SurvivorCameraController>();
-            Set(camera, "UIParent", new GameObject("UI").transform);
-            camObj.SetActive(true);
-            AddCursor();
-            DialogueHandler handler = new GameObject("DialogueHandler").AddComponent<DialogueHandler>();
-            handler.zoomDuringDialogue = false;
-            handler.moveDuringDialogue = false;
-            GameObject banner = new GameObject("TurnBanner");
-            banner.AddComponent<Animation>();
-            Set(banner.AddComponent<TurnBanner>(), "teamText", new GameObject("BannerText").AddComponent<TMPro.TextMeshPro>());
-        }
-
-        /// <summary>Wakes the units and the scene's sequencer (the rewind tracker with them).</summary>
-        private T Start<T>(string nextScene, List<Unit> team, List<EnemyUnit> enemies, List<string> speakerIds, System.Action<T> setup = null) where T : SceneSequencer
-        {
-            units.team = team;
-            units.enemyTeam = enemies;
-            units.enabled = false;
-            managerObj.SetActive(true);
-            Tracker();
-            GameObject seqObj = new GameObject("Sequencer");
-            seqObj.SetActive(false);
-            T sequencer = seqObj.AddComponent<T>();
-            Set(sequencer, "camera", camera);
-            Set(sequencer, "nextSceneId", nextScene);
-            Set(sequencer, "immediateStart", true);
-            Set(sequencer, "speakerIds", speakerIds);
-            setup?.Invoke(sequencer);
-            seqObj.SetActive(true);
-            return sequencer;
-        }
-
-        private static void Effects(GameObject camObj)
-        {
-            ScreenEffects effects = camObj.AddComponent<ScreenEffects>();
-            GameObject fade = new GameObject("Fade");
-            fade.AddComponent<SpriteRenderer>();
-            Set(effects, "fadeScreen", fade.AddComponent<LinearLerpAlpha>());
-            Set(effects, "glitchEffect", new GameObject("Glitch"));
-            Set(effects, "wipeTransition", new GameObject("Wipe").AddComponent<Animation>());
-        }
-
-        private static GridManager Grid(int width, int height)
-        {
-            GameObject root = new GameObject("Grid");
-            root.SetActive(false);
-            root.AddComponent<GridBuilder>();
-            GridManager g = root.AddComponent<GridManager>();
-            g.width = width;
-            g.height = height;
-            g.spacing = 1f;
-            for (int x = 0; x < width; x++)
-            {
-                for (int y = 0; y < height; y++)
-                {
-                    GameObject tile = new GameObject("[ " + x + ", " + y + " ]");
-                    tile.transform.SetParent(root.transform);
-                    tile.transform.position = new Vector3(x, y, 0f);
-                    tile.AddComponent<SpriteRenderer>();
-                    tile.AddComponent<BoxCollider2D>().size = new Vector2(1f, 1f);
-                    GridSpace space = tile.AddComponent<GridSpace>();
-                    space.x = x;
-                    space.y = y;
-                    space.pixelSpace = true;
-                }
-            }
-            root.SetActive(true);
-            return g;
-        }
-
-        private static void CheatsPanel()
-        {
-            GameObject obj = new GameObject("Cheats");
-            obj.SetActive(false);
-            CheatsHandler cheats = obj.AddComponent<CheatsHandler>();
-            GameObject parent = new GameObject("Interface");
-            parent.transform.SetParent(obj.transform);
-            Set(cheats, "interfaceParent", parent);
-            Set(cheats, "text", new GameObject("Text").AddComponent<TMPro.TextMeshPro>());
-            Set(cheats, "activeCheatsText", new GameObject("Active").AddComponent<TMPro.TextMeshPro>());
-            Set(cheats, "glitchEffect", new GameObject("Glitch"));
-            Set(cheats, "buttonsCanvas", new GameObject("Buttons"));
-            Set(cheats, "missingCheatsText", new GameObject("Missing"));
-            Set(cheats, "uiCollider", new GameObject("UICollider"));
-            GameObject newUI = new GameObject("NewCheat");
-            Set(cheats, "newCheatUI", newUI);
-            Set(cheats, "newCheatUIPos", newUI.AddComponent<LerpPosition>());
-            Set(cheats, "newCheatUIText", new GameObject("NewCheatText").AddComponent<TMPro.TextMeshPro>());
-            obj.SetActive(true);
-        }
-
-        private static TurnTracker Tracker()
-        {
-            GameObject trackerObj = new GameObject("TurnTracker");
-            trackerObj.SetActive(false);
-            TurnTracker tracker = trackerObj.AddComponent<TurnTracker>();
-            Set(tracker, "interfaceParent", new GameObject("ReverseUI"));
-            GameObject confirm = new GameObject("Confirm");
-            confirm.AddComponent<UnityEngine.UI.Image>();
-            UnityEngine.UI.Button confirmButton = confirm.AddComponent<UnityEngine.UI.Button>();
-            GameObject confirmLabel = new GameObject("ConfirmText");
-            confirmLabel.transform.SetParent(confirm.transform);
-            Set(tracker, "confirmText", confirmLabel.AddComponent<TMPro.TextMeshProUGUI>());
-            UnityEngine.UI.Button reverse = new GameObject("Reverse").AddComponent<UnityEngine.UI.Button>();
-            reverse.gameObject.AddComponent<UnityEngine.UI.Image>();
-            UnityEngine.UI.Button forward = new GameObject("Forward").AddComponent<UnityEngine.UI.Button>();
-            forward.gameObject.AddComponent<UnityEngine.UI.Image>();
-            Set(tracker, "reverseButton", reverse);
-            Set(tracker, "forwardButton", forward);
-            Set(tracker, "glitchEffect", new GameObject("ReverseGlitch"));
-            Set(tracker, "uiCollider", new GameObject("ReverseCollider"));
-            GameObject reset = new GameObject("Reset");
-            reset.transform.position = new Vector3(20f, 20f, 0f);
-            reset.AddComponent<BoxCollider2D>();
-            reset.AddComponent<LerpPosition>();
-            reset.AddComponent<RecursiveRendererSort>();
-            Set(reset.AddComponent<ResetTurnButton>(), "position", reset.AddComponent<SecondaryPosition>());
-            Set(tracker, "resetTurnButton", reset.GetComponent<ResetTurnButton>());
-            trackerObj.SetActive(true);
-            reverse.onClick.AddListener(tracker.OnReversePressed);
-            confirmButton.onClick.AddListener(tracker.OnConfirmPressed);
-            return tracker;
-        }
-
-        /// <summary>A unit named as its speaker id, speaking for itself (face and mouth below it).</summary>
-        private static T MakeUnit<T>(string name, string unitId, bool friendly, int x, int y, int move, int range, int damage, int health, System.Action<T> setup = null) where T : Unit
-        {
-            GameObject body = new GameObject(name);
-            body.SetActive(false);
-            body.transform.position = new Vector2(x, y);
-            body.AddComponent<BoxCollider2D>().size = new Vector2(0.8f, 0.8f);
-            GameObject art = new GameObject("Art");
-            art.transform.SetParent(body.transform, false);
-            art.AddComponent<SpriteRenderer>();
-            art.AddComponent<Animator>();
-            art.AddComponent<MaterialSwapper>();
-            T unit = body.AddComponent<T>();
-            unit.anim = art.AddComponent<SurvivorAnimationController>();
-            unit.stats = new UnitStats(friendly, false, unitId, unitId, move, range, damage, health, 0, health, new List<StatusEffect>(), 0, 0);
-            HumanDialogue speaker = body.AddComponent<HumanDialogue>();
-            GameObject face = new GameObject("Face");
-            face.transform.SetParent(art.transform, false);
-            speaker.face = face.AddComponent<CharacterFace>();
-            GameObject mouth = new GameObject("Mouth");
-            mouth.transform.SetParent(face.transform, false);
-            speaker.mouth = mouth.AddComponent<CharacterMouth>();
-            speaker.face.mouth = speaker.mouth;
-            setup?.Invoke(unit);
-            body.SetActive(true);
-            return unit;
-        }
-
-        private static string Errors()
-        {
-            return string.Join("\n", Player.Errors);
         }
 
         /// <summary>The boss music with a beat every quarter second.</summary>
@@ -407,7 +188,7 @@ namespace Game.Tests
         /// <summary>Rust meets Rocky in the city, who turns into Sado.</summary>
         private void CityScene()
         {
-            Rig();
+            camera = Rig();
             HumanDialogue rust = Bystander("Rust", new Vector2(-1f, 0f));
             rust.face.eyes = rust.face.gameObject.AddComponent<CharacterEyes>();
             HumanDialogue rocky = Bystander("Rocky", new Vector2(1f, 0f));
@@ -466,21 +247,6 @@ namespace Game.Tests
             Click(new Vector2(3f, 1f));
             Player.Run(120);
             Click(new Vector2(4f, 1f));
-        }
-
-        private static MapNode Node(string name, int saveId, Vector2 pos)
-        {
-            GameObject obj = new GameObject(name);
-            obj.SetActive(false);
-            obj.transform.position = pos;
-            obj.AddComponent<BoxCollider2D>().size = new Vector2(0.8f, 0.8f);
-            MapNode node = obj.AddComponent<MapNode>();
-            node.saveLoadID = saveId;
-            node.eventId = "";
-            node.connectedNodes = new List<MapNode>();
-            Set(node, "fill", new GameObject(name + "Fill").AddComponent<SpriteRenderer>());
-            Set(node, "combatIcon", new GameObject(name + "Icon"));
-            return node;
         }
 
         /// <summary>The last map: the walking figure on its start node, the map controller and camera; then the nodes wake.</summary>
@@ -543,8 +309,8 @@ namespace Game.Tests
             SceneLoader.Initialize();
             SaveLoad.SaveManager.saveFile = new SaveLoad.SaveFile();
             FlashbackManager.returningFromFlashback = false;
-            MapNode a = Node("A", 1, new Vector2(0f, -2f));
-            MapNode b = Node("B", 2, new Vector2(0f, 2f));
+            MapNode a = Node("A", 1, new Vector2(0f, -2f), "");
+            MapNode b = Node("B", 2, new Vector2(0f, 2f), "");
             a.connectedNodes.Add(b);
             b.connectedNodes.Add(a);
             PlayerMapMovement walker = FinalMap(a, a, b);
