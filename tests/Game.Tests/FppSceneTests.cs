@@ -146,8 +146,13 @@ namespace Game.Tests
         /// <summary>Presses on the block, drags it with the mouse in small steps onto the slot and lets go.</summary>
         private static void DragBlock(CodeBlock block, CodeSlot slot)
         {
+            DragBlock(block, slot.transform.position);
+        }
+
+        /// <summary>Presses on the block, drags it with the mouse in small steps to the point and lets go.</summary>
+        private static void DragBlock(CodeBlock block, Vector3 to)
+        {
             Vector3 from = block.transform.position;
-            Vector3 to = slot.transform.position;
             Mouse.Position = Pixel(from.x, from.y);
             Player.Run(2);
             Buttons.Hold("Confirm");
@@ -546,16 +551,15 @@ namespace Game.Tests
             Assert.True(Player.Errors.Count == 0, string.Join("\n", Player.Errors));
         }
 
-        /// <summary>A fighter entity of the in-screen game holding its fighter (body, markers, stats) at local x.</summary>
-        private static FighterEntity FighterOnScreen(string id, float x, float health, bool active = true)
+        /// <summary>A fighter entity of the in-screen game at x, holding its fighter (body, markers, stats) at its local origin.</summary>
+        private static T FighterOnScreen<T>(string id, float x, float health, bool active = true) where T : FighterEntity
         {
             GameObject entityObject = new GameObject(id);
             entityObject.SetActive(false);
-            entityObject.transform.position = new Vector3(0f, 100f, 0f);
+            entityObject.transform.position = new Vector3(x, 100f, 0f);
             GameObject root = new GameObject(id + "Fighter");
             root.SetActive(active);
             root.transform.SetParent(entityObject.transform, false);
-            root.transform.localPosition = new Vector3(x, 0f, 0f);
             GameObject body = new GameObject("Body");
             body.transform.SetParent(root.transform, false);
             Animator anim = body.AddComponent<Animator>();
@@ -569,7 +573,7 @@ namespace Game.Tests
             fighter.moveSpeed = 3f;
             fighter.attackRange = 3f;
             Set(fighter, "maxHealth", health);
-            FighterEntity entity = entityObject.AddComponent<FighterEntity>();
+            T entity = entityObject.AddComponent<T>();
             entity.id = id;
             entity.controller = fighter;
             return entity;
@@ -580,8 +584,32 @@ namespace Game.Tests
             return new GameObject(name).AddComponent<T>();
         }
 
-        [Fact]
-        public void FighterSceneGivesThePunchBlockAndAKnockoutOfTheOpponentPostsTheNextGoalDismissedByConfirm()
+        private static CodeInstruction Instruction(string entity, Verb verb)
+        {
+            return new CodeInstruction { entity = new CodeEntity { id = entity }, verb = verb };
+        }
+
+        /// <summary>What the fighter programming scene holds, built by <see cref="FighterScene"/>.</summary>
+        private class FighterSceneObjects
+        {
+            public SteambotEntity willie;
+            public FighterEntity shinobi, shinobee, irving;
+            public CodeBlock punch, block2, taunt, opponentPunch, ultimate;
+            public CodeSlot slot, slot2, aiSlot, slot3;
+            public GamePanel game;
+            public FPPForumPost post;
+            public LerpPosition positioner;
+            public FighterPuzzleSequencer sequencer;
+            public Transform endMarker;
+        }
+
+        /// <summary>
+        /// The fighter programming scene: the steambot Willie against Shinobi, then Shinobee and Irving (hidden),
+        /// the code panel (Willie's punch, block, taunt and ultimate blocks with their slots, and the opponent's
+        /// punch with the AI slot that the opponents' instruction senders react to), the health bars, the forum
+        /// post and the sequencer with its four goals.
+        /// </summary>
+        private static FighterSceneObjects FighterScene()
         {
             Player.OpenScene("fpp_fighter");
             CodeCameras();
@@ -608,70 +636,89 @@ namespace Game.Tests
             Set(hit, "breakParticles", effect.AddComponent<ParticleSystem>());
             typeof(FlashbackFighter.HitEffect).GetField("loadedPrefab", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, effect);
 
-            FighterEntity willie = FighterOnScreen("willie", -1f, 100f);
-            FighterEntity shinobi = FighterOnScreen("shinobi", 1f, 10f);
-            FighterEntity shinobee = FighterOnScreen("shinobee", 1f, 100f, false);
-            FighterEntity irving = FighterOnScreen("irving", 1f, 100f, false);
-            willie.opponent = shinobi.controller;
-            shinobi.opponent = willie.controller;
-            willie.controller.SetOpponent(shinobi.controller);
-            shinobi.controller.SetOpponent(willie.controller);
+            FighterSceneObjects s = new FighterSceneObjects();
+            s.willie = FighterOnScreen<SteambotEntity>("willie", -1f, 30f);
+            s.shinobi = FighterOnScreen<FighterEntity>("shinobi", 1f, 10f);
+            s.shinobee = FighterOnScreen<FighterEntity>("shinobee", 1f, 30f, false);
+            s.irving = FighterOnScreen<FighterEntity>("irving", 1f, 100f, false);
+            Make<HumanDialogue>("Irving").transform.SetParent(s.irving.controller.anim.transform, false);
+            foreach (FighterEntity opponent in new[] { s.shinobi, s.shinobee, s.irving })
+            {
+                opponent.opponent = s.willie.controller;
+            }
+            s.willie.opponent = s.shinobi.controller;
             GameObject panel = CodePanelObject();
-            CodeBlock punch = Block(panel.transform, "Punch", -3f, -3f, "willie", Verb.Punch);
-            CodeSlot slot = Slot(panel.transform, "Button A", 3f, -3f, MappedButton.Confirm);
-            CodeBlock block2 = Block(panel.transform, "Block", -1f, -3f, "willie", Verb.Block);
-            CodeSlot slot2 = Slot(panel.transform, "Button B", 1f, -3f, MappedButton.MoveLeft);
-            block2.gameObject.SetActive(false);
-            slot2.gameObject.SetActive(false);
+            s.punch = Block(panel.transform, "Punch", -3f, -3f, "willie", Verb.Punch);
+            s.slot = Slot(panel.transform, "Button A", 3f, -3f, MappedButton.Confirm);
+            s.block2 = Block(panel.transform, "Block", -1f, -3f, "willie", Verb.Block);
+            s.slot2 = Slot(panel.transform, "Button B", 1f, -3f, MappedButton.MoveLeft);
+            s.block2.gameObject.SetActive(false);
+            s.slot2.gameObject.SetActive(false);
+            s.taunt = Block(panel.transform, "Taunt", -6f, -1.2f, "willie", Verb.Taunt);
+            s.ultimate = Block(panel.transform, "Ultimate", -3f, -1.2f, "willie", Verb.Ultimate);
+            s.slot3 = Slot(panel.transform, "Button C", 3f, -1.2f, MappedButton.EnterDoor);
+            s.ultimate.gameObject.SetActive(false);
+            s.slot3.gameObject.SetActive(false);
+            s.opponentPunch = Block(panel.transform, "OpponentPunch", -6f, -3f, "shinobi", Verb.Punch);
+            s.aiSlot = Slot(panel.transform, "AISlot", 6f, -3f, MappedButton.AI);
             GameObject aiObject = new GameObject("AI");
             aiObject.SetActive(false);
+            aiObject.AddComponent<SpriteRenderer>();
             aiObject.AddComponent<AnimatingSprite>();
             CodeSlotAI ai = aiObject.AddComponent<CodeSlotAI>();
             Set(ai, "timerText", aiObject.AddComponent<TextMesh>());
+            Set(ai, "aiSlots", new List<CodeSlot> { s.aiSlot });
             aiObject.SetActive(true);
+            Set(s.willie, "slotAI", ai);
             FinishPanel(panel);
-            GameObject senderHost = shinobi.gameObject;
-            FighterInstructionSender sender = senderHost.AddComponent<FighterInstructionSender>();
-            Set(sender, "aiToReactTo", ai);
-            Set(sender, "receiver", shinobi);
-            Set(sender, "instructions", new List<CodeInstruction> { new CodeInstruction { entity = new CodeEntity { id = "shinobi" }, verb = Verb.Block } });
-            foreach (FighterEntity fighter in new[] { willie, shinobi, shinobee, irving })
+            foreach ((FighterEntity receiver, Verb verb) in new[] { (s.shinobi, Verb.Block), (s.shinobee, Verb.Punch) })
+            {
+                FighterInstructionSender sender = receiver.gameObject.AddComponent<FighterInstructionSender>();
+                Set(sender, "aiToReactTo", ai);
+                Set(sender, "receiver", receiver);
+                Set(sender, "instructions", new List<CodeInstruction> { Instruction(receiver.id, verb) });
+            }
+            foreach (FighterEntity fighter in new FighterEntity[] { s.willie, s.shinobi, s.shinobee, s.irving })
             {
                 fighter.gameObject.SetActive(true);
             }
-            GamePanel game = Screen(willie, shinobi, shinobee, irving);
+            s.game = Screen(s.willie, s.shinobi, s.shinobee, s.irving);
 
             GameObject postObject = new GameObject("ForumPost");
             postObject.SetActive(false);
-            FPPForumPost post = postObject.AddComponent<FPPForumPost>();
-            LerpPosition positioner = new GameObject("Post").AddComponent<LerpPosition>();
-            positioner.transform.SetParent(postObject.transform);
-            Set(post, "positioner", positioner);
-            Set(post, "usernameSR", Sprite("Avatar", positioner.transform).GetComponent<SpriteRenderer>());
+            s.post = postObject.AddComponent<FPPForumPost>();
+            s.positioner = new GameObject("Post").AddComponent<LerpPosition>();
+            s.positioner.transform.SetParent(postObject.transform);
+            Set(s.post, "positioner", s.positioner);
+            Set(s.post, "usernameSR", Sprite("Avatar", s.positioner.transform).GetComponent<SpriteRenderer>());
             foreach (string text in new[] { "usernameText", "commentText", "objectiveText", "postsText" })
             {
-                Set(post, text, Make<TMPro.TextMeshPro>(text));
+                Set(s.post, text, Make<TMPro.TextMeshPro>(text));
             }
             postObject.SetActive(true);
 
-            FighterPuzzleSequencer sequencer = Sequencer<FighterPuzzleSequencer>(s =>
+            s.endMarker = new GameObject("EndMarker").transform;
+            s.endMarker.position = new Vector3(0f, 100f, 0f);
+            s.sequencer = Sequencer<FighterPuzzleSequencer>(q =>
             {
-                Set(s, "endUltimateMarker", new GameObject("EndMarker").transform);
-                Set(s, "playerFighter", willie);
-                Set(s, "fighter1", shinobi);
-                Set(s, "fighter2", shinobee);
-                Set(s, "fighter3", irving);
-                Set(s, "block1", punch);
-                Set(s, "block2", block2);
-                Set(s, "slot2", slot2);
-                Set(s, "block3", punch);
-                Set(s, "slot3", slot);
-                Set(s, "forumPosts", new List<ForumPostInfo>
+                Set(q, "endUltimateMarker", s.endMarker);
+                Set(q, "playerFighter", s.willie);
+                Set(q, "fighter1", s.shinobi);
+                Set(q, "fighter2", s.shinobee);
+                Set(q, "fighter3", s.irving);
+                Set(q, "block1", s.punch);
+                Set(q, "block2", s.block2);
+                Set(q, "slot2", s.slot2);
+                Set(q, "block3", s.ultimate);
+                Set(q, "slot3", s.slot3);
+                Set(q, "forumPosts", new List<ForumPostInfo>
                 {
                     new ForumPostInfo { username = "gitgud", posts = 12, comment = "too easy", objective = "Make Willie lose" },
                     new ForumPostInfo { username = "blocky", posts = 3, comment = "no blocks?", objective = "Make Willie block" },
+                    new ForumPostInfo { username = "rude", posts = 40, comment = "so rude", objective = "Make Willie taunt" },
+                    new ForumPostInfo { username = "steamy", posts = 7, comment = "ultimate when", objective = "Use the ultimate" },
                 });
-                s.sequences.Add(new CodePuzzleSequencer.Sequence
+                q.sequences.Add(new CodePuzzleSequencer.Sequence
                 {
                     id = "fight",
                     trigger = CodePuzzleSequencer.TriggerType.OnIntroComplete,
@@ -679,33 +726,136 @@ namespace Game.Tests
                     coroutineId = "CommenceFight",
                 });
             });
-            Player.Run(1);
-            Assert.False(punch.gameObject.activeSelf);
-            Assert.True(Player.RunUntil(() => punch.gameObject.activeSelf, 900), string.Join("\n", Player.Errors));
-            Assert.True(Player.RunUntil(() => game.CanPause, 120));
-            DragBlock(punch, slot);
-            Assert.Same(punch, slot.Block);
-            Mouse.Position = Pixel(0f, 2f);
-            Player.Run(3);
+            return s;
+        }
 
-            for (int i = 0; i < 20 && !shinobi.controller.KnockedOut; i++)
-            {
-                Buttons.Press("Confirm");
-                Player.Run(20);
-            }
-            Assert.True(shinobi.controller.KnockedOut, string.Join("\n", Player.Errors));
-            Assert.True(Player.RunUntil(() => positioner.gameObject.activeSelf && game.Paused, 600), string.Join("\n", Player.Errors));
-            Assert.Equal("Make Willie lose", post.GetType().GetField("objectiveText", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(post) is TMPro.TextMeshPro t ? t.text : null);
+        private static string Phase(FighterSceneObjects s)
+        {
+            return typeof(FighterPuzzleSequencer).GetField("phase", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(s.sequencer).ToString();
+        }
 
+        private static string Objective(FighterSceneObjects s)
+        {
+            return ((TMPro.TextMeshPro)typeof(FPPForumPost).GetField("objectiveText", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(s.post)).text;
+        }
+
+        private static string OpponentName()
+        {
+            return ((TMPro.TextMeshPro)typeof(FlashbackFighter.HealthBarUI).GetField("opponentName", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(FlashbackFighter.HealthBarUI.instance)).text;
+        }
+
+        /// <summary>Waits for the goal's forum post to pause the game, checks its objective and dismisses it with Confirm.</summary>
+        private static void DismissPost(FighterSceneObjects s, string objective)
+        {
+            Assert.True(Player.RunUntil(() => s.positioner.gameObject.activeSelf && s.game.Paused, 600), string.Join("\n", Player.Errors));
+            Assert.Equal(objective, Objective(s));
             Player.Run(120);
             Buttons.Press("Confirm");
-            Assert.True(Player.RunUntil(() => !game.Paused, 120));
+            Assert.True(Player.RunUntil(() => !s.game.Paused, 120));
             Player.Run(2);
-            Assert.Equal(1.7f, positioner.LocalPosition.y, 2);
-            Assert.False(shinobi.controller.KnockedOut);
-            Assert.True(shinobi.controller.gameObject.activeSelf);
-            Assert.False(block2.gameObject.activeSelf);
-            Assert.Equal("MakeWillieLose", typeof(FighterPuzzleSequencer).GetField("phase", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(sequencer).ToString());
+        }
+
+        /// <summary>Moves the cursor up onto the game screen so the game runs.</summary>
+        private static void LookAtGame()
+        {
+            Mouse.Position = Pixel(0f, 2f);
+            Player.Run(3);
+        }
+
+        /// <summary>Presses the button every 20 frames until the fighter is knocked out.</summary>
+        private static void PressUntilKnockedOut(string button, FighterEntity fighter)
+        {
+            for (int i = 0; i < 40 && !fighter.controller.KnockedOut; i++)
+            {
+                Buttons.Press(button);
+                Player.Run(20);
+            }
+            Assert.True(fighter.controller.KnockedOut, fighter.id + " still up\n" + string.Join("\n", Player.Errors));
+        }
+
+        [Fact]
+        public void FighterSceneGivesThePunchBlockAndAKnockoutOfTheOpponentPostsTheNextGoalDismissedByConfirm()
+        {
+            FighterSceneObjects s = FighterScene();
+            Player.Run(1);
+            Assert.False(s.punch.gameObject.activeSelf);
+            Assert.True(Player.RunUntil(() => s.punch.gameObject.activeSelf, 900), string.Join("\n", Player.Errors));
+            Assert.True(Player.RunUntil(() => s.game.CanPause, 120));
+            DragBlock(s.punch, s.slot);
+            Assert.Same(s.punch, s.slot.Block);
+            LookAtGame();
+
+            PressUntilKnockedOut("Confirm", s.shinobi);
+            DismissPost(s, "Make Willie lose");
+            Assert.Equal(1.7f, s.positioner.LocalPosition.y, 2);
+            Assert.False(s.shinobi.controller.KnockedOut);
+            Assert.True(s.shinobi.controller.gameObject.activeSelf);
+            Assert.False(s.block2.gameObject.activeSelf);
+            Assert.Equal("MakeWillieLose", Phase(s));
+            Assert.True(Player.Errors.Count == 0, string.Join("\n", Player.Errors));
+        }
+
+        [Fact]
+        public void FighterSceneLaterGoalsLoseThenBlockThenTauntThenTheUltimateChargeEndsTheScene()
+        {
+            FighterSceneObjects s = FighterScene();
+            Player.Run(1);
+            Assert.True(Player.RunUntil(() => s.punch.gameObject.activeSelf && s.game.CanPause, 1100));
+            DragBlock(s.punch, s.slot);
+            LookAtGame();
+            PressUntilKnockedOut("Confirm", s.shinobi);
+            DismissPost(s, "Make Willie lose");
+
+            // Make Willie lose: the opponent's punch goes into the AI slot, whose timer then knocks Willie out.
+            DragBlock(s.opponentPunch, s.aiSlot);
+            LookAtGame();
+            Assert.True(Player.RunUntil(() => s.willie.controller.KnockedOut, 900), string.Join("\n", Player.Errors));
+            DismissPost(s, "Make Willie block");
+            Assert.Equal("WillieBlock", Phase(s));
+            Assert.True(s.block2.gameObject.activeSelf && s.slot2.gameObject.activeSelf);
+            Assert.False(s.shinobi.controller.gameObject.activeSelf);
+            Assert.True(s.shinobee.controller.gameObject.activeSelf);
+            Assert.Same(s.shinobee.controller, s.willie.opponent);
+            Assert.Equal("SHINOBEE", OpponentName());
+
+            // Willie block: Willie blocks (MoveLeft) and punches Shinobee out while its sender strikes back.
+            DragBlock(s.block2, s.slot2);
+            LookAtGame();
+            Buttons.Press("MoveLeft");
+            Player.Run(2);
+            Assert.True(s.willie.controller.Blocking);
+            PressUntilKnockedOut("Confirm", s.shinobee);
+            Assert.False(s.willie.controller.KnockedOut);
+            DismissPost(s, "Make Willie taunt");
+            Assert.Equal("WillieTaunt", Phase(s));
+
+            // Willie taunt: the taunt takes the block's slot and drops the guard, so Shinobee knocks Willie out.
+            DragBlock(s.block2, new Vector3(-1f, -1.2f, 0f));
+            DragBlock(s.taunt, s.slot2);
+            Assert.Same(s.taunt, s.slot2.Block);
+            LookAtGame();
+            Buttons.Press("MoveLeft");
+            Player.Run(2);
+            Assert.False(s.willie.controller.Blocking);
+            Assert.True(Player.RunUntil(() => s.willie.controller.KnockedOut, 1800), string.Join("\n", Player.Errors));
+            DismissPost(s, "Use the ultimate");
+            Assert.Equal("WillieUltimate", Phase(s));
+            Assert.True(s.irving.controller.gameObject.activeSelf && !s.shinobee.controller.gameObject.activeSelf);
+            Assert.True(s.ultimate.gameObject.activeSelf && s.slot3.gameObject.activeSelf);
+            Assert.Equal("IRVING", OpponentName());
+
+            // Willie ultimate: the charge (started by the animation's keyframe) carries Willie past the end marker.
+            DragBlock(s.ultimate, s.slot3);
+            Assert.Same(s.ultimate, s.slot3.Block);
+            LookAtGame();
+            Buttons.Press("EnterDoor");
+            Player.Run(2);
+            Assert.False(s.game.CanPause);
+            Assert.False(NodesPanel.instance.PuzzlesAllowed);
+            s.willie.SendMessage("OnUltimateKeyframe");
+            Assert.True(Player.RunUntil(() => Phase(s) == "EndScene", 300), "willie at " + s.willie.controller.transform.position);
+            Assert.False(s.willie.controller.gameObject.activeSelf);
+            Assert.True(Player.RunUntil(() => PuzzleScene.instance.Completed, 900), string.Join("\n", Player.Errors));
             Assert.True(Player.Errors.Count == 0, string.Join("\n", Player.Errors));
         }
     }
