@@ -7,27 +7,8 @@ using Xunit;
 
 namespace Game.Tests
 {
-    public class FppSceneTests : StandInTest
+    public class FppSceneTests : FppTest
     {
-        /// <summary>A game-screen entity that keeps the verbs it is sent.</summary>
-        private class RecordingEntity : GameEntity
-        {
-            public readonly List<Verb> verbs = new List<Verb>();
-
-            public override void ProcessInstruction(CodeInstruction instruction)
-            {
-                verbs.Add(instruction.verb);
-            }
-        }
-
-        private static GameObject Sprite(string name, Transform parent)
-        {
-            GameObject sprite = new GameObject(name);
-            sprite.transform.SetParent(parent, false);
-            sprite.AddComponent<SpriteRenderer>();
-            return sprite;
-        }
-
         /// <summary>
         /// What every programming puzzle scene holds: the puzzle root, the code camera (size 5 at the
         /// origin) with its effects and the Cursor, and the in-screen game camera at y 100.
@@ -135,36 +116,6 @@ namespace Game.Tests
         {
             Set(panel.AddComponent<CodeBlocksManager>(), "slotModes", new List<GameObject>(slotModes));
             panel.SetActive(true);
-        }
-
-        /// <summary>Screen pixel of a world point seen by the code camera.</summary>
-        private static Vector3 Pixel(float x, float y)
-        {
-            return new Vector3(960f + x * 108f, 540f + y * 108f, 0f);
-        }
-
-        /// <summary>Presses on the block, drags it with the mouse in small steps onto the slot and lets go.</summary>
-        private static void DragBlock(CodeBlock block, CodeSlot slot)
-        {
-            DragBlock(block, slot.transform.position);
-        }
-
-        /// <summary>Presses on the block, drags it with the mouse in small steps to the point and lets go.</summary>
-        private static void DragBlock(CodeBlock block, Vector3 to)
-        {
-            Vector3 from = block.transform.position;
-            Mouse.Position = Pixel(from.x, from.y);
-            Player.Run(2);
-            Buttons.Hold("Confirm");
-            Player.Run(1);
-            for (int step = 1; step <= 30; step++)
-            {
-                Vector3 at = Vector3.Lerp(from, to, step / 30f);
-                Mouse.Position = Pixel(at.x, at.y);
-                Player.Run(1);
-            }
-            Buttons.Release("Confirm");
-            Player.Run(2);
         }
 
         private static T Sequencer<T>(System.Action<T> fields) where T : CodePuzzleSequencer

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    public class FppTests : StandInTest
+    public class FppTests : FppTest
     {
         /// <summary>A 3D interactable that counts hovers and clicks.</summary>
         private class CountingInteractable3D : Interactable3D
@@ -330,123 +330,7 @@ namespace Game.Tests
             Assert.True(Card(TarotCard.Butler).gameObject.activeSelf);
             Assert.True(Player.Errors.Count == 0, string.Join("\n", Player.Errors));
         }
-            /// <summary>A game-screen entity that keeps the verbs it is sent.</summary>
-        private class RecordingEntity : GameEntity
-        {
-            public readonly System.Collections.Generic.List<Verb> verbs = new System.Collections.Generic.List<Verb>();
-
-            public override void ProcessInstruction(CodeInstruction instruction)
-            {
-                verbs.Add(instruction.verb);
-            }
-        }
-
-        private static GameObject Sprite(string name, Transform parent)
-        {
-            GameObject sprite = new GameObject(name);
-            sprite.transform.SetParent(parent, false);
-            sprite.AddComponent<SpriteRenderer>();
-            return sprite;
-        }
-
-        /// <summary>
-        /// A programming puzzle scene: the code camera with the Cursor, the game screen above y 0 with a
-        /// "player" entity, and below it the code panel with a fixed "Jump" block at (-3,-3) and a
-        /// Confirm slot "Button A" at (3,-3); the sequencer is added by the caller, last.
-        /// </summary>
-        private static CodeBlock CodeScene(out CodeSlot slot, out RecordingEntity entity)
-        {
-            Camera camera = new GameObject("Main Camera").AddComponent<Camera>();
-            camera.tag = "MainCamera";
-            camera.transform.position = new Vector3(0f, 0f, -10f);
-            GameObject fade = Sprite("Fade", camera.transform);
-            Set(camera.gameObject.AddComponent<ScreenEffects>(), "fadeScreen", fade.AddComponent<LinearLerpAlpha>());
-            camera.gameObject.AddComponent<FPPCodeCameraController>();
-            AddCursor();
-
-            GameObject gameCamera = new GameObject("GameCamera");
-            gameCamera.SetActive(false);
-            gameCamera.transform.position = new Vector3(0f, 100f, -10f);
-            gameCamera.AddComponent<Camera>();
-            Animation background = new GameObject("Background").AddComponent<Animation>();
-            Sprite("mask", background.transform);
-            Set(gameCamera.AddComponent<FPPGameCameraController>(), "backgroundAnim", background);
-            gameCamera.SetActive(true);
-
-            GameObject screen = new GameObject("GamePanel");
-            screen.SetActive(false);
-            GamePanel gamePanel = screen.AddComponent<GamePanel>();
-            Set(gamePanel, "panelEdgeMarker", new GameObject("Edge").transform);
-            Set(gamePanel, "screenFlash", Sprite("Flash", screen.transform).AddComponent<LerpAlpha>());
-            Set(gamePanel, "loadingUI", new GameObject("Loading"));
-            Set(gamePanel, "pauseUI", new GameObject("PauseUI").AddComponent<Animator>());
-            entity = new GameObject("Player").AddComponent<RecordingEntity>();
-            entity.id = "player";
-            entity.transform.SetParent(screen.transform);
-            entity.transform.position = new Vector3(0f, 100f, 0f);
-            screen.SetActive(true);
-
-            new GameObject("NodesPanel").AddComponent<NodesPanel>();
-            new GameObject("InputListener").AddComponent<InputListener>();
-            GameObject console = new GameObject("Console");
-            console.AddComponent<AutoScrollText>();
-            new GameObject("ConsoleText").AddComponent<TMPro.TextMeshPro>().transform.SetParent(console.transform);
-            console.AddComponent<CodeConsole>();
-
-            GameObject panel = new GameObject("CodePanel");
-            panel.SetActive(false);
-            panel.transform.position = new Vector3(0f, -3f, 0f);
-            Set(panel.AddComponent<CodePanel>(), "codeblockTransition", new GameObject("Transition"));
-            GameObject blockObject = new GameObject("Jump");
-            blockObject.transform.SetParent(panel.transform);
-            blockObject.transform.position = new Vector3(-3f, -3f, 0f);
-            blockObject.AddComponent<BoxCollider2D>().size = new Vector2(1.5f, 1.5f);
-            Sprite("EditIcon", blockObject.transform);
-            Sprite("Border", blockObject.transform);
-            CodeBlock block = blockObject.AddComponent<CodeBlock>();
-            Set(block, "icons", new System.Collections.Generic.List<CodeBlock.ConditionalIcon>());
-            Set(block, "disconnectedIcon", Sprite("Disconnected", blockObject.transform).GetComponent<SpriteRenderer>());
-            Set(block, "defaultIcon", Sprite("Icon", blockObject.transform).GetComponent<SpriteRenderer>());
-            block.useFixedInstructions = true;
-            block.fixedInstructions.Add(new CodeInstruction { entity = new CodeEntity { id = "player" }, verb = Verb.Jump });
-            GameObject slotObject = new GameObject("Button A");
-            slotObject.transform.SetParent(panel.transform);
-            slotObject.transform.position = new Vector3(3f, -3f, 0f);
-            slotObject.AddComponent<BoxCollider2D>().size = new Vector2(1.5f, 1.5f);
-            Sprite("Border", slotObject.transform);
-            slot = slotObject.AddComponent<CodeSlot>();
-            Set(slot, "mappedButton", MappedButton.Confirm);
-            Set(slot, "inputType", InputType.Down);
-            Set(panel.AddComponent<CodeBlocksManager>(), "slotModes", new System.Collections.Generic.List<GameObject>());
-            panel.SetActive(true);
-            return block;
-        }
-
-        /// <summary>Screen pixel of a world point seen by the code camera (size 5 at the origin).</summary>
-        private static Vector3 Pixel(float x, float y)
-        {
-            return new Vector3(960f + x * 108f, 540f + y * 108f, 0f);
-        }
-
-        /// <summary>Presses on the block, drags it with the mouse in small steps onto the slot and lets go.</summary>
-        private static void DragBlock(CodeBlock block, CodeSlot slot)
-        {
-            Vector3 from = block.transform.position;
-            Vector3 to = slot.transform.position;
-            Mouse.Position = Pixel(from.x, from.y);
-            Player.Run(2);
-            Buttons.Hold("Confirm");
-            Player.Run(1);
-            for (int step = 1; step <= 30; step++)
-            {
-                Vector3 at = Vector3.Lerp(from, to, step / 30f);
-                Mouse.Position = Pixel(at.x, at.y);
-                Player.Run(1);
-            }
-            Buttons.Release("Confirm");
-            Player.Run(2);
-        }
-
+    
         [Fact]
         public void ABlockDraggedIntoASlotRunsItsInstructionsOnTheGameWhenItsButtonIsPressed()
         {
