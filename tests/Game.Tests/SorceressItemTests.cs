@@ -175,7 +175,6 @@ namespace Game.Tests
         public void BuyingFromTheShopTakesGoldAndTheKeeperRefusesWhatThePlayerCannotAfford()
         {
             Overworld("flashback_sorceress_2");
-            Asset("Prefabs/Dialogue/PixelDialogueBubble", Resources.Load<GameObject>("Prefabs/Dialogue/DialogueBubble"));
             GameData.SorceressData.gold = 30;
             Hero(new Vector2(-12f, 7.5f), true);
             ItemPanel(out _);

@@ -302,7 +302,6 @@ namespace Game.Tests
             EventManager.Initialize(true);
             Overworld("flashback_sorceress_1");
             GameData.SorceressData.AddFlag("AllOrbsPlaced");
-            Asset("Prefabs/Dialogue/PixelDialogueBubble", Resources.Load<GameObject>("Prefabs/Dialogue/DialogueBubble"));
             // The companion who steps out of the player, kept away from the field.
             OverworldMovement marine = Walker("Spacemarine", new Vector2(100f, 0f));
             Asset("Prefabs/FlashbackSorceress/Overworld/Spacemarine", marine.gameObject);

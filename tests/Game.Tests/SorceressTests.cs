@@ -328,8 +328,6 @@ namespace Game.Tests
         {
             Overworld("flashback_sorceress_2");
             Hero(new Vector2(-12f, 7.5f), true);
-            // The sign's bubble is the game's dialogue bubble.
-            Asset("Prefabs/Dialogue/SignDialogueBubble", Resources.Load<GameObject>("Prefabs/Dialogue/DialogueBubble"));
             AddCursor();
             GameObject signObject = new GameObject("Sign");
             signObject.SetActive(false);
@@ -474,7 +472,6 @@ namespace Game.Tests
             Talk("BakerAfterKing", "The king ate my bread!", "Sorceress", "BakerMetKing");
             Overworld("flashback_sorceress_2");
             GameData.SorceressData.AddFlag("MetKing");
-            Asset("Prefabs/Dialogue/PixelDialogueBubble", Resources.Load<GameObject>("Prefabs/Dialogue/DialogueBubble"));
             OverworldPlayerController player = Hero(new Vector2(-12f, 7.5f), true);
             Voice(player, "Sorceress");
             AddCursor();
@@ -503,7 +500,6 @@ namespace Game.Tests
             EventManager.Initialize(true);
             Talk("CompanionJoke", "Want to hear a joke?", "Sorceress", "Spacemarine");
             Overworld("flashback_sorceress_2");
-            Asset("Prefabs/Dialogue/PixelDialogueBubble", Resources.Load<GameObject>("Prefabs/Dialogue/DialogueBubble"));
             // The companion's prefab: a walker like the player, kept away from the field.
             GameObject marine = new GameObject("SpacemarinePrefab");
             marine.SetActive(false);

@@ -474,9 +474,6 @@ namespace Game.Tests
             GameObject mechanic = new GameObject("Mechanic");
             mechanic.transform.SetParent(shopObj.transform);
             Set(shop, "mechanic", mechanic.AddComponent<FlashbackSorceress.OverworldDialogue>());
-            // The mechanic's bubble prefab, as the Resources folder holds it.
-            System.Collections.IDictionary cache = (System.Collections.IDictionary)typeof(Resources).GetField("cache", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-            cache["Prefabs/Dialogue/PixelDialogueBubble"] = new List<Object> { Resources.Load<GameObject>("Prefabs/Dialogue/DialogueBubble") };
             Set(shop, "dialogueId", "survivor_shop");
             Set(shop, "previousNode", a);
             Set(shop, "glassesUpgrade", ScriptableObject.CreateInstance<UpgradeData>());
