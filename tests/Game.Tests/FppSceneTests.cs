@@ -172,6 +172,7 @@ namespace Game.Tests
             Assert.True(Player.RunUntil(() => PuzzleScene.instance.Completed, 90));
             Assert.True(Player.Errors.Count == 0, string.Join("\n", Player.Errors));
         }
+
         /// <summary>A fighter of the in-screen game, held inactive: the sequencers read only where it stands.</summary>
         private static FlashbackFighter.ExternallyControlledFighter StandingFighter(string name, float x)
         {
@@ -301,49 +302,6 @@ namespace Game.Tests
             Assert.True(Player.Errors.Count == 0, string.Join("\n", Player.Errors));
         }
 
-        /// <summary>The first-person player with its perspective camera and the 3D cursor before it.</summary>
-        private static FirstPersonController Rig()
-        {
-            GameObject player = new GameObject("Player");
-            player.SetActive(false);
-            player.AddComponent<CharacterController>();
-            FirstPersonController controller = player.AddComponent<FirstPersonController>();
-            Camera camera = new GameObject("Main Camera").AddComponent<Camera>();
-            camera.orthographic = false;
-            camera.tag = "MainCamera";
-            camera.transform.SetParent(player.transform);
-            camera.transform.localPosition = new Vector3(0f, 0.6f, 0f);
-            GameObject fade = Sprite("FadeScreen", camera.transform);
-            Set(camera.gameObject.AddComponent<ScreenEffects>(), "fadeScreen", fade.AddComponent<LinearLerpAlpha>());
-            camera.gameObject.AddComponent<FPPCameraController>();
-            Set(controller, "view", camera.transform);
-            GameObject cursor = new GameObject("Cursor3D");
-            cursor.SetActive(false);
-            cursor.transform.SetParent(camera.transform);
-            cursor.transform.localPosition = new Vector3(0f, 0f, 1f);
-            cursor.AddComponent<Cursor3D>().visibleCursor = new GameObject("VisibleCursor").AddComponent<VisibleCursor>();
-            cursor.SetActive(true);
-            player.SetActive(true);
-            return controller;
-        }
-
-        private static T GridUnit<T>(string id, Transform parent, Vector3 position, bool friendly, int move, int health) where T : FlashbackSurvivor.Unit
-        {
-            GameObject body = new GameObject(id);
-            body.SetActive(false);
-            body.transform.SetParent(parent, false);
-            body.transform.position = position;
-            GameObject art = new GameObject("Art");
-            art.transform.SetParent(body.transform, false);
-            art.AddComponent<SpriteRenderer>();
-            art.AddComponent<Animator>();
-            art.AddComponent<MaterialSwapper>();
-            T unit = body.AddComponent<T>();
-            unit.anim = art.AddComponent<FlashbackSurvivor.SurvivorAnimationController>();
-            unit.stats = new FlashbackSurvivor.UnitStats(friendly, false, id, id, move, 1, 1, health, 0, health, new List<FlashbackSurvivor.StatusEffect>(), 0, 0);
-            return unit;
-        }
-
         [Fact]
         public void GridEnemyStandsOnItsFloorTileStepsUpAndHitsAndThePlayersShotEndsTheTurn()
         {
@@ -351,27 +309,7 @@ namespace Game.Tests
             SceneLoader.Initialize();
             FirstPersonController player = Rig();
             player.transform.position = new Vector3(0f, 0f, 2f);
-            GameObject banner = new GameObject("TurnBanner");
-            banner.AddComponent<Animation>();
-            Set(banner.AddComponent<FlashbackSurvivor.TurnBanner>(), "teamText", new GameObject("BannerText").AddComponent<TMPro.TextMeshPro>());
-            GameObject root = new GameObject("Grid");
-            root.SetActive(false);
-            root.AddComponent<FlashbackSurvivor.GridBuilder>();
-            FlashbackSurvivor.GridManager grid = root.AddComponent<FlashbackSurvivor.GridManager>();
-            grid.width = 1;
-            grid.height = 5;
-            grid.spacing = 2f;
-            for (int y = 0; y < 5; y++)
-            {
-                GameObject tile = new GameObject("[ 0, " + y + " ]");
-                tile.transform.SetParent(root.transform);
-                tile.transform.position = new Vector3(0f, 0f, y * 2f);
-                tile.AddComponent<SpriteRenderer>();
-                tile.AddComponent<BoxCollider>().size = new Vector3(2f, 1.5f, 2f);
-                tile.AddComponent<FlashbackSurvivor.GridSpace>().y = y;
-                tile.AddComponent<GridSpace3D>();
-            }
-            root.SetActive(true);
+            FlashbackSurvivor.GridManager grid = FloorGrid(5);
 
             PlayerUnit3D unit = GridUnit<PlayerUnit3D>("player", player.transform, player.transform.position, true, 2, 3);
             Set(unit, "shotgunAnim", unit.gameObject.AddComponent<Animator>());
@@ -380,14 +318,7 @@ namespace Game.Tests
             enemy.gameObject.AddComponent<BoxCollider>().size = new Vector3(1.5f, 3f, 2.4f);
             enemy.gameObject.AddComponent<Unit3DInteractable>();
             enemy.gameObject.SetActive(true);
-            GameObject managerObj = new GameObject("UnitManager");
-            managerObj.SetActive(false);
-            FlashbackSurvivor.UnitManager units = managerObj.AddComponent<FlashbackSurvivor.UnitManager>();
-            units.friendlyTeamName = "Player";
-            units.enemyTeamName = "Enemy";
-            units.team = new List<FlashbackSurvivor.Unit> { unit };
-            units.enemyTeam = new List<FlashbackSurvivor.EnemyUnit> { enemy };
-            managerObj.SetActive(true);
+            FlashbackSurvivor.UnitManager units = GridUnits(unit, enemy);
             Player.Run(3);
             Assert.Same(grid.grid[0, 4], enemy.currentSpace);
             Assert.Equal(8f, enemy.transform.position.z, 2);

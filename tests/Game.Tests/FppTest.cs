@@ -163,5 +163,92 @@ namespace Game.Tests
             flag.isTrigger = true;
             goal.AddComponent<GoalEntity>().id = "goal";
         }
+
+        /// <summary>The first-person player with its perspective camera and the 3D cursor before it.</summary>
+        protected static FirstPersonController Rig()
+        {
+            GameObject player = new GameObject("Player");
+            player.SetActive(false);
+            player.AddComponent<CharacterController>();
+            FirstPersonController controller = player.AddComponent<FirstPersonController>();
+            Camera camera = new GameObject("Main Camera").AddComponent<Camera>();
+            camera.orthographic = false;
+            camera.tag = "MainCamera";
+            camera.transform.SetParent(player.transform);
+            camera.transform.localPosition = new Vector3(0f, 0.6f, 0f);
+            GameObject fade = Sprite("FadeScreen", camera.transform);
+            Set(camera.gameObject.AddComponent<ScreenEffects>(), "fadeScreen", fade.AddComponent<LinearLerpAlpha>());
+            camera.gameObject.AddComponent<FPPCameraController>();
+            Set(controller, "view", camera.transform);
+            GameObject cursor = new GameObject("Cursor3D");
+            cursor.SetActive(false);
+            cursor.transform.SetParent(camera.transform);
+            cursor.transform.localPosition = new Vector3(0f, 0f, 1f);
+            cursor.AddComponent<Cursor3D>().visibleCursor = new GameObject("VisibleCursor").AddComponent<VisibleCursor>();
+            cursor.SetActive(true);
+            player.SetActive(true);
+            return controller;
+        }
+
+        protected static T GridUnit<T>(string id, Transform parent, Vector3 position, bool friendly, int move, int health) where T : FlashbackSurvivor.Unit
+        {
+            GameObject body = new GameObject(id);
+            body.SetActive(false);
+            body.transform.SetParent(parent, false);
+            body.transform.position = position;
+            GameObject art = new GameObject("Art");
+            art.transform.SetParent(body.transform, false);
+            art.AddComponent<SpriteRenderer>();
+            art.AddComponent<Animator>();
+            art.AddComponent<MaterialSwapper>();
+            T unit = body.AddComponent<T>();
+            unit.anim = art.AddComponent<FlashbackSurvivor.SurvivorAnimationController>();
+            unit.stats = new FlashbackSurvivor.UnitStats(friendly, false, id, id, move, 1, 1, health, 0, health, new List<FlashbackSurvivor.StatusEffect>(), 0, 0);
+            return unit;
+        }
+
+        /// <summary>
+        /// The turn banner and a one-tile-wide floor grid of the given length along z (tiles 2 apart), as the
+        /// chapter's grid-tactics room holds them.
+        /// </summary>
+        protected static FlashbackSurvivor.GridManager FloorGrid(int height)
+        {
+            GameObject banner = new GameObject("TurnBanner");
+            banner.AddComponent<Animation>();
+            Set(banner.AddComponent<FlashbackSurvivor.TurnBanner>(), "teamText", new GameObject("BannerText").AddComponent<TMPro.TextMeshPro>());
+            GameObject root = new GameObject("Grid");
+            root.SetActive(false);
+            root.AddComponent<FlashbackSurvivor.GridBuilder>();
+            FlashbackSurvivor.GridManager grid = root.AddComponent<FlashbackSurvivor.GridManager>();
+            grid.width = 1;
+            grid.height = height;
+            grid.spacing = 2f;
+            for (int y = 0; y < height; y++)
+            {
+                GameObject tile = new GameObject("[ 0, " + y + " ]");
+                tile.transform.SetParent(root.transform);
+                tile.transform.position = new Vector3(0f, 0f, y * 2f);
+                tile.AddComponent<SpriteRenderer>();
+                tile.AddComponent<BoxCollider>().size = new Vector3(2f, 1.5f, 2f);
+                tile.AddComponent<FlashbackSurvivor.GridSpace>().y = y;
+                tile.AddComponent<GridSpace3D>();
+            }
+            root.SetActive(true);
+            return grid;
+        }
+
+        /// <summary>The unit manager of the grid room, with the player's team and the enemies.</summary>
+        protected static FlashbackSurvivor.UnitManager GridUnits(PlayerUnit3D player, params FlashbackSurvivor.EnemyUnit[] enemies)
+        {
+            GameObject managerObj = new GameObject("UnitManager");
+            managerObj.SetActive(false);
+            FlashbackSurvivor.UnitManager units = managerObj.AddComponent<FlashbackSurvivor.UnitManager>();
+            units.friendlyTeamName = "Player";
+            units.enemyTeamName = "Enemy";
+            units.team = new List<FlashbackSurvivor.Unit> { player };
+            units.enemyTeam = new List<FlashbackSurvivor.EnemyUnit>(enemies);
+            managerObj.SetActive(true);
+            return units;
+        }
     }
 }

@@ -26,30 +26,6 @@ namespace Game.Tests
             }
         }
 
-        /// <summary>The first-person player with its perspective camera and the 3D cursor before it.</summary>
-        private static FirstPersonController Rig()
-        {
-            GameObject player = new GameObject("Player");
-            player.SetActive(false);
-            player.AddComponent<CharacterController>();
-            FirstPersonController controller = player.AddComponent<FirstPersonController>();
-            Camera camera = new GameObject("Main Camera").AddComponent<Camera>();
-            camera.orthographic = false;
-            camera.tag = "MainCamera";
-            camera.transform.SetParent(player.transform);
-            camera.transform.localPosition = new Vector3(0f, 0.6f, 0f);
-            camera.gameObject.AddComponent<FPPCameraController>();
-            Set(controller, "view", camera.transform);
-            GameObject cursor = new GameObject("Cursor3D");
-            cursor.SetActive(false);
-            cursor.transform.SetParent(camera.transform);
-            cursor.transform.localPosition = new Vector3(0f, 0f, 1f);
-            cursor.AddComponent<Cursor3D>().visibleCursor = new GameObject("VisibleCursor").AddComponent<VisibleCursor>();
-            cursor.SetActive(true);
-            player.SetActive(true);
-            return controller;
-        }
-
         private static T Box<T>(string name, Vector3 position) where T : Component
         {
             GameObject box = new GameObject(name);
@@ -224,9 +200,6 @@ namespace Game.Tests
         private static FpsController Shotgun(FirstPersonController player)
         {
             Transform camera = player.GetComponentInChildren<Camera>().transform;
-            GameObject fade = new GameObject("FadeScreen");
-            fade.AddComponent<SpriteRenderer>();
-            Set(camera.gameObject.AddComponent<ScreenEffects>(), "fadeScreen", fade.AddComponent<LinearLerpAlpha>());
             GameObject gun = new GameObject("Shotgun");
             gun.SetActive(false);
             gun.transform.SetParent(camera, false);
@@ -641,57 +614,18 @@ namespace Game.Tests
             Assert.Contains("Koreographer: IrvingAppear", Player.Log);
             Assert.True(Player.Errors.Count == 0, string.Join("\n", Player.Errors));
         }
-            [Fact]
+
+        [Fact]
         public void OnThePlayersTurnClickingTheTileAheadWalksTheFirstPersonUnitOntoIt()
         {
             Player.OpenScene("flashback_firstpersonprotagonist_4");
             SceneLoader.Initialize();
             FirstPersonController player = Rig();
             player.transform.position = new Vector3(0f, 0f, 2f);
-            GameObject banner = new GameObject("TurnBanner");
-            banner.AddComponent<Animation>();
-            Set(banner.AddComponent<FlashbackSurvivor.TurnBanner>(), "teamText", new GameObject("BannerText").AddComponent<TMPro.TextMeshPro>());
-
-            GameObject root = new GameObject("Grid");
-            root.SetActive(false);
-            root.AddComponent<FlashbackSurvivor.GridBuilder>();
-            FlashbackSurvivor.GridManager grid = root.AddComponent<FlashbackSurvivor.GridManager>();
-            grid.width = 1;
-            grid.height = 4;
-            grid.spacing = 2f;
-            for (int y = 0; y < 4; y++)
-            {
-                GameObject tile = new GameObject("[ 0, " + y + " ]");
-                tile.transform.SetParent(root.transform);
-                tile.transform.position = new Vector3(0f, 0f, y * 2f);
-                tile.AddComponent<SpriteRenderer>();
-                tile.AddComponent<BoxCollider>().size = new Vector3(2f, 1.5f, 2f);
-                FlashbackSurvivor.GridSpace space = tile.AddComponent<FlashbackSurvivor.GridSpace>();
-                space.y = y;
-                tile.AddComponent<GridSpace3D>();
-            }
-            root.SetActive(true);
-
-            GameObject body = new GameObject("PlayerUnit");
-            body.SetActive(false);
-            body.transform.SetParent(player.transform, false);
-            GameObject art = new GameObject("Art");
-            art.transform.SetParent(body.transform, false);
-            art.AddComponent<SpriteRenderer>();
-            art.AddComponent<Animator>();
-            art.AddComponent<MaterialSwapper>();
-            PlayerUnit3D unit = body.AddComponent<PlayerUnit3D>();
-            unit.anim = art.AddComponent<FlashbackSurvivor.SurvivorAnimationController>();
-            unit.stats = new FlashbackSurvivor.UnitStats(true, false, "player", "player", 2, 1, 1, 3, 0, 3, new System.Collections.Generic.List<FlashbackSurvivor.StatusEffect>(), 0, 0);
-            body.SetActive(true);
-            GameObject managerObj = new GameObject("UnitManager");
-            managerObj.SetActive(false);
-            FlashbackSurvivor.UnitManager units = managerObj.AddComponent<FlashbackSurvivor.UnitManager>();
-            units.friendlyTeamName = "Player";
-            units.enemyTeamName = "Enemy";
-            units.team = new System.Collections.Generic.List<FlashbackSurvivor.Unit> { unit };
-            units.enemyTeam = new System.Collections.Generic.List<FlashbackSurvivor.EnemyUnit>();
-            managerObj.SetActive(true);
+            FlashbackSurvivor.GridManager grid = FloorGrid(4);
+            PlayerUnit3D unit = GridUnit<PlayerUnit3D>("player", player.transform, player.transform.position, true, 2, 3);
+            unit.gameObject.SetActive(true);
+            GridUnits(unit);
             Player.Run(3);
             Assert.Same(grid.grid[0, 1], unit.currentSpace);
             Assert.Same(grid.grid[0, 2].GetComponent<GridSpace3D>(), Cursor3D.instance.CurrentInteractable);

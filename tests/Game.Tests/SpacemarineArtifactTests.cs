@@ -383,6 +383,7 @@ namespace Game.Tests
             Assert.True(Player.RunUntil(() => SceneLoader.CurrentScene == "flashback_spacemarine_final", 1200), string.Join("\n", Player.Errors));
             NoErrors();
         }
+
         [Fact]
         public void DetentionEscapeOutrunningTheSpecterFlagsTheEscapeAndLoadsTheArtifactRoom()
         {

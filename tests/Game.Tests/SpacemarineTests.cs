@@ -452,7 +452,8 @@ namespace Game.Tests
             Assert.True(Vector2.Distance(butler.transform.position, lockWaypoint.transform.position) < 0.5f, "butler at the lock: " + butler.transform.position);
             NoErrors();
         }
-            [Fact]
+
+        [Fact]
         public void MarinePicksUpTheDualSmgThrowingItsRifleAndSplitFires()
         {
             BuildScene("flashback_spacemarine_2");
@@ -559,7 +560,8 @@ namespace Game.Tests
             Assert.True(Vector2.Distance(guard.transform.position, marine.transform.position) < 1f);
             NoErrors();
         }
-            [Fact]
+
+        [Fact]
         public void DarkForestOpensUnarmedInTheShipAndSwitchesToTheForestAfterTheMemory()
         {
             GameOptions.options = new SaveLoad.OptionsSaveData();
@@ -619,7 +621,8 @@ namespace Game.Tests
             Assert.False(mojison.gameObject.activeSelf);
             NoErrors();
         }
-            [Fact]
+
+        [Fact]
         public void ShowdownHoldsFireUntilConfirmThenSoundsTheAlarmOnceTheGuardsAreDown()
         {
             GameOptions.options = new SaveLoad.OptionsSaveData();

@@ -145,6 +145,7 @@ namespace Game.Tests
             Assert.False(screenPC.activeSelf);
             Assert.Contains(UnityEngine.Object.FindObjectsOfType<AudioSource>(), a => a.isPlaying && a.clip != null && a.clip.name.EndsWith("Breaker_Flip 2"));
         }
+
         [Fact]
         public void FillingTheCauldronLetsTheSorceressLieOnTheLabBenchAndStartsHerFlashback()
         {
@@ -272,6 +273,7 @@ namespace Game.Tests
             Assert.StartsWith("flashback_sorceress", FlashbackManager.queuedScene);
             Assert.Empty(Player.Errors);
         }
+
         /// <summary>The lamp puzzle's secret slot above two lamps: the left one to turn on, the right one to turn off.</summary>
         private static LampPuzzleSecretSlot MakeLampSlot(out GameObject door, out GameObject contents)
         {
@@ -322,6 +324,7 @@ namespace Game.Tests
             Assert.False(door.activeSelf);
             Assert.Empty(Player.Errors);
         }
+
         [Fact]
         public void NewGameIntroHasTheBarkeepAnswerThePhoneThenHandsControlToThePlatformer()
         {
