@@ -51,7 +51,6 @@ namespace Game.Tests
             return weapon;
         }
 
-
         private static void RadioHandler()
         {
             GameObject handler = new GameObject("DialogueHandler");
@@ -149,52 +148,6 @@ namespace Game.Tests
             return (manager, message, final);
         }
 
-        /// <summary>The giant boss with its card healthbar, as the late tests build it.</summary>
-        private static (GiantSadoEnemy giant, GameObject head) Giant(Vector2 position)
-        {
-            GameObject bar = new GameObject("CardHealthbar");
-            bar.SetActive(false);
-            Set(bar.AddComponent<CardHealthbar>(), "cardObj", Child(bar.transform, "Card").gameObject);
-            Set(bar.GetComponent<CardHealthbar>(), "numCards", 5);
-            Set(bar.GetComponent<CardHealthbar>(), "cardSpacing", 0.5f);
-            bar.SetActive(true);
-
-            GameObject boss = new GameObject("GiantSado");
-            boss.SetActive(false);
-            boss.transform.position = position;
-            GiantSadoEnemy giant = boss.AddComponent<GiantSadoEnemy>();
-            GameObject head = HitPart(boss.transform, "Head", new Vector2(0f, 5f), new Vector2(3f, 2f));
-            head.AddComponent<Animator>();
-            head.AddComponent<MaterialSwapper>();
-            Transform arms = Child(boss.transform, "Arms");
-            GiantArmEnemy[] sides = new GiantArmEnemy[2];
-            for (int i = 0; i < 2; i++)
-            {
-                float sign = i == 0 ? -1f : 1f;
-                Transform arm = Child(arms, i == 0 ? "LeftArm" : "RightArm");
-                arm.localPosition = new Vector2(6f * sign, 0f);
-                sides[i] = arm.gameObject.AddComponent<GiantArmEnemy>();
-                Set(sides[i], "moveStart", 6f * sign);
-                Set(sides[i], "moveEnd", 1f * sign);
-                Set(sides[i], "defaultArm", Child(arm, "Default").gameObject);
-                Set(sides[i], "deathArm", Child(arm, "Death").gameObject);
-                Set(sides[i], "deathCollider", Child(arm, "DeathCollider").gameObject);
-                HitPart(arm, "Hit", Vector2.zero, new Vector2(1f, 1f));
-            }
-            Set(giant, "spiderSpawnPoint", head.transform);
-            Set(giant, "arms", arms);
-            Set(giant, "leftArm", sides[0]);
-            Set(giant, "rightArm", sides[1]);
-            Set(giant, "headAnim", head.GetComponent<Animator>());
-            Set(giant, "leftArmAnim", sides[0].gameObject.AddComponent<Animator>());
-            Set(giant, "rightArmAnim", sides[1].gameObject.AddComponent<Animator>());
-            Set(giant, "hitEffect", head.AddComponent<AnimatedHit>());
-            GameObject root = Child(boss.transform, "RootEffect").gameObject;
-            root.SetActive(false);
-            Set(giant, "rootEffect", root);
-            return (giant, head);
-        }
-
         private static Weapon Held(Weapon weapon)
         {
             weapon.gameObject.SetActive(false);
@@ -276,7 +229,7 @@ namespace Game.Tests
 
             PokemonBossEnemy pokemon = Pokemon(center + Vector2.up * 4f);
             var royale = Royale(center + new Vector2(1.2f, -2.25f));
-            var (giant, head) = Giant(center);
+            var (giant, head, _) = Giant(center);
             Weapon shotgun = Held(Gun(10000, 20));
             Weapon fryingPan = Gun<FryingPanWeapon>(1, 1);
             fryingPan.gameObject.AddComponent<Animator>();
