@@ -249,59 +249,6 @@ namespace Game.Tests
             Click(new Vector2(4f, 1f));
         }
 
-        /// <summary>The last map: the walking figure on its start node, the map controller and camera; then the nodes wake.</summary>
-        private static PlayerMapMovement FinalMap(MapNode start, params MapNode[] nodes)
-        {
-            GameObject playerObj = new GameObject("MapPlayer");
-            playerObj.SetActive(false);
-            playerObj.AddComponent<SpriteRenderer>();
-            playerObj.AddComponent<BoxCollider2D>().size = new Vector2(0.5f, 0.5f);
-            playerObj.AddComponent<Rigidbody2D>().isKinematic = true;
-            GameObject art = new GameObject("Art");
-            art.transform.SetParent(playerObj.transform);
-            Animator animator = art.AddComponent<Animator>();
-            MultiDirectionalAnim anim = art.AddComponent<MultiDirectionalAnim>();
-            Set(anim, "frontAnim", animator);
-            Set(anim, "backAnim", animator);
-            Set(anim, "sideAnim", animator);
-            PlayerMapMovement walker = playerObj.AddComponent<PlayerMapMovement>();
-            walker.startNode = start;
-            walker.speed = 2f;
-            Set(walker, "anim", anim);
-            Set(walker, "motionSmoothCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f));
-            playerObj.SetActive(true);
-
-            GameObject map = new GameObject("Map");
-            map.AddComponent<MapController>();
-            map.AddComponent<MapNodeManager>().nodes = new List<MapNode>(nodes);
-
-            GameObject camObj = new GameObject("Main Camera");
-            camObj.SetActive(false);
-            Camera cam = camObj.AddComponent<Camera>();
-            cam.orthographic = true;
-            camObj.tag = "MainCamera";
-            camObj.transform.position = new Vector3(0f, 0f, -10f);
-            camObj.AddComponent<Animation>();
-            Effects(camObj);
-            camObj.AddComponent<UnityStandardAssets.ImageEffects.VignetteAndChromaticAberration>();
-            camObj.AddComponent<LerpChromaticAbberation>();
-            MapCameraController mapCamera = camObj.AddComponent<MapCameraController>();
-            foreach (string mist in new[] { "mist1", "mist2" })
-            {
-                MeshRenderer renderer = new GameObject(mist).AddComponent<MeshRenderer>();
-                renderer.sharedMaterial = new Material();
-                Set(mapCamera, mist, renderer);
-            }
-            Set(mapCamera, "dustParticles", new GameObject("Dust").AddComponent<ParticleSystem>());
-            camObj.SetActive(true);
-            AddCursor();
-            foreach (MapNode node in nodes)
-            {
-                node.gameObject.SetActive(true);
-            }
-            return walker;
-        }
-
         [Fact]
         public void FinalMapConfirmPushesDebrisAndWalkingIntoTheLightReturnsToScene1()
         {
@@ -313,7 +260,7 @@ namespace Game.Tests
             MapNode b = Node("B", 2, new Vector2(0f, 2f), "");
             a.connectedNodes.Add(b);
             b.connectedNodes.Add(a);
-            PlayerMapMovement walker = FinalMap(a, a, b);
+            PlayerMapMovement walker = MapScene(a, a, b);
 
             GameObject sceneObj = new GameObject("FinalMapScene");
             sceneObj.SetActive(false);

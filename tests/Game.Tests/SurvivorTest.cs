@@ -72,13 +72,14 @@ namespace Game.Tests
             throw new System.ArgumentException(field);
         }
 
-        /// <summary>The overworld: the walking figure on its start node, the map controller and the map camera; then the nodes wake.</summary>
+        /// <summary>The overworld: the walking figure (a kinematic body, so triggers see it) on its start node, the map controller and the map camera; then the nodes wake.</summary>
         protected static PlayerMapMovement MapScene(MapNode start, params MapNode[] nodes)
         {
-            MapNode a = start;
             GameObject playerObj = new GameObject("MapPlayer");
             playerObj.SetActive(false);
             playerObj.AddComponent<SpriteRenderer>();
+            playerObj.AddComponent<BoxCollider2D>().size = new Vector2(0.5f, 0.5f);
+            playerObj.AddComponent<Rigidbody2D>().isKinematic = true;
             GameObject art = new GameObject("Art");
             art.transform.SetParent(playerObj.transform);
             Animator animator = art.AddComponent<Animator>();
@@ -87,7 +88,7 @@ namespace Game.Tests
             Set(anim, "backAnim", animator);
             Set(anim, "sideAnim", animator);
             PlayerMapMovement walker = playerObj.AddComponent<PlayerMapMovement>();
-            walker.startNode = a;
+            walker.startNode = start;
             walker.speed = 2f;
             Set(walker, "anim", anim);
             Set(walker, "motionSmoothCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f));
@@ -106,6 +107,7 @@ namespace Game.Tests
             camObj.AddComponent<Animation>();
             Effects(camObj);
             camObj.AddComponent<UnityStandardAssets.ImageEffects.VignetteAndChromaticAberration>();
+            camObj.AddComponent<LerpChromaticAbberation>();
             MapCameraController mapCamera = camObj.AddComponent<MapCameraController>();
             foreach (string mist in new[] { "mist1", "mist2" })
             {
@@ -184,7 +186,15 @@ namespace Game.Tests
 
         protected static T MakeUnit<T>(string id, bool friendly, Vector2 pos, int move, int range, int damage, int health) where T : Unit
         {
-            GameObject body = new GameObject(id);
+            T unit = UnitBody<T>(id, id, friendly, pos, move, range, damage, health);
+            unit.gameObject.SetActive(true);
+            return unit;
+        }
+
+        /// <summary>A unit's body (collider, animated art) and stats, held inactive for the caller to finish.</summary>
+        private static T UnitBody<T>(string name, string unitId, bool friendly, Vector2 pos, int move, int range, int damage, int health) where T : Unit
+        {
+            GameObject body = new GameObject(name);
             body.SetActive(false);
             body.transform.position = pos;
             body.AddComponent<BoxCollider2D>().size = new Vector2(0.8f, 0.8f);
@@ -195,8 +205,7 @@ namespace Game.Tests
             art.AddComponent<MaterialSwapper>();
             T unit = body.AddComponent<T>();
             unit.anim = art.AddComponent<SurvivorAnimationController>();
-            unit.stats = new UnitStats(friendly, false, id, id, move, range, damage, health, 0, health, new List<StatusEffect>(), 0, 0);
-            body.SetActive(true);
+            unit.stats = new UnitStats(friendly, false, unitId, unitId, move, range, damage, health, 0, health, new List<StatusEffect>(), 0, 0);
             return unit;
         }
 
@@ -287,62 +296,23 @@ namespace Game.Tests
         /// <summary>A unit named as its speaker id, speaking for itself (face and mouth below it).</summary>
         protected static T MakeUnit<T>(string name, string unitId, bool friendly, int x, int y, int move, int range, int damage, int health, System.Action<T> setup = null) where T : Unit
         {
-            GameObject body = new GameObject(name);
-            body.SetActive(false);
-            body.transform.position = new Vector2(x, y);
-            body.AddComponent<BoxCollider2D>().size = new Vector2(0.8f, 0.8f);
-            GameObject art = new GameObject("Art");
-            art.transform.SetParent(body.transform, false);
-            art.AddComponent<SpriteRenderer>();
-            art.AddComponent<Animator>();
-            art.AddComponent<MaterialSwapper>();
-            T unit = body.AddComponent<T>();
-            unit.anim = art.AddComponent<SurvivorAnimationController>();
-            unit.stats = new UnitStats(friendly, false, unitId, unitId, move, range, damage, health, 0, health, new List<StatusEffect>(), 0, 0);
-            HumanDialogue speaker = body.AddComponent<HumanDialogue>();
+            T unit = UnitBody<T>(name, unitId, friendly, new Vector2(x, y), move, range, damage, health);
+            HumanDialogue speaker = unit.gameObject.AddComponent<HumanDialogue>();
             GameObject face = new GameObject("Face");
-            face.transform.SetParent(art.transform, false);
+            face.transform.SetParent(unit.anim.transform, false);
             speaker.face = face.AddComponent<CharacterFace>();
             GameObject mouth = new GameObject("Mouth");
             mouth.transform.SetParent(face.transform, false);
             speaker.mouth = mouth.AddComponent<CharacterMouth>();
             speaker.face.mouth = speaker.mouth;
             setup?.Invoke(unit);
-            body.SetActive(true);
+            unit.gameObject.SetActive(true);
             return unit;
         }
 
         protected static TurnTracker Tracker()
         {
-            GameObject trackerObj = new GameObject("TurnTracker");
-            trackerObj.SetActive(false);
-            TurnTracker tracker = trackerObj.AddComponent<TurnTracker>();
-            Set(tracker, "interfaceParent", new GameObject("ReverseUI"));
-            GameObject confirm = new GameObject("Confirm");
-            confirm.AddComponent<UnityEngine.UI.Image>();
-            UnityEngine.UI.Button confirmButton = confirm.AddComponent<UnityEngine.UI.Button>();
-            GameObject confirmLabel = new GameObject("ConfirmText");
-            confirmLabel.transform.SetParent(confirm.transform);
-            Set(tracker, "confirmText", confirmLabel.AddComponent<TMPro.TextMeshProUGUI>());
-            UnityEngine.UI.Button reverse = new GameObject("Reverse").AddComponent<UnityEngine.UI.Button>();
-            reverse.gameObject.AddComponent<UnityEngine.UI.Image>();
-            UnityEngine.UI.Button forward = new GameObject("Forward").AddComponent<UnityEngine.UI.Button>();
-            forward.gameObject.AddComponent<UnityEngine.UI.Image>();
-            Set(tracker, "reverseButton", reverse);
-            Set(tracker, "forwardButton", forward);
-            Set(tracker, "glitchEffect", new GameObject("ReverseGlitch"));
-            Set(tracker, "uiCollider", new GameObject("ReverseCollider"));
-            GameObject reset = new GameObject("Reset");
-            reset.transform.position = new Vector3(20f, 20f, 0f);
-            reset.AddComponent<BoxCollider2D>();
-            reset.AddComponent<LerpPosition>();
-            reset.AddComponent<RecursiveRendererSort>();
-            Set(reset.AddComponent<ResetTurnButton>(), "position", reset.AddComponent<SecondaryPosition>());
-            Set(tracker, "resetTurnButton", reset.GetComponent<ResetTurnButton>());
-            trackerObj.SetActive(true);
-            reverse.onClick.AddListener(tracker.OnReversePressed);
-            confirmButton.onClick.AddListener(tracker.OnConfirmPressed);
-            return tracker;
+            return Tracker(out _, out _);
         }
 
         /// <summary>Opens a battle scene on a fresh save: camera rig, Cursor, dialogue, banner, grid and cheat panel.</summary>
