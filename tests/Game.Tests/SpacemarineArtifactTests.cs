@@ -16,41 +16,6 @@ namespace Game.Tests
     /// <summary>The artifact-room gauntlet and the detention break-out's escape.</summary>
     public class SpacemarineArtifactTests : SpacemarineTest
     {
-        /// <summary>An automatic shotgun-like gun as the weapon prefabs hold it, with a ray projectile.</summary>
-        private static Weapon Gun(int clipSize, int shotsPerRound)
-        {
-            return Gun<Weapon>(clipSize, shotsPerRound);
-        }
-
-        private static T Gun<T>(int clipSize, int shotsPerRound) where T : Weapon
-        {
-            GameObject projectile = new GameObject("Projectile");
-            projectile.SetActive(false);
-            projectile.AddComponent<SpriteRenderer>();
-            projectile.AddComponent<RayProjectile>().NumRays = 1;
-            GameObject go = new GameObject("Gun");
-            go.SetActive(false);
-            go.AddComponent<Rigidbody2D>().gravityScale = 0f;
-            go.AddComponent<BoxCollider2D>();
-            Child(go.transform, "top_view/bullet_spawn_point");
-            Child(go.transform, "side_view");
-            Child(go.transform, "hand_positions/left");
-            Child(go.transform, "hand_positions/right");
-            T weapon = go.AddComponent<T>();
-            weapon.prefabName = "Gun";
-            weapon.ProjectilePrefab = projectile;
-            weapon.AccuracyCurve = AnimationCurve.Linear(0f, 1f, 1f, 1f);
-            weapon.ClipSize = clipSize;
-            weapon.ShotsPerRound = shotsPerRound;
-            weapon.AutoFire = true;
-            weapon.ReloadDuration = 0.5f;
-            weapon.CoolDownDuration = 0.1f;
-            weapon.ProjectileSpeed = 30f;
-            weapon.BaseDamage = 10f;
-            go.SetActive(true);
-            return weapon;
-        }
-
         private static void RadioHandler()
         {
             GameObject handler = new GameObject("DialogueHandler");

@@ -27,36 +27,6 @@ namespace Game.Tests
             return speaker;
         }
 
-        /// <summary>An automatic shotgun-like gun as the weapon prefabs hold it, with a ray projectile.</summary>
-        private static Weapon Gun(int clipSize, int shotsPerRound)
-        {
-            GameObject projectile = new GameObject("Projectile");
-            projectile.SetActive(false);
-            projectile.AddComponent<SpriteRenderer>();
-            projectile.AddComponent<RayProjectile>().NumRays = 1;
-            GameObject go = new GameObject("Gun");
-            go.SetActive(false);
-            go.AddComponent<Rigidbody2D>().gravityScale = 0f;
-            go.AddComponent<BoxCollider2D>();
-            Child(go.transform, "top_view/bullet_spawn_point");
-            Child(go.transform, "side_view");
-            Child(go.transform, "hand_positions/left");
-            Child(go.transform, "hand_positions/right");
-            Weapon weapon = go.AddComponent<Weapon>();
-            weapon.prefabName = "Gun";
-            weapon.ProjectilePrefab = projectile;
-            weapon.AccuracyCurve = AnimationCurve.Linear(0f, 1f, 1f, 1f);
-            weapon.ClipSize = clipSize;
-            weapon.ShotsPerRound = shotsPerRound;
-            weapon.AutoFire = true;
-            weapon.ReloadDuration = 0.5f;
-            weapon.CoolDownDuration = 0.1f;
-            weapon.ProjectileSpeed = 30f;
-            weapon.BaseDamage = 10f;
-            go.SetActive(true);
-            return weapon;
-        }
-
         [Fact]
         public void GiantBossCrushesTheFrozenMarineArmsPushBackUnderFireAndItDiesToShots()
         {
@@ -285,32 +255,6 @@ namespace Game.Tests
             Assert.True(Player.RunUntil(() => marine.Hittable.NormalizedHealth < health, 3000), "the blue reached the marine: " + zone.transform.position);
             NoErrors();
         }
-
-        private static BattleManager Battle()
-        {
-            GameObject root = new GameObject("BattleManager");
-            root.SetActive(false);
-            BattleManager manager = root.AddComponent<BattleManager>();
-            foreach (string row in new[] { "playerPos", "enemyPos", "addsPos" })
-            {
-                GameObject place = new GameObject(row);
-                place.transform.SetParent(root.transform, false);
-                Set(manager, row, place.AddComponent<SecondaryPosition>());
-            }
-            Set(manager, "battleTextDisplayer", TextBox());
-            BattleUI ui = new GameObject("BattleUI").AddComponent<BattleUI>();
-            GameObject enemyPanel = new GameObject("EnemyUI");
-            enemyPanel.AddComponent<SecondaryPosition>();
-            ui.enemyUI = enemyPanel.AddComponent<UnitPanel>();
-            ui.targetMask = new GameObject("TargetMask").AddComponent<Animator>();
-            ui.playerUI = Panel();
-            ui.levelUpPanel = LevelUp();
-            Set(manager, "levelUpPrefab", new GameObject("LevelUpEffect"));
-            Chat();
-            root.SetActive(true);
-            return manager;
-        }
-
 
         [Fact]
         public void PixelHeroTouchingAnEnemyFightsThroughTheEncounterManagerAndALostBattleReturnsToTheSavedPixelScene()
