@@ -172,7 +172,7 @@ namespace FlashbackPlatformer
 
 			PlatformerController.instance.movementLocked = false;
 
-			// Blocks jumping for a moment right after the fight.
+			// Stops a held Confirm from turning into a jump right after the fight.
 			PlatformerController.instance.disableJumpTimer = 0.4f;
 
 			thisEnemyFighting = false;

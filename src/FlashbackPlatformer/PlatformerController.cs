@@ -5,7 +5,7 @@ namespace FlashbackPlatformer
 {
 	/// <summary>
 	/// The player of the platformer flashback. Runs on "MoveLeft"/"MoveRight" and jumps on
-	/// "EnterDoor" ("Confirm" is the cursor's click), moving through a CharacterController2D under gravity. Tells the
+	/// "Confirm", unless the cursor is over a PlatformerInteractable (the press is then its click), moving through a CharacterController2D under gravity. Tells the
 	/// PlatformerCollidables it touches and the LivingPlatform it stands on, counts coins, bounces
 	/// off stomped enemies and is knocked back when hurt.
 	/// </summary>
@@ -112,7 +112,7 @@ namespace FlashbackPlatformer
 				{
 					HandleLateralMovement(Input.GetButton("MoveLeft"), Input.GetButton("MoveRight"));
 
-					bool jumpPressed = Input.GetButtonDown("EnterDoor");
+					bool jumpPressed = Input.GetButtonDown("Confirm") && !(Cursor.instance != null && Cursor.instance.CurrentInteractable is PlatformerInteractable);
 					if (jumpPressed && Grounded && !jumpLocked && disableJumpTimer <= 0f)
 					{
 						Jump();

@@ -39,7 +39,7 @@ namespace Game.Tests
 
             Buttons.Hold("MoveRight");
             Player.Run(20);
-            Buttons.Press("EnterDoor");
+            Buttons.Press("Confirm");
             Assert.True(Player.RunUntil(() => face.sprite == happy, 120));
             Buttons.Release("MoveRight");
             Player.Run(40);
