@@ -120,6 +120,7 @@ public class FinalSceneSequencer : MonoBehaviour {
 				// counts even if the game closes there.
 				case "EndScene":
 					SaveLoad.SaveConfigs.PostGame();
+					SaveLoad.SaveManager.saveFile.gameComplete = true;
 					SaveLoad.SaveManager.SaveToFile();
 					SceneLoader.Load("credits_2");
 					break;

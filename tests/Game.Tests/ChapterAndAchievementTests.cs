@@ -26,7 +26,7 @@ namespace Game.Tests
         }
 
         /// <summary>A camera at the origin and the game's Cursor, the mouse at the screen's centre (world 0,0).</summary>
-        private static Cursor MakeCursor()
+        internal static Cursor MakeCursor()
         {
             Camera camera = new GameObject("Main Camera").AddComponent<Camera>();
             camera.tag = "MainCamera";
@@ -50,7 +50,7 @@ namespace Game.Tests
         }
 
         /// <summary>The title menu as its scene holds it, every button away from the cursor but the one at x = 0.</summary>
-        private static StartScreen MakeStartScreen(string buttonUnderCursor)
+        internal static StartScreen MakeStartScreen(string buttonUnderCursor)
         {
             GameObject root = new GameObject("StartScreen");
             root.SetActive(false);

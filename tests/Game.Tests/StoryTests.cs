@@ -202,6 +202,18 @@ namespace Game.Tests
             Assert.True(Player.RunUntil(() => SceneLoader.CurrentScene == "credits_2", 120));
 
             Assert.Contains("\"sceneId\":\"scene1\"", File.ReadAllText(SaveManager.SaveDataPath + "/SaveData.hexsave"));
+
+            // The next run loads that save: the game counts as beaten and the title screen offers chapter select.
+            SaveManager.saveFile = null;
+            SaveManager.Load();
+            Assert.True(GameData.GameCompleted);
+            SceneLoader.Load("start_screen");
+            Player.Run(1);
+            ChapterAndAchievementTests.MakeCursor();
+            ChapterAndAchievementTests.MakeStartScreen(null);
+            Player.Run(2);
+            // Find sees active objects only.
+            Assert.NotNull(GameObject.Find("chapterSelectBox"));
             Assert.Empty(Player.Errors);
         }
 
