@@ -22,6 +22,11 @@ public class ConditionalHiddenObject : MonoBehaviour
 	[SerializeField]
 	private bool oneWayEnable;
 
+    /// <summary>
+    /// The character a switch hands over; the selector still holds the old one while it tells of the switch.
+    /// </summary>
+    private Character switchingTo;
+
     void Start()
     {
         GameData.ProgressUpdated += OnRestrictionsUpdated;
@@ -44,14 +49,16 @@ public class ConditionalHiddenObject : MonoBehaviour
 
     private void OnCharacterUpdated(Character c)
     {
+        switchingTo = c;
         OnRestrictionsUpdated();
+        switchingTo = null;
     }
 
     private void OnRestrictionsUpdated()
     {
         bool restricted = false;
 
-        if (characterRestriction != Character.Type.Any && CharacterSelector.instance.currentCharacter.type != characterRestriction) {
+        if (characterRestriction != Character.Type.Any && (switchingTo ?? CharacterSelector.instance.currentCharacter).type != characterRestriction) {
             restricted = true;
         } else if (characterRestriction != Character.Type.Any && characterProgressMin > GameData.GetCharacterProgression(characterRestriction).progress) {
             restricted = true;

@@ -118,15 +118,23 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ConditionalHiddenObjectWithItsDefaultSettingShowsOnAStartedGame()
+        public void ConditionalHiddenObjectsShowOnAStartedGameAndFollowTheSelectedCharacter()
         {
             GameData.SetFlagValue(GameData.MainProgressFlag.GameStarted);
+            List<Character> characters = WalkableTavern(camera.gameObject, null, (Character.Type.Sorceress, 0f), (Character.Type.Fighter, 5f));
             GameObject hidden = new GameObject("Hidden");
             hidden.SetActive(false);
             Build<ConditionalHiddenObject>("Conditional", Vector2.zero, "hiddenObject", hidden);
+            GameObject sorceressOnly = new GameObject("SorceressOnly");
+            Build<ConditionalHiddenObject>("ForSorceress", Vector2.zero, "hiddenObject", sorceressOnly, "characterRestriction", Character.Type.Sorceress, "characterProgressMax", 1);
             Player.Run(2);
 
             Assert.True(hidden.activeSelf);
+            Assert.True(sorceressOnly.activeSelf);
+            CharacterSelector.instance.SelectCharacter(characters[1]);
+            Assert.False(sorceressOnly.activeSelf);
+            CharacterSelector.instance.SelectCharacter(characters[0]);
+            Assert.True(sorceressOnly.activeSelf);
             Assert.Empty(Player.Errors);
         }
 
