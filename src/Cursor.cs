@@ -96,8 +96,8 @@ public class Cursor : MonoBehaviour
 	/// <summary>Shifts the pointer by a world offset.</summary>
 	public void AdjustCursorPos(Vector2 delta)
 	{
-		inputOffset += delta;
-		MoveToPointer();
+		// From where the pointer stood: a move of the camera it is read through already carries it.
+		SetInputPosition((Vector2)transform.position + delta);
 	}
 
 	public void Hide()

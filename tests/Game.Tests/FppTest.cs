@@ -69,8 +69,12 @@ namespace Game.Tests
 
             GameObject panel = new GameObject("CodePanel");
             panel.SetActive(false);
+            panel.transform.SetParent(new GameObject("CodeScreen").transform);
             panel.transform.position = new Vector3(0f, -3f, 0f);
-            Set(panel.AddComponent<CodePanel>(), "codeblockTransition", new GameObject("Transition"));
+            GameObject transition = new GameObject("Transition");
+            transition.AddComponent<LerpPosition>();
+            transition.AddComponent<LerpScale>();
+            Set(panel.AddComponent<CodePanel>(), "codeblockTransition", transition);
             GameObject blockObject = new GameObject("Jump");
             blockObject.transform.SetParent(panel.transform);
             blockObject.transform.position = new Vector3(-3f, -3f, 0f);

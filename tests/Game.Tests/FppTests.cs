@@ -404,16 +404,20 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// A code camera with the Cursor, and a nodes panel whose one puzzle has a "Jump" action box
-        /// with its handle at x -2, a row of nodes one unit apart and the "player" entity box at x 2.
+        /// A code camera with the Cursor (unless a code scene has one), and a nodes panel at x 30 whose one
+        /// puzzle has a "Jump" action box with its handle at x -2 of it, a row of nodes one unit apart, the
+        /// "player" entity box at x 2 and the close button at (4, 3).
         /// </summary>
         private static NodesPanel NodeScene(Verb verb)
         {
-            Camera camera = new GameObject("Main Camera").AddComponent<Camera>();
-            camera.tag = "MainCamera";
-            camera.transform.position = new Vector3(0f, 0f, -10f);
-            camera.gameObject.AddComponent<FPPCodeCameraController>();
-            AddCursor();
+            if (Camera.main == null)
+            {
+                Camera camera = new GameObject("Main Camera").AddComponent<Camera>();
+                camera.tag = "MainCamera";
+                camera.transform.position = new Vector3(0f, 0f, -10f);
+                camera.gameObject.AddComponent<FPPCodeCameraController>();
+                AddCursor();
+            }
 
             GameObject segment = new GameObject("SegmentPrefab");
             segment.AddComponent<MeshRenderer>();
@@ -479,8 +483,15 @@ namespace Game.Tests
             hook.transform.SetParent(entity.transform, false);
             hook.AddComponent<EntityHook>();
 
+            GameObject close = new GameObject("CloseButton");
+            close.transform.SetParent(panelObject.transform);
+            close.transform.position = new Vector3(4f, 3f, 0f);
+            close.AddComponent<BoxCollider2D>();
+            Set(close.AddComponent<SendMessageUpInteractable>(), "messageSuffix", "CloseButton");
+
             NodesPanel panel = panelObject.AddComponent<NodesPanel>();
             ((System.Collections.Generic.List<NodesPuzzle>)typeof(NodesPanel).GetField("orderedPuzzles", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(panel)).Add(puzzle);
+            panelObject.transform.localPosition = new Vector3(30f, 0f, 0f);
             panelObject.SetActive(true);
             return panel;
         }
@@ -493,7 +504,7 @@ namespace Game.Tests
             return blockObject.AddComponent<CodeBlock>();
         }
 
-        /// <summary>Presses on the handle at x -2 and drags the line with the mouse to x, then lets go.</summary>
+        /// <summary>Presses on the handle at x -2 of the viewed panel and drags the line with the mouse to x, then lets go.</summary>
         private static void DrawLine(float toX)
         {
             Mouse.Position = Pixel(-2f, 0f);
@@ -513,20 +524,37 @@ namespace Game.Tests
         public void ALineDrawnFromAnActionHandleToAnEntityDefinesTheBlocksInstruction()
         {
             Player.OpenScene("fpp_puzzle1");
+            RecordingEntity entity;
+            CodeSlot slot;
+            CodeBlock block = CodeScene(out slot, out entity);
+            block.useFixedInstructions = false;
             NodesPanel panel = NodeScene(Verb.Jump);
-            CodeBlock block = UnslottedBlock();
+            new GameObject("Sequencer").AddComponent<CodePuzzleSequencer>().sequences = new System.Collections.Generic.List<CodePuzzleSequencer.Sequence>();
+            Assert.True(Player.RunUntil(() => CodePanel.instance.gameObject.activeSelf && entity.gameObject.activeSelf, 600));
+            Player.Run(60);
+            Assert.Empty(block.Instructions);
+
+            Mouse.Position = Pixel(-3f, -3f);
             Player.Run(2);
-            panel.ShowPuzzleForBlock(block);
+            Buttons.Press("Confirm");
+            Player.Run(5);
+            Buttons.Press("Confirm");
+            Assert.True(Player.RunUntil(() => panel.Active, 120));
             Assert.Same(panel.CurrentPuzzle, PathDrawer.Instance.GetComponentInParent<NodesPuzzle>());
-            Assert.Empty(panel.GetInstructionsForBlock(block));
-
             DrawLine(2f);
-
-            System.Collections.Generic.List<CodeInstruction> instructions = panel.GetInstructionsForBlock(block);
-            Assert.Single(instructions);
-            Assert.Equal(Verb.Jump, instructions[0].verb);
-            Assert.Equal("player", instructions[0].entity.id);
             Assert.False(PathDrawer.Instance.IsDrawing);
+
+            Mouse.Position = Pixel(4f, 3f);
+            Player.Run(2);
+            Buttons.Press("Confirm");
+            Assert.True(Player.RunUntil(() => !panel.Active && block.Completed, 120));
+            Assert.Equal("player", block.Instructions[0].entity.id);
+            DragBlock(block, slot);
+            Mouse.Position = Pixel(0f, 2f);
+            Player.Run(3);
+            Buttons.Press("Confirm");
+            Player.Run(2);
+            Assert.Equal(new[] { Verb.Jump }, entity.verbs);
             Assert.True(Player.Errors.Count == 0, string.Join("\n", Player.Errors));
         }
 

@@ -201,7 +201,7 @@ namespace UnityEngine
         {
             foreach (Transform t in ownTransform.SelfAndDescendants())
             {
-                if (includeInactive || t.gameObject.activeInHierarchy)
+                if (Searched(t, includeInactive))
                 {
                     Component c = t.gameObject.GetComponent(type);
                     if (c != null)
@@ -218,12 +218,25 @@ namespace UnityEngine
             List<T> found = new List<T>();
             foreach (Transform t in ownTransform.SelfAndDescendants())
             {
-                if (includeInactive || t.gameObject.activeInHierarchy)
+                if (Searched(t, includeInactive))
                 {
                     found.AddRange(t.gameObject.GetComponents<T>());
                 }
             }
             return found.ToArray();
+        }
+
+        /// <summary>As in Unity: this object is searched whatever its state, a child only if it and its parents up to this one are active.</summary>
+        private bool Searched(Transform t, bool includeInactive)
+        {
+            for (; !includeInactive && t != ownTransform; t = t.parent)
+            {
+                if (!t.gameObject.activeSelf)
+                {
+                    return false;
+                }
+            }
+            return true;
         }
 
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
