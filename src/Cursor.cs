@@ -3,8 +3,9 @@ using UnityEngine;
 
 /// <summary>
 /// The in-world pointer. It follows the mouse through the screen camera, keeps a list of the
-/// interactables its trigger collider touches, focuses the one with the highest priority and sends
-/// it the hover and select messages on "Confirm".
+/// interactables its trigger collider touches, sends each the hover messages as it comes under and
+/// leaves the pointer, and focuses the one with the highest priority, which alone takes the select
+/// messages on "Confirm".
 /// </summary>
 [RequireComponent(typeof(Collider2D))]
 public class Cursor : MonoBehaviour
@@ -20,6 +21,9 @@ public class Cursor : MonoBehaviour
 	private readonly List<InteractableObject> allInteractables = new List<InteractableObject>();
 
 	private InteractableObject currentInteractable;
+
+	/// <summary>The interactables that last heard OnCursorEnter and not yet OnCursorExit.</summary>
+	private List<InteractableObject> hoveredInteractables = new List<InteractableObject>();
 
 	/// <summary>The focused interactable that took the last press, until release or drag off.</summary>
 	private InteractableObject selectedInteractable;
@@ -119,48 +123,46 @@ public class Cursor : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Focuses the enabled interactable of highest priority (the first touched on a tie); while
-	/// interaction is blocked only those allowed through are considered.
+	/// Sends OnCursorExit to the interactables no longer hovered and OnCursorEnter to the newly hovered,
+	/// the enabled ones under the pointer (while interaction is blocked only those allowed through),
+	/// then focuses the one of highest priority (the first touched on a tie).
 	/// </summary>
 	private void SetCurrentInteractable()
 	{
 		allInteractables.RemoveAll((InteractableObject x) => x == null);
 		bool blocked = InteractionBlocked;
+		List<InteractableObject> hovered = allInteractables.FindAll((InteractableObject x) => x.isActiveAndEnabled && (!blocked || x.CanInteractWhileInteractionBlocked) && !(blockItemInteractions && x is GrabbableObject));
 		InteractableObject next = null;
-		foreach (InteractableObject interactable in allInteractables)
+		foreach (InteractableObject interactable in hovered)
 		{
-			if (!interactable.isActiveAndEnabled || (blocked && !interactable.CanInteractWhileInteractionBlocked) || (blockItemInteractions && interactable is GrabbableObject))
-			{
-				continue;
-			}
 			if (next == null || interactable.GetPriority() > next.GetPriority())
 			{
 				next = interactable;
 			}
 		}
-		if (next == currentInteractable)
-		{
-			return;
-		}
-		InteractableObject previous = currentInteractable;
-		currentInteractable = next;
-		if (previous != null)
-		{
-			// Leaving the pressed interactable with the button still held is a drag off.
-			bool wasDragOff = previous == selectedInteractable && Input.GetButton("Confirm");
-			if (previous == selectedInteractable)
-			{
-				selectedInteractable = null;
-			}
-			previous.OnCursorExit(wasDragOff);
-		}
-		if (next != null)
-		{
-			next.OnCursorEnter();
-		}
-		else
+		if (next == null && currentInteractable != null)
 		{
 			visibleCursor.SetType(CursorType.Default);
+		}
+		currentInteractable = next;
+		List<InteractableObject> previous = hoveredInteractables;
+		hoveredInteractables = hovered;
+		foreach (InteractableObject left in previous)
+		{
+			if (left != null && !hovered.Contains(left))
+			{
+				// Leaving the pressed interactable with the button still held is a drag off.
+				bool wasDragOff = left == selectedInteractable && Input.GetButton("Confirm");
+				if (left == selectedInteractable)
+				{
+					selectedInteractable = null;
+				}
+				left.OnCursorExit(wasDragOff);
+			}
+		}
+		foreach (InteractableObject entered in hovered.FindAll((InteractableObject x) => !previous.Contains(x)))
+		{
+			entered.OnCursorEnter();
 		}
 	}
 

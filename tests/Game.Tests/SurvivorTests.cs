@@ -60,6 +60,18 @@ namespace Game.Tests
         public void GridBattleMoveAttackAndVictoryLoadsTheNextScene()
         {
             Battle b = MakeBattle("flashback_survivor_2", "flashback_survivor_3");
+            GameObject panelObj = new GameObject("UnitPanel");
+            panelObj.SetActive(false);
+            panelObj.AddComponent<LerpPosition>();
+            UnitPanel panel = panelObj.AddComponent<UnitPanel>();
+            foreach (string text in new[] { "nameText", "descriptionText", "healthText", "damageText" })
+            {
+                Set(panel, text, new GameObject(text).AddComponent<TMPro.TextMeshPro>());
+            }
+            Set(panel, "portraits", new GameObject("Portraits").transform);
+            Set(panel, "screenUI", new GameObject("ScreenUI").transform);
+            Set(panel, "healthIcon", new GameObject("HealthIcon").AddComponent<SpriteRenderer>());
+            panelObj.SetActive(true);
             Player.Run(120);
             Assert.True(b.units.BattleStarted);
             Assert.True(Player.Errors.Count == 0, Errors());
@@ -72,6 +84,10 @@ namespace Game.Tests
             // Next to the enemy, the attack order opens by itself.
             Assert.True(b.survivor.SelectingAttackSpace);
 
+            // The enemy under the pointer is shown in the unit panel; the click goes to its tile.
+            Hover(At(4, 1));
+            Assert.Equal("raider", GetField<TMPro.TextMeshPro>(panel, "nameText").text);
+            Assert.Equal("1/1", GetField<TMPro.TextMeshPro>(panel, "healthText").text);
             Click(At(4, 1));
             Player.Run(300);
 
