@@ -169,7 +169,8 @@ namespace UnityEngine
             }
             if (typeof(ScriptableObject).IsAssignableFrom(type))
             {
-                return CreateData(file, type, name);
+                // A data asset with no file is not there: Unity answers null.
+                return file == null ? null : CreateData(file, type, name);
             }
             if (type.IsAssignableFrom(typeof(GameObject)))
             {
@@ -194,7 +195,7 @@ namespace UnityEngine
             {
                 return null;
             }
-            string json = file == null ? null : ReadText(file);
+            string json = ReadText(file);
             return ScriptableObject.Create(concrete, instance =>
             {
                 instance.name = name;
