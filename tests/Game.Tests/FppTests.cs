@@ -173,8 +173,10 @@ namespace Game.Tests
             LerpPosition subtitles = new GameObject("SubtitlesPanel").AddComponent<LerpPosition>();
             Set(commentary, "commentaryUIPanel", panel);
             Set(commentary, "subtitlesPanel", subtitles);
-            Set(commentary, "subtitleText", new GameObject("Subtitle").AddComponent<TMPro.TextMeshPro>());
+            TMPro.TextMeshPro text = new GameObject("Subtitle").AddComponent<TMPro.TextMeshPro>();
+            Set(commentary, "subtitleText", text);
             ui.SetActive(true);
+            // The scene's own voice line, with its subtitle file in the tests' Resources.
             voice.QueueVO("fpp_intro");
             Player.Run(3);
             Assert.True(voice.IsPlaying);
@@ -184,6 +186,7 @@ namespace Game.Tests
             Player.Run(2);
             Assert.True(GameData.FPPData.subtitlesEnabled);
             Assert.Equal(-4.66f, subtitles.intendedPos.y, 3);
+            Assert.Equal("Welcome to the cabin.", text.text);
 
             Keys.Press(KeyCode.E);
             Player.Run(2);
@@ -193,6 +196,13 @@ namespace Game.Tests
             Assert.True(Player.RunUntil(() => !voice.IsPlaying, 300));
             Player.Run(2);
             Assert.Equal(-12f, panel.intendedPos.x, 3);
+
+            // A voice line with no subtitle file shows none, even with subtitles on.
+            Keys.Press(KeyCode.E);
+            voice.QueueVO("fpp_outro");
+            Player.Run(3);
+            Assert.True(voice.IsPlaying && GameData.FPPData.subtitlesEnabled);
+            Assert.Equal(-6.25f, subtitles.intendedPos.y, 3);
             Assert.Empty(Player.Errors);
         }
 

@@ -254,7 +254,7 @@ namespace Game.Tests
             save.characterProgression[2].progress = 3;
             save.flashbackSaveStates.Add(new SaveState { stateId = "FlashbackA", intVal = 2 });
             save.sideQuestSaveStates.Add(new SaveState { stateId = "Quest", boolVal = true });
-            save.fighterData.patchRefs.Add(new ScriptableObjectReference("Data/Patches", new ScriptableObject { name = "Patch1" }));
+            save.fighterData.AddPatch(Resources.Load<FlashbackFighter.PatchData>("Data/FlashbackFighter/Patches/ComboMaster"));
             save.sorceressData.InitializeData();
             save.sorceressData.gold = 120;
             save.survivorData.scrap = 40;
@@ -291,6 +291,8 @@ namespace Game.Tests
             Assert.Equal("scene4", SaveManager.saveFile.sceneId);
             Assert.Equal(new Vector2(3f, 1.5f), SaveManager.saveFile.characterRoomPlacements[0].position);
             Assert.Equal(120, SaveManager.saveFile.sorceressData.gold);
+            // The saved patch comes back by its name.
+            Assert.Equal(FlashbackFighter.PatchType.ComboMaster, SaveManager.saveFile.fighterData.Patches[0].type);
             Assert.Equal(FlashbackFPP.TarotCard.Butler, SaveManager.saveFile.fppData.collectedCards[0]);
             Assert.Empty(Player.Errors);
         }

@@ -55,11 +55,12 @@ namespace Game.Tests
         public void MarineMovesAimsShootsAndReloads()
         {
             BuildScene("flashback_spacemarine_2");
-            Weapon gun = Gun(3);
-            SmPlayer marine = Marine(gun);
+            // With no weapon in hand the player spawns the saved one: the LMG by default.
+            SmPlayer marine = Marine(null);
             Mouse.Position = new Vector3(1500f, 540f, 0f);
             Player.Run(40);
-            Assert.Same(gun, marine.Humanoid.EquippedWeapon);
+            Weapon gun = marine.Humanoid.EquippedWeapon;
+            Assert.Equal("LMG", gun.prefabName);
             Assert.True(gun.Equipped);
 
             Buttons.Hold("MoveRight");
@@ -70,11 +71,11 @@ namespace Game.Tests
 
             Buttons.Press("Confirm");
             Player.Run(3);
-            Assert.Equal(2, gun.LoadedAmmo);
+            Assert.Equal(gun.ClipSize - 1, gun.LoadedAmmo);
 
             Buttons.Press("SpacemarineReload");
-            Player.Run(60);
-            Assert.Equal(3, gun.LoadedAmmo);
+            Player.Run(120);
+            Assert.Equal(gun.ClipSize, gun.LoadedAmmo);
             NoErrors();
         }
     

@@ -153,21 +153,12 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void SideMissionOnePaysFiftyScrapAfterTheBattle()
+        public void SideMissionOnePaysTheRaidersScrapThenFiftyAfterTheBattle()
         {
             Unit wizarro = null;
             Battle b = MakeBattle("flashback_survivor_side1", "flashback_survivor_map", 5, 3, obj =>
             {
                 SideMission1Sequencer scene = obj.AddComponent<SideMission1Sequencer>();
-                // The scrap burst prefab, as the Resources folder would hold it.
-                GameObject burst = new GameObject("ScrapBurst");
-                burst.transform.position = new Vector3(50f, 50f, 0f);
-                GameObject emitter = new GameObject("Emitter");
-                emitter.transform.SetParent(burst.transform);
-                emitter.AddComponent<ParticleSystem>();
-                emitter.AddComponent<ParticleSystemRenderer>();
-                System.Collections.IDictionary cache = (System.Collections.IDictionary)typeof(Resources).GetField("cache", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-                cache["Prefabs/FlashbackSurvivor/ScrapBurst"] = new List<Object> { burst };
                 wizarro = MakeUnit<Unit>("Wizarro", true, At(1, 2), 1, 1, 1, 5);
                 wizarro.gameObject.AddComponent<RecursiveSortingOrder>();
                 Set(scene, "wizarro", Speak(wizarro));
@@ -177,14 +168,21 @@ namespace Game.Tests
             Set(b.sequencer, "speakerIds", new List<string> { "Survivor", "Rocky", "Wizarro" });
             ScrapPanelAt();
             GameData.SurvivorData.scrap = 5;
+            // The raider drops 3 scrap when it falls.
+            Set(b.enemies[0].stats, "minScrapDrop", 3);
+            Set(b.enemies[0].stats, "maxScrapDrop", 3);
+            b.enemies[0].gameObject.AddComponent<RecursiveSortingOrder>();
+            // Chain shot on: the hit on the lone raider shows the chain effect.
+            b.cheats.SetCheatActive(CheatType.ChainShot);
             Player.Run(400);
             Assert.True(b.units.BattleStarted);
 
             MoveAndAttack(At(0, 1), At(3, 1), At(4, 1));
+            Assert.Contains(Object.FindObjectsOfType<ParticleSystem>(), p => p.particleCount >= 50);
             RunUntil(() => SceneLoader.CurrentScene == "flashback_survivor_map", 1200);
 
             Assert.True(Player.Errors.Count == 0, Errors());
-            Assert.Equal(55, GameData.SurvivorData.scrap);
+            Assert.Equal(58, GameData.SurvivorData.scrap);
             Assert.Equal("flashback_survivor_map", SceneLoader.CurrentScene);
             Assert.Contains("flashback_survivor_side1", GameData.SurvivorData.progressFlags);
         }

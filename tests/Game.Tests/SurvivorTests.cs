@@ -706,17 +706,6 @@ namespace Game.Tests
             Battle b = MakeBattle("flashback_survivor_5", "flashback_survivor_6", enemyHealth: 3, survivorHealth: 1, enemyX: 1, enemyMove: 0);
             UnityEngine.UI.Button reverse, confirmButton;
             Tracker(out reverse, out confirmButton);
-            // The gas cloud prefab, with the two cloud sprites and the animator the tile sets.
-            GameObject gas = new GameObject("PoisonGasCloud");
-            gas.AddComponent<Animator>();
-            foreach (string cloud in new[] { "gascloud_1", "gascloud_3" })
-            {
-                GameObject child = new GameObject(cloud);
-                child.transform.SetParent(gas.transform);
-                child.AddComponent<SpriteRenderer>();
-            }
-            gas.SetActive(false);
-            Set(b.grid, "gasPrefab", gas);
             b.grid.SetMines(new List<Vector2> { new Vector2(2, 0) });
             b.grid.SpawnPoisonGas(new List<Vector2> { new Vector2(2, 2) }, true);
             Player.Run(120);

@@ -10,22 +10,6 @@ namespace Game.Tests
     /// <summary>The burrowing boss of the boss rush, fought through its four phases.</summary>
     public class SurvivorVurmTests : SurvivorTest
     {
-
-        /// <summary>The grid's gas cloud prefab, with the two cloud sprites and the animator a tile sets.</summary>
-        private void GasCloud()
-        {
-            GameObject gas = new GameObject("PoisonGasCloud");
-            gas.AddComponent<Animator>();
-            foreach (string cloud in new[] { "gascloud_1", "gascloud_3" })
-            {
-                GameObject child = new GameObject(cloud);
-                child.transform.SetParent(gas.transform);
-                child.AddComponent<SpriteRenderer>();
-            }
-            gas.SetActive(false);
-            Set(grid, "gasPrefab", gas);
-        }
-
         private static bool HasGas(GridManager g)
         {
             for (int x = 0; x < g.width; x++)
@@ -107,7 +91,6 @@ namespace Game.Tests
             VurmHeadEnemy head = MakeUnit<VurmHeadEnemy>("Vurm", "vurm", false, 7, 5, 0, 1, 1, 50);
             VurmTailEnemy tail = MakeUnit<VurmTailEnemy>("VurmTail", "vurm_tail", false, 12, 5, 6, 1, 1, 1,
                 t => Set(t, "snoutParticles", new GameObject("Snout").AddComponent<ParticleSystem>()));
-            GasCloud();
             GameObject panel = new GameObject("UnitPanel");
             Start<Scene6Sequencer>("flashback_survivor_7", team, new List<EnemyUnit> { head, tail }, new List<string> { "Survivor", "Rocky" }, scene =>
             {
