@@ -70,9 +70,13 @@ namespace Game.Tests
             encounter.saveLoadID = 9100;
 
             Assert.True(Player.RunUntil(() => SceneManager.GetActiveScene().name == "flashback_sorceress_battle", 600), string.Join("\n", Player.Errors));
+            // The test's own moves get an effect; shipped ones have theirs.
             foreach (BattleMoveData move in moves)
             {
-                Effect(move);
+                if (move.animationPrefab == null)
+                {
+                    Effect(move);
+                }
             }
             enemies(data);
             GameObject cam = new GameObject("Main Camera");
@@ -198,16 +202,8 @@ namespace Game.Tests
         [Fact]
         public void TheSphinxsRiddlesBecomeTheMovesAndAfterTheTenthItFalls()
         {
-            BattleMoveData right = Move("Sphinx_CorrectAnswer", 1);
-            right.type = MoveType.AOE;
-            BattleMoveData wrong = Move("Sphinx_IncorrectAnswer", 3);
-            wrong.type = MoveType.User;
             BattleManager manager = BossBattle("SphinxBattleSequencer", data =>
             {
-                Effect(right);
-                Effect(wrong);
-                Asset("Data/FlashbackSorceress/Moves/Sphinx_CorrectAnswer", right);
-                Asset("Data/FlashbackSorceress/Moves/Sphinx_IncorrectAnswer", wrong);
                 Spawn(data, Voiced(Enemy<EnemyBattleUnit>("Sphinx", 999, false)).gameObject);
             });
             Player.Run(2);
@@ -225,7 +221,8 @@ namespace Game.Tests
                 Act(answer);
             }
             Assert.Equal(new[] { "Primrose", "Deanna", "Trish" }, buttons.ConvertAll(x => x.moveData.displayedName));
-            Assert.Equal(999 - 9 * (1 + hero.info.damageModifier), sphinx.info.currentHealth);
+            int right = Resources.Load<BattleMoveData>("Data/FlashbackSorceress/Moves/Sphinx_CorrectAnswer").BaseDamage;
+            Assert.Equal(999 - 9 * (right + hero.info.damageModifier), sphinx.info.currentHealth);
 
             Assert.True(BackInTheArea(), string.Join("\n", Player.Errors));
             Assert.True(sphinx.info.Dead);
@@ -236,9 +233,8 @@ namespace Game.Tests
         [Fact]
         public void FlirtingAsTheKrakenWishesFillsItsAffectionAndEndsTheFight()
         {
-            BattleMoveData tickle = Move("Spacemarine_AOE", 1);
-            tickle.type = MoveType.AOE;
-            BattleMoveData pinch = Move("Spacemarine_HipShot", 1);
+            BattleMoveData tickle = Resources.Load<BattleMoveData>("Data/FlashbackSorceress/Moves/Spacemarine_AOE");
+            BattleMoveData pinch = Resources.Load<BattleMoveData>("Data/FlashbackSorceress/Moves/Spacemarine_HipShot");
             BattleManager manager = BossBattle("KrakenBattleSequencer", data =>
             {
                 KrakenBattleUnit prefab = Voiced(Enemy<KrakenBattleUnit>("Kraken", 999, false));

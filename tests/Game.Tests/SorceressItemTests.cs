@@ -12,20 +12,12 @@ namespace Game.Tests
     public class SorceressItemTests : SorceressTest
     {
         /// <summary>An item asset of the game's item folder, so the inventory's references find it.</summary>
-        private static ItemData Item(string name, int goldValue = 0, int healing = 0)
+        private static ItemData Item(string name, int goldValue = 0)
         {
             ItemData item = ScriptableObject.CreateInstance<ItemData>();
             item.name = name;
             item.goldValue = goldValue;
             item.consumable = true;
-            if (healing > 0)
-            {
-                item.usableInWorld = true;
-                item.triggeredMove = ScriptableObject.CreateInstance<BattleMoveData>();
-                item.triggeredMove.name = name + "Move";
-                item.triggeredMove.displayedName = name;
-                item.triggeredMove.BaseHealing = healing;
-            }
             Asset("Data/FlashbackSorceress/Items/" + name, item);
             return item;
         }
@@ -91,15 +83,16 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ClickingAPotionInTheItemPanelAndSayingYesHealsTheParty()
+        public void ClickingAPotionInTheItemPanelAndSayingYesRestoresThePartysMana()
         {
             Overworld("flashback_sorceress_2");
             GameData.SorceressData.AddFlag("TutorialComplete");
-            ItemData potion = Item("HealthPotion", healing: 40);
+            // The fresh save's mana potion, alone in the bag.
+            ItemData potion = GameData.SorceressData.Inventory.Find(x => x.ItemId == "ManaPotion");
             GameData.SorceressData.inventoryRefs.Clear();
             GameData.SorceressData.AddItem(potion);
             UnitInfo chandrelle = GameData.SorceressData.partyData[0];
-            chandrelle.currentHealth = 50;
+            chandrelle.currentMana = 20;
             Hero(new Vector2(-12f, 7.5f), true);
             ItemPanelInteractable panel = ItemPanel(out SendMessageUpInteractable yes);
             InventorySlotInteractable slot = panel.GetComponentInChildren<InventorySlotInteractable>();
@@ -109,10 +102,10 @@ namespace Game.Tests
 
             Click(slot.transform.position);
             Assert.True(yes.transform.parent.gameObject.activeSelf);
-            Assert.Equal(50, chandrelle.currentHealth);
+            Assert.Equal(20, chandrelle.currentMana);
             Click(yes.transform.position);
 
-            Assert.Equal(90, chandrelle.currentHealth);
+            Assert.Equal(20 + potion.triggeredMove.BaseManaGain, chandrelle.currentMana);
             Assert.Empty(GameData.SorceressData.Inventory);
             Assert.Null(slot.item);
             Assert.False(yes.transform.parent.gameObject.activeSelf);
@@ -355,21 +348,16 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void UsingAPotionOnTheBattleTurnHealsChandrelleAndUsesItUp()
+        public void UsingAPotionOnTheBattleTurnRestoresChandrellesManaAndUsesItUp()
         {
             Overworld("flashback_sorceress_2");
             new GameObject("EncounterManager").AddComponent<EncounterManager>();
             Hero(new Vector2(-12f, 7.5f), true);
-            ItemData potion = Item("HealthPotionItem", healing: 40);
-            potion.usableInWorld = false;
-            potion.usableInBattle = true;
-            potion.triggeredMove.type = MoveType.User;
-            potion.triggeredMove.targets = MoveTargets.Friendly;
-            potion.triggeredMove.cannotCrit = true;
+            ItemData potion = GameData.SorceressData.Inventory.Find(x => x.ItemId == "ManaPotion");
             GameData.SorceressData.inventoryRefs.Clear();
             GameData.SorceressData.AddItem(potion);
             UnitInfo chandrelle = GameData.SorceressData.partyData[0];
-            chandrelle.currentHealth = 50;
+            chandrelle.currentMana = 20;
             EncounterData data = ScriptableObject.CreateInstance<EncounterData>();
             data.showTwitchMessages = false;
             EncounterData.EnemySpawn spawn = new EncounterData.EnemySpawn { localPosition = new Vector2(4f, 0f) };
@@ -380,7 +368,6 @@ namespace Game.Tests
             slime.AddComponent<OverworldEnemyEncounter>().encounter = data;
 
             Assert.True(Player.RunUntil(() => SceneManager.GetActiveScene().name == "flashback_sorceress_battle", 600), string.Join("\n", Player.Errors));
-            Effect(potion.triggeredMove);
             // The enemy's prefab, kept away from the field.
             GameObject wolf = new GameObject("Wolf");
             wolf.transform.position = new Vector3(100f, 0f, 0f);
@@ -408,7 +395,7 @@ namespace Game.Tests
             Assert.Null(slot.item);
             Assert.Empty(GameData.SorceressData.Inventory);
             Assert.False(BattleUI.instance.itemPanel.IsEnabled);
-            Assert.True(Player.RunUntil(() => chandrelle.currentHealth == 90, 600), chandrelle.currentHealth + string.Join("\n", Player.Errors));
+            Assert.True(Player.RunUntil(() => chandrelle.currentMana == 20 + potion.triggeredMove.BaseManaGain, 600), chandrelle.currentMana + string.Join("\n", Player.Errors));
             // The wolf's crushing answer ends the battle, the party waking in town.
             Assert.True(Player.RunUntil(() => SceneManager.GetActiveScene().name == "flashback_sorceress_1", 3000), string.Join("\n", Player.Errors));
             Assert.False(EncounterManager.EncounterOccurring);

@@ -302,9 +302,6 @@ namespace Game.Tests
             EventManager.Initialize(true);
             Overworld("flashback_sorceress_1");
             GameData.SorceressData.AddFlag("AllOrbsPlaced");
-            // The companion who steps out of the player, kept away from the field.
-            OverworldMovement marine = Walker("Spacemarine", new Vector2(100f, 0f));
-            Asset("Prefabs/FlashbackSorceress/Overworld/Spacemarine", marine.gameObject);
             OverworldPlayerController player = Hero(new Vector2(-12f, 7.5f));
             Voice(player.gameObject, "Sorceress");
             GameObject trigger = new GameObject("OrbsPlacedEvent");

@@ -191,26 +191,16 @@ namespace Game.Tests
             Assert.True(Player.Errors.Count == 0, string.Join("\n----", Player.Errors));
         }
     
-        private static Talent MakeTalent(TalentType type, float magnitude)
-        {
-            Talent talent = ScriptableObject.CreateInstance<Talent>();
-            talent.type = type;
-            talent.magnitude = magnitude;
-            return talent;
-        }
-
         [Fact]
         public void LevellingUpAfterABattleAppliesTheTalentThePlayerClicks()
         {
             Overworld("flashback_sorceress_2");
             new GameObject("EncounterManager").AddComponent<EncounterManager>();
             Hero(new Vector2(-12f, 7.5f), true);
-            TalentTree tree = ScriptableObject.CreateInstance<TalentTree>();
-            tree.name = "TestTree";
-            tree.defaultLevel = new TalentTree.TalentLevel { level = 2, choice1 = MakeTalent(TalentType.Health, 25f), choice2 = MakeTalent(TalentType.Mana, 30f) };
-            Asset("Data/FlashbackSorceress/Talents/TestTree", tree);
             UnitInfo chandrelle = GameData.SorceressData.partyData[0];
-            chandrelle.SetTalentTree(tree);
+            // The fresh save's tree offers max mana as the second choice of level 2.
+            Talent mana = chandrelle.TalentTree.GetTalentsForLevel(2).choice2;
+            Assert.Equal(TalentType.Mana, mana.type);
             int maxMana = chandrelle.maxMana;
             EncounterData data = ScriptableObject.CreateInstance<EncounterData>();
             data.enemyUnits = new System.Collections.Generic.List<EncounterData.EnemySpawn>();
@@ -221,10 +211,6 @@ namespace Game.Tests
             slime.AddComponent<OverworldEnemyEncounter>().encounter = data;
 
             Assert.True(Player.RunUntil(() => SceneManager.GetActiveScene().name == "flashback_sorceress_battle", 600), string.Join("\n", Player.Errors));
-            GameObject splash = new GameObject("ManaSplash");
-            splash.AddComponent<DamageSplash>();
-            new GameObject("Text").AddComponent<TMPro.TextMeshPro>().transform.SetParent(splash.transform, false);
-            Asset("Prefabs/UI/ManaSplash", splash);
             GameObject cam = new GameObject("Main Camera");
             cam.tag = "MainCamera";
             cam.AddComponent<Camera>().transform.position = new Vector3(0f, 0f, -10f);
@@ -243,7 +229,7 @@ namespace Game.Tests
             Assert.True(Player.RunUntil(() => SceneManager.GetActiveScene().name == "flashback_sorceress_2", 3000), string.Join("\n", Player.Errors));
 
             Assert.Equal(2, chandrelle.Level);
-            Assert.Equal(maxMana + 30, chandrelle.maxMana);
+            Assert.Equal(maxMana + (int)mana.magnitude, chandrelle.maxMana);
             Assert.True(Player.Errors.Count == 0, string.Join("\n----", Player.Errors));
         }
     
@@ -361,10 +347,11 @@ namespace Game.Tests
             Overworld("flashback_sorceress_2");
             new GameObject("EncounterManager").AddComponent<EncounterManager>();
             Hero(new Vector2(-12f, 7.5f), true);
+            // The fresh save's first spell, without crits so that two casts, and not one, fell the wolf.
             UnitInfo chandrelle = GameData.SorceressData.partyData[0];
-            BattleMoveData strike = Move("Strike", 10);
-            chandrelle.hasFixedMoves = true;
-            Set(chandrelle, "moves", new System.Collections.Generic.List<BattleMoveData> { strike });
+            BattleMoveData strike = chandrelle.Moves[0];
+            chandrelle.critChance = 0f;
+            int hit = strike.BaseDamage + chandrelle.damageModifier;
             BattleMoveData bite = Move("Bite", 7);
             EncounterData.EnemySpawn spawn = new EncounterData.EnemySpawn();
             EncounterData data = ScriptableObject.CreateInstance<EncounterData>();
@@ -383,12 +370,11 @@ namespace Game.Tests
             GameObject wolf = new GameObject("Wolf");
             wolf.transform.position = new Vector3(100f, 0f, 0f);
             EnemyBattleUnit enemyTemplate = Fighter<EnemyBattleUnit>(wolf);
-            enemyTemplate.info = new UnitInfo { displayedName = "Wolf", maxHealth = 15 + chandrelle.damageModifier, hasFixedMoves = true };
+            enemyTemplate.info = new UnitInfo { displayedName = "Wolf", maxHealth = hit + strike.variance, hasFixedMoves = true };
             enemyTemplate.info.currentHealth = enemyTemplate.info.maxHealth;
             Set(enemyTemplate.info, "moves", new System.Collections.Generic.List<BattleMoveData> { bite });
             spawn.prefab = wolf;
             spawn.localPosition = new Vector2(4f, 0f);
-            Effect(strike);
             Effect(bite);
             GameObject cam = new GameObject("Main Camera");
             cam.tag = "MainCamera";
@@ -429,7 +415,8 @@ namespace Game.Tests
                 if (turn == 0)
                 {
                     Assert.True(Player.RunUntil(() => chandrelle.currentHealth < health, 1200), string.Join("\n", Player.Errors));
-                    Assert.Equal(5, enemy.info.currentHealth);
+                    Assert.InRange(enemy.info.currentHealth, 1, strike.variance);
+                    Assert.Equal(chandrelle.maxMana - strike.manaCost, chandrelle.currentMana);
                     Assert.Equal(health - 7, chandrelle.currentHealth);
                 }
             }
@@ -500,28 +487,6 @@ namespace Game.Tests
             EventManager.Initialize(true);
             Talk("CompanionJoke", "Want to hear a joke?", "Sorceress", "Spacemarine");
             Overworld("flashback_sorceress_2");
-            // The companion's prefab: a walker like the player, kept away from the field.
-            GameObject marine = new GameObject("SpacemarinePrefab");
-            marine.SetActive(false);
-            marine.transform.position = new Vector3(100f, 0f, 0f);
-            marine.AddComponent<Rigidbody2D>();
-            marine.AddComponent<SpriteRenderer>();
-            GameObject body = new GameObject("Anim");
-            body.transform.SetParent(marine.transform, false);
-            OverworldCharacterAnim anim = body.AddComponent<OverworldCharacterAnim>();
-            foreach (string side in new[] { "frontAnim", "backAnim", "sideAnim" })
-            {
-                GameObject view = new GameObject(side);
-                view.transform.SetParent(body.transform, false);
-                view.AddComponent<SpriteRenderer>();
-                Set(anim, side, view.AddComponent<Animator>());
-            }
-            OverworldMovement movement = marine.AddComponent<OverworldMovement>();
-            movement.moveSpeed = 4f;
-            Set(movement, "anim", anim);
-            Voice(marine.GetComponent<Transform>(), "Spacemarine");
-            marine.SetActive(true);
-            Asset("Prefabs/FlashbackSorceress/Overworld/Spacemarine", marine);
             OverworldPlayerController player = Hero(new Vector2(-12f, 7.5f), true);
             Voice(player, "Sorceress");
             GameObject trigger = new GameObject("PartyEvent");
@@ -542,7 +507,7 @@ namespace Game.Tests
             {
                 foreach (OverworldDialogue voice in Object.FindObjectsOfType<OverworldDialogue>())
                 {
-                    shown = voice.name == "Spacemarine" && voice.transform.root.gameObject != marine ? Shown(voice) ?? shown : shown;
+                    shown = voice.name == "Spacemarine" ? Shown(voice) ?? shown : shown;
                 }
                 return shown == "Want to hear a joke?";
             }, 600), shown + string.Join("\n", Player.Errors));
