@@ -258,12 +258,10 @@ namespace Game.Tests
         [Theory]
         [InlineData("C1_1", ""), InlineData("C1_3", "flashback_platformer_3"), InlineData("C1_4", "flashback_platformer_5")]
         [InlineData("C2_1", "scene1"), InlineData("C2_2", "flashback_fighter_1"), InlineData("C2_3", "flashback_fighter_3"), InlineData("C2_4", "flashback_fighter_5")]
-        [InlineData("C3_1", "scene1"), InlineData("C3_2", "flashback_sorceress_1")]
+        [InlineData("C3_1", "scene1"), InlineData("C3_2", "flashback_sorceress_1"), InlineData("C3_3", "flashback_sorceress_1"), InlineData("C3_4", "flashback_sorceress_1")]
         [InlineData("C4_1", "scene1"), InlineData("C4_2", "flashback_survivor_1"), InlineData("C4_3", "flashback_survivor_map"), InlineData("C4_4", "flashback_survivor_5"), InlineData("C4_5", "flashback_survivor_8")]
         [InlineData("C5_1", "scene1"), InlineData("C5_2", "flashback_spacemarine_1"), InlineData("C5_3", "flashback_spacemarine_1"), InlineData("C5_4", "flashback_spacemarine_rnd"), InlineData("C5_5", "flashback_spacemarine_secondfloor")]
         [InlineData("C6_1", "scene1"), InlineData("C6_2", "flashback_firstpersonprotagonist_1"), InlineData("C6_3", "flashback_firstpersonprotagonist_2"), InlineData("C6_4", "flashback_firstpersonprotagonist_2"), InlineData("C6_5", "flashback_firstpersonprotagonist_4")]
-        // C3_3 and C3_4 are left out: their presets level the party from the sorceress talent-tree
-        // assets, which are not in this project (a blank asset has no talents).
         public void EveryChapterPresetBuildsItsSave(string buttonName, string sceneId)
         {
             Player.OpenScene("start_screen");
