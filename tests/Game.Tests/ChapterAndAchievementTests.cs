@@ -269,8 +269,11 @@ namespace Game.Tests
             ChapterSelect chapterSelect = new GameObject("ChapterSelect").AddComponent<ChapterSelect>();
             Set(chapterSelect, "startScreen", MakeStartScreen(null));
             Button chapterButton = new GameObject(buttonName).AddComponent<Button>();
+            SceneLoader.Initialize();
             chapterSelect.OnChapterButtonPressed(chapterButton);
             Assert.Equal(sceneId, SaveManager.saveFile.sceneId);
+            Assert.True(Player.RunUntil(() => SceneLoader.CurrentScene != "start_screen", 400));
+            Assert.Empty(Player.Errors);
         }
     }
 }
