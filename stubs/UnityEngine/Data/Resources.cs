@@ -212,16 +212,13 @@ namespace UnityEngine
         /// </summary>
         private static Type ResolveDataType(string file, Type type)
         {
-            if (file != null)
+            string scriptName = ReadScriptName(file);
+            if (scriptName != null)
             {
-                string scriptName = ReadScriptName(file);
-                if (scriptName != null)
+                Type named = FindType(scriptName);
+                if (named != null && type.IsAssignableFrom(named) && !named.IsAbstract)
                 {
-                    Type named = FindType(scriptName);
-                    if (named != null && type.IsAssignableFrom(named) && !named.IsAbstract)
-                    {
-                        return named;
-                    }
+                    return named;
                 }
             }
             if (type.IsAbstract || type == typeof(ScriptableObject) || type.ContainsGenericParameters)
