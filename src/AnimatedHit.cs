@@ -74,7 +74,7 @@ public class AnimatedHit : MonoBehaviour {
 
         SetColor(TextColorUtil.GREEN_COLOR, true);
         yield return new WaitForSeconds(flashLength);
-        SetColor(Color.white, false);
+        SetColor(defaultColor, false);
         hitAnimating = false;
     }
 
