@@ -23,6 +23,7 @@ public class BufferingEffect : MonoBehaviour {
 	private Camera topCamera;
 
 	private bool shown = false;
+	private Texture2D screenshot;
 
 	private void Awake () {
 		// Each Awake overwrites the static reference, so it holds the most recently awoken copy.
@@ -32,6 +33,7 @@ public class BufferingEffect : MonoBehaviour {
 	public void Show () {
 		if(!shown) {
 			shown = true;
+			StopAllCoroutines();
 			StartCoroutine(DoShowEffect());
 
 			AudioController.Instance.PlaySound("tvglitch");
@@ -54,6 +56,10 @@ public class BufferingEffect : MonoBehaviour {
 		yield return new WaitForEndOfFrame();
 
 		Texture2D texture = GetScreenshot();
+		if(screenshot != null) {
+			Destroy(screenshot);
+		}
+		screenshot = texture;
 
 		yield return new WaitForEndOfFrame();
 
