@@ -57,6 +57,9 @@ public class CabinPoweredNode : MonoBehaviour {
 			// none of them lit.
 			c.SetPowered (false);
 		}
+		foreach (CabinPoweredConnector c in altRouteConnectors) {
+			c.SetPowered (false);
+		}
 
 		// The main route is used only when the first previous node is the powered one; power
 		// arriving from any other previous node lights the alternate connectors instead.
