@@ -34,6 +34,14 @@ public class CharacterOverlapEffect : MonoBehaviour
     }
     
     
+    void OnDestroy ()
+    {
+    	if(CharacterSelector.instance)
+    	{
+    		CharacterSelector.instance.SelectedCharacter -= OnCharacterSelect;
+    	}
+    }
+    
     void OnTriggerEnter2D (Collider2D other)
     {
     	if(DoOverlapEffect(other))
@@ -92,6 +100,7 @@ public class CharacterOverlapEffect : MonoBehaviour
     	selfAndOverlapping.Add(GetComponent<Character>());
     	foreach(Collider2D c2 in currentOverlapping)
     	{
+    		if(c2 == null) continue;
     		selfAndOverlapping.Add(c2.GetComponent<Character>());
     	}
     	
@@ -108,6 +117,10 @@ public class CharacterOverlapEffect : MonoBehaviour
     		{
     			ScaleDown();
     		}
+    	}
+    	else if(IsScaledDown)
+    	{
+    		ScaleUp();
     	}
     }
     
