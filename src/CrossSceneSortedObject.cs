@@ -39,7 +39,8 @@ public class CrossSceneSortedObject : MonoBehaviour
         Camera highestCamera = FindHighestCamera();
         // Scale follows orthographic size against a base of 5. For example, a base scale of 1
         // under a camera with size 10 becomes 2.
-        transform.localScale = baseObjectSize * (highestCamera.orthographicSize / BASE_CAMERA_SIZE);
+        Vector2 scaledSize = baseObjectSize * (highestCamera.orthographicSize / BASE_CAMERA_SIZE);
+        transform.localScale = new Vector3(scaledSize.x, scaledSize.y, transform.localScale.z);
     }
 
     protected void SetLayerVisibleByTopCamera()
