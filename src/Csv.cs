@@ -25,7 +25,7 @@ public static class Csv
 
     public static string Unescape(string s)
     {
-        if (s.StartsWith(QUOTE) && s.EndsWith(QUOTE))
+        if (s.Length >= 2 && s.StartsWith(QUOTE) && s.EndsWith(QUOTE))
         {
             s = s.Substring(1, s.Length - 2);
 
