@@ -22,7 +22,7 @@ public class CustomFile
     public static string GetPathAfter(string path, string basePath)
     {
         //get just the name of the file
-        string formattedPath = path.Remove(path.IndexOf("."));
+        string formattedPath = path.IndexOf(".") >= 0 ? path.Remove(path.IndexOf(".")) : path;
         formattedPath = formattedPath.Replace("\\", "/");
         formattedPath = formattedPath.Remove(0, formattedPath.LastIndexOf(basePath + "/") + (basePath.Length + 1));
         return formattedPath;
