@@ -22,6 +22,9 @@ public class DemoHandler : MonoBehaviour
 
     void Awake()
     {
+        // A handler kept from before a flashback gives way to the one in the reloaded scene.
+        if (instance != null && instance != this)
+            Destroy(instance.gameObject);
         instance = this;
         // Survives scene loads, so the static instance stays valid after a flashback.
         DontDestroyOnLoad(gameObject);
