@@ -189,7 +189,7 @@ public class DialogueBubble : MonoBehaviour
         {
             // The clamped position becomes the new rest point. Without this, LerpPosition would
             // drift the bubble back off screen.
-            originalPosition = transform.position;
+            originalPosition = transform.localPosition;
             GetComponent<LerpPosition>().LocalPosition = transform.localPosition;
 
             // After shifting, the bubble may now sit left of the speaker, so the pointer is
