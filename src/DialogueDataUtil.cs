@@ -48,7 +48,7 @@ public class DialogueDataUtil
     public static void SortByGroup()
     {
         // Ungrouped events sort last. Grouped events are ordered by ordinal-culture string
-        // comparison. Two ungrouped null ids would throw.
+        // comparison. Ungrouped ids, null or empty, compare without throwing.
         data.events.Sort((e1, e2) =>
         {
             if (string.IsNullOrEmpty(e1.groupId) && !string.IsNullOrEmpty(e2.groupId))
@@ -56,7 +56,7 @@ public class DialogueDataUtil
             else if (!string.IsNullOrEmpty(e1.groupId) && string.IsNullOrEmpty(e2.groupId))
                 return -1;
             else
-                return e1.groupId.CompareTo(e2.groupId);
+                return string.Compare(e1.groupId, e2.groupId);
         });
     }
 
