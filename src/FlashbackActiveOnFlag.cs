@@ -17,7 +17,7 @@ public class FlashbackActiveOnFlag : ActiveOnFlag
 
     protected override bool FlagActive()
     {
-        // A single flag without "&" is passed to HasFlag as is, so a "!" in it is not treated as
+        // A single flag without "&" is passed to HasFlag as is, unless a "!" in it marks
         // negation.
         if (progressFlagId.Contains("&"))
         {
@@ -48,6 +48,11 @@ public class FlashbackActiveOnFlag : ActiveOnFlag
             }
 
             return flagValid;
+        }
+
+        if (progressFlagId.Contains("!"))
+        {
+            return !HasFlag(progressFlagId.Replace(" ", string.Empty).Replace("!", string.Empty));
         }
 
         return HasFlag(progressFlagId);
