@@ -105,8 +105,11 @@ namespace FlashbackFPP
         {
             AchievementHelper.CrashAchievement(Achievement.ACH_SUPERSECRET_5, 5);
 
-            // paramPanel is used here without the null check made in ChangeIntValue.
-            paramPanel.color = Color.red;
+            // paramPanel is checked for null here as in ChangeIntValue.
+            if (paramPanel != null)
+            {
+                paramPanel.color = Color.red;
+            }
             AudioController.Instance.ClearLoopMixing();
             AudioController.Instance.SetLoop("broken_hum");
             Time.timeScale = 0f;
