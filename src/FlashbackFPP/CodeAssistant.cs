@@ -18,6 +18,8 @@ namespace FlashbackFPP
         private bool dialogueReady;
         public bool ReadyToSpeakDialogue => dialogueReady;
 
+        private int closeRequest;
+
         /// <summary>
         /// The most recently awakened instance replaces any earlier one.
         /// </summary>
@@ -28,6 +30,7 @@ namespace FlashbackFPP
 
         public void Open(bool quickly = false)
         {
+            closeRequest++;
             gameObject.SetActive(true);
             // Toggling off and on restarts the Animator from its default state.
             anim.gameObject.SetActive(false);
@@ -52,9 +55,17 @@ namespace FlashbackFPP
         {
             anim.SetTrigger("hide");
             irvingAnim.SetTrigger("hide");
+            StopAllCoroutines();
             dialogueReady = false;
             // The objects are deactivated after 1.5 s so the hide animations can play first.
-            CustomCoroutine.WaitThenExecute(1.5f, SetInactive);
+            int request = ++closeRequest;
+            CustomCoroutine.WaitThenExecute(1.5f, () =>
+            {
+                if (request == closeRequest)
+                {
+                    SetInactive();
+                }
+            });
         }
 
         private void SetInactive()
