@@ -372,6 +372,10 @@ namespace FlashbackFPP
                         CodeAssistant.instance.Close();
                     break;
 
+                case Result.EndLevel:
+                    OnSceneCompleted();
+                    break;
+
                 case Result.VoiceOver:
                     yield return new WaitForSeconds(seq.waitBeforeVO);
                     VoiceLogManager.instance.QueueVO(seq.VOSoundId, false, false);
