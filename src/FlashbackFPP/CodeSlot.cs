@@ -62,7 +62,7 @@ namespace FlashbackFPP
 
 			// Colours are reset while the block is still set, since SetColorsActivated does
 			// nothing without one.
-			SetColorsActivated(false);
+			StopAnimation();
 			if (occupyingBlock != null)
 			{
 				occupyingBlock.Slot = null;
