@@ -22,7 +22,10 @@ namespace FlashbackFPP
 
         private void Start()
         {
-            CheckForNewSubtitles();
+            if (VoiceLogManager.instance != null)
+            {
+                CheckForNewSubtitles();
+            }
             SetCommentaryPanelPositions(true);
         }
 
@@ -92,13 +95,14 @@ namespace FlashbackFPP
         /// </summary>
         private void SetCommentaryPanelPositions(bool immediate = false)
         {
-            float commentaryTarget = VoiceLogManager.instance.IsPlaying ? COMMENTARY_PANEL_ON_X : COMMENTARY_PANEL_OFF_X;
+            bool isPlaying = VoiceLogManager.instance != null && VoiceLogManager.instance.IsPlaying;
+            float commentaryTarget = isPlaying ? COMMENTARY_PANEL_ON_X : COMMENTARY_PANEL_OFF_X;
             commentaryUIPanel.LocalPosition = new Vector2(commentaryTarget, commentaryUIPanel.LocalPosition.y);
 
             bool subtitlesExist = currentSubtitleData != null && GameData.FPPData.subtitlesEnabled;
             // Subtitles appear only while a voice-over is playing, data exists and subtitles are
             // enabled.
-            float subtitlesTarget = VoiceLogManager.instance.IsPlaying && subtitlesExist ? SUBTITLES_PANEL_ON_Y : SUBTITLES_PANEL_OFF_Y;
+            float subtitlesTarget = isPlaying && subtitlesExist ? SUBTITLES_PANEL_ON_Y : SUBTITLES_PANEL_OFF_Y;
             subtitlesPanel.LocalPosition = new Vector2(subtitlesPanel.LocalPosition.x, subtitlesTarget);
 
             if (immediate)
