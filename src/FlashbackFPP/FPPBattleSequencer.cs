@@ -25,6 +25,7 @@ namespace FlashbackFPP
 			{
 				CodePuzzleSequencer.instance.TriggerSequence("RevealFinalBlock");
 				yield return new WaitUntil(()=>CodePuzzleSequencer.instance.SequenceIsCompleted("RevealFinalBlock"));
+				finalBlockRevealed = true;
 			}
 		}
 
