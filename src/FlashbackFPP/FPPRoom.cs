@@ -119,9 +119,9 @@ namespace FlashbackFPP
 				PlayVO();
 			}
 
-			// Runs regardless of whether a VO is queued; with no VO the wait on IsPlaying never
-			// ends and the cursor stays off.
-			StartCoroutine(CursorWaitForVO());
+			// Runs only when a VO is configured, since the wait on IsPlaying needs a line to play.
+			if (!string.IsNullOrEmpty(onFoldUpVO))
+				StartCoroutine(CursorWaitForVO());
 		}
 
 		private void PlayVO()
