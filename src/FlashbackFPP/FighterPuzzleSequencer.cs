@@ -141,11 +141,11 @@ namespace FlashbackFPP
             bool p1Won = knockedOutFighter == playerFighter;
 
             // Holding the debug skip key forces the block phase with a win. That outcome matches
-            // the expectation, so the phase advances to WillieTaunt.
+            // the goal, so the phase advances to WillieTaunt.
             if (S6Debug.SkipKeyHeld())
             {
                 phase = Phase.WillieBlock;
-                p1Won = true;
+                p1Won = false;
             }
 
             bool p1Expected = false;
