@@ -48,8 +48,6 @@ namespace FlashbackFPP
 
         public void ShowPuzzleForBlock(CodeBlock block)
         {
-            SetViewingPanel(true);
-
             NodesPuzzle puzzle = GetPuzzleForBlock(block);
             if (puzzle == null)
             {
@@ -64,6 +62,12 @@ namespace FlashbackFPP
             }
             
             // If the block is unpaired and orderedPuzzles is empty, puzzle is still null here.
+            if (puzzle == null)
+            {
+                return;
+            }
+
+            SetViewingPanel(true);
             puzzle.gameObject.SetActive(true);
             puzzle.OnOpen();
 
