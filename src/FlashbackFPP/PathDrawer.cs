@@ -102,9 +102,9 @@ namespace FlashbackFPP
 					node.Clear();
 				}
 
-				// GetChildPaths includes this path, which is skipped to avoid recursing into
-				// itself.
-				foreach (Path clonePath in GetChildPaths())
+				// Each direct child clears its own descendants; the list is copied because
+				// children detach themselves from it while it is walked.
+				foreach (Path clonePath in childPaths.ToList())
 				{
 					if (clonePath != this)
 					{
@@ -168,7 +168,7 @@ namespace FlashbackFPP
 
 		public bool HandleIsConnected(HandleInteractable handle)
 		{
-			return completedPaths.Exists (x => x.handle == handle && x.completed);
+			return completedPaths.Exists (x => x.handle == handle && x.HasCompletedChild());
 		}
 
 		public bool EntityIsConnected(EntityBox entity)
@@ -452,12 +452,13 @@ namespace FlashbackFPP
 				Path rootPath = path;
 				while (rootPath.parentPath != null) rootPath = rootPath.parentPath;
 				
+				List<Path> hierarchy = rootPath.GetChildPaths();
 				rootPath.Clear ();
 
-				foreach (Path childPath in rootPath.GetChildPaths())
+				foreach (Path childPath in hierarchy)
 				{
-					// The hierarchy is gathered after rootPath.Clear, which leaves the root's own
-					// child list in place, so every removed path is also dropped from
+					// The hierarchy is gathered before rootPath.Clear, which detaches the
+					// children, so every removed path is also dropped from
 					// completedPaths.
 					if (completedPaths.Contains (childPath))
 					{
