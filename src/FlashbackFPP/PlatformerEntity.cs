@@ -34,7 +34,9 @@ namespace FlashbackFPP {
 		}
 
 		private void Start() {
-			controller.Controller2D.onPlatformLand += LandedOnPlatform;
+			if (controller != null) {
+				controller.Controller2D.onPlatformLand += LandedOnPlatform;
+			}
 		}
 
 		public override void ProcessInstruction(CodeInstruction instruction) {
