@@ -259,6 +259,7 @@ namespace FlashbackFighter
 					{
 						exposedTimer = 0f;
 						state = State.MovingBack;
+						ChooseNextStrike();
 						CustomAnimator.SafeSetTrigger(anim, "endStrike");
 					}
 					else
