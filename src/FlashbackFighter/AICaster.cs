@@ -47,8 +47,8 @@ namespace FlashbackFighter
 
 		private void WindUp()
 		{
-			// Reset to false every wind-up, so every cast is low.
-			castHighNext = false;
+			// Alternates every wind-up between high and low casts.
+			castHighNext = !castHighNext;
 			anim.SetTrigger(castHighNext ? "windUpHigh" : "windUpLow");
 			CustomCoroutine.WaitThenExecute(1f, new System.Action(CastSpell));
 		}
