@@ -48,6 +48,8 @@ namespace FlashbackFighter
 			closeRange = false;
 			ghostStriking = false;
 			activated = true;
+			SetHidden(true);
+			cursorParticles.gameObject.SetActive(true);
 			SetInputEvents();
 		}
 
