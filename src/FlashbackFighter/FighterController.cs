@@ -362,10 +362,14 @@ namespace FlashbackFighter
             return true;
         }
 
+        private Coroutine hitEffectsRoutine;
         public void HitFlashEffect()
         {
-            StopCoroutine(DoHitEffects());
-            StartCoroutine(DoHitEffects());
+            if (hitEffectsRoutine != null)
+            {
+                StopCoroutine(hitEffectsRoutine);
+            }
+            hitEffectsRoutine = StartCoroutine(DoHitEffects());
         }
 
         /// <summary>
@@ -514,11 +518,12 @@ namespace FlashbackFighter
                 yield return new WaitForSeconds(0.15f);
                 hittable.SetColorDefault();
             }
-            StartCoroutine(DoFaceEmote(CharacterFace.Emotion.Angry));
+            faceEmoteRoutine = StartCoroutine(DoFaceEmote(CharacterFace.Emotion.Angry));
 
             yield break;
         }
 
+        private Coroutine faceEmoteRoutine;
         private IEnumerator DoFaceEmote(CharacterFace.Emotion emotion)
         {
             if (face != null)
@@ -540,6 +545,11 @@ namespace FlashbackFighter
         private Coroutine knockBackRoutine;
         public void KnockBack(float distance)
         {
+            if (isKnockingBack && knockBackRoutine != null)
+            {
+                StopCoroutine(knockBackRoutine);
+                transform.position = new Vector3(transform.position.x, preKnockBackY, transform.position.z);
+            }
             knockBackRoutine = StartCoroutine(DoKnockBack(distance));
         }
 
@@ -551,6 +561,7 @@ namespace FlashbackFighter
             {
                 StopCoroutine(knockBackRoutine);
                 EndKnockback();
+                isKnockingBack = false;
             }
         }
 
@@ -800,8 +811,11 @@ namespace FlashbackFighter
                     // from a crouch.
                     defenseState = DefenseState.None;
                 }
-                StopCoroutine(DoFaceEmote(CharacterFace.Emotion.Angry));
-                StartCoroutine(DoFaceEmote(CharacterFace.Emotion.Quiet));
+                if (faceEmoteRoutine != null)
+                {
+                    StopCoroutine(faceEmoteRoutine);
+                }
+                faceEmoteRoutine = StartCoroutine(DoFaceEmote(CharacterFace.Emotion.Quiet));
                 StartCoroutine(LockInput(0.25f));
                 // Holds back this fighter's own hit reaction for 0.3s, slightly longer than the
                 // input lock, so being hit does not cut the strike animation.
