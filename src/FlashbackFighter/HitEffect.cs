@@ -55,7 +55,7 @@ namespace FlashbackFighter
       {
         // Flipping negates only the x scale, which mirrors the effect horizontally for strikes
         // coming from the other side.
-        obj.transform.localScale = new Vector2(obj.transform.localScale.x * -1, obj.transform.localScale.y);
+        obj.transform.localScale = new Vector3(obj.transform.localScale.x * -1, obj.transform.localScale.y, obj.transform.localScale.z);
       }
       return obj.GetComponent<HitEffect>();
     }
