@@ -62,7 +62,7 @@ namespace FlashbackFighter
         {
             flash.SetColor(Color.white);
             flash.intendedAlpha = 0;
-            irvingAnim.SetBool("standing", true);
+            irvingAnim.SetBool("standing", false);
             SpawnPlayer();
             // NextFighter increments the index, so fighterIndex is expected to start one below the
             // first section to be shown.
