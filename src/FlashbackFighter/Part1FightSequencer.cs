@@ -111,9 +111,8 @@ namespace FlashbackFighter
                 player.FaceEmotion = CharacterFace.Emotion.Angry;
             }
             
-            // This overrides the Angry face set just above, so Angry never remains after this
-            // method.
-            if (OpponentWins > PlayerWins)
+            // Otherwise the face follows which side is ahead in rounds.
+            else if (OpponentWins > PlayerWins)
             {
                 player.FaceEmotion = CharacterFace.Emotion.Quiet;
             }
