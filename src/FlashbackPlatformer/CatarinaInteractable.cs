@@ -47,7 +47,7 @@ namespace FlashbackPlatformer
 
 		private IEnumerator DoInteraction()
 		{
-			PlatformingCameraController.instance.FixHeightForDialogue = false;
+			PlatformingCameraController.instance.FixHeightForDialogue = true;
 
 			PlatformerController.instance.movementLocked = true;
 			PlatformerController.instance.SetFacing(Facing.Right);
