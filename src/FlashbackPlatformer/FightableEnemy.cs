@@ -97,10 +97,10 @@ namespace FlashbackPlatformer
 				}
 
 				// The timer keeps running even on the frame the enemy dies. EndFight clears
-				// thisEnemyFighting so it stops next frame.
+				// thisEnemyFighting, so the time limit is not checked for a fight just won.
 				fightTimer += Time.deltaTime;
 
-				if (fightTimer > fightMaxTime)
+				if (thisEnemyFighting && fightTimer > fightMaxTime)
 				{
 					PlatformerController.instance.Knockback(true);
 					LivesManager.instance.LoseLife();
