@@ -127,8 +127,8 @@ namespace FlashbackPlatformer
                 }
             }
 
-			// Runs on each call while at zero or below, so further hits could start another
-			// game-over coroutine.
+			// Runs on each call while at zero or below; isGameOver keeps further hits from
+			// starting another game-over coroutine.
 			if (numLives <= 0)
 			{
 				// Level 4 shows a message in place of game over. Level 5 does nothing.
@@ -142,7 +142,7 @@ namespace FlashbackPlatformer
 				else if (level5)
 				{
 				}
-				else
+				else if (!isGameOver)
 				{
 					StartCoroutine(DoGameOver());
 					AudioController.Instance.PlaySound(gameOverSound);
