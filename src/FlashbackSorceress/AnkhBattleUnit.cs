@@ -79,10 +79,12 @@ namespace FlashbackSorceress {
 				AudioController.Instance.PlaySound("Sphinx_IncorrectAnswer");
 
 				// If there are multiple bugged ankhs, only have ONE of them hit
-				CustomCoroutine.WaitThenExecute(hittingPlayerForIncorrectGuess ? 1f : 0.5f, () => {
-					HitPlayer();
-				});
-				AnkhBattleUnit.hittingPlayerForIncorrectGuess = true;
+				if (!AnkhBattleUnit.hittingPlayerForIncorrectGuess) {
+					CustomCoroutine.WaitThenExecute(0.5f, () => {
+						HitPlayer();
+					});
+					AnkhBattleUnit.hittingPlayerForIncorrectGuess = true;
+				}
 			} else {
 				AudioController.Instance.PlaySound("Ankh_Pickup");
 			}
