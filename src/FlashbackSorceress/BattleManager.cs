@@ -446,8 +446,8 @@ namespace FlashbackSorceress
 					if ( partyMember.Level > oldLevel )
 					{
 						BattleUI.instance.playerUI.ShowUnit( partyMember );
-						// The unit is matched by display name. partyUnit may be null here, yet the
-						// splash code below reads its position.
+						// The unit is matched by display name. partyUnit may be null here, so the
+						// splash code below checks it first.
 						BattleUnit partyUnit = PlayerUnits.Find( x => x.info.displayedName == partyMember.displayedName );
 						if ( partyUnit != null )
 						{
@@ -497,8 +497,11 @@ namespace FlashbackSorceress
 
 							var selectedTalent = BattleUI.instance.levelUpPanel.SelectedTalent;
 							partyMember.ApplyTalent( selectedTalent );
-							var splash = DamageSplash.CreateSplash( selectedTalent.GetSplashType(), selectedTalent.GetSplashText(), partyUnit.transform.position + Vector3.up * 4, null );
-							splash.transform.localScale = new Vector2( 0.5f, 0.5f );
+							if ( partyUnit != null )
+							{
+								var splash = DamageSplash.CreateSplash( selectedTalent.GetSplashType(), selectedTalent.GetSplashText(), partyUnit.transform.position + Vector3.up * 4, null );
+								splash.transform.localScale = new Vector2( 0.5f, 0.5f );
+							}
 
 							BattleUI.instance.levelUpPanel.Hide();
 							yield return new WaitForSeconds( 0.5f );
@@ -508,14 +511,17 @@ namespace FlashbackSorceress
 							partyMember.LevelUp();
 
 							// The +25 shown is fixed display text and is not read from LevelUp.
-							var splash = DamageSplash.CreateSplash( SplashType.Heal, Localization.LocalizeText( "MAX HEALTH" ) + " \n+" + 25, partyUnit.transform.position + Vector3.up * 2.5f );
-							splash.transform.localScale = new Vector2( 0.5f, 0.5f );
-							if ( partyMember.maxMana > 0 && !partyMember.usesAmmo )
+							if ( partyUnit != null )
 							{
-								yield return new WaitForSeconds( 0.5f );
-
-								splash = DamageSplash.CreateSplash( SplashType.Mana, Localization.LocalizeText( "MAX MANA" ) + " \n+" + 25, partyUnit.transform.position + Vector3.up * 2.5f );
+								var splash = DamageSplash.CreateSplash( SplashType.Heal, Localization.LocalizeText( "MAX HEALTH" ) + " \n+" + 25, partyUnit.transform.position + Vector3.up * 2.5f );
 								splash.transform.localScale = new Vector2( 0.5f, 0.5f );
+								if ( partyMember.maxMana > 0 && !partyMember.usesAmmo )
+								{
+									yield return new WaitForSeconds( 0.5f );
+
+									splash = DamageSplash.CreateSplash( SplashType.Mana, Localization.LocalizeText( "MAX MANA" ) + " \n+" + 25, partyUnit.transform.position + Vector3.up * 2.5f );
+									splash.transform.localScale = new Vector2( 0.5f, 0.5f );
+								}
 							}
 
 							battleTextDisplayer.ShowMessage( "[t:0.02]" + string.Format( Localization.LocalizeText( "{0} is now[c:G] Level {1}" ), Localization.LocalizeText( partyMember.displayedName ), partyMember.Level ) + "![w:0.4]", true );
