@@ -42,7 +42,7 @@ public class BattleMoveAnimation : MonoBehaviour {
 			var anim = SpawnAnim(moveData, targets, callback);
 
 			//make more copies if there are more targets
-			if (anim.variablePosition && targets.Count > 1) {
+			if (anim != null && anim.variablePosition && targets.Count > 1) {
 				var newTargets = new List<BattleUnit>(targets);
 				for (int i = 1; i < targets.Count; i++) {
 					newTargets.RemoveAt(0);
