@@ -140,28 +140,28 @@ public class BattleMoveData : ScriptableObject {
 
 	public BattleMoveData Copy() {
 		// The copy leaves out the sound fields, variance and gainFocus, which keep their defaults.
-		return new BattleMoveData {
-			displayedName = displayedName,
-			description = description,
-			animationPrefab = animationPrefab,
-			castAnimation = castAnimation,
-			type = type,
-			targets = targets,
-			damage = damage,
-			healing = healing,
-			manaCost = manaCost,
-			manaGain = manaGain,
-			damageBuff = damageBuff,
-			critBuff = critBuff,
-			cannotCrit = cannotCrit,
-			vorpal = vorpal
-		};
+		BattleMoveData copy = CreateInstance<BattleMoveData>();
+		copy.displayedName = displayedName;
+		copy.description = description;
+		copy.animationPrefab = animationPrefab;
+		copy.castAnimation = castAnimation;
+		copy.type = type;
+		copy.targets = targets;
+		copy.damage = damage;
+		copy.healing = healing;
+		copy.manaCost = manaCost;
+		copy.manaGain = manaGain;
+		copy.damageBuff = damageBuff;
+		copy.critBuff = critBuff;
+		copy.cannotCrit = cannotCrit;
+		copy.vorpal = vorpal;
+		return copy;
 	}
 
 	private string GetStatString(int baseStat) {
 		if (variance > 0) {
-			// With variance, a value of 5 and variance 2 shows as "between 5 and 7".
-			return string.Format(Localization.LocalizeText("between {0} and {1}"), baseStat.ToString(), (baseStat + variance).ToString());
+			// With variance, a value of 5 and variance 2 shows as "between 5 and 6".
+			return string.Format(Localization.LocalizeText("between {0} and {1}"), baseStat.ToString(), (baseStat + variance - 1).ToString());
 		}
 		else {
 			return baseStat.ToString();
