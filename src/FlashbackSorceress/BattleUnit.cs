@@ -92,9 +92,9 @@ namespace FlashbackSorceress {
 			if (healing >= 0) {
 				int enchantedHealing = healing;
 				if (IsFriendly && GameData.SorceressData.HasEnchantmentOfType(EnchantmentType.ExtraHealing)) {
-					// The magnitude is cut to an int before multiplying, so a magnitude of 1.5
-					// heals like 1.
-					enchantedHealing *= (int)GameData.SorceressData.GetEnchantmentMagnitude(EnchantmentType.ExtraHealing);
+					// The magnitude is applied as a fraction and the result rounded, so a magnitude
+					// of 1.5 heals half as much again.
+					enchantedHealing = Mathf.RoundToInt(enchantedHealing * GameData.SorceressData.GetEnchantmentMagnitude(EnchantmentType.ExtraHealing));
 					BattleUI.instance.ActivateEnchantment(EnchantmentType.ExtraHealing);
 				}
 				// Example: 10 healing with a multiplier of 1.25 rounds to 13.
