@@ -59,8 +59,11 @@ namespace FlashbackSorceress
 			{
 				orbs[2].SaveEnabled();
 				AudioController.Instance.PlaySound("Orb_FinalPickup3");
-				// Set only when orb 3 is placed. If orb 3 is placed before the others, this flag
-				// is set while other orbs are still missing.
+			}
+
+			// Set once all three orbs are placed, whatever the order they were placed in.
+			if (orbs[0].GetState().active && orbs[1].GetState().active && orbs[2].GetState().active)
+			{
 				GameData.SorceressData.AddFlag("AllOrbsPlaced");
 			}
 
