@@ -291,6 +291,7 @@ namespace FlashbackSorceress
                     {
                         lazarus.SpeakMessage("I can still use my moves while you're fighting!");
                         progress++;
+                        timer = 0;
                     }
                     if (timer > 11 && progress >= 3)
                     {
