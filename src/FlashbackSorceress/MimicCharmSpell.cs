@@ -19,7 +19,7 @@ public class MimicCharmSpell : BattleMoveAnimation {
 		for (int i = 0; i < newMoves.Count; i++) {
 			var oldMoves = currentUnit.Moves;
 			if (i < oldMoves.Count) {
-				currentUnit.RemoveMove(oldMoves[i]);
+				currentUnit.RemoveMove(oldMoves[0]);
 				// Copies keep the caster from sharing the enemy's move asset.
 				currentUnit.AddMove(newMoves[i].Copy());
 				currentUnit.MimickedMoveNames.Add(newMoves[i].displayedName);
