@@ -36,6 +36,7 @@ namespace FlashbackSorceress
 
         bool encounterTriggered;
         string originalActorId;
+        string flagModifiedActorId;
 
         void Start() 
         {
@@ -46,6 +47,7 @@ namespace FlashbackSorceress
             // Flag modifiers apply once at start; sidequest modifiers apply again on every
             // conversation.
             ApplyProgressFlagModifier();
+            flagModifiedActorId = overworldDialogue.GetActorId();
         }
 
         public override CursorType GetInteractionType()
@@ -117,6 +119,7 @@ namespace FlashbackSorceress
             if (sidequestModifiers != null && sidequestModifiers.Count > 0)
             {
                 var overworldDialogue = npcSpeaker as OverworldDialogue;
+                overworldDialogue.SetActorId(flagModifiedActorId);
                 foreach(var modifier in sidequestModifiers) 
                 {
                     if (GameData.GetSideQuestState(modifier.sidequestId).intVal == modifier.sidequestProgress)
