@@ -163,7 +163,10 @@ namespace FlashbackSorceress
 			switch (questionNumber)
 			{
 				case 3:
-					chatterRoutine = StartCoroutine(TwitchChatterSequence());
+					if (chatterRoutine == null)
+					{
+						chatterRoutine = StartCoroutine(TwitchChatterSequence());
+					}
 					break;
 			}
 		}
