@@ -100,7 +100,7 @@ namespace FlashbackSpacemarine
 				// lead direction.
 				bool offscreen = !SpacemarineCameraController.instance.PointIsWithinFrame(transform.position, 0f);
 				Vector2 direction = (leadPlayerTarget - (Vector2)transform.position).normalized;
-				bool posX = direction.x > direction.y;
+				bool posX = Mathf.Abs(direction.x) > Mathf.Abs(direction.y);
 				bool pastLead = !CustomMath.PassedTargetPoint(Player.instance.transform.position, direction, transform.position, !posX, posX);
 				stopForLead = offscreen && pastLead;
 			}
