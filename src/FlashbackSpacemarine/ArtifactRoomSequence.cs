@@ -451,12 +451,12 @@ namespace FlashbackSpacemarine
                 yield return new WaitWhile(() => SpacemarineDialogueHandler.Instance.interactionOccurring);
             }
 
-            foreach (var artifact in phase.miscArtifacts)
+            for (int i = 0; i < phase.miscArtifacts.Count; i++)
             {
-                // IndexOf returns the first match, so a sprite listed twice always gets the
-                // dialogue of its first occurrence.
-                string crateDialogue = phase.miscCrateDialogue[phase.miscArtifacts.IndexOf(artifact)];
-                yield return StartCoroutine(SlideMiscCrate(artifact, crateDialogue));
+                // Each artifact gets the dialogue at its own index, so a sprite listed twice
+                // shows each of its entries.
+                string crateDialogue = phase.miscCrateDialogue[i];
+                yield return StartCoroutine(SlideMiscCrate(phase.miscArtifacts[i], crateDialogue));
             }
 
             phase.SlideInCrate();
