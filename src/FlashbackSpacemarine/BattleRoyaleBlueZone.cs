@@ -30,6 +30,7 @@ namespace FlashbackSpacemarine
 		/// </summary>
 		private Vector2 nextPosition = new Vector2(float.MinValue, float.MinValue);
 		private float coverProgression;
+		private Coroutine progressRoutine;
 		private float damageTimer;
 		private float damageAmount = 0.5f;
 		private const float DAMAGE_FREQUENCY = 0.5f;
@@ -56,7 +57,8 @@ namespace FlashbackSpacemarine
 
 		public void ProgressTo(float normalizedProgression, float seconds)
 		{
-			StartCoroutine(DoProgressTo(normalizedProgression, seconds));
+			if (progressRoutine != null) StopCoroutine(progressRoutine);
+			progressRoutine = StartCoroutine(DoProgressTo(normalizedProgression, seconds));
 		}
 
 		void SetArrowsShown(bool shown)
