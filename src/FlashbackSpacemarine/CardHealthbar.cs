@@ -58,9 +58,8 @@ namespace FlashbackSpacemarine
             {
                 GameObject newCard = Instantiate(cardObj);
                 newCard.transform.SetParent(transform);
-                // X uses the template's world position but Y its local position, so spacing is
-                // exact only when these match.
-                newCard.transform.localPosition = new Vector2(cardObj.transform.position.x + (i * cardSpacing), cardObj.transform.localPosition.y);
+                // X and Y both use the template's local position, so cards are spaced from the template.
+                newCard.transform.localPosition = new Vector2(cardObj.transform.localPosition.x + (i * cardSpacing), cardObj.transform.localPosition.y);
                 cards.Add(newCard.transform);
             }
         }
