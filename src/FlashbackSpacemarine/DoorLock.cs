@@ -67,9 +67,7 @@ namespace FlashbackSpacemarine
 
         public override void ApplyStateData(SceneState.SceneObjectState state)
         {
-            locked = state.boolVal;
-
-            SetLocked(locked);
+            SetLocked(state.boolVal);
         }
 
         public override void OnProjectileHit(RayProjectile projectile)
@@ -84,8 +82,7 @@ namespace FlashbackSpacemarine
 
         public void SetLocked(bool locked)
         {
-            // Compares the current state, so once unlocked it ignores every call, including the
-            // restore from saved state.
+            // Compares the current state, so once unlocked it ignores every later call.
             if (!this.locked && cannotRelock)
             {
                 return;
