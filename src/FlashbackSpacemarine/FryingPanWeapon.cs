@@ -33,7 +33,7 @@ namespace FlashbackSpacemarine
         {
             // The pan may have been disabled or destroyed during the delay, so the delayed hit is
             // skipped.
-            if (gameObject == null || !gameObject.activeInHierarchy)
+            if (this == null || !gameObject.activeInHierarchy)
             {
                 return;
             }
