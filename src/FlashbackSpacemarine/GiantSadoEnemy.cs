@@ -194,6 +194,8 @@ namespace FlashbackSpacemarine
             // Undoes everything the hands attack may have left active, since that coroutine was
             // stopped midway.
             leftArm.ClosingIn = rightArm.ClosingIn = false;
+            leftArm.SetDeathColliderActive(false);
+            rightArm.SetDeathColliderActive(false);
             rotateArms = false;
             Player.instance.Humanoid.UnFreezeMovement();
             rootEffect.SetActive(false);
