@@ -134,7 +134,7 @@ namespace FlashbackSpacemarine
             OnHit(damage, Vector2.zero, ShooterType.Enemy);
 
             // Blood.
-			TryPlayBlood(position);
+			TryPlayBlood((Vector2)transform.position - position);
 		}
 
         /// <summary>
