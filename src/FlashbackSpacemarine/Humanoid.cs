@@ -302,6 +302,10 @@ namespace FlashbackSpacemarine {
 			if (EquippedWeapon != null && HolsteredWeapon == null) {
 				HolsteredWeapon = EquippedWeapon;
 
+				if (HolsteredWeapon.GetComponent<UselessWeapon>()) {
+					weaponIdle = false;
+				}
+
 				HolsteredWeapon.Holster();
 
 				HolsteredWeapon.transform.SetParent(_torso);
