@@ -64,7 +64,7 @@ namespace FlashbackSpacemarine {
 			if (!IsJumping) {
 				// Starting a jump while overlapping a death collider kills the player instead of
 				// jumping.
-				if (JumpObstacleColliders.instance.IsOverlappingDeathCollider(this.GetComponent<BoxCollider2D>())) {
+				if (JumpObstacleColliders.instance != null && JumpObstacleColliders.instance.IsOverlappingDeathCollider(this.GetComponent<BoxCollider2D>())) {
 					SceneStateManager.instance.OnPlayerDeath();
 					return;
 				}
