@@ -112,7 +112,7 @@ namespace FlashbackSpacemarine
                 fadingAudio = false;
 
                 // Set clip.
-                if (shieldAudio.clip != clip)
+                if (shieldAudio.clip != clip || clip == damagedSound)
                 {
                     shieldAudio.clip = clip;
                     shieldAudio.Play();
