@@ -15,6 +15,8 @@ namespace FlashbackSpacemarine
         /// </summary>
         private bool isClosed = true;
 
+        private int transmissionCount;
+
         public DialogueSpeaker CurrentSpeaker => currentSpeaker;
         public bool Open => !isClosed;
 
@@ -86,6 +88,7 @@ namespace FlashbackSpacemarine
 
         IEnumerator DoTransmission(DialogueSpeaker speaker, string message, bool closeAfter)
         {
+            int transmissionId = ++transmissionCount;
             speaker.isSpeaking = true;
             SetOpen();
             yield return new WaitForSeconds(0.2f);
@@ -94,7 +97,7 @@ namespace FlashbackSpacemarine
             yield return new WaitUntil(() => !speaker.isSpeaking);
             yield return new WaitForSeconds(0.75f);
             // Skips closing if the panel was already closed or reopened for a follow-up line.
-            if (!isClosed && closeAfter)
+            if (!isClosed && closeAfter && transmissionId == transmissionCount)
             {
                 GetComponentInChildren<TransmissionPortrait>().ClearTarget();
                 Close();
