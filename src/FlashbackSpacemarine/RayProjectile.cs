@@ -290,9 +290,9 @@ namespace FlashbackSpacemarine
             if (_alive)
             {
                 transform.position = transform.position + (_velocity * Time.deltaTime);
-                // The look-ahead length uses the fixed timestep, not the frame delta, so on long
-                // frames the bullet can move farther than it checked.
-                RayCast(_velocity.magnitude * Time.fixedDeltaTime);
+                // The look-ahead covers at least the frame delta, so on long frames the bullet does
+                // not move farther than it checked.
+                RayCast(_velocity.magnitude * Mathf.Max(Time.deltaTime, Time.fixedDeltaTime));
             }
         }
     }
