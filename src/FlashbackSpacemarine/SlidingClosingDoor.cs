@@ -6,7 +6,7 @@ namespace FlashbackSpacemarine
     {
         public void SetOpen(bool open)
         {
-            var anims = GetComponentsInChildren<Animation>();
+            var anims = GetComponentsInChildren<Animation>(true);
             foreach (var a in anims)
             {
                 // Open hides the door objects; rewinding them means that when Close reactivates
