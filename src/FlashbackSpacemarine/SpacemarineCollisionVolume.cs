@@ -12,6 +12,8 @@ namespace FlashbackSpacemarine
     {
         protected List<Humanoid> occupants = new List<Humanoid>();
 
+        private Dictionary<Humanoid, int> colliderCounts = new Dictionary<Humanoid, int>();
+
         protected bool IsVacant()
         {
             // Destroyed humanoids never raise a trigger exit, so they are pruned here before
@@ -29,6 +31,9 @@ namespace FlashbackSpacemarine
             {
                 // Guards against duplicates when one humanoid has several colliders entering,
                 // though the hook still runs each time.
+                int entered;
+                colliderCounts.TryGetValue(player, out entered);
+                colliderCounts[player] = entered + 1;
                 if (!occupants.Contains(player))
                 {
                     occupants.Add(player);
@@ -46,7 +51,18 @@ namespace FlashbackSpacemarine
             {
                 if (occupants.Contains(player))
                 {
-                    occupants.Remove(player);
+                    int remaining;
+                    colliderCounts.TryGetValue(player, out remaining);
+
+                    if (remaining <= 1)
+                    {
+                        colliderCounts.Remove(player);
+                        occupants.Remove(player);
+                    }
+                    else
+                    {
+                        colliderCounts[player] = remaining - 1;
+                    }
                 }
 
                 OnCollisionEnd(player);
