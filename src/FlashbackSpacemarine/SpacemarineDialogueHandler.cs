@@ -89,9 +89,12 @@ namespace FlashbackSpacemarine
             if (!concurrentEvents.ContainsKey(positions))
             {
                 DialogueEvent e = EventManager.GetEventById(id);
-                eventUsingTransmissions = true;
                 if (e != null)
                 {
+                    if (!interactionOccurring)
+                    {
+                        eventUsingTransmissions = true;
+                    }
                     Coroutine co = StartCoroutine(ConcurrentEvent(e, positions, loop));
                     concurrentEvents.Add(positions, co);
                 }
