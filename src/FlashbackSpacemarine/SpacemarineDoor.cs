@@ -104,10 +104,10 @@ namespace FlashbackSpacemarine
         {
             // See if door is horizontal.
             bool horizontal = false;
-            // eulerAngles.z is reported in 0 to 360, so the negative range never matches; a door
-            // at 270 degrees is treated as vertical.
+            // eulerAngles.z is reported in 0 to 360, so the second range is given as 225 to 315
+            // rather than as negative angles.
             if ((transform.eulerAngles.z > 45 && transform.eulerAngles.z < 135) ||
-                (transform.eulerAngles.z < -45 && transform.eulerAngles.z > -135))
+                (transform.eulerAngles.z > 225 && transform.eulerAngles.z < 315))
             {
                 horizontal = true;
             }
