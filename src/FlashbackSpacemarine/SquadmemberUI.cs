@@ -220,7 +220,7 @@ namespace FlashbackSpacemarine
                 int bulletsMissing = target.EquippedWeapon.ClipSize - target.EquippedWeapon.LoadedAmmo;
                 for (int i = 0; i < bullets.Count; i++)
                 {
-                    bullets[i].color = (i < bulletsMissing) ? Color.white : spentAmmoColor;
+                    bullets[i].color = (i < bulletsMissing) ? spentAmmoColor : Color.white;
                     bullets[i].material = (i < bulletsMissing) ? spentMaterial : defaultMaterial;
                 }
 
