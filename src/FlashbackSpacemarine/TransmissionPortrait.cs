@@ -11,6 +11,7 @@ namespace FlashbackSpacemarine
         [SerializeField] SpriteRenderer gunflare;
 
         Humanoid humanoid;
+        bool started;
 
         /// <summary>
         /// Only subscribes if a target was set before Start; targets set later are not subscribed
@@ -18,6 +19,7 @@ namespace FlashbackSpacemarine
         /// </summary>
         void Start()
         {
+            started = true;
             if (humanoid != null)
             {
                 humanoid.WeaponFired += OnShotFired;
@@ -35,7 +37,15 @@ namespace FlashbackSpacemarine
 
         public void SetHumanoidTarget(Humanoid target)
         {
+            if (started && humanoid != null)
+            {
+                humanoid.WeaponFired -= OnShotFired;
+            }
             humanoid = target;
+            if (started && humanoid != null)
+            {
+                humanoid.WeaponFired += OnShotFired;
+            }
         }
 
         //Ensure we unsubscribe from events when deactivating
