@@ -86,6 +86,8 @@ namespace FlashbackSpacemarine
 		protected Animator _handPosAnim;
 		private WaitForSeconds _ignoreHitWait;
 		protected float _lastUnequipTime;
+		private Coroutine _muzzleFlashRoutine;
+		private Coroutine _particlesRoutine;
 
 		[SerializeField]
 		private string reloadSoundId;
@@ -291,9 +293,9 @@ namespace FlashbackSpacemarine
 				}
 
 				CarryOffset = ShotCarryOffset;
-				// With two shots and one round left the second shot drives _loadedAmmo below zero;
-				// Reload's FullClip check and CompleteReload still refill to ClipSize.
-				for (int i = 0; i < shotNum; i++)
+				// With two shots and one round left only the first shot fires, so _loadedAmmo
+				// never drops below zero.
+				for (int i = 0; i < shotNum && _loadedAmmo > 0; i++)
 				{
 					Vector2 trajectory = Vector3.zero;
 					for (int j = 0; j < ShotsPerRound; j++)
@@ -320,14 +322,15 @@ namespace FlashbackSpacemarine
 
 					if (muzzleFlash != null)
 					{
-						// StopCoroutine with a new enumerator does not stop the one already
-						// running, so an earlier flash can still switch the flash off early.
-						StopCoroutine(DoMuzzleFlash());
-						StartCoroutine(DoMuzzleFlash());
+						// The running flash is stopped so it cannot switch the new flash off early.
+						if (_muzzleFlashRoutine != null)
+							StopCoroutine(_muzzleFlashRoutine);
+						_muzzleFlashRoutine = StartCoroutine(DoMuzzleFlash());
 					}
 
-					StopCoroutine(DoParticles());
-					StartCoroutine(DoParticles());
+					if (_particlesRoutine != null)
+						StopCoroutine(_particlesRoutine);
+					_particlesRoutine = StartCoroutine(DoParticles());
 
 					if (barrelHeat != null)
 					{
