@@ -375,9 +375,9 @@ namespace FlashbackSurvivor
             foreach (string txt in textLines)
             {
                 string addedTxt = txt;
-                // Lines over 30 chars keep only the first 29.
+                // Lines over 30 chars keep only the first 30.
                 if (addedTxt.Length > 30) // limit each line to 30 characters
-                    addedTxt = addedTxt.Substring(0, 29);
+                    addedTxt = addedTxt.Substring(0, 30);
                 
                 text.text += "> " + addedTxt + "\n";
             }
