@@ -55,6 +55,7 @@ namespace FlashbackSurvivor
 
 			// The callback fires at once, while the animation trigger waits half a second.
 			state = State.WaitingOnMoveOrder;
+			mindControlling = false;
 			CustomCoroutine.WaitThenExecute(0.5f, MindControlAnim);
 			mindControlCallback();
 		}
