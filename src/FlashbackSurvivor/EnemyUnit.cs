@@ -149,6 +149,7 @@ namespace FlashbackSurvivor
             bool hasAdjacent = false;
             foreach (Unit unit in GridManager.instance.GetAdjacentUnitsToSpace(currentSpace)) {
                 if (unit is EnemyUnit && (unit as EnemyUnit).CanChain(chainedUnits)) {
+                    chainedUnits.Add(unit);
                     StartCoroutine(DoChainEffect(this, unit));
                     // Each neighbour's hit lands after 0.25s and spreads outward from there, so a
                     // chain ripples with one step per delay.
