@@ -69,9 +69,12 @@ namespace FlashbackSurvivor
 						path.Add(parent);
 						parent = parent.parent;
 					}
-					// The parent walk already reaches root, whose parent is null, so root ends up
-					// listed twice; callers such as PathHasEvent see it twice.
-					path.Add(root);
+					// The parent walk already reaches root, whose parent is null, so root is only
+					// added when the walk did not end on it.
+					if (path[path.Count - 1] != root)
+					{
+						path.Add(root);
+					}
 					path.Reverse();
 					return path;
 				}
