@@ -7,11 +7,11 @@ namespace FlashbackSurvivor
 	{
 		public override void TakeHit(Unit attacker, int damage, int pushback)
 		{
-			// The gory death only plays when this is the last enemy and the hit is lethal by more
-			// than the remaining health.
+			// The gory death only plays when this is the last enemy and the hit is lethal, that is
+			// at least the remaining health.
 			if (UnitManager.instance.enemyTeam.Count <= 1)
 			{
-				if (damage > stats.currentHealth && attacker != null)
+				if (damage >= stats.currentHealth && attacker != null)
 				{
 					GoryDeath(attacker);
 				}
