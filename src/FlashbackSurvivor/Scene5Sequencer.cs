@@ -124,6 +124,7 @@ namespace FlashbackSurvivor
 					// The half-second wait can outlast Danny, so he is checked again before
 					// continuing.
 					if (danny == null || danny.IsDead) {
+						UnitManager.instance.Paused = false;
 						yield break;
 					}
 
