@@ -66,6 +66,7 @@ namespace FlashbackSurvivor
         {
             // Cancels any count or flash in progress so the new count starts from the saved total.
             StopAllCoroutines();
+            SetColor(originalColor);
             var startAmount = GameData.SurvivorData.scrap;
             StartCoroutine(ShowScrapSequence(startAmount, startAmount + amount));
             StartCoroutine(FlashIcon());
@@ -73,10 +74,13 @@ namespace FlashbackSurvivor
             GameData.SurvivorData.scrap += amount; 
         }
 
+        private Coroutine flashRedRoutine;
+
         public void FlashRed()
         {
-            StopCoroutine(DoFlashRed());
-            StartCoroutine(DoFlashRed());
+            if (flashRedRoutine != null)
+                StopCoroutine(flashRedRoutine);
+            flashRedRoutine = StartCoroutine(DoFlashRed());
         }
 
         private void DisplayAmount(int amount)
@@ -92,7 +96,7 @@ namespace FlashbackSurvivor
             yield return new WaitForSeconds(1);
 
             // Spreads the count over SCROLL_TIME: a gain of 50 waits 0.03 seconds per step.
-            var waitTime = SCROLL_TIME/Mathf.Abs(startAmount - endAmount);
+            var waitTime = SCROLL_TIME/Mathf.Max(1, Mathf.Abs(startAmount - endAmount));
             if (endAmount > startAmount)
             {
                 // Both ends are shown: counting from 100 to 150 displays 51 values.
