@@ -123,7 +123,7 @@ namespace FlashbackSurvivor
             if(!focusTarget){
                 // During a reversal the camera stays under player control instead of tracking the
                 // enemy.
-                if(UnitManager.instance.IsEnemyTurn && UnitManager.instance.activeEnemy != null && !TurnTracker.instance.Reversing){
+                if(UnitManager.instance && UnitManager.instance.IsEnemyTurn && UnitManager.instance.activeEnemy != null && !TurnTracker.instance.Reversing){
                     Vector2 enemyPos = UnitManager.instance.activeEnemy.GetCameraFocusPoint();
                     intendedPosition = enemyPos;
                 }
