@@ -313,7 +313,7 @@ namespace FlashbackSurvivor
             // still present and not drone-possessed.
             if (!string.IsNullOrEmpty(lastKilledUnitID))
             {
-                Unit victim = UnitManager.instance.AllUnits.Find(x => x.gameObject.name == lastKilledUnitID);
+                Unit victim = UnitManager.instance.AllUnits.Find(x => x != null && x.gameObject.name == lastKilledUnitID);
                 if (victim == null || victim.stats.HasStatusEffect(StatusEffect.DronePossessed)) // Can't talk
                 {
                     return;
