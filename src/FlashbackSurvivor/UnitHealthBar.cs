@@ -96,9 +96,9 @@ namespace FlashbackSurvivor {
 				// the pointer.
 				transform.localPosition = (Vector2) pointer.transform.localPosition + Vector2.down * 0.75f;
 			} else {
-				// Without a pointer this takes the unit's world position as a local offset under
-				// the unit.
-				transform.localPosition = (Vector2) unit.transform.position + Vector2.up * 1f;
+				// Without a pointer this sits one unit above the unit's origin, as a local offset
+				// under the unit.
+				transform.localPosition = Vector2.up * 1f;
 			}
 
 			previousHealth = assignedUnit.stats.currentHealth;
