@@ -150,7 +150,7 @@ namespace FlashbackSurvivor
         /// </summary>
         public override bool TakeInitiative()
         {
-            return queueNewSpawn && phaseIndex == 0 || !queueNewSpawn && phaseIndex == 3;
+            return queueNewSpawn && phaseIndex == 0 || queueNewSpawn && phaseIndex == 3;
         }
 
         public override Vector2 GetCameraFocusPoint()
@@ -486,10 +486,16 @@ namespace FlashbackSurvivor
                     GridSpace spawnSpace = GridManager.instance.grid[(int)add.coords.x, (int)add.coords.y];
 
                     // If the listed cell is taken, the first free cell within one step in a cross
-                    // is used instead; the result can be null when all are full.
+                    // is used instead; when all are full the add is dropped.
                     if(spawnSpace.occupyingUnit != null)
                     {
                         spawnSpace = GridManager.instance.GetSpacesInCross(spawnSpace, 1).Find(x => x.occupyingUnit == null);
+                    }
+
+                    if (spawnSpace == null)
+                    {
+                        Destroy(spawnedAdd.gameObject);
+                        continue;
                     }
 
                     UnitManager.instance.enemyTeam.Add(spawnedAdd);
