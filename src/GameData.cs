@@ -293,13 +293,22 @@ public class GameData
     /// <returns></returns>
     public static bool ProgressFlagMet(string progressFlag)
     {
-        MainProgressFlag flag = GetFlag(progressFlag);
+        MainProgressFlag flag;
+        try
+        {
+            flag = (MainProgressFlag)Enum.Parse(typeof(MainProgressFlag), progressFlag);
+        }
+        catch (System.Exception e)
+        {
+            Debug.Log("GameData: FLAG NOT FOUND");
+            Debug.Log(e.ToString());
+            return false;
+        }
         return ProgressFlagMet(flag);
     }
 
     /// <summary>
-    /// An unknown name logs and falls back to GameStarted, so a typo reads as met on any started
-    /// game.
+    /// An unknown name logs and falls back to GameStarted.
     /// </summary>
     static MainProgressFlag GetFlag(string progressFlag)
     {
