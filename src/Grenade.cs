@@ -12,7 +12,7 @@ public class Grenade : MonoBehaviour
     private Rigidbody2D _rigidbody2D;
 
     private bool _alive = false;
-    private float _explodeTime = 0;
+    private float _explodeTime = float.MaxValue;
 
     /// <summary>
     /// Held grenades draw on the character layer and thrown ones on the ground layer at a very high
@@ -98,9 +98,8 @@ public class Grenade : MonoBehaviour
     {
         if (InGameOptions.Paused) return;
 
-        // Because _explodeTime is the current time, this condition already holds in the same
-        // frame, so the grenade is destroyed right after exploding.
-        if (!_alive && Time.time + 1 > _explodeTime)
+        // The grenade is destroyed one second after exploding.
+        if (!_alive && Time.time > _explodeTime + 1)
         {
             Destroy(gameObject);
         }
