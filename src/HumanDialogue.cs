@@ -338,8 +338,11 @@ public class HumanDialogue : DialogueSpeaker
 
     private void OnImageDisplayed(string image)
     {
-        // Unlike the other handlers, this one has no null check on mouth.
-        mouth.OpenMouth();
+        // Like the other handlers, this one checks for a mouth first.
+        if (mouth != null)
+        {
+            mouth.OpenMouth();
+        }
     }
 
     private void OnEmotionChanged(CharacterFace.Emotion emotion)
