@@ -54,7 +54,7 @@ public class IntroSequencer : MonoBehaviour
 
     private void Update()
     {
-        if (InGameOptions.Paused)
+        if (InGameOptions.Paused || !isIntro)
             return;
         // Volume falls linearly with the barkeep's distance from the phone: 1 at 0 units, 0.5 at
         // 4.5 units, and zero or below from 9 units on.
