@@ -185,8 +185,9 @@ public class Localization {
 
     private static bool TranslationIsEmptyOrTheSame(TranslatedText text)
     {
-        string translation = text.translation[CurrentLanguage];
-        return string.IsNullOrEmpty(translation) || text.translation[Language.English] == text.translation[CurrentLanguage];
+        string translation;
+        text.translation.TryGetValue(CurrentLanguage, out translation);
+        return string.IsNullOrEmpty(translation) || text.translation[Language.English] == translation;
     }
 
     private static bool LocalizationExactlyMatchesText(TranslatedText translation, string englishText)
