@@ -21,7 +21,9 @@ public class LocalizationUtils {
             {
                 // maxLength is smaller than the translation's length here, which the Substring
                 // calls need.
-                int index = GetOverflowBreakIndex(localized, GetLongestLineLength(original));
+                int lineStart = GetLongestLineStart(localized);
+                string longestLine = localized.Substring(lineStart, GetLongestLineLength(localized));
+                int index = lineStart + GetOverflowBreakIndex(longestLine, GetLongestLineLength(original));
                 string wrapped = localized.Insert(index, "\n");
                 return wrapped;
             }
@@ -43,6 +45,25 @@ public class LocalizationUtils {
         }
 
         return longest;
+    }
+
+    private static int GetLongestLineStart(string text)
+    {
+        string[] lines = text.Split("\n"[0]);
+        int longest = 0;
+        int longestStart = 0;
+        int start = 0;
+        for (int l = 0; l < lines.Length; ++l)
+        {
+            if (lines[l].Length > longest)
+            {
+                longest = lines[l].Length;
+                longestStart = start;
+            }
+            start += lines[l].Length + 1;
+        }
+
+        return longestStart;
     }
 
     /// <summary>
