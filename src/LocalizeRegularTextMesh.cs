@@ -31,6 +31,7 @@ public class LocalizeRegularTextMesh : MonoBehaviour {
     private const float CHARACTERSIZE_ADJUST_FACTOR = 0.94f;
     private string originalText;
     private string localizedText;
+    private string sourceText;
 
     private void Awake()
     {
@@ -84,13 +85,16 @@ public class LocalizeRegularTextMesh : MonoBehaviour {
                 }
                 GetComponent<TextMesh>().text = combinedText;
             }
-            else
+            else if (compound == null || compound.Count == 0)
             {
                 // Remove any excluded strings from the text component
-                originalText = GetComponent<TextMesh>().text;
-                // The text read here is whatever the component holds at this point, including text
-                // just written by compound. The removed ignoreText pieces do not come back in the
-                // output.
+                if (sourceText == null)
+                {
+                    sourceText = GetComponent<TextMesh>().text;
+                }
+                originalText = sourceText;
+                // The text used here is what the component held the first time this branch ran. The
+                // removed ignoreText pieces do not come back in the output.
                 if (ignoreText != null)
                 {
                     foreach (string toIgnore in ignoreText)
