@@ -49,7 +49,7 @@ public class LocalizeSprite : MonoBehaviour {
         foreach(TextMeshPro tmp in nonEnglishText)
         {
             // Every text needs a LocalizeTMPro; a text without one counts as a difference.
-            LocalizeTMPro localizeTMPro = tmp.GetComponent<LocalizeTMPro>();
+            LocalizeTMPro localizeTMPro = tmp != null ? tmp.GetComponent<LocalizeTMPro>() : null;
             if (tmp == null || localizeTMPro == null)
             {
                 return false;
