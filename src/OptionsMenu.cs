@@ -74,6 +74,7 @@ public class OptionsMenu : MonoBehaviour
     /// </summary>
     private List<Resolution> availableResolutions = new List<Resolution>();
     private int currentResolutionIndex;
+    private bool resolutionPicked;
     /// <summary>
     /// The first TestDialogueSpeed call only clears this flag, so that call plays no test line.
     /// </summary>
@@ -202,8 +203,8 @@ public class OptionsMenu : MonoBehaviour
     /// </summary>
     private void ApplyGraphicsSettings()
     {
-        int width = availableResolutions[currentResolutionIndex].width;
-        int height = availableResolutions[currentResolutionIndex].height;
+        int width = resolutionPicked ? availableResolutions[currentResolutionIndex].width : Screen.width;
+        int height = resolutionPicked ? availableResolutions[currentResolutionIndex].height : Screen.height;
 
         // Worked out before SetResolution, because Screen.width and Screen.height reflect the new
         // size afterwards.
@@ -271,6 +272,7 @@ public class OptionsMenu : MonoBehaviour
 
         //Set resolution text to current resolution
         Resolution currentResolution = availableResolutions.Find(x => Screen.width == x.width && Screen.height == x.height);
+        resolutionPicked = false;
         if (currentResolution.width == 0 || currentResolution.height == 0)
         {
             currentResolutionIndex = 0;
@@ -408,6 +410,7 @@ public class OptionsMenu : MonoBehaviour
         // The arrows stop at the list ends instead of wrapping around. The change only takes
         // effect on close.
         applyChangesText.SetActive(true);
+        resolutionPicked = true;
         if (currentResolutionIndex > 0)
         {
             currentResolutionIndex--;
@@ -421,6 +424,7 @@ public class OptionsMenu : MonoBehaviour
     public void OnResolutionRightClicked()
     {
         applyChangesText.SetActive(true);
+        resolutionPicked = true;
         if (currentResolutionIndex < availableResolutions.Count - 1)
         {
             currentResolutionIndex++;
