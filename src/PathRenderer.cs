@@ -49,9 +49,9 @@ public class PathRenderer : MonoBehaviour {
     /// </summary>
     public void CreateLine(List<Vector3> pointList, bool head, Color c)
     {
-        // The points list is not cleared here, so CreateSegment appends onto whatever points
-        // already exist.
+        // The points list is cleared here too, so CreateSegment rebuilds it from pointList.
         ClearSegments();
+        points.Clear();
 
         //Create new lines
         for (int i = 1; i < pointList.Count; i++)
@@ -162,13 +162,12 @@ public class PathRenderer : MonoBehaviour {
         // segment can have its own color.
         seg.GetComponent<MeshRenderer>().material.SetColor("_TintColor", c);
 
-        // Duplicates are skipped so shared endpoints of consecutive segments are stored once.
-        // Example: segments A-B then B-C give points A,B,C. A zero-length segment adds both points
-        // anyway.
-        if (!points.Contains(p1) || p1 == p2)
+        // A p1 equal to the last recorded point is skipped so shared endpoints of consecutive segments are stored once.
+        // Example: segments A-B then B-C give points A,B,C. A zero-length segment adds its end point
+        // like any other.
+        if (points.Count == 0 || points[points.Count - 1] != p1)
             points.Add(p1);
-        if (!points.Contains(p2) || p1 == p2)
-            points.Add(p2);
+        points.Add(p2);
 
         segments.Add(seg);
     }
@@ -177,9 +176,12 @@ public class PathRenderer : MonoBehaviour {
     {
         if (segments.Count > 0)
         {
-            // Destroyed instead of pooled; the matching entry in points is left in place.
+            // Destroyed instead of pooled; the matching end point is removed from points too.
             Destroy(segments[segments.Count - 1]);
             segments.RemoveAt(segments.Count - 1);
+            if (points.Count > 0)
+                points.RemoveAt(points.Count - 1);
+            UpdateHead();
         }
     }
 
@@ -187,7 +189,7 @@ public class PathRenderer : MonoBehaviour {
     public void ChangePoint(int index, Vector3 newPoint)
     {
         // Assumes points and segments are aligned as point i joining segment i-1 and segment i.
-        // Duplicate-point skipping can break that alignment.
+        // Segments that do not start at the previous end point can break that alignment.
         points[index] = newPoint;
 
         if (index == 0)
