@@ -63,6 +63,8 @@ public class PowerGeneratorInteractable : EnvironmentInteractable
 
 	public void PlaySparks()
 	{
+		if (sparkParticles == null)
+			return;
 		sparkParticles.Stop();
 		sparkParticles.Play();
 	}
