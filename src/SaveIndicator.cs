@@ -17,6 +17,11 @@ public class SaveIndicator : MonoBehaviour
 		SaveManager.SavedGame += ShowSave;
 	}
 
+	private void OnDestroy ()
+	{
+		SaveManager.SavedGame -= ShowSave;
+	}
+
 	private void ShowSave()
 	{
 		//trigger animation for one circle
