@@ -163,6 +163,7 @@ namespace SaveLoad
             saveFile.sorceressData.InitializeData();
             ApplyDialogueStates();
             ApplySaveCorrections();
+            lastSaveTime = Time.time;
         }
 
         public static void CreateEmptyFile()
