@@ -24,8 +24,8 @@ public class SecretPieGrabbable : GrabbableObject {
     private void Update() {
         if (InGameOptions.Paused) return;
 
-        // The twinkle only shows while the tin holds the empty dish sprite.
-        if (tin.sprite != emptyDishSprite)
+        // The twinkle only shows while the tin holds the cooked pie sprite.
+        if (tin.sprite != cookedPieSprite)
             twinkle.SetActive(false);
     }
 
