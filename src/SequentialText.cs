@@ -145,6 +145,8 @@ public class SequentialText : MonoBehaviour
     private void SetToDefaults()
     {
         skipToEnd = false;
+        ignoreSpeedOption = false;
+        ignoreTimescale = false;
         currentColor = defaultColor;
 
         characterFrequency = DEFAULT_FREQUENCY;
