@@ -58,8 +58,9 @@ public class ShapeRiser : MonoBehaviour
             if (immediate)
             {
                 fillProgress = 0;
-                // Infinite speed makes the first UpdateShape land on the target at once.
+                // Placing the shape on the target makes the first UpdateShape finish at once.
                 changeSpeed = float.MaxValue;
+                shape.localPosition = new Vector2(shape.localPosition.x, tiers[currentTier].shapeHeight);
                 UpdateShape();
             }
         }
