@@ -313,7 +313,7 @@ public class StartScreen : MonoBehaviour {
         string loadScene = SaveManager.saveFile != null ? SaveManager.saveFile.sceneId : null;
 		// Any saved scene id containing "flashback" is routed through the flashback text scene and
 		// gets the flashback variant of the transition.
-		bool sceneIsFlashback = !string.IsNullOrEmpty( loadScene ) && loadScene.Contains( "flashback" );
+		bool sceneIsFlashback = ScriptDefines.SAVELOAD_ENABLED && !string.IsNullOrEmpty( loadScene ) && loadScene.Contains( "flashback" );
 
 		// A save is only resumed when it has a scene id and save/load is enabled; otherwise a new
 		// game begins at scene1.
