@@ -41,8 +41,8 @@ public class StartScreenDebrisSpawner : TimedBehaviour
 		if ( behindInn )
 		{
 			// Only back pieces reroll to avoid repeating the previous back piece; front pieces
-			// reuse that same index. With a single entry in the list this loop never ends.
-			while ( index == lastIndex )
+			// reuse that same index. With a single entry in the list that entry is reused.
+			while ( index == lastIndex && spawnableDebris.Count > 1 )
 				index = Random.Range( 0, spawnableDebris.Count );
 
 			lastIndex = index;
