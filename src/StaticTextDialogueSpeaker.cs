@@ -5,6 +5,7 @@ public class StaticTextDialogueSpeaker : DialogueSpeaker
 {
     [SerializeField] private StaticTextDialogue dialogue;
     [SerializeField] private bool clearAfterLine = true;
+    private Coroutine completionRoutine;
     
     public override void SpeakMessage(string message)
     {
@@ -12,7 +13,12 @@ public class StaticTextDialogueSpeaker : DialogueSpeaker
         
         dialogue.SpeakMessage(message);
 
-        StartCoroutine(WaitForCompletion());
+        if (completionRoutine != null)
+        {
+            StopCoroutine(completionRoutine);
+        }
+
+        completionRoutine = StartCoroutine(WaitForCompletion());
     }
 
     private IEnumerator WaitForCompletion()
@@ -20,7 +26,7 @@ public class StaticTextDialogueSpeaker : DialogueSpeaker
         yield return new WaitWhile(() => dialogue.IsSpeaking);
 
         // Speaking ends before the 1.5 s linger, so the next line can start while this text is
-        // still shown and may then clear it.
+        // still shown; starting a new line cancels this pending clear.
         isSpeaking = false;
 
         yield return new WaitForSeconds(1.5f);
