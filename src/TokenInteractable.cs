@@ -77,6 +77,7 @@ public class TokenInteractable : EnvironmentInteractable {
         SaveState.intVal = numTokens;
 
         SetSprite();
+        if (numTokens > 0) sprite.enabled = true;
         CheckDisable();
     }
 
