@@ -17,6 +17,11 @@ public class TriggerVisualEventVolume : CharacterCollisionVolume
     /// </summary>
     private void OnTriggerStay2D(Collider2D other)
     {
+        if (!enabled)
+        {
+            return;
+        }
+
         Character character = CharacterSelector.instance.currentCharacter;
 
         bool characterHasItem = true;
