@@ -12,6 +12,8 @@ public class VisualEvent : SaveLoadable
 
     protected bool eventStarted;
 
+    private bool eventCompleted;
+
     private void Awake()
     {
         SaveLoad.EnvironmentState savedSeenCount = GameData.GetEnvironmentState(gameObject.name + saveLoadID);
@@ -45,7 +47,7 @@ public class VisualEvent : SaveLoadable
     private void OnDisable()
     {
         // Disabling the object after its event has started also counts as completion.
-        if (eventStarted)
+        if (eventStarted && !eventCompleted)
             CompleteEvent();
     }
 
@@ -54,13 +56,18 @@ public class VisualEvent : SaveLoadable
     /// </summary>
     public virtual void Complete(float timeToComplete)
     {
-        CustomCoroutine.WaitThenExecute(timeToComplete, CompleteEvent);
+        CustomCoroutine.WaitThenExecute(timeToComplete, () =>
+        {
+            eventCompleted = true;
+            CompleteEvent();
+        });
     }
 
     protected virtual void OnBecomeVisible() { }
 
     protected virtual void CompleteEvent()
     {
+        eventCompleted = true;
         gameObject.SetActive(false);
     }
 }
