@@ -77,6 +77,27 @@ namespace Game.Tests
             NoErrors();
         }
 
+        [Fact]
+        public void GiantBossDyingMidHandsAttackTurnsOffTheArmsDeathColliders()
+        {
+            BuildScene("flashback_spacemarine_artifactroom");
+            Marine(Gun(50, 1), new Vector2(0f, -4f));
+            var (giant, _, bar) = Giant(Vector2.zero);
+            bar.SetActive(true);
+            GameObject root = giant.transform.Find("RootEffect").gameObject;
+            Transform arms = giant.transform.Find("Arms");
+            GameObject[] colliders = { arms.Find("LeftArm/DeathCollider").gameObject, arms.Find("RightArm/DeathCollider").gameObject };
+            giant.gameObject.SetActive(true);
+            Assert.True(Player.RunUntil(() => root.activeSelf, 600), string.Join("\n", Player.Errors));
+            Assert.True(colliders[0].activeSelf && colliders[1].activeSelf);
+
+            Set(giant, "health", 1);
+            giant.HittableHit(null);
+            Player.Frame();
+            Assert.False(colliders[0].activeSelf || colliders[1].activeSelf, "the dying boss's arms can still kill");
+            NoErrors();
+        }
+
         private static SpacemarineDialogueHandler RadioHandler(string actorId)
         {
             GameObject go = new GameObject("DialogueHandler");

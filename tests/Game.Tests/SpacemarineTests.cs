@@ -78,6 +78,22 @@ namespace Game.Tests
             Assert.Equal(gun.ClipSize, gun.LoadedAmmo);
             NoErrors();
         }
+
+        [Fact]
+        public void AGunFasterThanTheFrameFiresOnlyTheRoundItHasLoaded()
+        {
+            BuildScene("flashback_spacemarine_2");
+            // A cooldown under two frames fires two shots a frame.
+            Weapon gun = Gun<Weapon>(1, "Rifle", w => w.CoolDownDuration = 0.02f);
+            Marine(gun);
+            Mouse.Position = new Vector3(1500f, 540f, 0f);
+            Player.Run(40);
+
+            Buttons.Press("Confirm");
+            Player.Run(3);
+            Assert.Equal(0, gun.LoadedAmmo);
+            NoErrors();
+        }
     
         [Fact]
         public void ShieldRegeneratesAndDeathRespawnsFromTheCheckpoint()
@@ -159,6 +175,25 @@ namespace Game.Tests
             Player.Run(3);
             Assert.False(sameLock.Locked);
             Assert.False(sameDoor.activeSelf);
+            NoErrors();
+        }
+
+        [Fact]
+        public void AShotHitsAThinLockWhenAFrameOutlastsThePhysicsStep()
+        {
+            BuildScene("flashback_spacemarine_2");
+            DoorLock doorLock = Lock(new GameObject("Door"));
+            doorLock.transform.position = new Vector3(4.3f, 0f, 0f);
+            doorLock.GetComponent<BoxCollider2D>().size = new Vector2(0.05f, 1f);
+            Marine(Gun(5));
+            Mouse.Position = new Vector3(1500f, 540f, 0f);
+            Player.Run(90);
+
+            // Physics at 240 steps a second: each 60 Hz frame moves the bullet four steps' length.
+            Time.fixedDeltaTime = 1f / 240f;
+            Buttons.Press("Confirm");
+            Player.Run(10);
+            Assert.False(doorLock.Locked);
             NoErrors();
         }
 
