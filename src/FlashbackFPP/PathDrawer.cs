@@ -244,6 +244,7 @@ namespace FlashbackFPP
 		{
 			Path endPath = completedPaths.Find (x => x.line == line);
 			endPath.Clear ();
+			completedPaths.Remove (endPath);
 		}
 
 		private bool PathCanReachNode (Path path, PuzzleNode node)
