@@ -238,6 +238,27 @@ namespace Game.Tests
             Assert.Equal("ROUND 3", ((TextMeshPro)typeof(RoundBannerUI).GetField("text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(RoundBannerUI.instance)).text);
             Assert.Empty(Player.Errors);
         }
+
+        [Fact]
+        public void ASecondKnockBackDuringTheFirstArcLandsTheFighterOnTheFloor()
+        {
+            Player.OpenScene("flashback_fighter_1");
+            ScreenEffects effects = Arena();
+            PlayerFighterController playerPrefab = Fighter<PlayerFighterController>("Player", true, -1f);
+            AIDummy dummyPrefab = Fighter<AIDummy>("OpponentDummy", false, 1f);
+            FightSequencer fight = Sequencer<FightSequencer>(effects, playerPrefab.gameObject, dummyPrefab.gameObject);
+            Assert.True(Player.RunUntil(() => fight.player != null && fight.player.enabled, 600));
+            float floorY = fight.opponent.transform.position.y;
+
+            fight.opponent.KnockBack(3f);
+            Player.Run(8);
+            Assert.True(fight.opponent.transform.position.y > floorY);
+            fight.opponent.KnockBack(3f);
+            Player.Run(120);
+
+            Assert.Equal(floorY, fight.opponent.transform.position.y, 3);
+            Assert.Empty(Player.Errors);
+        }
     
         private static SendMessageUpInteractable PatchButton(string name, Transform panel, float x)
         {

@@ -176,5 +176,33 @@ namespace Game.Tests
             Assert.Same(openGate, GamePanel.instance.GetEntity("gate").GetComponent<SpriteRenderer>().sprite);
             Assert.True(Player.Errors.Count == 0, string.Join("\n", Player.Errors));
         }
+
+        [Fact]
+        public void AnEndLevelSequenceTriggeredByTheSlottedBlocksJumpCompletesThePuzzle()
+        {
+            Player.OpenScene("fpp_puzzle1");
+            PuzzleScene puzzle = new GameObject("Puzzle").AddComponent<PuzzleScene>();
+            RecordingEntity recorder;
+            CodeSlot slot;
+            CodeBlock block = CodeScene(out slot, out recorder);
+            GameObject sequencerObject = new GameObject("Sequencer");
+            sequencerObject.SetActive(false);
+            CodePuzzleSequencer sequencer = sequencerObject.AddComponent<CodePuzzleSequencer>();
+            sequencer.sequences = new List<CodePuzzleSequencer.Sequence>
+            {
+                new CodePuzzleSequencer.Sequence { id = "end", trigger = CodePuzzleSequencer.TriggerType.VerbUsed, verb = Verb.Jump, result = CodePuzzleSequencer.Result.EndLevel },
+            };
+            sequencerObject.SetActive(true);
+            Assert.True(Player.RunUntil(() => CodePanel.instance.gameObject.activeSelf && GamePanel.instance.gameObject.activeSelf, 600));
+            Player.Run(60);
+
+            DragBlock(block, slot);
+            Mouse.Position = Pixel(0f, 2f);
+            Player.Run(3);
+            Buttons.Press("Confirm");
+            Assert.True(Player.RunUntil(() => puzzle.Completed, 600), string.Join("\n", Player.Errors));
+            Assert.Equal(new[] { Verb.Jump }, recorder.verbs);
+            Assert.True(Player.Errors.Count == 0, string.Join("\n", Player.Errors));
+        }
     }
 }

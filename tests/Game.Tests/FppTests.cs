@@ -160,6 +160,24 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ARoomFoldingUpWithNoVoiceLineLeavesTheCursorOn()
+        {
+            Player.OpenScene("fpp_scene1");
+            SaveLoad.SaveManager.saveFile = new SaveLoad.SaveFile();
+            Rig();
+            new GameObject("VoiceLog").AddComponent<VoiceLogManager>();
+            GameObject desk, bed;
+            FPPRoom room = Room(out desk, out bed);
+            Set(room, "onFoldUpVO", "");
+            Set(new GameObject("Director").AddComponent<FPPScene>(), "room", room);
+            Player.Run(120);
+
+            Assert.True(GameData.FPPData.GetCurrentSceneState().reachedRoom);
+            Assert.True(Cursor3D.instance.enabled);
+            Assert.True(Player.Errors.Count == 0, string.Join("\n", Player.Errors));
+        }
+
+        [Fact]
         public void EToggleShowsAndHidesTheSubtitlesOfThePlayingCommentary()
         {
             Player.OpenScene("fpp_scene1");
@@ -581,6 +599,24 @@ namespace Game.Tests
 
             Assert.Empty(panel.GetInstructionsForBlock(block));
             Assert.False(PathDrawer.Instance.IsDrawing);
+            Assert.True(Player.Errors.Count == 0, string.Join("\n", Player.Errors));
+        }
+
+        [Fact]
+        public void ABlockOpenedOnceEveryPuzzleIsTakenLeavesThePanelClosed()
+        {
+            Player.OpenScene("fpp_puzzle1");
+            NodesPanel panel = NodeScene(Verb.Jump);
+            Player.Run(2);
+            panel.ShowPuzzleForBlock(UnslottedBlock());
+            Mouse.Position = Pixel(4f, 3f);
+            Player.Run(2);
+            Buttons.Press("Confirm");
+            Assert.True(Player.RunUntil(() => !panel.Active, 120));
+
+            panel.ShowPuzzleForBlock(UnslottedBlock());
+
+            Assert.False(panel.Active);
             Assert.True(Player.Errors.Count == 0, string.Join("\n", Player.Errors));
         }
             private static T Actor<T>(string name, Transform parent, float x, bool active = true) where T : Component
