@@ -139,6 +139,24 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void CharacterBehindTheSelectedOneShrinksAndGrowsBackWhenOneElsewhereIsSelected()
+        {
+            List<Character> characters = WalkableTavern(camera.gameObject, null, (Character.Type.Sorceress, 0f), (Character.Type.Fighter, 0.5f), (Character.Type.Platformer, 10f));
+            foreach (Character character in characters)
+            {
+                character.GetComponent<BoxCollider2D>().isTrigger = true;
+            }
+            CharacterOverlapEffect behind = characters[1].GetComponent<CharacterOverlapEffect>();
+            Player.Run(3);
+            Assert.True(behind.IsScaledDown);
+
+            CharacterSelector.instance.SelectCharacter(characters[2]);
+            Player.Run(2);
+            Assert.False(behind.IsScaledDown);
+            Assert.Empty(Player.Errors);
+        }
+
+        [Fact]
         public void CabinComputerPlaysItsSwitchSoundWhenPoweredOff()
         {
             CabinPoweredNode computer = Build<CabinPoweredNode>("ComputerNode", Vector2.zero);
