@@ -63,6 +63,39 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void DemoSceneReloadedAfterTheFlashbackKeepsOnlyItsOwnHandler()
+        {
+            GameObject Demo()
+            {
+                MakeTavern(Character.Type.Platformer);
+                GameObject demoInterface = new GameObject("DemoInterface");
+                GameObject demoObject = new GameObject("DemoHandler");
+                demoObject.SetActive(false);
+                DemoHandler demo = demoObject.AddComponent<DemoHandler>();
+                Set(demo, "demoInterface", demoInterface);
+                Set(demo, "activeCharacter", Character.Type.Platformer);
+                Set(demo, "roomPlacements", new List<RoomPlacement>());
+                demoObject.SetActive(true);
+                return demoInterface;
+            }
+            AddCursor();
+            Demo();
+            Player.Run(2);
+            Keys.Press(KeyCode.F);
+            Assert.True(Player.RunUntil(() => SceneLoader.CurrentScene == "flashback_text", 1200));
+
+            FlashbackManager.returningFromFlashback = true;
+            GameObject demoInterface = Demo();
+            Player.Run(2);
+            Keys.Press(KeyCode.F);
+            Player.Frame();
+
+            Assert.Single(UnityEngine.Object.FindObjectsOfType<DemoHandler>());
+            Assert.False(demoInterface.activeSelf);
+            Assert.Empty(Player.Errors);
+        }
+
+        [Fact]
         public void EventRunToItsEndInTheTavernIsSavedWithItsRepeatCountAndLoadsBack()
         {
             GameOptions.options.skippableDialogue = true;
