@@ -187,6 +187,28 @@ namespace Game.Tests
             Assert.Contains("flashback_survivor_side1", GameData.SurvivorData.progressFlags);
         }
 
+        [Fact]
+        public void ChainShotHitsAnEnemyReachedThroughTwoNeighboursOnce()
+        {
+            Battle b = MakeBattle("flashback_survivor_5", "flashback_survivor_6", 5, 3, obj => obj.AddComponent<SceneSequencer>());
+            // The struck raider has two neighbours, and the fourth raider stands beside both of them.
+            foreach (Vector2 pos in new[] { At(2, 1), At(3, 1), At(2, 2), At(3, 2) })
+            {
+                EnemyUnit raider = MakeUnit<EnemyUnit>("raider", false, pos, 0, 1, 1, 3);
+                raider.gameObject.AddComponent<RecursiveSortingOrder>();
+                b.enemies.Add(raider);
+            }
+            b.units.enemyTeam.AddRange(b.enemies);
+            b.cheats.SetCheatActive(CheatType.ChainShot);
+            Player.Run(400);
+            Assert.True(b.units.BattleStarted);
+
+            MoveAndAttack(At(0, 1), At(1, 1), At(2, 1));
+
+            Assert.True(Player.Errors.Count == 0, Errors());
+            Assert.All(b.enemies, e => Assert.Equal(2, e.stats.currentHealth));
+        }
+
         private static ScrapPanel ScrapPanelAt()
         {
             GameObject obj = new GameObject("ScrapPanel");
