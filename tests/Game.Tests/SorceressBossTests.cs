@@ -304,5 +304,53 @@ namespace Game.Tests
             Assert.True(jackUnit.info.Dead);
             Assert.True(Player.Errors.Count == 0, string.Join("\n----", Player.Errors));
         }
+
+        [Fact]
+        public void StrikingEveryAnkhAtOnceHitsThePlayerOnlyOnceForTheBuggedOnes()
+        {
+            BattleMoveData storm = Move("Storm", 1);
+            storm.type = MoveType.AOE;
+            BattleManager manager = BossBattle("JackalDoorBattleSequencer", data =>
+            {
+                int hit = 1 + GameData.SorceressData.partyData[0].damageModifier;
+                List<EncounterData.EnemySpawn> ankhs = new List<EncounterData.EnemySpawn>();
+                for (int i = 0; i < 3; i++)
+                {
+                    AnkhBattleUnit ankh = Enemy<AnkhBattleUnit>("Ankh", 2 * hit, false, Move("Zap", 1));
+                    GameObject red = new GameObject("BuggedTargetUI");
+                    red.transform.SetParent(ankh.transform, false);
+                    Set(ankh, "buggedTargetUI", red.AddComponent<SpriteRenderer>());
+                    ankhs.Add(new EncounterData.EnemySpawn { prefab = ankh.gameObject, localPosition = new Vector2(1f + 2.5f * i, 2.5f) });
+                }
+                BattleMoveData spawn = Move("AnkhSpawn", 0);
+                GameObject spell = new GameObject("AnkhSpawnEffect");
+                spell.transform.position = new Vector3(100f, 100f, 0f);
+                spell.AddComponent<AnkhSpawnSpell>().moveHitTimer = 0.1f;
+                Set(spell.GetComponent<AnkhSpawnSpell>(), "enemyAdds", ankhs);
+                spawn.animationPrefab = spell;
+                JackalDoorBattleUnit jack = Enemy<JackalDoorBattleUnit>("Jack", 10 * hit, true, Move("Claw", 0), Move("Swipe", 0));
+                jack.info.Moves.Add(spawn);
+                Spawn(data, jack.gameObject);
+            }, Move("Strike", 1), storm);
+            // One effect strikes all the enemies together.
+            storm.animationPrefab.GetComponent<BattleMoveAnimation>().variablePosition = false;
+            Player.Run(2);
+            JackalDoorBattleUnit jackUnit = manager.GetComponentInChildren<JackalDoorBattleUnit>();
+            for (int turn = 1; turn <= 3; turn++)
+            {
+                Act(0, jackUnit);
+            }
+            Assert.True(Player.RunUntil(() => AnkhSpawnSpell.GetAnkhs().Count == 3, 3000), string.Join("\n", Player.Errors));
+            // Then the battle camera, whose screen glitch marks a wrong guess.
+            Camera.main.gameObject.AddComponent<ScreenEffects>();
+            Camera.main.gameObject.AddComponent<BattleCameraController>();
+
+            // The storm strikes every ankh and fells none: the two bugged ones cost 50 health once.
+            int health = hero.info.currentHealth;
+            Act(1);
+            Player.Run(120);
+            Assert.Equal(health - 50, hero.info.currentHealth);
+            Assert.True(Player.Errors.Count == 0, string.Join("\n----", Player.Errors));
+        }
     }
 }
