@@ -35,10 +35,10 @@ namespace FlashbackSurvivor
             // Lowercased with spaces removed, from the localized name, so codes differ between
             // languages.
             string cheatName = GetCheatDisplayedName(cheatType).ToLower().Replace(" ", string.Empty);
-            // Names longer than 14 characters are cut to 13, while names of exactly 14 stay whole;
-            // e.g. "infinitemovement" (16) becomes "infinitemoveme".
+            // Names longer than 14 characters keep only the first 14; e.g. "infinitemovement" (16)
+            // becomes "infinitemoveme".
             if (cheatName.Length > 14)
-                cheatName = cheatName.Substring(0, 13);
+                cheatName = cheatName.Substring(0, 14);
             return cheatName;
         }
 
