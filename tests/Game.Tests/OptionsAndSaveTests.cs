@@ -165,6 +165,22 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void OpeningAndClosingOptionsKeepsAWindowSizeMissingFromTheResolutionList()
+        {
+            FreshStart("scene1");
+            Screen.SetResolution(1500, 1000, false);
+            BuildPauseMenu();
+            Player.Run(1);
+
+            Escape();
+            Escape();
+
+            Assert.False(InGameOptions.Paused);
+            Assert.Equal(new[] { 1500, 1000 }, new[] { Screen.width, Screen.height });
+            Assert.Empty(Player.Errors);
+        }
+
+        [Fact]
         public void LanguageChosenInOptionsSwitchesTextsAndSpritesAndIsKeptAfterARestart()
         {
             FreshStart("scene1");
@@ -238,6 +254,19 @@ namespace Game.Tests
             Assert.False(SaveManager.saveFile.gameComplete);
             Assert.Equal(0, SaveManager.saveFile.tokensFound);
             Assert.Equal("splash_screen", SceneManager.GetActiveScene().name);
+        }
+
+        [Fact]
+        public void PlayTimeOfAFreshSaveCountsOnlyTheTimeSinceTheReset()
+        {
+            FreshStart("scene1");
+            SceneLoader.Initialize();
+            Player.Run(120);
+            SaveManager.ResetSaveFile();
+            Player.Run(60);
+            SaveManager.Save();
+
+            Assert.InRange(SaveManager.saveFile.playTime, 0.9f, 1.1f);
         }
 
         /// <summary>A save with something in every block.</summary>

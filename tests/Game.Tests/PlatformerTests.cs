@@ -108,6 +108,23 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AHitDuringTheGameOverStartsNoSecondOneAndTheReloadRunsAtFullSpeed()
+        {
+            PlatformerController player = Level(0f);
+            LivesManager lives = Lives(1, out TextMeshPro livesText);
+            Player.Run(10);
+
+            lives.LoseLife();
+            Player.Run(10);
+            lives.LoseLife();
+            Assert.True(Player.RunUntil(() => player == null, 600));
+            Player.Run(30);
+
+            Assert.Equal(1f, Time.timeScale);
+            Assert.Empty(Player.Errors);
+        }
+
+        [Fact]
         public void MashingConfirmWithinTheTimeBeatsAFightableEnemy()
         {
             PlatformerController player = Level(0f);
