@@ -162,7 +162,8 @@ public class PathRenderer : MonoBehaviour {
         // segment can have its own color.
         seg.GetComponent<MeshRenderer>().material.SetColor("_TintColor", c);
 
-        // A p1 equal to the last recorded point is skipped so shared endpoints of consecutive segments are stored once.
+        // A p1 equal to the last recorded point is skipped so shared endpoints of consecutive
+        // segments are stored once.
         // Example: segments A-B then B-C give points A,B,C. A zero-length segment adds its end point
         // like any other.
         if (points.Count == 0 || points[points.Count - 1] != p1)

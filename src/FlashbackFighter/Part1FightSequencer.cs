@@ -110,7 +110,6 @@ namespace FlashbackFighter
             {
                 player.FaceEmotion = CharacterFace.Emotion.Angry;
             }
-            
             // Otherwise the face follows which side is ahead in rounds.
             else if (OpponentWins > PlayerWins)
             {
