@@ -257,16 +257,16 @@ namespace Game.Tests
             Assert.True(Player.Errors.Count == 0, string.Join("\n----", Player.Errors));
         }
 
-        [Fact]
-        public void JacksAnkhsFallTogetherWhenTheRealOneIsFoundThenJackFalls()
+        /// <summary>Jack's battle: his third move raises three ankhs, each taking ankhHits of the hero's hits.</summary>
+        private BattleManager JackWithThreeAnkhs(int ankhHits, int jackHits, int jackDamage, params BattleMoveData[] moves)
         {
-            BattleManager manager = BossBattle("JackalDoorBattleSequencer", data =>
+            return BossBattle("JackalDoorBattleSequencer", data =>
             {
                 int hit = 1 + GameData.SorceressData.partyData[0].damageModifier;
                 List<EncounterData.EnemySpawn> ankhs = new List<EncounterData.EnemySpawn>();
                 for (int i = 0; i < 3; i++)
                 {
-                    AnkhBattleUnit ankh = Enemy<AnkhBattleUnit>("Ankh", hit, false, Move("Zap", 1));
+                    AnkhBattleUnit ankh = Enemy<AnkhBattleUnit>("Ankh", ankhHits * hit, false, Move("Zap", 1));
                     GameObject red = new GameObject("BuggedTargetUI");
                     red.transform.SetParent(ankh.transform, false);
                     Set(ankh, "buggedTargetUI", red.AddComponent<SpriteRenderer>());
@@ -278,10 +278,16 @@ namespace Game.Tests
                 spell.AddComponent<AnkhSpawnSpell>().moveHitTimer = 0.1f;
                 Set(spell.GetComponent<AnkhSpawnSpell>(), "enemyAdds", ankhs);
                 spawn.animationPrefab = spell;
-                JackalDoorBattleUnit jack = Enemy<JackalDoorBattleUnit>("Jack", 4 * hit, true, Move("Claw", 1), Move("Swipe", 1));
+                JackalDoorBattleUnit jack = Enemy<JackalDoorBattleUnit>("Jack", jackHits * hit, true, Move("Claw", jackDamage), Move("Swipe", jackDamage));
                 jack.info.Moves.Add(spawn);
                 Spawn(data, jack.gameObject);
-            }, Move("Strike", 1));
+            }, moves);
+        }
+
+        [Fact]
+        public void JacksAnkhsFallTogetherWhenTheRealOneIsFoundThenJackFalls()
+        {
+            BattleManager manager = JackWithThreeAnkhs(1, 4, 1, Move("Strike", 1));
             Player.Run(2);
             JackalDoorBattleUnit jackUnit = manager.GetComponentInChildren<JackalDoorBattleUnit>();
 
@@ -310,28 +316,7 @@ namespace Game.Tests
         {
             BattleMoveData storm = Move("Storm", 1);
             storm.type = MoveType.AOE;
-            BattleManager manager = BossBattle("JackalDoorBattleSequencer", data =>
-            {
-                int hit = 1 + GameData.SorceressData.partyData[0].damageModifier;
-                List<EncounterData.EnemySpawn> ankhs = new List<EncounterData.EnemySpawn>();
-                for (int i = 0; i < 3; i++)
-                {
-                    AnkhBattleUnit ankh = Enemy<AnkhBattleUnit>("Ankh", 2 * hit, false, Move("Zap", 1));
-                    GameObject red = new GameObject("BuggedTargetUI");
-                    red.transform.SetParent(ankh.transform, false);
-                    Set(ankh, "buggedTargetUI", red.AddComponent<SpriteRenderer>());
-                    ankhs.Add(new EncounterData.EnemySpawn { prefab = ankh.gameObject, localPosition = new Vector2(1f + 2.5f * i, 2.5f) });
-                }
-                BattleMoveData spawn = Move("AnkhSpawn", 0);
-                GameObject spell = new GameObject("AnkhSpawnEffect");
-                spell.transform.position = new Vector3(100f, 100f, 0f);
-                spell.AddComponent<AnkhSpawnSpell>().moveHitTimer = 0.1f;
-                Set(spell.GetComponent<AnkhSpawnSpell>(), "enemyAdds", ankhs);
-                spawn.animationPrefab = spell;
-                JackalDoorBattleUnit jack = Enemy<JackalDoorBattleUnit>("Jack", 10 * hit, true, Move("Claw", 0), Move("Swipe", 0));
-                jack.info.Moves.Add(spawn);
-                Spawn(data, jack.gameObject);
-            }, Move("Strike", 1), storm);
+            BattleManager manager = JackWithThreeAnkhs(2, 10, 0, Move("Strike", 1), storm);
             // One effect strikes all the enemies together.
             storm.animationPrefab.GetComponent<BattleMoveAnimation>().variablePosition = false;
             Player.Run(2);
