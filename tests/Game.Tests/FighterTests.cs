@@ -183,15 +183,23 @@ namespace Game.Tests
             }
         }
 
-        [Fact]
-        public void FightIsWonOnThreeKnockOutsWithPunchesByCursorHeightAndDefenceByInput()
+        /// <summary>The first fight scene: the player against the dummy, once the player can move.</summary>
+        private static FightSequencer DummyFight(out ScreenEffects effects)
         {
             Player.OpenScene("flashback_fighter_1");
-            ScreenEffects effects = Arena();
+            effects = Arena();
             PlayerFighterController playerPrefab = Fighter<PlayerFighterController>("Player", true, -1f);
             AIDummy dummyPrefab = Fighter<AIDummy>("OpponentDummy", false, 1f);
             FightSequencer fight = Sequencer<FightSequencer>(effects, playerPrefab.gameObject, dummyPrefab.gameObject);
             Assert.True(Player.RunUntil(() => fight.player != null && fight.player.enabled, 600));
+            return fight;
+        }
+
+        [Fact]
+        public void FightIsWonOnThreeKnockOutsWithPunchesByCursorHeightAndDefenceByInput()
+        {
+            ScreenEffects effects;
+            FightSequencer fight = DummyFight(out effects);
             Assert.Equal("ROUND 1", ((TextMeshPro)typeof(RoundBannerUI).GetField("text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(RoundBannerUI.instance)).text);
 
             List<FighterController.StrikeType> strikes = new List<FighterController.StrikeType>();
@@ -242,12 +250,7 @@ namespace Game.Tests
         [Fact]
         public void ASecondKnockBackDuringTheFirstArcLandsTheFighterOnTheFloor()
         {
-            Player.OpenScene("flashback_fighter_1");
-            ScreenEffects effects = Arena();
-            PlayerFighterController playerPrefab = Fighter<PlayerFighterController>("Player", true, -1f);
-            AIDummy dummyPrefab = Fighter<AIDummy>("OpponentDummy", false, 1f);
-            FightSequencer fight = Sequencer<FightSequencer>(effects, playerPrefab.gameObject, dummyPrefab.gameObject);
-            Assert.True(Player.RunUntil(() => fight.player != null && fight.player.enabled, 600));
+            FightSequencer fight = DummyFight(out _);
             float floorY = fight.opponent.transform.position.y;
 
             fight.opponent.KnockBack(3f);
