@@ -35,14 +35,14 @@ public class FlashbackTextScene : MonoBehaviour {
 	FlashbackIntroEntry GetCurrentEntry() {
 		var sceneName = FlashbackManager.queuedScene;
 		var entry = introEntries.Find(x => x.SceneId == sceneName);
-		// The survivor map is swapped for a different entry by progress flag. The
-		// "flashback_survivor_2" check wins over "flashback_survivor_5" when both are set.
+		// The survivor map is swapped for a different entry by progress flag. The later
+		// "flashback_survivor_5" check wins over "flashback_survivor_2" when both are set.
 		if (sceneName == "flashback_survivor_map") {
-			if (GameData.SurvivorData.progressFlags.Contains("flashback_survivor_2")) {
-				return introEntries.Find(x => x.SceneId == "Map_AliensMod");
-			}
 			if (GameData.SurvivorData.progressFlags.Contains("flashback_survivor_5")) {
 				return introEntries.Find(x => x.SceneId == "Map_BossRush");
+			}
+			if (GameData.SurvivorData.progressFlags.Contains("flashback_survivor_2")) {
+				return introEntries.Find(x => x.SceneId == "Map_AliensMod");
 			}
 		}
 		return entry;

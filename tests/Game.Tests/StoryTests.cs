@@ -108,6 +108,23 @@ namespace Game.Tests
             return Make<TextMeshPro>(name);
         }
 
+        /// <summary>The title card scene's texts and its entries; answers the title text.</summary>
+        private static TextMeshPro TitleCard(out TextMeshPro date, out TextMeshPro mod, params FlashbackTextScene.FlashbackIntroEntry[] entries)
+        {
+            TextMeshPro title = Text("Title");
+            TextMeshPro dateText = date = Text("Date");
+            TextMeshPro modText = mod = Text("Mod");
+            Make<FlashbackTextScene>("FlashbackTextScene", scene =>
+            {
+                Set(scene, "fadeScreen", FadeScreen());
+                Set(scene, "text", title);
+                Set(scene, "dateText", dateText);
+                Set(scene, "modText", modText);
+                scene.introEntries.AddRange(entries);
+            });
+            return title;
+        }
+
         [Theory]
         [InlineData(Character.Type.Fighter, GameData.MainProgressFlag.FighterFlashbackStarted, "flashback_fighter_1")]
         [InlineData(Character.Type.Spacemarine, GameData.MainProgressFlag.SpacemarineFlashbackStarted, "flashback_spacemarine_1")]
@@ -127,17 +144,8 @@ namespace Game.Tests
             Assert.False(GameData.ProgressFlagMet(GameData.MainProgressFlag.PlatformerFlashbackStarted));
             Assert.Equal(1f, Time.timeScale);
 
-            TextMeshPro title = Text("Title");
-            TextMeshPro date = Text("Date");
-            TextMeshPro mod = Text("Mod");
-            Make<FlashbackTextScene>("FlashbackTextScene", scene =>
-            {
-                Set(scene, "fadeScreen", FadeScreen());
-                Set(scene, "text", title);
-                Set(scene, "dateText", date);
-                Set(scene, "modText", mod);
-                scene.introEntries.Add(new FlashbackTextScene.FlashbackIntroEntry { scene = flashbackScene, gameName = "Old Game", subText = "1987" });
-            });
+            TextMeshPro date, mod;
+            TextMeshPro title = TitleCard(out date, out mod, new FlashbackTextScene.FlashbackIntroEntry { scene = flashbackScene, gameName = "Old Game", subText = "1987" });
             Player.Run(30);
             Assert.Equal("<i>Old Game</i>\n", title.text);
             Assert.Equal("1987", date.text);
@@ -169,6 +177,22 @@ namespace Game.Tests
 
             Assert.Equal("flashback_text", SceneLoader.CurrentScene);
             Assert.Equal("flashback_fighter_5", FlashbackManager.queuedScene);
+        }
+
+        [Fact]
+        public void TheSurvivorMapsTitleCardAfterTheFifthBattleIsTheBossRushs()
+        {
+            Player.OpenScene("flashback_survivor_5");
+            GameData.SurvivorData.progressFlags.AddRange(new[] { "Part1Complete", "flashback_survivor_2", "flashback_survivor_5" });
+            Make<FlashbackManager>("FlashbackManager").NewSceneFromFlashback("flashback_survivor_map");
+            Player.Run(1);
+
+            TextMeshPro date, mod;
+            TextMeshPro title = TitleCard(out date, out mod,
+                new FlashbackTextScene.FlashbackIntroEntry { scene = "Map_AliensMod", gameName = "Aliens" },
+                new FlashbackTextScene.FlashbackIntroEntry { scene = "Map_BossRush", gameName = "Boss Rush" });
+            Player.Run(30);
+            Assert.Equal("<i>Boss Rush</i>\n", title.text);
         }
 
         /// <summary>A music loop whose Koreography carries one text cue at the given sample.</summary>
