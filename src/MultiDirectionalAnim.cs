@@ -63,9 +63,7 @@ public class MultiDirectionalAnim : MonoBehaviour
 			{
 				sideAnim.transform.localScale = new Vector2(invertLeftRight ? -1 : 1, 1);
 			}
-			// Positive x is recorded as Left and negative as Right, paired with the
-			// invertLeftRight flip.
-			facing = Facing.Left;
+			facing = Facing.Right;
 		}
 		else if (moveVector.x < 0)
 		{
@@ -74,7 +72,7 @@ public class MultiDirectionalAnim : MonoBehaviour
 			{
 				sideAnim.transform.localScale = new Vector2(invertLeftRight ? 1 : -1, 1);
 			}
-			facing = Facing.Right;
+			facing = Facing.Left;
 		}
 
 		// Also mirrors the front and back animators along with horizontal movement, even while

@@ -429,6 +429,7 @@ namespace Game.Tests
             Player.Run(60);
             Assert.Same(c, walker.CurrentNode);
             Assert.Equal(3, GameData.SurvivorData.overworldNodeId);
+            Assert.Equal(Facing.Right, GameData.SurvivorData.overworldFacing);
             Player.Run(240);
 
             Assert.True(Player.Errors.Count == 0, Errors());
