@@ -73,14 +73,13 @@ public class SaveConfigs : MonoBehaviour {
 
 
 	/// <summary>
-	/// MarkButlerSeen runs before PostPlatformerFlashback, whose ConfigCommon call resets the save
-	/// file. Whether appearances 6 and 1 survive depends on whether that reset clears the
-	/// environment states.
+	/// MarkButlerSeen runs after PostPlatformerFlashback, whose ConfigCommon call resets the save
+	/// file, so appearances 6 and 1 stay marked.
 	/// </summary>
 	public static void PieMaking () {
+		PostPlatformerFlashback();
 		MarkButlerSeen(6);
 		MarkButlerSeen(1);
-		PostPlatformerFlashback();
 		HideKitchenKey();
 		// The crawlspace placement added by PostPlatformerFlashback is dropped, so no platformer
 		// placement is kept.

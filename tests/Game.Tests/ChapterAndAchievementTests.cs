@@ -275,5 +275,19 @@ namespace Game.Tests
             Assert.True(Player.RunUntil(() => SceneLoader.CurrentScene != "start_screen", 400));
             Assert.Empty(Player.Errors);
         }
+
+        [Fact]
+        public void PieMakingChapterKeepsTheButlersEarlierAppearancesSeen()
+        {
+            Player.OpenScene("start_screen");
+            MakeCursor();
+            ChapterSelect chapterSelect = new GameObject("ChapterSelect").AddComponent<ChapterSelect>();
+            Set(chapterSelect, "startScreen", MakeStartScreen(null));
+            SceneLoader.Initialize();
+            chapterSelect.OnChapterButtonPressed(new GameObject("C2_1").AddComponent<Button>());
+            // A butler appearance's VisualEvent stays hidden once its seen count reaches its maximum.
+            Assert.Equal(int.MaxValue, GameData.GetEnvironmentState("ButlerAppearance6").intVal);
+            Assert.Equal(int.MaxValue, GameData.GetEnvironmentState("ButlerAppearance1").intVal);
+        }
     }
 }
