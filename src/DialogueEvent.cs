@@ -239,6 +239,9 @@ public class DialogueEvent
         if (this.GetHighestProgressFlagValue() > other.GetHighestProgressFlagValue())
             return true;
 
+        if (this.GetHighestProgressFlagValue() < other.GetHighestProgressFlagValue())
+            return false;
+
         int prog = GetActorProgressCondition(mainCharacterId);
         int otherProg = other.GetActorProgressCondition(mainCharacterId);
         if (prog != otherProg)
@@ -399,8 +402,8 @@ public class DialogueEvent
         if (conditions.privacy && !inPrivate)
             return false;
 
-        // finally return false if the locationId is not the same as current room's location if that locationId is not null
-        if (!conditions.LocationNullOrAny() && conditions.locationId != WorldManager.instance.currentRoom.type.ToString())
+        // finally return false if the locationId is not the same as current room's location (or no room is loaded) if that locationId is not null
+        if (!conditions.LocationNullOrAny() && (WorldManager.instance == null || conditions.locationId != WorldManager.instance.currentRoom.type.ToString()))
             return false;
 
         return true;

@@ -268,6 +268,23 @@ namespace Game.Tests
             Assert.Empty(Player.Errors);
         }
 
+        [Fact]
+        public void AnEventBoundToARoomIsPassedOverWhereNoTavernIsLoaded()
+        {
+            // As on a start straight into a flashback: no tavern has been loaded.
+            WorldManager.instance = null;
+            DialogueHandler handler = Handler();
+            HumanDialogue first = Speaker("SpeakerA", -2f);
+            HumanDialogue second = Speaker("SpeakerB", 2f);
+            AddEvent("SpeakerA", "SpeakerB", new DialogueEvent.Line("SpeakerA", "In the kitchen.")).conditions.locationId = "Kitchen";
+            AddEvent("SpeakerA", "SpeakerB", new DialogueEvent.Line("SpeakerA", "Anywhere."));
+            Player.Run(2);
+
+            handler.CheckForInteraction(new List<DialogueSpeaker> { first, second });
+            Assert.True(Player.RunUntil(() => Shown(first) == "Anywhere.", 300));
+            Assert.Empty(Player.Errors);
+        }
+
         // ---- helpers ----
 
         private static DialogueHandler Handler()

@@ -286,6 +286,31 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AnEventOnALaterProgressFlagOutranksAnEarlierOneBoundToTheRoom()
+        {
+            Tavern t = MakeTavern(Character.Type.Fighter, (Character.Type.Fighter, "FIRST FLOOR", 0f));
+            DialogueSpeaker barkeep = Child(t.floor.gameObject, "Barkeep", 7f, 2.25f).AddComponent<DialogueSpeaker>();
+            GameData.SetFlagValue(GameData.MainProgressFlag.KeyInstructionsGiven, true);
+            DialogueEvent later = new DialogueEvent { id = "AfterTheInstructions" };
+            later.conditions.mainProgression.Add("KeyInstructionsGiven");
+            DialogueEvent roomBound = new DialogueEvent { id = "OnTheFirstFloor" };
+            roomBound.conditions.locationId = "FirstFloor";
+            foreach (DialogueEvent talk in new[] { later, roomBound })
+            {
+                talk.conditions.actorIds.AddRange(new[] { "Fighter", "Barkeep" });
+                talk.mainLines.Add(new DialogueEvent.Line("Barkeep", "[w:0.5]"));
+                EventManager.dialogueEvents.Add(talk);
+            }
+            Player.Run(30);
+
+            t.dialogue.CheckForInteraction(new List<DialogueSpeaker> { t.Get(Character.Type.Fighter).Dialogue, barkeep });
+            Assert.True(Player.RunUntil(() => !t.dialogue.interactionOccurring, 300));
+            Assert.Equal(1, later.repeatCount);
+            Assert.Equal(0, roomBound.repeatCount);
+            Assert.Empty(Player.Errors);
+        }
+
+        [Fact]
         public void OpeningTheChestWithTheKeyStartsThePlatformersFlashbackWhoeverHoldsIt()
         {
             Tavern t = MakeTavern(Character.Type.Fighter, (Character.Type.Fighter, "FIRST FLOOR", 0f));
