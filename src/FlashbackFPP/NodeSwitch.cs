@@ -47,8 +47,7 @@ namespace FlashbackFPP
         {
             hook = GetComponentInChildren<EntityHook>();
 
-            // SwitchPath(true) below sets activePath to path2Nodes, so the switch starts on path 2
-            // despite this assignment.
+            // SwitchPath(true) below opens and lights path 1, then sets activePath to path2Nodes.
             activePath = path1Nodes;
             foreach (PuzzleNode n in path1Nodes)
             {
@@ -96,8 +95,8 @@ namespace FlashbackFPP
         }
 
         /// <summary>
-        /// path1Active names the state being left: true dims path 1, lights path 2 and makes
-        /// path2Nodes active.
+        /// path1Active names the route now open: true lights path 1 and dims path 2, the nodes
+        /// following activePath as it was, and then leaves activePath on path2Nodes.
         /// </summary>
         private void SwitchPath(bool path1Active)
         {
