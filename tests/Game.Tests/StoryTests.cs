@@ -108,21 +108,17 @@ namespace Game.Tests
             return Make<TextMeshPro>(name);
         }
 
-        /// <summary>The title card scene's texts and its entries; answers the title text.</summary>
-        private static TextMeshPro TitleCard(out TextMeshPro date, out TextMeshPro mod, params FlashbackTextScene.FlashbackIntroEntry[] entries)
+        /// <summary>The title card scene showing its entries on the given texts.</summary>
+        private static void TitleCard(TextMeshPro title, TextMeshPro date, TextMeshPro mod, params FlashbackTextScene.FlashbackIntroEntry[] entries)
         {
-            TextMeshPro title = Text("Title");
-            TextMeshPro dateText = date = Text("Date");
-            TextMeshPro modText = mod = Text("Mod");
             Make<FlashbackTextScene>("FlashbackTextScene", scene =>
             {
                 Set(scene, "fadeScreen", FadeScreen());
                 Set(scene, "text", title);
-                Set(scene, "dateText", dateText);
-                Set(scene, "modText", modText);
+                Set(scene, "dateText", date);
+                Set(scene, "modText", mod);
                 scene.introEntries.AddRange(entries);
             });
-            return title;
         }
 
         [Theory]
@@ -144,8 +140,10 @@ namespace Game.Tests
             Assert.False(GameData.ProgressFlagMet(GameData.MainProgressFlag.PlatformerFlashbackStarted));
             Assert.Equal(1f, Time.timeScale);
 
-            TextMeshPro date, mod;
-            TextMeshPro title = TitleCard(out date, out mod, new FlashbackTextScene.FlashbackIntroEntry { scene = flashbackScene, gameName = "Old Game", subText = "1987" });
+            TextMeshPro title = Text("Title");
+            TextMeshPro date = Text("Date");
+            TextMeshPro mod = Text("Mod");
+            TitleCard(title, date, mod, new FlashbackTextScene.FlashbackIntroEntry { scene = flashbackScene, gameName = "Old Game", subText = "1987" });
             Player.Run(30);
             Assert.Equal("<i>Old Game</i>\n", title.text);
             Assert.Equal("1987", date.text);
@@ -187,8 +185,8 @@ namespace Game.Tests
             Make<FlashbackManager>("FlashbackManager").NewSceneFromFlashback("flashback_survivor_map");
             Player.Run(1);
 
-            TextMeshPro date, mod;
-            TextMeshPro title = TitleCard(out date, out mod,
+            TextMeshPro title = Text("Title");
+            TitleCard(title, Text("Date"), Text("Mod"),
                 new FlashbackTextScene.FlashbackIntroEntry { scene = "Map_AliensMod", gameName = "Aliens" },
                 new FlashbackTextScene.FlashbackIntroEntry { scene = "Map_BossRush", gameName = "Boss Rush" });
             Player.Run(30);
